@@ -1,0 +1,13 @@
+namespace Mivolix.OCR.Accounting.Receipt.ENAU
+{
+
+
+    /// <summary>
+    /// AUの解析クラス
+    /// </summary>
+    public class ReceiptOcrENAUVendorAnalyzer : EN.ReceiptOcrENVendorAnalyzer
+    {
+
+    }
+
+}

@@ -1,0 +1,13 @@
+namespace Mivolix.OCR.FileName_Directory
+{
+    /// <summary>
+    /// ファイル名とディレクトリ解析の言語
+    /// </summary>
+    public enum FileNameDirectoryOcrType
+    {
+        /// <summary>
+        /// ファイル名とディレクトリ解析英語
+        /// </summary>
+        EnglishFileDirectory,
+    }
+}

@@ -1,0 +1,22 @@
+using Microsoft.Data.Sqlite;
+using System.Xml.Serialization;
+using System.Security.Cryptography;
+
+namespace ReceiptDB.Model
+{
+    /// <summary>
+    /// 書類種別
+    /// </summary>
+    public enum AccountingDocumentType
+    {
+        /// <summary>
+        /// レシート
+        /// </summary>
+        Receipt = 0,
+
+        /// <summary>
+        /// 請求書
+        /// </summary>
+        Invoice = 1,
+    }
+}

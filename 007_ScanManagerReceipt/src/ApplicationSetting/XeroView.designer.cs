@@ -1,0 +1,12 @@
+using Foundation;
+
+namespace ScanManagerReceipt.ApplicationSetting
+{
+    [Register("XeroView")]
+    partial class XeroView
+    {
+        void ReleaseDesignerOutlets()
+        {
+        }
+    }
+}

@@ -1,0 +1,110 @@
+using Foundation;
+
+namespace ScanManagerReceipt.ApplicationSetting
+{
+    [Register("XeroViewController")]
+    partial class XeroViewController
+    {
+        [Outlet]
+        ScanManagerReceipt.Xero.XeroComanyPopupButton comanyNamePopupButton { get; set; }
+
+        [Outlet]
+        AppKit.NSTextField companyLabel { get; set; }
+
+        [Outlet]
+        AppKit.NSButton connectButton { get; set; }
+
+        [Outlet]
+        AppKit.NSButton disconnectButton { get; set; }
+
+        [Outlet]
+        AppKit.NSButton itemupload { get; set; }
+
+        [Outlet]
+        AppKit.NSTextField label { get; set; }
+
+        [Outlet]
+        AppKit.NSTextField logbutton { get; set; }
+
+        [Outlet]
+        AppKit.NSTextField maintitle { get; set; }
+
+        [Outlet]
+        AppKit.NSTextField statusLabel { get; set; }
+
+        [Outlet]
+        AppKit.NSTextField subtitle { get; set; }
+
+        [Action("comanyNamePopupButtonTapped:")]
+        partial void comanyNamePopupButtonTapped(Foundation.NSObject sender);
+
+        [Action("connectButtonTapped:")]
+        partial void connectButtonTapped(Foundation.NSObject sender);
+
+        [Action("disconnectButtonTapped:")]
+        partial void disconnectButtonTapped(Foundation.NSObject sender);
+
+        void ReleaseDesignerOutlets()
+        {
+            if (comanyNamePopupButton != null)
+            {
+                comanyNamePopupButton.Dispose();
+                comanyNamePopupButton = null;
+            }
+
+            if (companyLabel != null)
+            {
+                companyLabel.Dispose();
+                companyLabel = null;
+            }
+
+            if (connectButton != null)
+            {
+                connectButton.Dispose();
+                connectButton = null;
+            }
+
+            if (disconnectButton != null)
+            {
+                disconnectButton.Dispose();
+                disconnectButton = null;
+            }
+
+            if (itemupload != null)
+            {
+                itemupload.Dispose();
+                itemupload = null;
+            }
+
+            if (label != null)
+            {
+                label.Dispose();
+                label = null;
+            }
+
+            if (logbutton != null)
+            {
+                logbutton.Dispose();
+                logbutton = null;
+            }
+
+            if (maintitle != null)
+            {
+                maintitle.Dispose();
+                maintitle = null;
+            }
+
+            if (subtitle != null)
+            {
+                subtitle.Dispose();
+                subtitle = null;
+            }
+
+            if (statusLabel != null)
+            {
+                statusLabel.Dispose();
+                statusLabel = null;
+            }
+        }
+    }
+}
