@@ -10,6 +10,11 @@ namespace ReceiptDB.Model
     public enum AccountingDocumentType
     {
         /// <summary>
+        /// 未分類 (NormalizeReceipt then clears the invoice-only fields)
+        /// </summary>
+        None = -1,
+
+        /// <summary>
         /// レシート
         /// </summary>
         Receipt = 0,

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using Microsoft.Data.Sqlite;
 using System.Collections;
 using ReceiptDB.Model;
-using ReceiptDB.Extension;
 using ReceiptDB.Helper;
-using ReceiptDB.Properties;
-using static ReceiptDB.DBUpdater;
 
 namespace ReceiptDB.Database.TableManager
 {

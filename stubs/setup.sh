@@ -1,0 +1,21 @@
+#!/usr/bin/env bash
+# Installs what the stand-ins in stubs/ need. Idempotent; runs as root.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+
+APT_UPDATED=0
+apt_install()
+{
+    local missing=()
+    for p in "$@"; do
+        dpkg -s "$p" >/dev/null 2>&1 || missing+=("$p")
+    done
+    [ ${#missing[@]} -eq 0 ] && return 0
+    if [ "$APT_UPDATED" = 0 ]; then
+        apt-get update -qq
+        APT_UPDATED=1
+    fi
+    DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${missing[@]}" >/dev/null
+}
+
+# (each stand-in adds its block below)
