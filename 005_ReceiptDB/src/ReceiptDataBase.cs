@@ -20,6 +20,10 @@ namespace ReceiptDB
             Exist_NewVersion,
             Exist_OldVersion,
             UnknownError,
+            // Names the receipt manager (007) uses for the same errors.
+            UnmatchVersion = Exist_OldVersion,
+            NoExistVersion = Exist_NewVersion,
+            ValidateBox = UnknownError,
         }
 
         /// <summary>

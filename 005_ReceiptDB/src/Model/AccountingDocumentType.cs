@@ -23,5 +23,13 @@ namespace ReceiptDB.Model
         /// 請求書
         /// </summary>
         Invoice = 1,
+
+        /// <summary>
+        /// Names the receipt manager (007) uses for the same kinds.
+        /// </summary>
+        RECEIPT = Receipt,
+        Expense = Receipt,
+        INVOICE = Invoice,
+        Sales = Invoice,
     }
 }

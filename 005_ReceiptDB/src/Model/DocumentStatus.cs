@@ -22,6 +22,20 @@ namespace ReceiptDB.Model
         /// <summary>
         /// 確定済み
         /// </summary>
-        Confirmed
+        Confirmed,
+
+        /// <summary>
+        /// Names the receipt manager (007) uses for the same three states.
+        /// </summary>
+        New = UnRead,
+        unReviewed = UnRead,
+        READY = UnRead,
+        NotReviewed = UnRead,
+        PendingReview = UnRead,
+        Reviewing = NotConfirmed,
+        Exporting = NotConfirmed,
+        SaveTemporarily = NotConfirmed,
+        Reviewed = Confirmed,
+        SAVED = Confirmed,
     }
 }
