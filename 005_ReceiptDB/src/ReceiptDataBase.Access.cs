@@ -18,11 +18,12 @@ namespace ReceiptDB
 
         /// <summary>
         /// The connection is opened here, so a file that cannot be opened throws from the
-        /// constructor. The static initialisation methods rely on that and catch it.
+        /// constructor. The static initialisation methods rely on that and catch it. Pooling is
+        /// off so that Dispose really closes the file before ReCreateDataBase deletes it.
         /// </summary>
         public ReceiptDataBase(string path)
         {
-            Connection = new SqliteConnection($"Data Source={path}");
+            Connection = new SqliteConnection($"Data Source={path};Pooling=False");
             if (Connection != null)
             {
                 Open();

@@ -486,21 +486,21 @@ namespace ReceiptDB.Database.TableManager
         /// <summary>
         /// Resets fields that belong only to receipts. It is used when the document is an invoice.
         /// A null property list clears every field handled here. Otherwise a field is cleared only
-        /// when its name is found at a position IndexOf reports as greater than zero.
+        /// when its name is in the list.
         /// </summary>
         static ReceiptInfo ClearReceiptOnlyData(ReceiptInfo receiptInfo, string[] properties)
         {
-            if ((properties == null) || (properties.ToList().IndexOf("Tip") > 0))
+            if ((properties == null) || (properties.ToList().IndexOf("Tip") >= 0))
             {
                 receiptInfo.Tip = 0;
             }
 
-            if ((properties == null) || (properties.ToList().IndexOf("TaxCategory") > 0))
+            if ((properties == null) || (properties.ToList().IndexOf("TaxCategory") >= 0))
             {
                 receiptInfo.TaxCategory = 0;
             }
 
-            if ((properties == null) || (properties.ToList().IndexOf("ExpenseType") > 0))
+            if ((properties == null) || (properties.ToList().IndexOf("ExpenseType") >= 0))
             {
                 receiptInfo.ExpenseType = ExpenseType.None;
             }
@@ -515,25 +515,25 @@ namespace ReceiptDB.Database.TableManager
         /// </summary>
         static ReceiptInfo ClearInvoiceOnlyData(ReceiptInfo receiptInfo, string[] properties)
         {
-            if ((properties == null) || (properties.ToList().IndexOf("InvoiceNo") > 0))
+            if ((properties == null) || (properties.ToList().IndexOf("InvoiceNo") >= 0))
             {
                 receiptInfo.InvoiceNo = string.Empty;
                 receiptInfo.InvoiceNoRect = null;
             }
 
-            if ((properties == null) || (properties.ToList().IndexOf("Terms") > 0))
+            if ((properties == null) || (properties.ToList().IndexOf("Terms") >= 0))
             {
                 receiptInfo.Terms = 0;
                 receiptInfo.TermsRect = null;
             }
 
-            if ((properties == null) || (properties.ToList().IndexOf("DueDate") > 0))
+            if ((properties == null) || (properties.ToList().IndexOf("DueDate") >= 0))
             {
                 receiptInfo.DueDate = null;
                 receiptInfo.DueDateRect = null;
             }
 
-            if ((properties == null) || (properties.ToList().IndexOf("Description") > 0))
+            if ((properties == null) || (properties.ToList().IndexOf("Description") >= 0))
             {
                 receiptInfo.Description = string.Empty;
             }
@@ -559,10 +559,10 @@ namespace ReceiptDB.Database.TableManager
                 ClearReceiptOnlyData(receiptInfo, properties);
             }
 
-            if ((properties == null) || (properties.ToList().IndexOf("Currency") > 0) || (properties.ToList().IndexOf("Tax") > 0) ||
-                (properties.ToList().IndexOf("Tax_Other") > 0) || (properties.ToList().IndexOf("Tax_HST") > 0) ||
-                (properties.ToList().IndexOf("Tax_GST") > 0) || (properties.ToList().IndexOf("Tax_PST") > 0) ||
-                (properties.ToList().IndexOf("Tax_QST") > 0) || (properties.ToList().IndexOf("SalesTax") > 0))
+            if ((properties == null) || (properties.ToList().IndexOf("Currency") >= 0) || (properties.ToList().IndexOf("Tax") >= 0) ||
+                (properties.ToList().IndexOf("Tax_Other") >= 0) || (properties.ToList().IndexOf("Tax_HST") >= 0) ||
+                (properties.ToList().IndexOf("Tax_GST") >= 0) || (properties.ToList().IndexOf("Tax_PST") >= 0) ||
+                (properties.ToList().IndexOf("Tax_QST") >= 0) || (properties.ToList().IndexOf("SalesTax") >= 0))
             {
                 // The HST, GST, PST, QST and other-tax fields and SalesTax are kept only for the
                 // Canadian currency. Any other currency, including an empty one, clears all of
@@ -586,7 +586,7 @@ namespace ReceiptDB.Database.TableManager
             // A payment account and card details are mutually exclusive. When PaymentAccount is
             // being written, a non-empty account clears the card fields. With a null list this
             // branch always wins, so a record holding both keeps the account and drops the card.
-            if ((properties == null) || (properties.ToList().IndexOf("PaymentAccount") > 0))
+            if ((properties == null) || (properties.ToList().IndexOf("PaymentAccount") >= 0))
             {
                 // PaymentGroupに情報が保存されていたらCardTypeとCardNumberのデータはクリアする
                 if (!string.IsNullOrEmpty(receiptInfo.PaymentAccount))
@@ -597,7 +597,7 @@ namespace ReceiptDB.Database.TableManager
                     receiptInfo.CardNumberRect = null;
                 }
             }
-            else if (((properties != null) && (properties.ToList().IndexOf("CardType") > 0)) || ((properties != null) && (properties.ToList().IndexOf("CardNumber") > 0)))
+            else if (((properties != null) && (properties.ToList().IndexOf("CardType") >= 0)) || ((properties != null) && (properties.ToList().IndexOf("CardNumber") >= 0)))
             {
                 // CardTypeかCardNumberに情報が保存されていたらPaymentGroupのデータはクリアする
                 if ((!string.IsNullOrEmpty(receiptInfo.CardType)) || (!string.IsNullOrEmpty(receiptInfo.CardNumber)))
