@@ -88,8 +88,9 @@ namespace QifUtility
         private static string GetTotalString(ReceiptInfo receipt)
         {
             // The sign is inverted so receipts are recorded as spending: 12.5 gives "T-12.50" and
-            // -3 gives "T3.00". N2 adds current-culture group separators, e.g. "T-1,234.50".
-            return receipt.Total < 0 ? $"T{Math.Abs(receipt.Total):N2}" : $"T-{receipt.Total:N2}";
+            // -3 gives "T3.00". N2 adds group separators, e.g. "T-1,234.50", in the invariant
+            // culture so that the decimal point stays '.'.
+            return receipt.Total < 0 ? FormattableString.Invariant($"T{Math.Abs(receipt.Total):N2}") : FormattableString.Invariant($"T-{receipt.Total:N2}");
         }
 
         private static string GetVenderString(ReceiptInfo receipt)

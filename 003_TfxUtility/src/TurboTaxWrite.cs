@@ -1,6 +1,7 @@
 using ReceiptDB.Model;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -65,21 +66,20 @@ namespace TfxUtility
 
         private string GetReceipttaxTDData(ReceiptInfo receipt)
         {
-            // The argument is a string, so "0.00" has no effect. The amount appears as Total's own
-            // text after "$-".
-            string textLine1st = string.Format("{0:0.00}", "$-" + receipt.Total + "\n");
+            // TXF amounts are written with two decimals and a '.' whatever the current culture.
+            string textLine1st = string.Format(CultureInfo.InvariantCulture, "$-{0:0.00}\n", receipt.Total);
             // The date part, with its trailing space, is left out when DateIssued has no value.
             string textLine2th = "X"
                 + (receipt.DateIssued.HasValue ? DateString(receipt.DateIssued.Value) + " " : string.Empty)
                 + "MivolixScanSmart Receipt $"
-                + receipt.Total + "    detail";
+                + receipt.Total.ToString("0.00", CultureInfo.InvariantCulture) + "    detail";
 
             return textLine1st + textLine2th;
         }
 
         private string GetReceipttaxTSData(ReceiptInfo receipt)
         {
-            string textLine1st = string.Format("{0:0.00}", "$-" + receipt.Total);
+            string textLine1st = string.Format(CultureInfo.InvariantCulture, "$-{0:0.00}", receipt.Total);
 
             return textLine1st;
         }
