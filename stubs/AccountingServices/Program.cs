@@ -1,0 +1,474 @@
+// Stand-in replacement: a small local server that plays QuickBooks Online, Xero and MYOB for the
+// receipt manager (the calls its code makes, with the shapes it reads). Not the services' code.
+//
+//   dotnet run --project stubs/AccountingServices -- <data.json> [--urls http://127.0.0.1:5151]
+//
+// State is loaded from the data file and kept in memory. Every POST/PUT/DELETE is recorded and can
+// be read back with GET /_stub/posts (DELETE /_stub/posts clears it); GET /_stub/state returns the
+// current data. POST /_stub/expire?service=quickbooks|xero|myob&what=access|all ends issued tokens,
+// POST /_stub/fail-next?status=503[&service=xero] makes the next API call of that service fail.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging;
+
+namespace AccountingServices
+{
+    public static class Program
+    {
+        /// <summary>
+        /// Address used when neither --urls nor ASPNETCORE_URLS is given.
+        /// </summary>
+        public const string DefaultUrl = "http://127.0.0.1:5151";
+
+        public static int Main(string[] args)
+        {
+            if (args.Length == 0 || args[0].StartsWith("--") || !File.Exists(args[0]))
+            {
+                Console.Error.WriteLine("usage: AccountingServices <data.json> [--urls http://127.0.0.1:5151]");
+                return 2;
+            }
+            var store = new Store(JsonNode.Parse(File.ReadAllText(args[0])).AsObject());
+
+            var builder = WebApplication.CreateBuilder(args.Skip(1).ToArray());
+            if (string.IsNullOrEmpty(builder.Configuration["urls"]))
+            {
+                builder.WebHost.UseUrls(DefaultUrl);
+            }
+            builder.Logging.SetMinimumLevel(LogLevel.Warning);
+            var app = builder.Build();
+
+            app.Use(async (ctx, next) =>
+            {
+                if (HttpMethods.IsGet(ctx.Request.Method) || ctx.Request.Path.StartsWithSegments("/_stub"))
+                {
+                    await next();
+                    return;
+                }
+                var record = await Store.Describe(ctx.Request);
+                await next();
+                record["status"] = ctx.Response.StatusCode;
+                store.Record(record);
+            });
+
+            app.MapGet("/_stub/posts", (HttpRequest req) =>
+            {
+                lock (store.Gate)
+                {
+                    var service = (string)req.Query["service"];
+                    var posts = store.Posts.Where(p => service == null || (string)p["service"] == service);
+                    return Store.Json(200, new JsonArray(posts.Select(p => p.DeepClone()).ToArray()));
+                }
+            });
+            app.MapDelete("/_stub/posts", () =>
+            {
+                lock (store.Gate)
+                {
+                    store.Posts.Clear();
+                }
+                return Results.NoContent();
+            });
+            app.MapGet("/_stub/state", () =>
+            {
+                lock (store.Gate)
+                {
+                    return Store.Json(200, store.Data.DeepClone());
+                }
+            });
+            app.MapPost("/_stub/expire", (HttpRequest req) =>
+            {
+                store.Expire(req.Query["service"], req.Query["what"] == "access");
+                return Results.NoContent();
+            });
+            app.MapPost("/_stub/fail-next", (HttpRequest req) =>
+            {
+                lock (store.Gate)
+                {
+                    store.FailNext[(string)req.Query["service"] ?? "*"] = int.Parse(req.Query["status"]);
+                }
+                return Results.NoContent();
+            });
+
+            QuickBooks.Map(app, store);
+            Xero.Map(app, store);
+            Myob.Map(app, store);
+
+            app.Lifetime.ApplicationStarted.Register(() =>
+                Console.WriteLine("AccountingServices stand-in listening on " + string.Join(", ", app.Urls)));
+            app.Run();
+            return 0;
+        }
+    }
+
+    /// <summary>
+    /// The in-memory state: the data file (changed in place by what is posted), the recorded
+    /// requests and the sign-in state (codes and tokens) of the three services.
+    /// </summary>
+    public sealed class Store
+    {
+        public readonly object Gate = new object();
+        public readonly JsonObject Data;
+        public readonly List<JsonObject> Posts = new List<JsonObject>();
+        public readonly Dictionary<string, int> FailNext = new Dictionary<string, int>();
+        public readonly DateTime StartedUtc = DateTime.UtcNow;
+
+        private sealed class Grant
+        {
+            public string Service;
+            public string RedirectUri;
+        }
+
+        private readonly Dictionary<string, Grant> codes = new Dictionary<string, Grant>();
+        private readonly Dictionary<string, string> accessTokens = new Dictionary<string, string>();
+        private readonly Dictionary<string, string> refreshTokens = new Dictionary<string, string>();
+        private int nextId = 1000;
+
+        public Store(JsonObject data)
+        {
+            Data = data;
+        }
+
+        /// <summary>
+        /// The data file's section of one service ("quickbooks", "xero", "myob"), created when absent.
+        /// </summary>
+        public JsonObject Section(string service)
+        {
+            if (Data[service] is not JsonObject section)
+            {
+                section = new JsonObject();
+                Data[service] = section;
+            }
+            return section;
+        }
+
+        /// <summary>
+        /// The array under name in a section, created when absent.
+        /// </summary>
+        public static JsonArray List(JsonObject section, string name)
+        {
+            if (section[name] is not JsonArray list)
+            {
+                list = new JsonArray();
+                section[name] = list;
+            }
+            return list;
+        }
+
+        public string NewId()
+        {
+            return (++nextId).ToString(CultureInfo.InvariantCulture);
+        }
+
+        public void Record(JsonObject record)
+        {
+            lock (Gate)
+            {
+                record["seq"] = Posts.Count + 1;
+                Posts.Add(record);
+            }
+        }
+
+        /// <summary>
+        /// Describes a request for the record: method, path, query, the headers the services key on,
+        /// and the body (JSON, form fields, multipart parts or just the length of binary content).
+        /// The body stays readable for the endpoint.
+        /// </summary>
+        public static async Task<JsonObject> Describe(HttpRequest req)
+        {
+            var segments = req.Path.Value.Trim('/').Split('/');
+            var record = new JsonObject
+            {
+                ["service"] = segments[0],
+                ["method"] = req.Method,
+                ["path"] = req.Path.Value,
+                ["query"] = req.QueryString.Value,
+                ["contentType"] = req.ContentType,
+            };
+            foreach (var name in new[] { "xero-tenant-id", "x-myobapi-version" })
+            {
+                if (req.Headers.ContainsKey(name))
+                {
+                    record[name] = req.Headers[name].ToString();
+                }
+            }
+            req.EnableBuffering();
+            if (req.HasFormContentType)
+            {
+                var form = await req.ReadFormAsync();
+                var fields = new JsonObject();
+                foreach (var field in form)
+                {
+                    fields[field.Key] = ParseOrText(field.Value.ToString());
+                }
+                record["form"] = fields;
+                var files = new JsonArray();
+                foreach (var file in form.Files)
+                {
+                    JsonNode content = file.Length;
+                    if (file.ContentType != null && file.ContentType.Contains("json"))
+                    {
+                        using (var reader = new StreamReader(file.OpenReadStream()))
+                        {
+                            content = ParseOrText(await reader.ReadToEndAsync());
+                        }
+                    }
+                    files.Add(new JsonObject
+                    {
+                        ["name"] = file.Name,
+                        ["fileName"] = file.FileName,
+                        ["contentType"] = file.ContentType,
+                        ["length"] = file.Length,
+                        ["content"] = content,
+                    });
+                }
+                record["files"] = files;
+            }
+            else if (req.ContentType != null && (req.ContentType.Contains("json") || req.ContentType.StartsWith("text/")))
+            {
+                using (var reader = new StreamReader(req.Body, leaveOpen: true))
+                {
+                    record["body"] = ParseOrText(await reader.ReadToEndAsync());
+                }
+            }
+            else
+            {
+                var buffer = new MemoryStream();
+                await req.Body.CopyToAsync(buffer);
+                record["length"] = buffer.Length;
+            }
+            req.Body.Position = 0;
+            return record;
+        }
+
+        private static JsonNode ParseOrText(string text)
+        {
+            try
+            {
+                return JsonNode.Parse(text);
+            }
+            catch
+            {
+                return text;
+            }
+        }
+
+        /// <summary>
+        /// Reads a JSON request body; null when it is not valid JSON.
+        /// </summary>
+        public static async Task<JsonNode> ReadJson(HttpRequest req)
+        {
+            using (var reader = new StreamReader(req.Body))
+            {
+                try
+                {
+                    return JsonNode.Parse(await reader.ReadToEndAsync());
+                }
+                catch
+                {
+                    return null;
+                }
+            }
+        }
+
+        private static readonly System.Text.Json.JsonSerializerOptions JsonOptions = new System.Text.Json.JsonSerializerOptions
+        {
+            Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping,
+        };
+
+        public static IResult Json(int status, JsonNode body)
+        {
+            return Results.Content(body.ToJsonString(JsonOptions), "application/json", null, status);
+        }
+
+        /// <summary>
+        /// Plain sign-in: the authorize page redirects at once to redirect_uri with a new code, the
+        /// caller's state and any extra query values (QuickBooks adds realmId).
+        /// </summary>
+        public IResult Authorize(string service, HttpRequest req, params (string, string)[] extra)
+        {
+            var redirect = (string)req.Query["redirect_uri"];
+            if (string.IsNullOrEmpty(redirect) || string.IsNullOrEmpty(req.Query["client_id"]))
+            {
+                return Results.BadRequest("client_id and redirect_uri are required");
+            }
+            var code = service + "-code-" + Guid.NewGuid().ToString("N");
+            lock (Gate)
+            {
+                codes[code] = new Grant { Service = service, RedirectUri = redirect };
+            }
+            var query = "code=" + Uri.EscapeDataString(code);
+            if (!string.IsNullOrEmpty(req.Query["state"]))
+            {
+                query += "&state=" + Uri.EscapeDataString(req.Query["state"]);
+            }
+            foreach (var (key, value) in extra)
+            {
+                query += "&" + key + "=" + Uri.EscapeDataString(value);
+            }
+            return Results.Redirect(redirect + (redirect.Contains('?') ? "&" : "?") + query);
+        }
+
+        /// <summary>
+        /// Token endpoint: grant_type authorization_code (a code this server issued, used once, with
+        /// the same redirect_uri when one is sent) or refresh_token (a live refresh token, which is
+        /// replaced by the new one). Anything else is answered 400 invalid_grant.
+        /// </summary>
+        public async Task<IResult> Token(string service, HttpRequest req)
+        {
+            if (!req.HasFormContentType)
+            {
+                return Json(400, new JsonObject { ["error"] = "invalid_request" });
+            }
+            var form = await req.ReadFormAsync();
+            lock (Gate)
+            {
+                string grantType = form["grant_type"];
+                if (grantType == "authorization_code")
+                {
+                    string code = form["code"];
+                    if (code == null || !codes.TryGetValue(code, out var grant) || grant.Service != service
+                        || (!string.IsNullOrEmpty(form["redirect_uri"]) && form["redirect_uri"] != grant.RedirectUri))
+                    {
+                        return Json(400, new JsonObject { ["error"] = "invalid_grant" });
+                    }
+                    codes.Remove(code);
+                }
+                else if (grantType == "refresh_token")
+                {
+                    string refresh = form["refresh_token"];
+                    if (refresh == null || !refreshTokens.TryGetValue(refresh, out var owner) || owner != service)
+                    {
+                        return Json(400, new JsonObject { ["error"] = "invalid_grant" });
+                    }
+                    refreshTokens.Remove(refresh);
+                }
+                else
+                {
+                    return Json(400, new JsonObject { ["error"] = "unsupported_grant_type" });
+                }
+                var access = service + "-access-" + Guid.NewGuid().ToString("N");
+                var newRefresh = service + "-refresh-" + Guid.NewGuid().ToString("N");
+                accessTokens[access] = service;
+                refreshTokens[newRefresh] = service;
+                return Json(200, new JsonObject
+                {
+                    ["access_token"] = access,
+                    ["refresh_token"] = newRefresh,
+                    ["token_type"] = "bearer",
+                    ["expires_in"] = 3600,
+                });
+            }
+        }
+
+        /// <summary>
+        /// Revokes a refresh token (Xero's revocation endpoint).
+        /// </summary>
+        public void Revoke(string token)
+        {
+            lock (Gate)
+            {
+                if (token != null)
+                {
+                    refreshTokens.Remove(token);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Ends issued tokens of one service (or all): the access tokens only, as when they time out,
+        /// or the refresh tokens as well.
+        /// </summary>
+        public void Expire(string service, bool accessOnly)
+        {
+            lock (Gate)
+            {
+                foreach (var token in accessTokens.Where(t => service == null || t.Value == service).Select(t => t.Key).ToList())
+                {
+                    accessTokens.Remove(token);
+                }
+                if (!accessOnly)
+                {
+                    foreach (var token in refreshTokens.Where(t => service == null || t.Value == service).Select(t => t.Key).ToList())
+                    {
+                        refreshTokens.Remove(token);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// True when the request carries a live access token of the service as a Bearer token.
+        /// </summary>
+        public bool IsAuthorized(string service, HttpRequest req)
+        {
+            var header = req.Headers.Authorization.ToString();
+            if (!header.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
+            {
+                return false;
+            }
+            lock (Gate)
+            {
+                return accessTokens.TryGetValue(header.Substring(7).Trim(), out var owner) && owner == service;
+            }
+        }
+
+        /// <summary>
+        /// The status a test asked the next call of this service to fail with, consumed once.
+        /// </summary>
+        public int? TakeFailure(string service)
+        {
+            lock (Gate)
+            {
+                foreach (var key in new[] { service, "*" })
+                {
+                    if (FailNext.TryGetValue(key, out var status))
+                    {
+                        FailNext.Remove(key);
+                        return status;
+                    }
+                }
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The string value of a JSON node (numbers as text), null when absent.
+        /// </summary>
+        public static string Text(JsonNode node)
+        {
+            if (node is JsonValue value)
+            {
+                return value.GetValueKind() == System.Text.Json.JsonValueKind.String ? value.GetValue<string>() : value.ToJsonString();
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// A number given as a JSON number or numeric string; null when it is neither.
+        /// </summary>
+        public static decimal? Number(JsonNode node)
+        {
+            var text = Text(node);
+            return decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out var number) ? number : null;
+        }
+
+        /// <summary>
+        /// The first entity in list whose field equals value (case-insensitive), or null.
+        /// </summary>
+        public static JsonObject Find(JsonArray list, string field, string value)
+        {
+            if (value == null)
+            {
+                return null;
+            }
+            return list.OfType<JsonObject>().FirstOrDefault(e => string.Equals(Text(e[field]), value, StringComparison.OrdinalIgnoreCase));
+        }
+    }
+}
