@@ -19,3 +19,11 @@ apt_install()
 }
 
 # (each stand-in adds its block below)
+
+# --- licence library stand-in (007 UnsafeNativeMethods; always refuses) ---
+apt_install gcc libc6-dev
+if [ ! -f /usr/local/lib/libLicenseManager.so ] || [ stubs/licence/licence.c -nt /usr/local/lib/libLicenseManager.so ]; then
+    gcc -shared -fPIC -O2 -o /usr/local/lib/libLicenseManager.so stubs/licence/licence.c
+    ldconfig
+fi
+# --- end licence library stand-in ---

@@ -175,12 +175,8 @@ namespace DralaNia.QuickBooks
     [JsonObject("Line")]
     public class Line
     {
-        /// <summary>
-        /// A float keeps about seven significant digits, so large amounts with cents can round when
-        /// serialized.
-        /// </summary>
         [JsonProperty("Amount")]
-        public float Amount { get; set; }
+        public decimal Amount { get; set; }
 
         /// <summary>
         /// The value here is a free string; it should name the detail object that is filled in,
