@@ -65,6 +65,14 @@ namespace ScanManagerReceipt
 			}
 		}
 
+        /// <summary>
+        /// The main window is up; the licence flags are read and announced to the screens.
+        /// </summary>
+        public override void DidFinishLaunching(NSNotification notification)
+        {
+            ValidateLicense();
+        }
+
         public override bool ApplicationShouldTerminateAfterLastWindowClosed(NSApplication sender)
         {
             return true;
@@ -227,7 +235,7 @@ namespace ScanManagerReceipt
                 string errorLog = "";
                 try
                 {
-                    var helper = new AlleZoReceipt.QuickBooks.QBUploadHelper(Foundation.NSUserDefaults.StandardUserDefaults.StringForKey("RealmId"), Foundation.NSUserDefaults.StandardUserDefaults.StringForKey("AccessToken"));
+                    var helper = new DralaNia.QuickBooks.QBUploadHelper(Foundation.NSUserDefaults.StandardUserDefaults.StringForKey("RealmId"), Foundation.NSUserDefaults.StandardUserDefaults.StringForKey("AccessToken"));
                     // The helper is created from the stored token before this refresh runs, so the
                     // refresh must not make those stored values obsolete.
                     await QuickBooks.QBUploadWindowController.RefreshAccessToken();
@@ -239,7 +247,7 @@ namespace ScanManagerReceipt
                     await this.ImportQuickbooksOnlineSalesTax(dataBaseController.DataBase, helper);
                     return true;
                 }
-                catch (AlleZoReceipt.QuickBooks.QBORefreshTokenException)
+                catch (DralaNia.QuickBooks.QBORefreshTokenException)
                 {
                     isLogin = true;
                 }
@@ -261,7 +269,7 @@ namespace ScanManagerReceipt
                         // returns false silently.
                         if (upload.IsLogin())
                         {
-                            var helper = new AlleZoReceipt.QuickBooks.QBUploadHelper(Foundation.NSUserDefaults.StandardUserDefaults.StringForKey("RealmId"), Foundation.NSUserDefaults.StandardUserDefaults.StringForKey("AccessToken"));
+                            var helper = new DralaNia.QuickBooks.QBUploadHelper(Foundation.NSUserDefaults.StandardUserDefaults.StringForKey("RealmId"), Foundation.NSUserDefaults.StandardUserDefaults.StringForKey("AccessToken"));
                             await this.ImportQuickbooksOnlineVendors(dataBaseController.DataBase, helper);
                             await this.ImportQuickbooksOnlineAccounts(dataBaseController.DataBase, helper);
                             await this.ImportQuickbooksOnlinePaymentMethod(dataBaseController.DataBase, helper);
@@ -287,7 +295,7 @@ namespace ScanManagerReceipt
             return false;
         }
 
-        async Task ImportQuickbooksOnlineVendors(ReceiptDB.ReceiptDataBase dataBase, AlleZoReceipt.QuickBooks.QBUploadHelper helper)
+        async Task ImportQuickbooksOnlineVendors(ReceiptDB.ReceiptDataBase dataBase, DralaNia.QuickBooks.QBUploadHelper helper)
         {
             if (dataBase == null)
                 return;
@@ -301,7 +309,7 @@ namespace ScanManagerReceipt
             }
         }
 
-        async Task ImportQuickbooksOnlineSalesTax(ReceiptDB.ReceiptDataBase dataBase, AlleZoReceipt.QuickBooks.QBUploadHelper helper)
+        async Task ImportQuickbooksOnlineSalesTax(ReceiptDB.ReceiptDataBase dataBase, DralaNia.QuickBooks.QBUploadHelper helper)
         {
             if (dataBase == null)
                 return;
@@ -322,7 +330,7 @@ namespace ScanManagerReceipt
             }
         }
 
-        async Task ImportQuickbooksOnlineAccounts(ReceiptDB.ReceiptDataBase dataBase, AlleZoReceipt.QuickBooks.QBUploadHelper helper)
+        async Task ImportQuickbooksOnlineAccounts(ReceiptDB.ReceiptDataBase dataBase, DralaNia.QuickBooks.QBUploadHelper helper)
         {
             if (dataBase == null)
                 return;
@@ -354,7 +362,7 @@ namespace ScanManagerReceipt
                 }
             }
         }
-        async Task ImportQuickbooksOnlinePaymentMethod(ReceiptDB.ReceiptDataBase dataBase, AlleZoReceipt.QuickBooks.QBUploadHelper helper)
+        async Task ImportQuickbooksOnlinePaymentMethod(ReceiptDB.ReceiptDataBase dataBase, DralaNia.QuickBooks.QBUploadHelper helper)
         {
             if (dataBase == null)
                 return;

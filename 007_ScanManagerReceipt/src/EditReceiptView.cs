@@ -3,11 +3,9 @@ using ReceiptDB;
 using ReceiptDB.Model;
 using CoreGraphics;
 
-using QBOUtility;
 using Foundation;
 using AppKit;
 
-using OCRMgr;
 
 namespace ScanManagerReceipt {
 	/// <summary>

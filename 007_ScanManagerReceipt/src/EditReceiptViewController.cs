@@ -1,26 +1,17 @@
 using System;
 using AppKit;
 using CoreGraphics;
-using ESMUtils.Cocoa;
 using Foundation;
-using ScanManagerReceipt.Minishelf;
-using ScanManagerReceipt.QuickBooksOAuth;
-using ScanManagerReceipt.QuickBooksOnline;
 using ScanManagerReceipt.ReceiptEditor;
-using ScanManagerReceipt.ReceiptEditor.Preview;
 using ScanManagerReceipt.ReceiptTable;
-using ScanManagerReceipt.Settings;
 using ScanManagerReceipt.Traial;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using ReceiptDB.Model;
-using ElriRex.Bussiness.Licence.Shared;
 using System.Linq;
 using TfxUtility;
-using ScanManagerReceipt.ReceiptTable.Shared.UIExtensions;
 using Mivolix.OCR.Accounting;
 
-using SelectedFields=System.Collections.Generic.List<ReceiptDB.Model.ReceiptField>;
 
 namespace ScanManagerReceipt {
 	public partial class EditReceiptViewController : NSViewController, INSTextFieldDelegate, INSComboBoxDelegate {

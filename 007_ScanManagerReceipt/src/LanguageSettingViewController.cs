@@ -4,14 +4,10 @@ using System.Linq;
 using Foundation;
 using AppKit;
 using System.Runtime.Serialization.Json;
-using ReceiptManager_Mac;
-using QBOSetting.Settings;
 using ReceiptDB.Model;
 using System.Collections;
-using QBOUtility_Mac;
 using CoreServices;
 using static ScanManagerReceipt.ReceiptTable.ReceiptTableUtility;
-using static QBOSetting.Settings.SettingIni;
 
 namespace ScanManagerReceipt
 {

@@ -4,7 +4,6 @@ using AppKit;
 using CoreGraphics;
 using Foundation;
 using ReceiptDB.Model;
-using OCRMgr.Model;
 using CoreAnimation;
 
 namespace ScanManagerReceipt

@@ -409,15 +409,15 @@ namespace ScanManagerReceipt
                         // ExportedState is a bit set. Each set flag adds a name with a trailing
                         // slash, and the last slash is trimmed. MYOB carries no slash since it
                         // comes last.
-                        if ((receipt.ExportedState & (int)ExportedState.StateQuickbooks) != 0)
+                        if ((receipt.ExportedState & (int)ExportedService.QuickBooks) != 0)
                             result += "QuickBooks/";
-                        if ((receipt.ExportedState & (int)ExportedState.StateQuicken) != 0)
+                        if ((receipt.ExportedState & (int)ExportedService.Quicken) != 0)
                             result += "Quicken/";
-                        if ((receipt.ExportedState & (int)ExportedState.StateTurboTax) != 0)
+                        if ((receipt.ExportedState & (int)ExportedService.TurboTax) != 0)
                             result += "TurboTax/";
-                        if ((receipt.ExportedState & (int)ExportedState.StateXero) != 0)
+                        if ((receipt.ExportedState & (int)ExportedService.Xero) != 0)
                             result += "Xero/";
-                        if ((receipt.ExportedState & (int)ExportedState.StateMYOB) != 0)
+                        if ((receipt.ExportedState & (int)ExportedService.Myob) != 0)
                             result += "MYOB Essentials";
 						if (result != "" && result.Last() == '/')
 						    result = result.TrimEnd('/');

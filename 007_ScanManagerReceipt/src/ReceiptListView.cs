@@ -2,7 +2,6 @@ using System;
 using AppKit;
 using Foundation;
 using ReceiptDB;
-using QBOSetting;
 
 namespace ScanManagerReceipt{
 	[Register ("ReceiptListView")]

@@ -13,7 +13,6 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using ScanManagerReceipt.ReceiptTable;
 using ScanManagerReceipt.Traial;
-using OCRManager;
 
 namespace ScanManagerReceipt
 {

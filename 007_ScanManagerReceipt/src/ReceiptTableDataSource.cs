@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using AppKit;
 using Foundation;
 using ReceiptDB.Model;
-using ReceiptExportService;
 using ScanManagerReceipt.ReceiptTable;
 
 namespace ScanManagerReceipt
@@ -81,15 +80,15 @@ namespace ScanManagerReceipt
 				case "sendCol":
                     {
                         var mutichar = new NSMutableAttributedString();
-                        if ((receiptInfoList[(int)row].ExportedState & (int)ExportState.MYOB) > 0)
+                        if ((receiptInfoList[(int)row].ExportedState & (int)ExportedService.Myob) > 0)
                             mutichar.Append(ReceiptTableUtility.GetAttributedStringFromImage("sent_myob_e"));
-                        if ((receiptInfoList[(int)row].ExportedState & (int)ExportState.QBO) > 0)
+                        if ((receiptInfoList[(int)row].ExportedState & (int)ExportedService.QuickBooks) > 0)
                             mutichar.Append(ReceiptTableUtility.GetAttributedStringFromImage("icn_quiqbooks"));
-                        if ((receiptInfoList[(int)row].ExportedState & (int)ExportState.QIF) > 0)
+                        if ((receiptInfoList[(int)row].ExportedState & (int)ExportedService.Quicken) > 0)
                             mutichar.Append(ReceiptTableUtility.GetAttributedStringFromImage("icn_export_qif_mini"));
-                        if ((receiptInfoList[(int)row].ExportedState & (int)ExportState.TXF) > 0)
+                        if ((receiptInfoList[(int)row].ExportedState & (int)ExportedService.TurboTax) > 0)
                             mutichar.Append(ReceiptTableUtility.GetAttributedStringFromImage("icn_export_tfx_mini"));
-                        if ((receiptInfoList[(int)row].ExportedState & (int)ExportState.Xero) > 0)
+                        if ((receiptInfoList[(int)row].ExportedState & (int)ExportedService.Xero) > 0)
                             mutichar.Append(ReceiptTableUtility.GetAttributedStringFromImage("sent_xero"));
                         return mutichar;
                     }

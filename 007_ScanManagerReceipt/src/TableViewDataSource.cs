@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Foundation;
 using AppKit;
-using QBOSetting.Settings;
 using ReceiptDB;
 
 using static ScanManagerReceipt.ReceiptTable.ReceiptTableUtility;
+using TableRecord = ScanManagerReceipt.ApplicationSetting.QuickenViewController.TableRecord;
 
 namespace ScanManagerReceipt
 {

@@ -4,8 +4,6 @@ using AppKit;
 using Foundation;
 using Newtonsoft.Json;
 using TfxUtility;
-using OCRMgr;
-using QBOSetting;
 using ReceiptDB;
 using System.Globalization;
 

@@ -13,7 +13,6 @@ using Mivolix.OCR.Parameter;
 using Foundation;
 using ReceiptDB;
 using ReceiptDB.Model;
-using ScanManagerReceipt.Config;
 using ScanManagerReceipt.MYOB;
 using ScanManagerReceipt.Xero;
 using TfxUtility;
@@ -475,7 +474,7 @@ namespace ScanManagerReceipt
                     {
                         // The TurboTax bit is added to the export flags without clearing the bits
                         // of other targets.
-                        info.ExportedState |= (int)ReceiptExportedStateType.TurboTax;
+                        info.ExportedState |= (int)ExportedService.TurboTax;
                         info.UpdateModify();
                         DataBase?.UpdateReceiptInfo(info, new string[] { "Status", "ModifiedDate", "ExportedState" });
                     }
@@ -589,7 +588,7 @@ namespace ScanManagerReceipt
 			    // that were sent.
 			    upload.onReceiptUploadEvent += (r) =>
 			    {
-				    r.ExportedState |= (int)ReceiptExportedStateType.Xero;
+				    r.ExportedState |= (int)ExportedService.Xero;
 				    r.UpdateModify();
 				    DataBase?.UpdateReceiptInfo(r, new string[] { "Status", "ModifiedDate", "ExportedState" });
 			    };
@@ -766,7 +765,7 @@ namespace ScanManagerReceipt
                 upload.JpegFilesDelegate = GetFiles;
                 upload.onReceiptUploadEvent += (r) =>
                 {
-                    r.ExportedState |= (int)ReceiptExportedStateType.MyOB;
+                    r.ExportedState |= (int)ExportedService.Myob;
                     r.UpdateModify();
                     DataBase?.UpdateReceiptInfo(r, new string[] { "Status", "ModifiedDate", "ExportedState" });
                 };
@@ -869,7 +868,7 @@ namespace ScanManagerReceipt
                 upload.JpegFilesDelegate = GetFiles;
                 upload.onReceiptUploadEvent += (r) =>
                 {
-                    r.ExportedState |= (int)ReceiptExportedStateType.QuickBooks;
+                    r.ExportedState |= (int)ExportedService.QuickBooks;
                     r.UpdateModify();
                     DataBase?.UpdateReceiptInfo(r, new string[] { "Status", "ModifiedDate", "ExportedState" });
                 };

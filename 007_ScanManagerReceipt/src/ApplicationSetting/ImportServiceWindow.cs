@@ -3,8 +3,6 @@
 using System;
 using Foundation;
 using AppKit;
-using ScanManagerReceipt.Models;
-using ReceiptUtility;
 
 namespace ScanManagerReceipt.ApplicationSetting
 {

@@ -6,7 +6,6 @@ using System.Net.Http.Headers;
 using Newtonsoft.Json.Linq;
 using ScanManagerReceipt.MYOB;
 using DralaNia.MYOB;
-using ReceiptBaseCS;
 using System.Threading;
 
 namespace ScanManagerReceipt.ApplicationSetting

@@ -1,9 +1,6 @@
 using System;
 using Foundation;
 using AppKit;
-using ReceiptUtility;
-using ScanManagerReceipt.Models;
-using QBOUtility_Mac;
 using System.Linq;
 using ScanManagerReceipt;
 

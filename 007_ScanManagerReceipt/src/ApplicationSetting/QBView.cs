@@ -3,13 +3,10 @@
 using System;
 using Foundation;
 using AppKit;
-using ScanManagerReceipt.Models;
 using ScanManagerReceipt.QuickBooks;
 using CoreGraphics;
 using ScanManagerReceipt;
 using System.Linq;
-using ReceiptUtility;
-using QBOUtility_Mac;
 
 namespace ScanManagerReceipt.ApplicationSetting
 {

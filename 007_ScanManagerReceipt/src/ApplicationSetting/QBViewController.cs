@@ -3,9 +3,7 @@
 using System;
 using AppKit;
 using Foundation;
-using ReceiptUtility;
 using ScanManagerReceipt.QuickBooks;
-using QBOSetting;
 
 namespace ScanManagerReceipt.ApplicationSetting
 {

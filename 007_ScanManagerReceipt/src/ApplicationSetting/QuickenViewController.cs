@@ -555,6 +555,10 @@ namespace ScanManagerReceipt.ApplicationSetting
             /// changed.
             /// </summary>
             public bool isPreset;
+            /// <summary>
+            /// Set only by TableViewDataSource: the receipt table column the row stands for.
+            /// </summary>
+            public string identifier;
             public TableRecord(bool isSelected, string label)
             {
                 this.isSelected = isSelected;

@@ -4,9 +4,7 @@ using System;
 using AppKit;
 using Foundation;
 using ScanManagerReceipt.QuickBooks;
-using ReceiptUtility;
 using CoreGraphics;
-using ScanManagerReceipt.Models;
 
 namespace ScanManagerReceipt.ApplicationSetting
 {

@@ -6,16 +6,12 @@ using Foundation;
 using AppKit;
 using CoreGraphics;
 using ScanManagerReceipt.MYOB;
-using DralaNia.QuickBooks.Entities;
 using System.Net.Http;
-using ScanManagerReceipt.Uploader;
 
-using  MYOB;
 
 using DralaNia.QuickBooks;
 
 using System.Security.Cryptography;
-using ScanManagerReceipt.Setting;
 
 using TfxUtility;
 

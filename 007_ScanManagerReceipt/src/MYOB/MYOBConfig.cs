@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Foundation;
-using ScanManagerReceipt.Uploader;
 using  ScanManagerReceipt.MYOB;
 using DralaNia.MYOB;
 

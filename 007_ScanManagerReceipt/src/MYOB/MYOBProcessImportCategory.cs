@@ -6,7 +6,6 @@ using Foundation;
 
 using ReceiptDB;
 
-using RefreshMyobAccessToken;
 
 using DralaNia.MYOB;
 

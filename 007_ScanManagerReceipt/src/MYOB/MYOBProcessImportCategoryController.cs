@@ -6,10 +6,6 @@ using System.Threading;
 using ReceiptDB;
 using Foundation;
 using DralaNia.MYOB;
-using RefreshMyobAccessToken;
-using ScanSmartReceiptCocoa.ScanManagerWindows;
-using ScanSmartReceiptCocoa.ScanManagerWindows.Process;
-using TfxUtility.Quickbooks;
 
 namespace ScanManagerReceipt.MYOB
 {

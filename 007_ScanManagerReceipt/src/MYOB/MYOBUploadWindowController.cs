@@ -6,14 +6,12 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 
-using IxvoliaSoftwareService;
 
 using Newtonsoft.Json.Linq;
 
 using ReceiptDB;
 using ReceiptDB.Model;
 
-using RefreshMyobAccessToken;
 
 using ScanManagerReceipt.QuickBooks;
 

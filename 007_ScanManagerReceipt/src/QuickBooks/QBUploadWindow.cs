@@ -1,7 +1,6 @@
 using System;
 using Foundation;
 using ReceiptDB.Model;
-using QBOSetting;
 using AppKit;
 using WebKit;
 using Newtonsoft.Json;

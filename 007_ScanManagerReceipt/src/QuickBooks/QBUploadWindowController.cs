@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
 using ReceiptDB.Model;
-using QBOUtility;
 using DralaNia.QuickBooks;
 using Foundation;
 using AppKit;
@@ -541,7 +540,7 @@ namespace ScanManagerReceipt.QuickBooks
         /// becomes a space after unescaping, and commas split one value into several entries. For
         /// example, "a=1,2&amp;b" gives a = {"1","2"} and null = {"b"}, and Get("a") returns "1,2".
         /// </summary>
-        public static NameValueCollection ParseQueryString(string query)
+        public static NameValueCollection ParseQueryString(this string query)
         {
             query = query.TrimStart('?');
 

@@ -1077,33 +1077,33 @@ namespace ScanManagerReceipt.ReceiptEditor
         private NSAttributedString GetExportedState(ReceiptInfo receipt)
         {
             var output = new NSMutableAttributedString();
-            if(receipt.ExportedState == (int)ReceiptInfo.ExportedStates.None)
+            if(receipt.ExportedState == 0)
             {
                 output.Append(new NSAttributedString("\n"));
                 output.Append(new NSAttributedString(LocalizeManager.Instance.GetLocalizedString("RECEIPT_UPLOADSTATUS_NOT_SENT", "")));
                 output.Append(new NSAttributedString("\n"));
             }
-            if((receipt.ExportedState & (int)ReceiptInfo.ExportedStates.MYOBEssentialsImported) != 0 )
+            if((receipt.ExportedState & (int)ExportedService.Myob) != 0 )
             {
                 output.Append(ReceiptTableUtility.GetAttributedStringFromImage("sent_myob_e"));
                 output.Append(new NSAttributedString("MYOB Essentials\n"));
             }
-            if((receipt.ExportedState & (int)ReceiptInfo.ExportedStates.QuickBooksImported ) != 0)
+            if((receipt.ExportedState & (int)ExportedService.QuickBooks) != 0)
             {
                 output.Append(ReceiptTableUtility.GetAttributedStringFromImage("icn_quiqbooks"));
                 output.Append(new NSAttributedString("QuickBooks\n"));
             }
-            if((receipt.ExportedState & (int)ReceiptInfo.ExportedStates.QuickenImported ) != 0 )
+            if((receipt.ExportedState & (int)ExportedService.Quicken) != 0 )
             {
                 output.Append(ReceiptTableUtility.GetAttributedStringFromImage("icn_export_qif_mini"));
                 output.Append(new NSAttributedString("Quicken\n"));
             }
-            if((receipt.ExportedState & (int)ReceiptInfo.ExportedStates.TurboTaxImported ) != 0 )
+            if((receipt.ExportedState & (int)ExportedService.TurboTax) != 0 )
             {
                 output.Append(ReceiptTableUtility.GetAttributedStringFromImage("icn_export_tfx_mini"));
                 output.Append(new NSAttributedString("Turbotax\n"));
             }
-            if((receipt.ExportedState & (int)ReceiptInfo.ExportedStates.XeroImported ) != 0)
+            if((receipt.ExportedState & (int)ExportedService.Xero) != 0)
             {
                 output.Append(ReceiptTableUtility.GetAttributedStringFromImage("sent_xero"));
                 output.Append(new NSAttributedString("Xero\n"));

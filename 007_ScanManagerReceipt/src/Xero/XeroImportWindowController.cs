@@ -5,7 +5,6 @@ using Foundation;
 using DralaNia.Xero;
 using System.Collections.Generic;
 using System.Threading;
-using ScanSmartReceipt;
 using ReceiptDB.Model;
 using System.Linq;
 

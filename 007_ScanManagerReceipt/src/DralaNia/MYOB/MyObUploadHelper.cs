@@ -12,7 +12,7 @@ using System.Net;
 using System.Security.Cryptography;
 using ScanManagerReceipt.MYOB;
 using ReceiptDB.Model;
-using static DralaNia.MYOBUtility;
+using MYOBUtility;
 
 namespace DralaNia.MYOB
 {
