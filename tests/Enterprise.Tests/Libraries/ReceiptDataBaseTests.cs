@@ -57,8 +57,8 @@ namespace Enterprise.Tests.Libraries
                 added.Vendor = "Other Shop";
                 Assert.True(db.UpdateReceiptInfo(added, new[] { "Total", "Vendor" }));
                 var read = db.Receipts().Single();
-                Assert.Equal((20.25m, "Other Shop", "Meals", "Lunch", "Card", "Visa"),
-                    (read.Total, read.Vendor, read.Category, read.SubCategory, read.PaymentMethod, read.CardType));
+                Assert.Equal((20.25m, "Other Shop", "Meals", "Lunch", "Card", "Visa", DocumentStatus.Confirmed),
+                    (read.Total, read.Vendor, read.Category, read.SubCategory, read.PaymentMethod, read.CardType, read.Status));
                 Assert.Equal(new DateTime(2020, 3, 7), read.DateIssued);
 
                 db.DeleteReceipt(added.Id);
