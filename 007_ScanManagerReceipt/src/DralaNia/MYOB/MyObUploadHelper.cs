@@ -292,7 +292,7 @@ namespace DralaNia.MYOB
                     newEssentialsClient.DefaultRequestHeaders.Add("x-myobapi-key", Setting.kClientID);
                     newEssentialsClient.DefaultRequestHeaders.Add("x-myobapi-version", "v2");
 
-                    string baseUrl = "https://api.myob.com/accountright";
+                    string baseUrl = Setting.kApiBaseURL + "/accountright";
                     using (HttpResponseMessage response = await newEssentialsClient.GetAsync(baseUrl))
                     {
                         response.EnsureSuccessStatusCode();
@@ -326,7 +326,7 @@ namespace DralaNia.MYOB
                     oldEssentialsClient.DefaultRequestHeaders.Add("x-myobapi-key", Setting.kClientID);
                     oldEssentialsClient.DefaultRequestHeaders.Add("x-myobapi-version", "v0");
 
-                    string baseUrl = "https://api.myob.com/au/essentials/businesses";
+                    string baseUrl = Setting.kApiBaseURL + "/au/essentials/businesses";
                     using (HttpResponseMessage response = await oldEssentialsClient.GetAsync(baseUrl))
                     {
                         response.EnsureSuccessStatusCode();
