@@ -27,3 +27,11 @@ if [ ! -f /usr/local/lib/libLicenseManager.so ] || [ stubs/licence/licence.c -nt
     ldconfig
 fi
 # --- end licence library stand-in ---
+
+# --- OCR engine stand-in (stubs/chrinfo): tesseract in place of the chrinfo engine -------------
+apt_install python3 tesseract-ocr tesseract-ocr-eng tesseract-ocr-fra imagemagick fonts-dejavu-core
+OCR_RES="/Applications/Mivolix Software/Mivolix ScanSmart.app/Contents/Resources"
+install -D -m 755 stubs/chrinfo/chrinfo "$OCR_RES/chrinfo.app/Contents/MacOS/chrinfo"
+install -D -m 644 stubs/chrinfo/setting.ini "$OCR_RES/setting.ini"
+mkdir -p "$OCR_RES/NuanceSDKHelper.app/Contents/Resources"
+# --- end OCR engine stand-in ----------------------------------------------------------------------

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Mivolix.OCR
+namespace Mivolix.OCR.Intermediate
 {
     /// <summary>
     /// One character box read from a line of the recognition engine's tab-separated result file;
@@ -147,8 +147,74 @@ namespace Mivolix.OCR
         public int spcType { get; }
     }
 
-    public class ChrInfoList : List<chrinfo>
+    public class ChrInfoList : List<chrinfo>, IComparable<ChrInfoList>
     {
+        /// <summary>
+        /// Bounding box of the characters, set by UpdateRect; marker characters with no size are
+        /// left out. Right and Bottom are exclusive, as in OcredObject.
+        /// </summary>
+        public int Left { get; private set; }
+        public int Top { get; private set; }
+        public int Right { get; private set; }
+        public int Bottom { get; private set; }
+        public int Width { get { return Right - Left; } }
+        public int Height { get { return Bottom - Top; } }
+
+        public void UpdateRect()
+        {
+            int left = int.MaxValue;
+            int top = int.MaxValue;
+            int right = 0;
+            int bottom = 0;
+            foreach (var ch in this)
+            {
+                if (ch.width != 0 && ch.height != 0)
+                {
+                    left = Math.Min(ch.left, left);
+                    top = Math.Min(ch.top, top);
+                    right = Math.Max(ch.left + ch.width, right);
+                    bottom = Math.Max(ch.top + ch.height, bottom);
+                }
+            }
+            if (right == 0)
+            {
+                left = top = 0;
+            }
+            Left = left;
+            Top = top;
+            Right = right;
+            Bottom = bottom;
+        }
+
+        /// <summary>
+        /// Two words share a line when either one's vertical centre falls inside the other's box,
+        /// the rule chrinfo uses for characters.
+        /// </summary>
+        public static bool IsSameLine(ChrInfoList a, ChrInfoList b)
+        {
+            return ((a.Top <= b.Top + b.Height / 2) && (a.Bottom >= b.Top + b.Height / 2)) ||
+                   ((b.Top <= a.Top + a.Height / 2) && (b.Bottom >= a.Top + a.Height / 2));
+        }
+
+        /// <summary>
+        /// Reading order of words: upper line first, then left to right.
+        /// </summary>
+        public int CompareTo(ChrInfoList other)
+        {
+            if (other == null) return 1;
+            if (ReferenceEquals(other, this)) return 0;
+            if (IsSameLine(this, other))
+            {
+                return (Left + Width / 2).CompareTo(other.Left + other.Width / 2);
+            }
+            return (Top + Height / 2).CompareTo(other.Top + other.Height / 2);
+        }
+
+        public void UpdateOcredObjectRect(OcredObject obj)
+        {
+            UpdateOcredObjectRect(ref obj);
+        }
+
         /// <summary>
         /// Sets obj's box to the union of characters Begin through End inclusive; an empty list or
         /// a span of less than two characters gives an all-zero box.

@@ -21,6 +21,6 @@ namespace Mivolix.OCR.FileName_Directory
         //
         //Size information of the scanned image.
         //
-        public OCRImageSizeInfo OCRImageSizeInfo { get; set; } = null;
+        public OCRImageSizeInfo OCRImageSizeInfo { get; set; }
     }
 }

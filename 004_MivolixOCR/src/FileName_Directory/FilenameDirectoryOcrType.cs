@@ -9,5 +9,12 @@ namespace Mivolix.OCR.FileName_Directory
         /// ファイル名とディレクトリ解析英語
         /// </summary>
         EnglishFileDirectory,
+
+        /// <summary>
+        /// Document file name and folder suggestion, as the helper program asks for it.
+        /// </summary>
+        TouchRead,
+
+        Document = TouchRead,
     }
 }

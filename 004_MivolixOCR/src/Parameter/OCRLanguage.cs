@@ -149,5 +149,36 @@ namespace Mivolix.OCR.Parameter
         /// ヘブライ語
         /// </summary>
         LANG_HEB,
+
+        // The same languages under the names the helper program uses.
+        Russian = LANG_RUS,
+        Turkish = LANG_TUR,
+        Greek = LANG_GRE,
+        Japanese = LANG_JPN,
+        Korean = LANG_KRN,
+        ChineseSimple = LANG_CHS,
+        ChineseTraditional = LANG_CHT,
+        English = LANG_ENG,
+        French = LANG_FRE,
+        German = LANG_GER,
+        Spanish = LANG_SPA,
+        Italian = LANG_ITA,
+        Portuguese = LANG_POR,
+        Dutch = LANG_DUT,
+        Norwegian = LANG_NOR,
+        Swedish = LANG_SWE,
+        Finnish = LANG_FIN,
+        Ukrainian = LANG_UKR,
+        Polish = LANG_POL,
+        Czech = LANG_CZH,
+        Hungarian = LANG_HUN,
+        Romanian = LANG_ROM,
+        Slovak = LANG_SLK,
+        Danish = LANG_DAN,
+        Vietnamese = LANG_VIE,
+        Arabic = LANG_ARA,
+        Malay = LANG_MLY,
+        Thai = LANG_THA,
+        Hebrew = LANG_HEB,
     }
 }

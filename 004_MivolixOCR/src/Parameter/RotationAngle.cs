@@ -29,5 +29,11 @@ namespace Mivolix.OCR.Parameter
         /// 自動回転
         /// </summary>
         RotateAuto,
+
+        // The same angles under the names the receipt manager uses.
+        RotationAuto = RotateAuto,
+        ClockwiseRotation90 = Rotate90,
+        ClockwiseRotation180 = Rotate180,
+        ClockwiseRotation270 = Rotate270,
     }
 }
