@@ -1,14 +1,29 @@
-// Headless stand-in for Xamarin.Mac's AppKit.NSScrollView and NSClipView: a scroll view holds a clip view that holds
-// the document view; scrolling moves the clip view's origin.
+// Headless stand-in for Xamarin.Mac's AppKit container views (NSScrollView, NSClipView, NSBox, NSTabView and
+// NSTabViewItem, NSSplitView and its delegate): they keep their content views; scrolling moves the clip view's origin.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
 using CoreGraphics;
 using Foundation;
+using ObjCRuntime;
 
 namespace AppKit
 {
+    public enum NSBorderType : ulong
+    {
+        NoBorder = 0,
+        LineBorder = 1,
+        BezelBorder = 2,
+        GrooveBorder = 3,
+    }
+
     [Register("NSClipView", true)]
     public partial class NSClipView : NSView
     {
+        NSView documentView;
+        CGPoint origin;
+
         public NSClipView()
         {
         }
@@ -22,9 +37,595 @@ namespace AppKit
         {
         }
 
+        public virtual NSView DocumentView
+        {
+            get => documentView;
+            set
+            {
+                documentView?.RemoveFromSuperview();
+                documentView = value;
+                if (value != null)
+                {
+                    AddSubview(value);
+                }
+            }
+        }
+
+        public virtual NSColor BackgroundColor { get; set; }
+
+        public virtual bool DrawsBackground { get; set; } = true;
+
+        public override CGRect Bounds
+        {
+            get => new CGRect(origin, Frame.Size);
+            set
+            {
+                origin = value.Location;
+                base.Bounds = value;
+            }
+        }
+
+        public virtual CGRect DocumentVisibleRect => Bounds;
+
         public virtual void ScrollToPoint(CGPoint newOrigin)
         {
-            Bounds = new CGRect(newOrigin, Bounds.Size);
+            origin = newOrigin;
+        }
+
+        public override void AddSubview(NSView aView)
+        {
+            base.AddSubview(aView);
+            documentView = documentView ?? aView;
+        }
+    }
+
+    [Register("NSScrollView", true)]
+    public partial class NSScrollView : NSView
+    {
+        NSClipView contentView;
+
+        public NSScrollView()
+        {
+        }
+
+        public NSScrollView(CGRect frameRect) : base(frameRect)
+        {
+        }
+
+        protected NSScrollView(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("initWithCoder:")]
+        public NSScrollView(NSCoder coder) : base(coder)
+        {
+        }
+
+        public virtual NSClipView ContentView
+        {
+            get
+            {
+                if (contentView == null)
+                {
+                    ContentView = new NSClipView();
+                }
+                return contentView;
+            }
+            set
+            {
+                contentView?.RemoveFromSuperview();
+                contentView = value;
+                if (value != null)
+                {
+                    AddSubview(value);
+                }
+            }
+        }
+
+        public virtual NSView DocumentView
+        {
+            get => ContentView.DocumentView;
+            set => ContentView.DocumentView = value;
+        }
+
+        public virtual CGSize ContentSize => Frame.Size;
+
+        public virtual CGRect DocumentVisibleRect => ContentView.DocumentVisibleRect;
+
+        public virtual bool HasVerticalScroller { get; set; }
+
+        public virtual bool HasHorizontalScroller { get; set; }
+
+        public virtual bool AutohidesScrollers { get; set; }
+
+        public virtual NSBorderType BorderType { get; set; }
+
+        public virtual bool DrawsBackground { get; set; } = true;
+
+        public virtual NSColor BackgroundColor
+        {
+            get => ContentView.BackgroundColor;
+            set => ContentView.BackgroundColor = value;
+        }
+
+        public virtual bool AllowsMagnification { get; set; }
+
+        public virtual nfloat Magnification { get; set; } = 1;
+
+        public virtual nfloat MinMagnification { get; set; } = 0.25f;
+
+        public virtual nfloat MaxMagnification { get; set; } = 4;
+
+        public virtual void ReflectScrolledClipView(NSClipView cView)
+        {
+        }
+
+        internal override void NibAttach(string key, string container, NSObject child)
+        {
+            if (key == "contentView" && child is NSClipView clip)
+            {
+                ContentView = clip;
+            }
+            else if (key == "documentView" && child is NSView doc)
+            {
+                DocumentView = doc;
+            }
+            else if (child is NSView v && (key == "horizontalScroller" || key == "verticalScroller" || key == "headerView"))
+            {
+            }
+            else
+            {
+                base.NibAttach(key, container, child);
+            }
+        }
+
+        internal override void NibApply(XElement e)
+        {
+            base.NibApply(e);
+            HasVerticalScroller = !NibNo(e, "hasVerticalScroller");
+            HasHorizontalScroller = !NibNo(e, "hasHorizontalScroller");
+        }
+    }
+
+    public enum NSBoxType : ulong
+    {
+        Primary = 0,
+        Secondary = 1,
+        Separator = 2,
+        OldStyle = 3,
+        Custom = 4,
+    }
+
+    [Register("NSBox", true)]
+    public partial class NSBox : NSView
+    {
+        NSView contentView;
+
+        public NSBox()
+        {
+        }
+
+        protected NSBox(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("initWithCoder:")]
+        public NSBox(NSCoder coder) : base(coder)
+        {
+        }
+
+        public virtual NSView ContentView
+        {
+            get
+            {
+                if (contentView == null)
+                {
+                    ContentView = new NSView();
+                }
+                return contentView;
+            }
+            set
+            {
+                contentView?.RemoveFromSuperview();
+                contentView = value;
+                if (value != null)
+                {
+                    AddSubview(value);
+                }
+            }
+        }
+
+        public virtual string Title { get; set; } = string.Empty;
+
+        public virtual NSBoxType BoxType { get; set; }
+
+        public virtual NSBorderType BorderType { get; set; }
+
+        public virtual NSColor FillColor { get; set; }
+
+        public virtual NSColor BorderColor { get; set; }
+
+        public virtual nfloat BorderWidth { get; set; } = 1;
+
+        public virtual nfloat CornerRadius { get; set; }
+
+        public virtual bool Transparent { get; set; }
+
+        internal override void NibAttach(string key, string container, NSObject child)
+        {
+            if (key == "contentView" && child is NSView v)
+            {
+                ContentView = v;
+            }
+            else
+            {
+                base.NibAttach(key, container, child);
+            }
+        }
+
+        internal override void NibApply(XElement e)
+        {
+            base.NibApply(e);
+            Title = NibAttr(e, "title") ?? Title;
+            Transparent = NibYes(e, "transparent");
+        }
+    }
+
+    [Register("NSTabViewItem", true)]
+    public partial class NSTabViewItem : NSObject
+    {
+        NSView view;
+
+        public NSTabViewItem()
+        {
+        }
+
+        public NSTabViewItem(NSObject identifier)
+        {
+            Identifier = identifier;
+        }
+
+        protected NSTabViewItem(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("initWithCoder:")]
+        public NSTabViewItem(NSCoder coder) : base(coder)
+        {
+        }
+
+        public virtual string Label { get; set; } = string.Empty;
+
+        public virtual NSObject Identifier { get; set; }
+
+        public virtual string ToolTip { get; set; }
+
+        public virtual NSTabView TabView { get; internal set; }
+
+        public virtual NSViewController ViewController { get; set; }
+
+        public virtual NSView View
+        {
+            get => view ?? ViewController?.View;
+            set => view = value;
+        }
+
+        internal override void NibAttach(string key, string container, NSObject child)
+        {
+            if (key == "view" && child is NSView v)
+            {
+                View = v;
+            }
+        }
+
+        internal override void NibApply(XElement e)
+        {
+            Label = NibAttr(e, "label") ?? Label;
+            var id = NibAttr(e, "identifier");
+            if (id != null)
+            {
+                Identifier = new NSString(id);
+            }
+        }
+    }
+
+    [Register("NSTabView", true)]
+    public partial class NSTabView : NSView
+    {
+        readonly List<NSTabViewItem> items = new List<NSTabViewItem>();
+        NSTabViewItem selected;
+
+        public NSTabView()
+        {
+        }
+
+        protected NSTabView(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("initWithCoder:")]
+        public NSTabView(NSCoder coder) : base(coder)
+        {
+        }
+
+        public virtual NSTabViewItem[] Items => items.ToArray();
+
+        public virtual nint Count => items.Count;
+
+        public virtual NSTabViewItem Selected => selected;
+
+        public virtual NSObject Delegate { get; set; }
+
+        public virtual void Add(NSTabViewItem tabViewItem)
+        {
+            Insert(tabViewItem, items.Count);
+        }
+
+        public virtual void Insert(NSTabViewItem tabViewItem, nint index)
+        {
+            items.Insert((int)index, tabViewItem);
+            tabViewItem.TabView = this;
+            if (selected == null)
+            {
+                Select(tabViewItem);
+            }
+        }
+
+        public virtual void Remove(NSTabViewItem tabViewItem)
+        {
+            items.Remove(tabViewItem);
+            tabViewItem.TabView = null;
+            if (selected == tabViewItem)
+            {
+                selected = null;
+                if (items.Count > 0)
+                {
+                    Select(items[0]);
+                }
+            }
+        }
+
+        public virtual NSTabViewItem Item(nint index) => items[(int)index];
+
+        public virtual nint IndexOf(NSTabViewItem tabViewItem) => items.IndexOf(tabViewItem);
+
+        public virtual nint IndexOf(NSObject identifier) => items.FindIndex(i => Equals(i.Identifier, identifier));
+
+        public virtual void SelectAt(nint index) => Select(items[(int)index]);
+
+        public virtual void Select(NSTabViewItem tabViewItem)
+        {
+            var old = selected?.View;
+            old?.RemoveFromSuperview();
+            selected = tabViewItem;
+            var v = tabViewItem?.View;
+            if (v != null)
+            {
+                AddSubview(v);
+            }
+            Messaging.Send(Delegate, "tabView:didSelectTabViewItem:", this, tabViewItem);
+        }
+
+        public virtual void SelectFirst(NSObject sender) => SelectAt(0);
+
+        public virtual void SelectLast(NSObject sender) => SelectAt(items.Count - 1);
+
+        internal override void NibAttach(string key, string container, NSObject child)
+        {
+            if (container == "tabViewItems" && child is NSTabViewItem item)
+            {
+                Add(item);
+            }
+            else
+            {
+                base.NibAttach(key, container, child);
+            }
+        }
+
+        internal override bool NibSetOutlet(string property, NSObject destination)
+        {
+            if (property == "delegate")
+            {
+                Delegate = destination;
+                return true;
+            }
+            return base.NibSetOutlet(property, destination);
+        }
+    }
+
+    public interface INSSplitViewDelegate : INativeObject
+    {
+    }
+
+    [Register("NSSplitViewDelegate", false)]
+    public class NSSplitViewDelegate : NSObject, INSSplitViewDelegate
+    {
+        public NSSplitViewDelegate()
+        {
+        }
+
+        protected NSSplitViewDelegate(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("splitView:constrainMaxCoordinate:ofSubviewAt:")]
+        public virtual nfloat SetMaxCoordinateOfSubview(NSSplitView splitView, nfloat proposedMaximumPosition, nint subviewDividerIndex) => proposedMaximumPosition;
+
+        [Export("splitView:constrainMinCoordinate:ofSubviewAt:")]
+        public virtual nfloat SetMinCoordinateOfSubview(NSSplitView splitView, nfloat proposedMinimumPosition, nint subviewDividerIndex) => proposedMinimumPosition;
+
+        [Export("splitView:constrainSplitPosition:ofSubviewAt:")]
+        public virtual nfloat ConstrainSplitPosition(NSSplitView splitView, nfloat proposedPosition, nint subviewDividerIndex) => proposedPosition;
+
+        [Export("splitView:shouldAdjustSizeOfSubview:")]
+        public virtual bool ShouldAdjustSize(NSSplitView splitView, NSView view) => true;
+
+        [Export("splitView:canCollapseSubview:")]
+        public virtual bool CanCollapse(NSSplitView splitView, NSView subview) => false;
+
+        [Export("splitViewDidResizeSubviews:")]
+        public virtual void DidResizeSubviews(NSNotification notification)
+        {
+        }
+    }
+
+    public enum NSSplitViewDividerStyle : long
+    {
+        Thick = 1,
+        Thin = 2,
+        PaneSplitter = 3,
+    }
+
+    [Register("NSSplitView", true)]
+    public partial class NSSplitView : NSView
+    {
+        NSObject delegateObject;
+
+        public NSSplitView()
+        {
+        }
+
+        protected NSSplitView(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("initWithCoder:")]
+        public NSSplitView(NSCoder coder) : base(coder)
+        {
+        }
+
+        public virtual INSSplitViewDelegate Delegate
+        {
+            get => delegateObject as INSSplitViewDelegate;
+            set => delegateObject = value as NSObject;
+        }
+
+        public virtual bool IsVertical { get; set; }
+
+        public virtual NSSplitViewDividerStyle DividerStyle { get; set; } = NSSplitViewDividerStyle.Thick;
+
+        public virtual nfloat DividerThickness => DividerStyle == NSSplitViewDividerStyle.Thin ? 1 : DividerStyle == NSSplitViewDividerStyle.PaneSplitter ? 10 : 9;
+
+        public virtual NSView[] ArrangedSubviews => Subviews;
+
+        public virtual string AutosaveName { get; set; }
+
+        nfloat Extent(NSView v) => IsVertical ? v.Frame.Width : v.Frame.Height;
+
+        nfloat Length => IsVertical ? Frame.Width : Frame.Height;
+
+        public virtual nfloat MinPositionOfDivider(nint dividerIndex)
+        {
+            nfloat pos = 0;
+            var views = Subviews;
+            for (var i = 0; i < dividerIndex && i < views.Length; i++)
+            {
+                pos += Extent(views[i]) + DividerThickness;
+            }
+            return pos;
+        }
+
+        public virtual nfloat MaxPositionOfDivider(nint dividerIndex)
+        {
+            var views = Subviews;
+            nfloat pos = Length;
+            for (var i = views.Length - 1; i > dividerIndex + 1 && i >= 0; i--)
+            {
+                pos -= Extent(views[i]) + DividerThickness;
+            }
+            return pos - DividerThickness;
+        }
+
+        /// <summary>Moves the divider to the position the delegate allows; the two subviews next to it are resized.</summary>
+        public virtual void SetPositionOfDivider(nfloat position, nint dividerIndex)
+        {
+            var views = Subviews;
+            if (dividerIndex < 0 || dividerIndex + 1 >= views.Length)
+            {
+                return;
+            }
+            var min = MinPositionOfDivider(dividerIndex);
+            var max = MaxPositionOfDivider(dividerIndex);
+            if (delegateObject != null)
+            {
+                if (Messaging.Responds(delegateObject, "splitView:constrainMinCoordinate:ofSubviewAt:"))
+                {
+                    min = (nfloat)Messaging.Send(delegateObject, "splitView:constrainMinCoordinate:ofSubviewAt:", this, min, dividerIndex);
+                }
+                if (Messaging.Responds(delegateObject, "splitView:constrainMaxCoordinate:ofSubviewAt:"))
+                {
+                    max = (nfloat)Messaging.Send(delegateObject, "splitView:constrainMaxCoordinate:ofSubviewAt:", this, max, dividerIndex);
+                }
+            }
+            position = position < min ? min : position > max ? max : position;
+            var before = views[(int)dividerIndex];
+            var after = views[(int)dividerIndex + 1];
+            var start = IsVertical ? before.Frame.X : before.Frame.Y;
+            var end = (IsVertical ? after.Frame.X : after.Frame.Y) + Extent(after);
+            if (IsVertical)
+            {
+                before.SetFrameSize(new CGSize(position - start, before.Frame.Height));
+                after.Frame = new CGRect(position + DividerThickness, after.Frame.Y, end - position - DividerThickness, after.Frame.Height);
+            }
+            else
+            {
+                before.SetFrameSize(new CGSize(before.Frame.Width, position - start));
+                after.Frame = new CGRect(after.Frame.X, position + DividerThickness, after.Frame.Width, end - position - DividerThickness);
+            }
+            Messaging.Send(delegateObject, "splitViewDidResizeSubviews:", NSNotification.FromName("NSSplitViewDidResizeSubviewsNotification", this));
+        }
+
+        /// <summary>Lays the subviews side by side over the split view's length (views the delegate fixes keep their size).</summary>
+        public virtual void AdjustSubviews()
+        {
+            var views = Subviews.Where(v => !v.Hidden).ToArray();
+            if (views.Length == 0)
+            {
+                return;
+            }
+            var flexible = views.Where(v => delegateObject == null || !Messaging.Responds(delegateObject, "splitView:shouldAdjustSizeOfSubview:")
+                || (bool)Messaging.Send(delegateObject, "splitView:shouldAdjustSizeOfSubview:", this, v)).ToList();
+            nfloat used = 0;
+            foreach (var v in views)
+            {
+                used += Extent(v);
+            }
+            used += DividerThickness * (views.Length - 1);
+            var extra = Length - used;
+            if (flexible.Count > 0 && extra != 0)
+            {
+                var share = extra / flexible.Count;
+                foreach (var v in flexible)
+                {
+                    var size = Extent(v) + share;
+                    v.SetFrameSize(IsVertical ? new CGSize(size < 0 ? 0 : size, Frame.Height) : new CGSize(Frame.Width, size < 0 ? 0 : size));
+                }
+            }
+            nfloat pos = 0;
+            foreach (var v in views)
+            {
+                v.SetFrameOrigin(IsVertical ? new CGPoint(pos, 0) : new CGPoint(0, pos));
+                pos += Extent(v) + DividerThickness;
+            }
+        }
+
+        public virtual bool IsSubviewCollapsed(NSView subview) => subview.Hidden;
+
+        internal override bool NibSetOutlet(string property, NSObject destination)
+        {
+            if (property == "delegate")
+            {
+                delegateObject = destination;
+                return true;
+            }
+            return base.NibSetOutlet(property, destination);
+        }
+
+        internal override void NibApply(XElement e)
+        {
+            base.NibApply(e);
+            IsVertical = NibYes(e, "vertical");
+            DividerStyle = NibAttr(e, "dividerStyle") == "thin" ? NSSplitViewDividerStyle.Thin : NibAttr(e, "dividerStyle") == "paneSplitter" ? NSSplitViewDividerStyle.PaneSplitter : NSSplitViewDividerStyle.Thick;
         }
     }
 }

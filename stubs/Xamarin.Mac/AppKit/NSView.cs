@@ -30,6 +30,7 @@ namespace AppKit
         CALayer layer;
         bool wantsLayer;
         internal NSWindow window;
+        internal NSViewController viewController;
 
         public NSView()
         {
@@ -88,7 +89,7 @@ namespace AppKit
 
         public override NSResponder NextResponder
         {
-            get => base.NextResponder ?? (NSResponder)Superview ?? Window;
+            get => base.NextResponder ?? (NSResponder)viewController ?? (NSResponder)Superview ?? window;
             set => base.NextResponder = value;
         }
 
@@ -310,6 +311,44 @@ namespace AppKit
         }
 
         public virtual bool IsFlipped => false;
+
+        internal override void NibAttach(string key, string container, NSObject child)
+        {
+            if (container == "subviews" && child is NSView v)
+            {
+                AddSubview(v);
+            }
+        }
+
+        internal override bool NibSetOutlet(string property, NSObject destination)
+        {
+            switch (property)
+            {
+                case "nextKeyView":
+                    NextKeyView = destination as NSView;
+                    return true;
+                case "menu":
+                    Menu = destination as NSMenu;
+                    return true;
+            }
+            return false;
+        }
+
+        internal override void NibApply(System.Xml.Linq.XElement e)
+        {
+            Hidden = NibYes(e, "hidden");
+            Identifier = NibAttr(e, "identifier");
+            ToolTip = NibAttr(e, "toolTip") ?? ToolTip;
+            if (long.TryParse(NibAttr(e, "tag"), out var tag))
+            {
+                Tag = (nint)tag;
+            }
+            var rect = e.Elements("rect").FirstOrDefault(r => (string)r.Attribute("key") == "frame");
+            if (rect != null)
+            {
+                Frame = new CGRect((double?)rect.Attribute("x") ?? 0, (double?)rect.Attribute("y") ?? 0, (double?)rect.Attribute("width") ?? 0, (double?)rect.Attribute("height") ?? 0);
+            }
+        }
 
         public virtual void AddConstraint(NSLayoutConstraint constraint)
         {

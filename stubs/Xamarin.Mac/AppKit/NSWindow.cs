@@ -1,16 +1,64 @@
-// Headless stand-in for Xamarin.Mac's AppKit.NSWindow: no screen; a window keeps its content view, title, sheets.
+// Headless stand-in for Xamarin.Mac's AppKit.NSWindow and NSPanel: no screen. A window keeps its content view and
+// controller, its title and frame, whether it is on screen, and its sheets; showing it prints one line to stderr.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using CoreGraphics;
 using Foundation;
 
 namespace AppKit
 {
+    [Flags]
+    public enum NSWindowStyle : ulong
+    {
+        Borderless = 0,
+        Titled = 1,
+        Closable = 2,
+        Miniaturizable = 4,
+        Resizable = 8,
+    }
+
+    public enum NSBackingStore : ulong
+    {
+        Retained = 0,
+        Nonretained = 1,
+        Buffered = 2,
+    }
+
+    public interface INSWindowDelegate : ObjCRuntime.INativeObject
+    {
+    }
+
+    [Register("NSWindowDelegate", false)]
+    public class NSWindowDelegate : NSObject, INSWindowDelegate
+    {
+        [Export("windowShouldClose:")]
+        public virtual bool WindowShouldClose(NSObject sender) => true;
+
+        [Export("windowWillClose:")]
+        public virtual void WillClose(NSNotification notification)
+        {
+        }
+    }
+
     [Register("NSWindow", true)]
     public partial class NSWindow : NSResponder
     {
+        internal static readonly List<NSWindow> VisibleWindows = new List<NSWindow>();
         NSView contentView;
+        NSViewController contentViewController;
+        CGRect frame = new CGRect(0, 0, 480, 360);
+        Action<nint> sheetHandler;
 
         public NSWindow()
         {
+        }
+
+        public NSWindow(CGRect contentRect, NSWindowStyle aStyle, NSBackingStore bufferingType, bool deferCreation)
+        {
+            frame = contentRect;
+            StyleMask = aStyle;
         }
 
         protected NSWindow(IntPtr handle) : base(handle)
@@ -25,6 +73,40 @@ namespace AppKit
         public NSWindow(NSCoder coder) : base(coder)
         {
         }
+
+        public event EventHandler WillClose;
+
+        public event EventHandler DidBecomeKey;
+
+        public event EventHandler DidResize;
+
+        public virtual string Title { get; set; } = string.Empty;
+
+        public virtual NSWindowStyle StyleMask { get; set; } = NSWindowStyle.Titled | NSWindowStyle.Closable;
+
+        public virtual NSColor BackgroundColor { get; set; }
+
+        public virtual bool ReleasedWhenClosed { get; set; }
+
+        public virtual bool IsVisible => VisibleWindows.Contains(this);
+
+        public virtual bool IsKeyWindow => NSApplication.SharedApplication.KeyWindow == this;
+
+        public virtual bool CanBecomeKeyWindow => true;
+
+        public virtual NSObject Delegate { get; set; }
+
+        public virtual NSWindowController WindowController { get; set; }
+
+        public virtual NSResponder FirstResponder { get; private set; }
+
+        public virtual NSView InitialFirstResponder { get; set; }
+
+        public virtual NSWindow SheetParent { get; private set; }
+
+        public virtual NSWindow AttachedSheet { get; private set; }
+
+        public virtual string Identifier { get; set; }
 
         public virtual NSView ContentView
         {
@@ -43,5 +125,220 @@ namespace AppKit
                 }
             }
         }
+
+        public virtual NSViewController ContentViewController
+        {
+            get => contentViewController;
+            set
+            {
+                contentViewController = value;
+                if (value != null)
+                {
+                    ContentView = value.View;
+                }
+            }
+        }
+
+        public virtual CGRect Frame => frame;
+
+        public virtual void SetFrame(CGRect frameRect, bool display)
+        {
+            frame = frameRect;
+            DidResize?.Invoke(this, EventArgs.Empty);
+        }
+
+        public virtual void SetFrame(CGRect frameRect, bool display, bool animate) => SetFrame(frameRect, display);
+
+        public virtual void SetFrameOrigin(CGPoint point) => frame.Location = point;
+
+        public virtual void SetContentSize(CGSize aSize)
+        {
+            frame.Size = aSize;
+            contentView?.SetFrameSize(aSize);
+            DidResize?.Invoke(this, EventArgs.Empty);
+        }
+
+        public virtual CGRect ContentRectFor(CGRect frameRect) => frameRect;
+
+        public virtual CGRect FrameRectFor(CGRect contentRect) => contentRect;
+
+        public virtual CGRect ConvertRectFromScreen(CGRect aRect) => new CGRect(aRect.X - frame.X, aRect.Y - frame.Y, aRect.Width, aRect.Height);
+
+        public virtual CGRect ConvertRectToScreen(CGRect aRect) => new CGRect(aRect.X + frame.X, aRect.Y + frame.Y, aRect.Width, aRect.Height);
+
+        public virtual void Center()
+        {
+        }
+
+        public virtual bool MakeFirstResponder(NSResponder aResponder)
+        {
+            if (FirstResponder != null && FirstResponder != aResponder && !FirstResponder.ResignFirstResponder())
+            {
+                return false;
+            }
+            if (aResponder != null && !aResponder.BecomeFirstResponder())
+            {
+                return false;
+            }
+            FirstResponder = aResponder;
+            return true;
+        }
+
+        /// <summary>Puts the window on screen and prints one line (kind: window, modal or sheet).</summary>
+        internal void Show(string kind)
+        {
+            var wasVisible = IsVisible;
+            if (!wasVisible)
+            {
+                VisibleWindows.Add(this);
+                Console.Error.WriteLine($"[{kind}] {GetType().Name} \"{Title}\" shown");
+            }
+            else
+            {
+                VisibleWindows.Remove(this);
+                VisibleWindows.Add(this);
+            }
+            if (!wasVisible)
+            {
+                contentViewController?.NotifyAppear();
+                Headless.RaiseWindowShown(this);
+            }
+            DidBecomeKey?.Invoke(this, EventArgs.Empty);
+        }
+
+        public virtual void MakeKeyAndOrderFront(NSObject sender) => Show("window");
+
+        public virtual void OrderFront(NSObject sender) => Show("window");
+
+        public virtual void OrderFrontRegardless() => Show("window");
+
+        public virtual void MakeKeyWindow() => Show("window");
+
+        public virtual void MakeMainWindow() => Show("window");
+
+        public virtual void OrderOut(NSObject sender)
+        {
+            if (VisibleWindows.Remove(this))
+            {
+                contentViewController?.NotifyDisappear();
+            }
+        }
+
+        public virtual void Close()
+        {
+            var n = NSNotification.FromName("NSWindowWillCloseNotification", this);
+            WillClose?.Invoke(this, EventArgs.Empty);
+            ObjCRuntime.Messaging.Send(Delegate, "windowWillClose:", n);
+            NSNotificationCenter.DefaultCenter.PostNotification(n);
+            var wasVisible = VisibleWindows.Remove(this);
+            if (wasVisible)
+            {
+                Console.Error.WriteLine($"[window] {GetType().Name} \"{Title}\" closed");
+                contentViewController?.NotifyDisappear();
+                NSApplication.SharedApplication.WindowClosed(this);
+            }
+        }
+
+        public virtual void PerformClose(NSObject sender)
+        {
+            var should = Delegate == null || !ObjCRuntime.Messaging.Responds(Delegate, "windowShouldClose:")
+                || (bool)ObjCRuntime.Messaging.Send(Delegate, "windowShouldClose:", this);
+            if (should)
+            {
+                Close();
+            }
+        }
+
+        /// <summary>Attaches the sheet; the handler gets the code EndSheet passes.</summary>
+        public virtual void BeginSheet(NSWindow sheetWindow, Action<nint> completionHandler)
+        {
+            sheetWindow.SheetParent = this;
+            sheetWindow.sheetHandler = completionHandler;
+            AttachedSheet = sheetWindow;
+            sheetWindow.Show("sheet");
+            Headless.RaiseSheetBegun(sheetWindow);
+        }
+
+        public virtual void BeginCriticalSheet(NSWindow sheetWindow, Action<nint> completionHandler) => BeginSheet(sheetWindow, completionHandler);
+
+        public virtual void EndSheet(NSWindow sheetWindow) => EndSheet(sheetWindow, (nint)(long)NSModalResponse.Stop);
+
+        /// <summary>Removes the sheet from the screen, then calls its completion handler with the code.</summary>
+        public virtual void EndSheet(NSWindow sheetWindow, nint returnCode)
+        {
+            if (sheetWindow == null || sheetWindow.SheetParent != this)
+            {
+                return;
+            }
+            var handler = sheetWindow.sheetHandler;
+            sheetWindow.sheetHandler = null;
+            sheetWindow.SheetParent = null;
+            if (AttachedSheet == sheetWindow)
+            {
+                AttachedSheet = null;
+            }
+            sheetWindow.OrderOut(this);
+            handler?.Invoke(returnCode);
+        }
+
+        public virtual void Display()
+        {
+        }
+
+        public virtual void Update()
+        {
+        }
+
+        internal override void NibAttach(string key, string container, NSObject child)
+        {
+            if (key == "contentView" && child is NSView v)
+            {
+                ContentView = v;
+            }
+        }
+
+        internal override bool NibSetOutlet(string property, NSObject destination)
+        {
+            switch (property)
+            {
+                case "delegate":
+                    Delegate = destination;
+                    return true;
+                case "initialFirstResponder":
+                    InitialFirstResponder = destination as NSView;
+                    return true;
+            }
+            return false;
+        }
+
+        internal override void NibApply(XElement e)
+        {
+            Title = NibAttr(e, "title") ?? Title;
+            Identifier = NibAttr(e, "identifier");
+            var rect = e.Element("rect");
+            if (rect != null && (string)rect.Attribute("key") == "contentRect")
+            {
+                frame = new CGRect((double?)rect.Attribute("x") ?? 0, (double?)rect.Attribute("y") ?? 0, (double?)rect.Attribute("width") ?? 0, (double?)rect.Attribute("height") ?? 0);
+            }
+        }
+    }
+
+    [Register("NSPanel", true)]
+    public partial class NSPanel : NSWindow
+    {
+        public NSPanel()
+        {
+        }
+
+        protected NSPanel(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("initWithCoder:")]
+        public NSPanel(NSCoder coder) : base(coder)
+        {
+        }
+
+        public virtual bool FloatingPanel { get; set; }
     }
 }

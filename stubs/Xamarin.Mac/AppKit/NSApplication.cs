@@ -1,0 +1,407 @@
+// Headless stand-in for Xamarin.Mac's AppKit.NSApplication: Main reads Resources/Info.plist, loads the main
+// storyboard (app delegate, menu, initial window), calls DidFinishLaunching and runs the one main-thread loop until
+// Terminate. Modal runs pump the same loop until StopModal[WithCode].
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Foundation;
+using ObjCRuntime;
+
+namespace AppKit
+{
+    public enum NSApplicationTerminateReply : ulong
+    {
+        Cancel = 0,
+        Now = 1,
+        Later = 2,
+    }
+
+    public enum NSApplicationActivationPolicy : long
+    {
+        Regular = 0,
+        Accessory = 1,
+        Prohibited = 2,
+    }
+
+    /// <summary>Codes a modal run or sheet ends with.</summary>
+    public enum NSModalResponse : long
+    {
+        OK = 1,
+        Cancel = 0,
+        Stop = -1000,
+        Abort = -1001,
+        Continue = -1002,
+    }
+
+    public interface INSApplicationDelegate : INativeObject
+    {
+    }
+
+    [Register("NSApplicationDelegate", false)]
+    public class NSApplicationDelegate : NSObject, INSApplicationDelegate
+    {
+        public NSApplicationDelegate()
+        {
+        }
+
+        protected NSApplicationDelegate(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("applicationWillFinishLaunching:")]
+        public virtual void WillFinishLaunching(NSNotification notification)
+        {
+        }
+
+        [Export("applicationDidFinishLaunching:")]
+        public virtual void DidFinishLaunching(NSNotification notification)
+        {
+        }
+
+        [Export("applicationWillTerminate:")]
+        public virtual void WillTerminate(NSNotification notification)
+        {
+        }
+
+        [Export("applicationShouldTerminate:")]
+        public virtual NSApplicationTerminateReply ApplicationShouldTerminate(NSApplication sender) => NSApplicationTerminateReply.Now;
+
+        [Export("applicationShouldTerminateAfterLastWindowClosed:")]
+        public virtual bool ApplicationShouldTerminateAfterLastWindowClosed(NSApplication sender) => false;
+
+        [Export("applicationDidBecomeActive:")]
+        public virtual void DidBecomeActive(NSNotification notification)
+        {
+        }
+
+        [Export("applicationWillBecomeActive:")]
+        public virtual void WillBecomeActive(NSNotification notification)
+        {
+        }
+
+        [Export("applicationShouldHandleReopen:hasVisibleWindows:")]
+        public virtual bool ApplicationShouldHandleReopen(NSApplication sender, bool hasVisibleWindows) => true;
+    }
+
+    [Register("NSApplication", true)]
+    public partial class NSApplication : NSResponder
+    {
+        public const string WillTerminateNotification = "NSApplicationWillTerminateNotification";
+        public const string DidFinishLaunchingNotification = "NSApplicationDidFinishLaunchingNotification";
+
+        static NSApplication shared;
+        static readonly object sync = new object();
+
+        /// <summary>AppKit checks that UI calls come from the main thread; the stand-in does not check.</summary>
+        public static bool CheckForIllegalCrossThreadCalls = true;
+
+        readonly List<ModalSession> modalSessions = new List<ModalSession>();
+        bool terminated;
+
+        sealed class ModalSession
+        {
+            public NSWindow Window;
+            public nint? Code;
+        }
+
+        NSApplication()
+        {
+        }
+
+        public static NSApplication SharedApplication
+        {
+            get
+            {
+                lock (sync)
+                {
+                    return shared ?? (shared = new NSApplication());
+                }
+            }
+        }
+
+        public static void Init()
+        {
+            _ = SharedApplication;
+        }
+
+        public static void EnsureUIThread()
+        {
+        }
+
+        public virtual NSApplicationDelegate Delegate { get; set; }
+
+        public virtual NSMenu MainMenu { get; set; }
+
+        public virtual NSMenu WindowsMenu { get; set; }
+
+        public virtual bool Active { get; private set; }
+
+        public virtual NSApplicationActivationPolicy ActivationPolicy { get; set; }
+
+        public bool SetActivationPolicy(NSApplicationActivationPolicy policy)
+        {
+            ActivationPolicy = policy;
+            return true;
+        }
+
+        /// <summary>Windows that are on screen, in the order they were shown.</summary>
+        public virtual NSWindow[] Windows => NSWindow.VisibleWindows.ToArray();
+
+        public virtual NSWindow KeyWindow => NSWindow.VisibleWindows.LastOrDefault(w => w.AttachedSheet == null && w.CanBecomeKeyWindow) ?? NSWindow.VisibleWindows.LastOrDefault();
+
+        public virtual NSWindow MainWindow => KeyWindow;
+
+        public virtual NSWindow ModalWindow
+        {
+            get
+            {
+                lock (modalSessions)
+                {
+                    return modalSessions.LastOrDefault()?.Window;
+                }
+            }
+        }
+
+        /// <summary>True once Terminate has run (when the process is kept, see Headless.ExitOnTerminate).</summary>
+        public bool IsTerminated => terminated;
+
+        /// <summary>Reads Info.plist, loads the main storyboard, finishes launching and runs the loop until Terminate.</summary>
+        public static void Main(string[] args)
+        {
+            MainLoop.Attach();
+            var app = SharedApplication;
+            var info = NSBundle.MainBundle.InfoDictionary;
+            var storyboardName = info["NSMainStoryboardFile"]?.ToString();
+            var nibName = info["NSMainNibFile"]?.ToString();
+            NSStoryboard storyboard = null;
+            if (!string.IsNullOrEmpty(storyboardName))
+            {
+                storyboard = NSStoryboard.FromName(storyboardName, NSBundle.MainBundle);
+                storyboard?.LoadApplicationScene();
+            }
+            else if (!string.IsNullOrEmpty(nibName))
+            {
+                NibLoader.LoadNib(nibName, app);
+            }
+            MainLoop.Post(() =>
+            {
+                app.Delegate?.WillFinishLaunching(NSNotification.FromName("NSApplicationWillFinishLaunchingNotification", app));
+                if (storyboard != null && !app.terminated)
+                {
+                    var initial = storyboard.InstantiateInitialController();
+                    (initial as NSWindowController)?.ShowWindow(app);
+                }
+                app.Active = true;
+                if (!app.terminated)
+                {
+                    app.Delegate?.DidFinishLaunching(NSNotification.FromName(DidFinishLaunchingNotification, app));
+                    NSNotificationCenter.DefaultCenter.PostNotificationName(DidFinishLaunchingNotification, app);
+                }
+            });
+            MainLoop.RunUntil(() => app.terminated);
+        }
+
+        public virtual void Run()
+        {
+            MainLoop.RunUntil(() => terminated);
+        }
+
+        public virtual void Terminate(NSObject sender)
+        {
+            if (terminated)
+            {
+                return;
+            }
+            var reply = Delegate?.ApplicationShouldTerminate(this) ?? NSApplicationTerminateReply.Now;
+            if (reply == NSApplicationTerminateReply.Cancel)
+            {
+                return;
+            }
+            var n = NSNotification.FromName(WillTerminateNotification, this);
+            Delegate?.WillTerminate(n);
+            NSNotificationCenter.DefaultCenter.PostNotification(n);
+            terminated = true;
+            lock (modalSessions)
+            {
+                foreach (var s in modalSessions)
+                {
+                    s.Code = s.Code ?? (nint)(long)NSModalResponse.Abort;
+                }
+            }
+            if (Headless.ExitOnTerminate)
+            {
+                Console.Out.Flush();
+                Console.Error.Flush();
+                Environment.Exit(0);
+            }
+        }
+
+        /// <summary>Called when a window closes: quits if the delegate asks for it and no window is left.</summary>
+        internal void WindowClosed(NSWindow window)
+        {
+            if (!terminated && NSWindow.VisibleWindows.Count == 0 && Delegate != null && Delegate.ApplicationShouldTerminateAfterLastWindowClosed(this))
+            {
+                MainLoop.Post(() => Terminate(this));
+            }
+        }
+
+        public virtual void ActivateIgnoringOtherApps(bool flag)
+        {
+            Active = true;
+        }
+
+        public virtual void Hide(NSObject sender)
+        {
+        }
+
+        public virtual void Unhide(NSObject sender)
+        {
+        }
+
+        /// <summary>Shows the window and runs the loop until StopModal, StopModalWithCode or AbortModal.</summary>
+        public virtual nint RunModalForWindow(NSWindow theWindow)
+        {
+            var session = new ModalSession { Window = theWindow };
+            lock (modalSessions)
+            {
+                modalSessions.Add(session);
+            }
+            theWindow?.Show("modal");
+            Headless.RaiseModalStarted(theWindow);
+            try
+            {
+                MainLoop.RunUntil(() => session.Code.HasValue);
+            }
+            finally
+            {
+                lock (modalSessions)
+                {
+                    modalSessions.Remove(session);
+                }
+            }
+            return session.Code.Value;
+        }
+
+        ModalSession Innermost()
+        {
+            lock (modalSessions)
+            {
+                return modalSessions.LastOrDefault(s => !s.Code.HasValue);
+            }
+        }
+
+        public virtual void StopModal()
+        {
+            StopModalWithCode((nint)(long)NSModalResponse.Stop);
+        }
+
+        public virtual void StopModalWithCode(nint returnCode)
+        {
+            var s = Innermost();
+            if (s != null)
+            {
+                s.Code = returnCode;
+            }
+        }
+
+        public virtual void AbortModal()
+        {
+            StopModalWithCode((nint)(long)NSModalResponse.Abort);
+        }
+
+        /// <summary>Old-style sheet: shows the sheet on the window.</summary>
+        public virtual void BeginSheet(NSWindow sheet, NSWindow docWindow)
+        {
+            docWindow.BeginSheet(sheet, null);
+        }
+
+        public virtual void EndSheet(NSWindow sheet)
+        {
+            sheet.SheetParent?.EndSheet(sheet);
+        }
+
+        public virtual void EndSheet(NSWindow sheet, nint returnCode)
+        {
+            sheet.SheetParent?.EndSheet(sheet, returnCode);
+        }
+
+        /// <summary>
+        /// Sends the action: to the target when given, else up the responder chain of the key window (its first
+        /// responder and views, their view controllers, the window, its delegate and controller), then the application
+        /// and its delegate. True when some object handled it.
+        /// </summary>
+        public virtual bool SendAction(Selector theAction, NSObject theTarget, NSObject sender)
+        {
+            if (theAction == null)
+            {
+                return false;
+            }
+            var target = TargetForAction(theAction, theTarget, sender);
+            if (target == null)
+            {
+                return false;
+            }
+            Messaging.Send(target, theAction.Name, sender);
+            return true;
+        }
+
+        public virtual NSObject TargetForAction(Selector theAction, NSObject theTarget, NSObject sender)
+        {
+            if (theTarget != null)
+            {
+                return Messaging.Responds(theTarget, theAction.Name) ? theTarget : null;
+            }
+            foreach (var candidate in ResponderChain(sender))
+            {
+                if (Messaging.Responds(candidate, theAction.Name))
+                {
+                    return candidate;
+                }
+            }
+            return null;
+        }
+
+        public virtual NSObject TargetForAction(Selector theAction) => TargetForAction(theAction, null, null);
+
+        IEnumerable<NSObject> ResponderChain(NSObject sender)
+        {
+            var windows = new List<NSWindow>();
+            var senderWindow = (sender as NSView)?.Window;
+            if (senderWindow != null)
+            {
+                windows.Add(senderWindow);
+            }
+            var key = KeyWindow;
+            if (key != null && !windows.Contains(key))
+            {
+                windows.Add(key);
+            }
+            foreach (var w in windows)
+            {
+                for (NSResponder r = w.FirstResponder as NSView ?? (sender as NSView) ?? w.ContentView; r != null && r != w; r = r.NextResponder)
+                {
+                    yield return r;
+                }
+                yield return w;
+                if (w.Delegate != null)
+                {
+                    yield return w.Delegate;
+                }
+                if (w.WindowController != null)
+                {
+                    yield return w.WindowController;
+                }
+            }
+            yield return this;
+            if (Delegate != null)
+            {
+                yield return Delegate;
+            }
+        }
+
+        /// <summary>Sends the message now, or on the main thread's loop.</summary>
+        public virtual void SendEvent(NSEvent theEvent)
+        {
+        }
+    }
+}

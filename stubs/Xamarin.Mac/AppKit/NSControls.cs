@@ -1,0 +1,832 @@
+// Headless stand-in for Xamarin.Mac's AppKit list and value controls (NSComboBox, NSPopUpButton, NSDatePicker,
+// NSImageView, NSSlider, NSMatrix, NSStepper, NSSegmentedControl, NSLevelIndicator, NSProgressIndicator).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using CoreGraphics;
+using Foundation;
+using ObjCRuntime;
+
+namespace AppKit
+{
+    public interface INSComboBoxDelegate : INSTextFieldDelegate
+    {
+    }
+
+    public interface INSComboBoxDataSource : INativeObject
+    {
+    }
+
+    [Register("NSComboBoxDataSource", false)]
+    public class NSComboBoxDataSource : NSObject, INSComboBoxDataSource
+    {
+        [Export("numberOfItemsInComboBox:")]
+        public virtual nint ItemCount(NSComboBox comboBox) => 0;
+
+        [Export("comboBox:objectValueForItemAtIndex:")]
+        public virtual NSObject ObjectValueForItem(NSComboBox comboBox, nint index) => null;
+    }
+
+    [Register("NSComboBox", true)]
+    public partial class NSComboBox : NSTextField
+    {
+        readonly List<NSObject> items = new List<NSObject>();
+        nint selected = -1;
+
+        public NSComboBox()
+        {
+        }
+
+        public NSComboBox(CGRect frameRect) : base(frameRect)
+        {
+        }
+
+        protected NSComboBox(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("initWithCoder:")]
+        public NSComboBox(NSCoder coder) : base(coder)
+        {
+        }
+
+        internal override NSCell CreateCell() => new NSComboBoxCell();
+
+        public new virtual INSComboBoxDelegate Delegate
+        {
+            get => delegateObject as INSComboBoxDelegate;
+            set => delegateObject = value as NSObject;
+        }
+
+        public virtual NSComboBoxDataSource DataSource { get; set; }
+
+        public virtual bool UsesDataSource { get; set; }
+
+        public virtual bool Completes { get; set; }
+
+        public virtual bool HasVerticalScroller { get; set; } = true;
+
+        public virtual nint VisibleItems { get; set; } = 5;
+
+        public event EventHandler SelectionChanged;
+
+        public event EventHandler SelectionIsChanging;
+
+        public event EventHandler WillPopUp;
+
+        public event EventHandler WillDismiss;
+
+        public virtual nint Count => UsesDataSource && DataSource != null ? DataSource.ItemCount(this) : items.Count;
+
+        public virtual NSObject[] Values => Enumerable.Range(0, (int)Count).Select(i => GetItemObject(i)).ToArray();
+
+        public virtual NSObject GetItemObject(nint index)
+        {
+            if (UsesDataSource && DataSource != null)
+            {
+                return DataSource.ObjectValueForItem(this, index);
+            }
+            return index >= 0 && index < items.Count ? items[(int)index] : null;
+        }
+
+        public virtual nint SelectedIndex => selected < Count ? selected : -1;
+
+        public virtual NSObject SelectedValue => SelectedIndex >= 0 ? GetItemObject(SelectedIndex) : null;
+
+        public virtual void Add(NSObject obj)
+        {
+            items.Add(obj);
+        }
+
+        public virtual void Add(NSObject[] objects)
+        {
+            items.AddRange(objects);
+        }
+
+        public virtual void Insert(NSObject obj, nint index)
+        {
+            items.Insert((int)index, obj);
+            if (selected >= index)
+            {
+                selected++;
+            }
+        }
+
+        public virtual void Remove(NSObject obj)
+        {
+            var i = items.IndexOf(obj);
+            if (i >= 0)
+            {
+                RemoveAt(i);
+            }
+        }
+
+        public virtual void RemoveAt(nint index)
+        {
+            items.RemoveAt((int)index);
+            if (selected == index)
+            {
+                selected = -1;
+            }
+            else if (selected > index)
+            {
+                selected--;
+            }
+        }
+
+        public virtual void RemoveAll()
+        {
+            items.Clear();
+            selected = -1;
+        }
+
+        public virtual nint IndexOf(NSObject obj) => items.FindIndex(o => o.IsEqual(obj));
+
+        /// <summary>Selects the item, shows its text, then comboBoxSelectionDidChange: and SelectionChanged.</summary>
+        public virtual void SelectItem(nint index)
+        {
+            selected = index >= 0 && index < Count ? index : -1;
+            if (selected >= 0)
+            {
+                StringValue = GetItemObject(selected)?.ToString() ?? string.Empty;
+            }
+            var n = NSNotification.FromName("NSComboBoxSelectionDidChangeNotification", this);
+            Messaging.Send(DelegateObject, "comboBoxSelectionDidChange:", n);
+            SelectionChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        public virtual void DeselectItem(nint index)
+        {
+            if (selected == index)
+            {
+                selected = -1;
+            }
+        }
+
+        public virtual void ScrollItemAtIndexToTop(nint scrollItemIndex)
+        {
+        }
+
+        public virtual void ScrollItemAtIndexToVisible(nint scrollItemIndex)
+        {
+        }
+
+        public virtual void ReloadData()
+        {
+        }
+
+        /// <summary>A person opens the list: comboBoxWillPopUp: and WillPopUp.</summary>
+        internal void UserPopUp()
+        {
+            var n = NSNotification.FromName("NSComboBoxWillPopUpNotification", this);
+            Messaging.Send(DelegateObject, "comboBoxWillPopUp:", n);
+            WillPopUp?.Invoke(this, EventArgs.Empty);
+        }
+
+        internal void UserDismiss()
+        {
+            var n = NSNotification.FromName("NSComboBoxWillDismissNotification", this);
+            Messaging.Send(DelegateObject, "comboBoxWillDismiss:", n);
+            WillDismiss?.Invoke(this, EventArgs.Empty);
+        }
+
+        internal override void NibApply(XElement e)
+        {
+            base.NibApply(e);
+            foreach (var s in e.Descendants().Where(d => d.Name.LocalName == "objectValues").Elements().Where(d => d.Name.LocalName == "string"))
+            {
+                items.Add(new NSString(s.Value));
+            }
+            UsesDataSource = NibYes(e, "usesDataSource");
+        }
+
+        internal override bool NibSetOutlet(string property, NSObject destination)
+        {
+            if (property == "dataSource")
+            {
+                DataSource = destination as NSComboBoxDataSource;
+                return true;
+            }
+            return base.NibSetOutlet(property, destination);
+        }
+    }
+
+    [Register("NSPopUpButton", true)]
+    public partial class NSPopUpButton : NSButton
+    {
+        public NSPopUpButton()
+        {
+        }
+
+        public NSPopUpButton(CGRect buttonFrame, bool pullsDown) : base(buttonFrame)
+        {
+            PullsDown = pullsDown;
+        }
+
+        protected NSPopUpButton(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("initWithCoder:")]
+        public NSPopUpButton(NSCoder coder) : base(coder)
+        {
+        }
+
+        internal override NSCell CreateCell() => new NSPopUpButtonCell();
+
+        NSPopUpButtonCell PopUpCell => Cell as NSPopUpButtonCell ?? throw new InvalidOperationException("the pop-up button's cell is not an NSPopUpButtonCell");
+
+        public override NSMenu Menu
+        {
+            get => PopUpCell.Menu;
+            set => PopUpCell.Menu = value;
+        }
+
+        public virtual bool PullsDown
+        {
+            get => PopUpCell.PullsDown;
+            set => PopUpCell.PullsDown = value;
+        }
+
+        public virtual bool AutoEnablesItems
+        {
+            get => PopUpCell.AutoEnablesItems;
+            set => PopUpCell.AutoEnablesItems = value;
+        }
+
+        public virtual nint ItemCount => PopUpCell.Count;
+
+        public virtual string[] ItemTitles => PopUpCell.ItemTitles;
+
+        public virtual NSMenuItem[] Items() => PopUpCell.Items;
+
+        public virtual NSMenuItem SelectedItem => PopUpCell.SelectedItem;
+
+        public virtual nint IndexOfSelectedItem => PopUpCell.IndexOfSelectedItem;
+
+        public virtual string TitleOfSelectedItem => PopUpCell.TitleOfSelectedItem;
+
+        public virtual nint SelectedTag => PopUpCell.SelectedTag;
+
+        public virtual NSMenuItem LastItem => PopUpCell.LastItem;
+
+        public override string Title
+        {
+            get => PopUpCell.Title;
+            set => PopUpCell.Title = value;
+        }
+
+        public virtual void AddItem(string title) => PopUpCell.AddItem(title);
+
+        public virtual void AddItems(string[] itemTitles) => PopUpCell.AddItems(itemTitles);
+
+        public virtual void InsertItem(string title, nint index) => PopUpCell.InsertItem(title, index);
+
+        public virtual void RemoveItem(string title) => PopUpCell.RemoveItem(title);
+
+        public virtual void RemoveItem(nint index) => PopUpCell.RemoveItem(index);
+
+        public virtual void RemoveAllItems() => PopUpCell.RemoveAllItems();
+
+        public virtual NSMenuItem ItemAtIndex(nint index) => PopUpCell.ItemAt(index);
+
+        public virtual NSMenuItem ItemWithTitle(string title) => PopUpCell.ItemWithTitle(title);
+
+        public virtual string ItemTitle(nint index) => PopUpCell.ItemAt(index)?.Title;
+
+        public virtual nint IndexOfItem(NSMenuItem item) => PopUpCell.IndexOfItem(item);
+
+        public virtual nint IndexOfItem(string title) => PopUpCell.IndexOfItem(title);
+
+        public virtual nint IndexOfItem(nint tag) => PopUpCell.IndexOfItemWithTag(tag);
+
+        public virtual void SelectItem(nint index) => PopUpCell.SelectItemAt(index);
+
+        public virtual void SelectItem(NSMenuItem item) => PopUpCell.SelectItem(item);
+
+        public virtual void SelectItem(string title) => PopUpCell.SelectItem(title);
+
+        public virtual bool SelectItemWithTag(nint tag) => PopUpCell.SelectItemWithTag(tag);
+
+        /// <summary>A person picks the item: it becomes selected, then its own action or the pop-up's is sent.</summary>
+        internal void UserSelect(nint index)
+        {
+            SelectItem(index);
+            var item = SelectedItem;
+            if (item != null && (item.Action != null || item.HasActivatedHandlers))
+            {
+                item.PerformAction();
+            }
+            else
+            {
+                SendAction(Action, Target);
+            }
+        }
+
+        public override void PerformClick(NSObject sender)
+        {
+            Console.Error.WriteLine($"[menu] pop-up button {GetType().Name} opened: {string.Join(", ", ItemTitles)}");
+        }
+    }
+
+    public partial class NSMenuItem
+    {
+        internal bool HasActivatedHandlers => ActivatedHandlers != null;
+    }
+
+    public enum NSDatePickerStyle : ulong
+    {
+        TextFieldAndStepper = 0,
+        ClockAndCalendar = 1,
+        TextField = 2,
+    }
+
+    [Flags]
+    public enum NSDatePickerElementFlags : ulong
+    {
+        HourMinute = 12,
+        HourMinuteSecond = 14,
+        TimeZone = 16,
+        YearMonthDate = 192,
+        YearMonthDateDay = 224,
+        Era = 256,
+    }
+
+    [Register("NSDatePicker", true)]
+    public partial class NSDatePicker : NSControl
+    {
+        NSDate date = new NSDate();
+
+        public NSDatePicker()
+        {
+        }
+
+        protected NSDatePicker(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("initWithCoder:")]
+        public NSDatePicker(NSCoder coder) : base(coder)
+        {
+        }
+
+        internal override NSCell CreateCell() => new NSDatePickerCell();
+
+        public virtual NSDate DateValue
+        {
+            get => date;
+            set => date = value ?? new NSDate();
+        }
+
+        public virtual NSDate MinDate { get; set; }
+
+        public virtual NSDate MaxDate { get; set; }
+
+        public virtual NSColor TextColor { get; set; } = NSColor.ControlText;
+
+        public virtual NSColor BackgroundColor { get; set; }
+
+        public virtual bool DrawsBackground { get; set; }
+
+        public virtual bool Bezeled { get; set; }
+
+        public virtual bool Bordered { get; set; }
+
+        public virtual NSDatePickerStyle DatePickerStyle { get; set; }
+
+        public virtual NSDatePickerElementFlags DatePickerElements { get; set; } = NSDatePickerElementFlags.YearMonthDate;
+
+        public virtual NSLocale Locale { get; set; }
+
+        public virtual NSTimeZone TimeZone { get; set; }
+
+        public override string StringValue
+        {
+            get => ((DateTime)date).ToLocalTime().ToString("d", System.Globalization.CultureInfo.CurrentCulture);
+            set
+            {
+                if (DateTime.TryParse(value, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.AssumeLocal, out var d))
+                {
+                    date = (NSDate)d;
+                }
+            }
+        }
+
+        public override NSObject ObjectValue
+        {
+            get => date;
+            set => date = value as NSDate ?? date;
+        }
+
+        /// <summary>A person picks a date: it is set, then the action is sent.</summary>
+        internal void UserPick(NSDate value)
+        {
+            DateValue = value;
+            SendAction(Action, Target);
+        }
+    }
+
+    public enum NSImageScale : ulong
+    {
+        ProportionallyDown = 0,
+        AxesIndependently = 1,
+        None = 2,
+        ProportionallyUpOrDown = 3,
+    }
+
+    public enum NSImageAlignment : ulong
+    {
+        Center = 0,
+        Top = 1,
+        TopLeft = 2,
+        TopRight = 3,
+        Left = 4,
+        Bottom = 5,
+        BottomLeft = 6,
+        BottomRight = 7,
+        Right = 8,
+    }
+
+    [Register("NSImageView", true)]
+    public partial class NSImageView : NSControl
+    {
+        public NSImageView()
+        {
+        }
+
+        public NSImageView(CGRect frameRect) : base(frameRect)
+        {
+        }
+
+        protected NSImageView(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("initWithCoder:")]
+        public NSImageView(NSCoder coder) : base(coder)
+        {
+        }
+
+        internal override NSCell CreateCell() => new NSImageCell();
+
+        public virtual NSImage Image
+        {
+            get => Cell.Image;
+            set => Cell.Image = value;
+        }
+
+        public virtual NSImageScale ImageScaling { get; set; }
+
+        public virtual NSImageAlignment ImageAlignment { get; set; }
+
+        public virtual bool Editable { get; set; }
+
+        public virtual bool Animates { get; set; }
+
+        public virtual bool AllowsCutCopyPaste { get; set; }
+    }
+
+    [Register("NSSlider", true)]
+    public partial class NSSlider : NSControl
+    {
+        public NSSlider()
+        {
+        }
+
+        protected NSSlider(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("initWithCoder:")]
+        public NSSlider(NSCoder coder) : base(coder)
+        {
+        }
+
+        internal override NSCell CreateCell() => new NSSliderCell();
+
+        public virtual double MinValue { get; set; }
+
+        public virtual double MaxValue { get; set; } = 100;
+
+        public virtual nint TickMarksCount { get; set; }
+
+        public virtual bool AllowsTickMarkValuesOnly { get; set; }
+
+        public override double DoubleValue
+        {
+            get => base.DoubleValue;
+            set => base.DoubleValue = Math.Max(MinValue, Math.Min(MaxValue, value));
+        }
+
+        /// <summary>A person drags the knob to the value: it is set, then the action is sent.</summary>
+        internal void UserSlide(double value)
+        {
+            DoubleValue = value;
+            SendAction(Action, Target);
+        }
+
+        internal override void NibApply(XElement e)
+        {
+            base.NibApply(e);
+            var cell = e.Elements().FirstOrDefault(c => (string)c.Attribute("key") == "cell") ?? e;
+            MinValue = (double?)cell.Attribute("minValue") ?? MinValue;
+            MaxValue = (double?)cell.Attribute("maxValue") ?? MaxValue;
+            var v = (double?)cell.Attribute("doubleValue");
+            if (v.HasValue)
+            {
+                DoubleValue = v.Value;
+            }
+        }
+    }
+
+    [Register("NSStepper", true)]
+    public class NSStepper : NSControl
+    {
+        public NSStepper()
+        {
+        }
+
+        protected NSStepper(IntPtr handle) : base(handle)
+        {
+        }
+
+        internal override NSCell CreateCell() => new NSStepperCell();
+
+        public virtual double MinValue { get; set; }
+
+        public virtual double MaxValue { get; set; } = 59;
+
+        public virtual double Increment { get; set; } = 1;
+    }
+
+    [Register("NSLevelIndicator", true)]
+    public class NSLevelIndicator : NSControl
+    {
+        public NSLevelIndicator()
+        {
+        }
+
+        protected NSLevelIndicator(IntPtr handle) : base(handle)
+        {
+        }
+
+        internal override NSCell CreateCell() => new NSLevelIndicatorCell();
+
+        public virtual double MinValue { get; set; }
+
+        public virtual double MaxValue { get; set; } = 2;
+    }
+
+    [Register("NSSegmentedControl", true)]
+    public class NSSegmentedControl : NSControl
+    {
+        readonly List<string> labels = new List<string>();
+
+        public NSSegmentedControl()
+        {
+        }
+
+        protected NSSegmentedControl(IntPtr handle) : base(handle)
+        {
+        }
+
+        internal override NSCell CreateCell() => new NSSegmentedCell();
+
+        public virtual nint SegmentCount
+        {
+            get => labels.Count;
+            set
+            {
+                while (labels.Count < value)
+                {
+                    labels.Add(string.Empty);
+                }
+                while (labels.Count > value)
+                {
+                    labels.RemoveAt(labels.Count - 1);
+                }
+            }
+        }
+
+        public virtual nint SelectedSegment { get; set; } = -1;
+
+        public virtual void SetLabel(string label, nint segment)
+        {
+            SegmentCount = (nint)Math.Max((long)SegmentCount, (long)segment + 1);
+            labels[(int)segment] = label;
+        }
+
+        public virtual string GetLabel(nint segment) => labels[(int)segment];
+
+        public virtual void SetSelected(bool selected, nint segment)
+        {
+            if (selected)
+            {
+                SelectedSegment = segment;
+            }
+        }
+    }
+
+    public enum NSMatrixMode : ulong
+    {
+        Radio = 0,
+        Highlight = 1,
+        List = 2,
+        Track = 3,
+    }
+
+    [Register("NSMatrix", true)]
+    public partial class NSMatrix : NSControl
+    {
+        readonly List<NSCell> cells = new List<NSCell>();
+
+        public NSMatrix()
+        {
+        }
+
+        protected NSMatrix(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("initWithCoder:")]
+        public NSMatrix(NSCoder coder) : base(coder)
+        {
+        }
+
+        public virtual NSMatrixMode Mode { get; set; } = NSMatrixMode.Radio;
+
+        public virtual NSCell[] Cells => cells.ToArray();
+
+        public virtual NSCell SelectedCell => cells.FirstOrDefault(c => c.State == NSCellStateValue.On);
+
+        public virtual nint SelectedTag => SelectedCell?.Tag ?? -1;
+
+        public virtual nint SelectedRow => cells.FindIndex(c => c.State == NSCellStateValue.On);
+
+        public virtual nint SelectedColumn => SelectedRow >= 0 ? 0 : -1;
+
+        public virtual NSCell CellWithTag(nint tag) => cells.FirstOrDefault(c => c.Tag == tag);
+
+        public virtual void AddRow()
+        {
+            AddCell(new NSButtonCell());
+        }
+
+        internal void AddCell(NSCell cell)
+        {
+            cells.Add(cell);
+            cell.ControlView = this;
+        }
+
+        /// <summary>Selects a cell: in radio mode it turns on and the others off.</summary>
+        public virtual void SelectCell(NSCell aCell)
+        {
+            foreach (var c in cells)
+            {
+                if (c == aCell)
+                {
+                    c.State = NSCellStateValue.On;
+                }
+                else if (Mode == NSMatrixMode.Radio)
+                {
+                    c.State = NSCellStateValue.Off;
+                }
+            }
+        }
+
+        public virtual bool SelectCellWithTag(nint tag)
+        {
+            var c = CellWithTag(tag);
+            if (c != null)
+            {
+                SelectCell(c);
+            }
+            return c != null;
+        }
+
+        public virtual void SelectCell(nint row, nint column)
+        {
+            if (row >= 0 && row < cells.Count)
+            {
+                SelectCell(cells[(int)row]);
+            }
+        }
+
+        public override NSCell Cell
+        {
+            get => SelectedCell ?? base.Cell;
+            set => base.Cell = value;
+        }
+
+        /// <summary>A person clicks a cell: it is selected, then the cell's action or the matrix's is sent.</summary>
+        internal void UserClick(NSCell cell)
+        {
+            if (!cell.Enabled)
+            {
+                return;
+            }
+            if (Mode == NSMatrixMode.Radio)
+            {
+                SelectCell(cell);
+            }
+            else
+            {
+                cell.SetNextState();
+            }
+            var ac = cell as NSActionCell;
+            if (ac?.Action != null)
+            {
+                NSApplication.SharedApplication.SendAction(ac.Action, ac.Target, this);
+            }
+            else
+            {
+                SendAction(Action, Target);
+            }
+        }
+
+        internal override void NibAttach(string key, string container, NSObject child)
+        {
+            if ((container == "cells" || container == "column") && child is NSCell c)
+            {
+                AddCell(c);
+            }
+            else if (key == "prototype")
+            {
+            }
+            else
+            {
+                base.NibAttach(key, container, child);
+            }
+        }
+
+        internal override void NibApply(XElement e)
+        {
+            base.NibApply(e);
+            Mode = NibAttr(e, "mode") == "highlight" ? NSMatrixMode.Highlight : NibAttr(e, "mode") == "list" ? NSMatrixMode.List : NSMatrixMode.Radio;
+        }
+    }
+
+    public enum NSProgressIndicatorStyle : ulong
+    {
+        Bar = 0,
+        Spinning = 1,
+    }
+
+    [Register("NSProgressIndicator", true)]
+    public partial class NSProgressIndicator : NSView
+    {
+        public NSProgressIndicator()
+        {
+        }
+
+        protected NSProgressIndicator(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("initWithCoder:")]
+        public NSProgressIndicator(NSCoder coder) : base(coder)
+        {
+        }
+
+        public virtual double DoubleValue { get; set; }
+
+        public virtual double MinValue { get; set; }
+
+        public virtual double MaxValue { get; set; } = 100;
+
+        public virtual bool Indeterminate { get; set; } = true;
+
+        public virtual bool DisplayedWhenStopped { get; set; } = true;
+
+        public virtual bool UsesThreadedAnimation { get; set; }
+
+        public virtual NSProgressIndicatorStyle Style { get; set; }
+
+        /// <summary>True between StartAnimation and StopAnimation.</summary>
+        public virtual bool IsAnimating { get; private set; }
+
+        public virtual void StartAnimation(NSObject sender)
+        {
+            IsAnimating = true;
+        }
+
+        public virtual void StopAnimation(NSObject sender)
+        {
+            IsAnimating = false;
+        }
+
+        public virtual void IncrementBy(double delta)
+        {
+            DoubleValue += delta;
+        }
+
+        internal override void NibApply(XElement e)
+        {
+            base.NibApply(e);
+            Indeterminate = !NibNo(e, "indeterminate");
+            Style = NibAttr(e, "style") == "spinning" ? NSProgressIndicatorStyle.Spinning : NSProgressIndicatorStyle.Bar;
+            MaxValue = (double?)e.Attribute("maxValue") ?? MaxValue;
+        }
+    }
+}
