@@ -235,10 +235,9 @@ namespace ScanManagerReceipt
                 string errorLog = "";
                 try
                 {
-                    var helper = new DralaNia.QuickBooks.QBUploadHelper(Foundation.NSUserDefaults.StandardUserDefaults.StringForKey("RealmId"), Foundation.NSUserDefaults.StandardUserDefaults.StringForKey("AccessToken"));
-                    // The helper is created from the stored token before this refresh runs, so the
-                    // refresh must not make those stored values obsolete.
+                    // Refreshed first, so the helper gets the new access token.
                     await QuickBooks.QBUploadWindowController.RefreshAccessToken();
+                    var helper = new DralaNia.QuickBooks.QBUploadHelper(Foundation.NSUserDefaults.StandardUserDefaults.StringForKey("RealmId"), Foundation.NSUserDefaults.StandardUserDefaults.StringForKey("AccessToken"));
                     // The order matters: vendors, then accounts, then payment methods, then sales
                     // taxes. A failure partway through leaves the earlier imports already written.
                     await this.ImportQuickbooksOnlineVendors(dataBaseController.DataBase, helper);

@@ -82,14 +82,12 @@ namespace ScanManagerReceipt.MYOB
                 int caseCode = 0;
                 try
                 {
+                    // Refreshed first, so the helper gets the new access token.
+                    await MYOBUploadWindowController.RefreshAccessToken();
                     var helper = new MyObUploadHelper(MYOBConfig.Instance.AccessToken,
                                                         MYOBConfig.Instance.CompanyURL,
                                                         string.Empty, string.Empty,
                                                         MYOBConfig.Instance.IsOldEssentials);
-
-                    // Refreshed after the helper has been built, so the helper holds the token
-                    // from before the refresh.
-                    await MYOBUploadWindowController.RefreshAccessToken();
    
                     await ImportMYOBAccounts(dataBaseController.DataBase, helper);             
                     await ImportMYOBVendors(dataBaseController.DataBase, helper);

@@ -190,7 +190,16 @@ namespace ScanManagerReceipt.MYOB
             var reshToken = MYOBConfig.Instance.RefreshToken;
             if(!string.IsNullOrEmpty(reshToken))
             {
-                var authInfo =await MyObUploadHelper.RefreshAccessToken(reshToken);
+                DralaNia.MYOB.OAuth2Info authInfo;
+                try
+                {
+                    authInfo = await MyObUploadHelper.RefreshAccessToken(reshToken);
+                }
+                catch (System.Net.Http.HttpRequestException e) when (e.StatusCode != null)
+                {
+                    // The service refused the refresh token; callers catch this to sign in again.
+                    throw new MyObRefreshTokenException(e);
+                }
                 MYOBConfig.Instance.AccessToken = authInfo.AccessToken;
                 MYOBConfig.Instance.RefreshToken = authInfo.RefreshToken;
             }

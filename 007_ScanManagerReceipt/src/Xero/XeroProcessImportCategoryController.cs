@@ -123,8 +123,8 @@ namespace ScanManagerReceipt.Xero
 				uint error_code = 0; 
 				try
 				{
-					var helper = new XEROUploadHelper(XeroConfig.Instance.TenantId, XeroConfig.Instance.AccessToken);
 					await XeroUploadWindowController.RefreshAccessToken();
+					var helper = new XEROUploadHelper(XeroConfig.Instance.TenantId, XeroConfig.Instance.AccessToken);
 					await ImportXeroVendors(dataBaseController.DataBase, helper, XeroConfig.Instance.LastUpdateTime);
 					await ImportXeroAccounts(dataBaseController.DataBase, helper, XeroConfig.Instance.LastUpdateTime);
 					await ImportXeroPaymentMethod(dataBaseController.DataBase, helper, XeroConfig.Instance.LastUpdateTime);
