@@ -71,7 +71,7 @@ namespace ScanManagerReceipt.QuickBooks
 				// so the window can finish loading first.
 				Task.Run(async () => {
 					await Task.Delay(100);
-					Process.Start(authURL);
+					InvokeOnMainThread(() => NSWorkspace.SharedWorkspace.OpenUrl(NSUrl.FromString(authURL)));
 				});
 			}catch { }
 
