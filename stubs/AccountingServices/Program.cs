@@ -35,9 +35,22 @@ namespace AccountingServices
                 Console.Error.WriteLine("usage: AccountingServices <data.json> [--urls http://127.0.0.1:5151]");
                 return 2;
             }
-            var store = new Store(JsonNode.Parse(File.ReadAllText(args[0])).AsObject());
+            var app = Build(args[0], args.Skip(1).ToArray());
+            app.Lifetime.ApplicationStarted.Register(() =>
+                Console.WriteLine("AccountingServices stand-in listening on " + string.Join(", ", app.Urls)));
+            app.Run();
+            return 0;
+        }
 
-            var builder = WebApplication.CreateBuilder(args.Skip(1).ToArray());
+        /// <summary>
+        /// The server for a data file, not yet started; a test can start it in its own process
+        /// (StartAsync; with --urls http://127.0.0.1:0 the port is read from Urls afterwards).
+        /// </summary>
+        public static WebApplication Build(string dataFile, string[] args)
+        {
+            var store = new Store(JsonNode.Parse(File.ReadAllText(dataFile)).AsObject());
+
+            var builder = WebApplication.CreateBuilder(args);
             if (string.IsNullOrEmpty(builder.Configuration["urls"]))
             {
                 builder.WebHost.UseUrls(DefaultUrl);
@@ -99,11 +112,7 @@ namespace AccountingServices
             QuickBooks.Map(app, store);
             Xero.Map(app, store);
             Myob.Map(app, store);
-
-            app.Lifetime.ApplicationStarted.Register(() =>
-                Console.WriteLine("AccountingServices stand-in listening on " + string.Join(", ", app.Urls)));
-            app.Run();
-            return 0;
+            return app;
         }
     }
 
