@@ -1,0 +1,100 @@
+// Headless stand-in for Xamarin.Mac's WebKit.WebView (legacy WebKit) and its main frame: nothing is fetched or shown.
+// LoadRequest records the request, prints one line to stderr and raises WebView.LoadRequested; a test or try then
+// plays the browser with Navigate(url), which makes url the main frame's page and calls the frame-load delegate's
+// FinishedLoad, as a finished page load does.
+using System;
+using Foundation;
+using AppKit;
+
+namespace WebKit
+{
+    [Register("WebView", true)]
+    public class WebView : NSView
+    {
+        WebFrame mainFrame;
+
+        public WebView()
+        {
+        }
+
+        protected WebView(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("initWithCoder:")]
+        public WebView(NSCoder coder) : base(coder)
+        {
+        }
+
+        /// <summary>Raised on the loading thread each time a frame of a web view is asked to load a request.</summary>
+        public static event Action<WebView, NSUrlRequest> LoadRequested;
+
+        public WebFrame MainFrame => mainFrame ?? (mainFrame = new WebFrame(this));
+
+        public WebFrameLoadDelegate FrameLoadDelegate { get; set; }
+
+        /// <summary>
+        /// Stand-in hook: the main frame ends up showing url (after redirects, say) and the frame-load delegate
+        /// hears FinishedLoad. Call it on the main thread.
+        /// </summary>
+        public void Navigate(string url)
+        {
+            MainFrame.DataSource = new WebDataSource(new NSUrlRequest(new NSUrl(url)));
+            FrameLoadDelegate?.FinishedLoad(this, MainFrame);
+        }
+
+        internal void OnLoadRequested(NSUrlRequest request)
+        {
+            Console.Error.WriteLine("WebView: load " + request?.Url?.AbsoluteString);
+            LoadRequested?.Invoke(this, request);
+        }
+    }
+
+    [Register("WebFrame", true)]
+    public class WebFrame : NSObject
+    {
+        internal WebFrame(WebView webView)
+        {
+            WebView = webView;
+        }
+
+        public WebView WebView { get; }
+
+        /// <summary>The page the frame shows (null before any load).</summary>
+        public WebDataSource DataSource { get; internal set; }
+
+        public void LoadRequest(NSUrlRequest request)
+        {
+            DataSource = new WebDataSource(request);
+            WebView.OnLoadRequested(request);
+        }
+    }
+
+    [Register("WebDataSource", true)]
+    public class WebDataSource : NSObject
+    {
+        internal WebDataSource(NSUrlRequest request)
+        {
+            Request = request;
+        }
+
+        public NSUrlRequest Request { get; }
+    }
+
+    [Register("WebFrameLoadDelegate", true)]
+    public class WebFrameLoadDelegate : NSObject
+    {
+        public WebFrameLoadDelegate()
+        {
+        }
+
+        protected WebFrameLoadDelegate(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("webView:didFinishLoadForFrame:")]
+        public virtual void FinishedLoad(WebView sender, WebFrame forFrame)
+        {
+        }
+    }
+}
