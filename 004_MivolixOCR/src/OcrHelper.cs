@@ -315,7 +315,7 @@ namespace Mivolix.OCR
         /// <param name="ignoreList">do not match string is in this</param>
         /// <param name="bUseFirstTarget">if true, use first target.Else,use last target</param>
         /// <param name="StartTargetIndex">search string is in targetList[StartTargetIndex]</param>
-        public static CFoundObject SearchString(string sourceString, string[] targetList, string[] ignoreList,bool bUseFirstTarget, int StartTargetIndex,ValidationDelegate validationMethod = null,string hintString = null)
+        public static CFoundObject SearchString(string sourceString, string[] targetList, string[] ignoreList = null, bool bUseFirstTarget = true, int StartTargetIndex = 0, ValidationDelegate validationMethod = null, string hintString = null)
         {
             // Ignore matches that overlap one already kept are dropped here, so the first ignore
             // pattern to cover a range keeps it.

@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Mivolix.OCR.Accounting.Receipt;
-using Mivolix.OCR.Accounting.Invoice;
+// The invoice issue puts this using back once src/Accounting/Invoice/** is in the build.
+// using Mivolix.OCR.Accounting.Invoice;
 using Mivolix.OCR.Engine;
 using Mivolix.OCR.Intermediate;
 using Mivolix.OCR.Analyzer;
@@ -91,7 +92,11 @@ namespace Mivolix.OCR.Accounting
         protected AccountingOcrType CheckOcrType(ref IntermediateOcredData interData,
                        OcrParameter parameter)
         {
-            AccountingTypeOcrAnalyzer analyzer = new AccountingTypeOcrAnalyzer();
+            // Canadian pages add their own invoice words.
+            AccountingTypeOcrAnalyzer analyzer =
+                this.AccountingOcrLanguage == AccountingOcrLanguage.CanadianFrench ? new OCRMgr.Particulars.Accounting.Analyzer.ENCA.AccountingFRCATypeOcrAnalyzer()
+                : this.AccountingOcrLanguage == AccountingOcrLanguage.CanadianEnglish ? new OCRMgr.Particulars.Accounting.Analyzer.ENCA.AccountingENCATypeOcrAnalyzer()
+                : new AccountingTypeOcrAnalyzer();
 
             if (analyzer.LoadIntermediateData(ref interData))
             {
@@ -129,6 +134,10 @@ namespace Mivolix.OCR.Accounting
 
         protected OcredData DoInvoiceAnalyze(ref IntermediateOcredData interData)
         {
+            // The invoice issue fills this branch: once src/Accounting/Invoice/** is in the build,
+            // it drops this return and the comment marks around the body below.
+            return null;
+            /*
             // If the factory returns null, an empty InvoiceOcredData is returned.
             OcredData  ocredData = new InvoiceOcredData();
             //Prepare OCR context to perform invoice analysis
@@ -142,6 +151,7 @@ namespace Mivolix.OCR.Accounting
             }
 
             return ocredData;
+            */
         }
     }
 }

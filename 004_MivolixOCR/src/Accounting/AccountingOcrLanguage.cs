@@ -24,5 +24,19 @@ namespace Mivolix.OCR.Accounting
         /// A fourth language choice, next to the English variants listed above.
         /// </summary>
         CanadianFrench,
+
+        // The same languages under the names the receipt manager uses.
+        EN_US = English,
+        EN_CA = CanadianEnglish,
+        FR_CA = CanadianFrench,
+        EN_AU = EnglishAustralia,
+        EnglishOtherThanAustraliaAndCanada = English,
+        EnglishCanada = CanadianEnglish,
+        FranceCanada = CanadianFrench,
+        EnglishAustraria = EnglishAustralia,
+        USEnglish = English,
+        CAEnglish = CanadianEnglish,
+        CAFrench = CanadianFrench,
+        AUEnglish = EnglishAustralia,
     }
 }

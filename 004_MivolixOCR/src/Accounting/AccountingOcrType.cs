@@ -18,6 +18,14 @@ namespace Mivolix.OCR.Accounting
         /// <summary>
         /// インボイス OCR 処理
         /// </summary>
-        Invoice
+        Invoice,
+
+        /// <summary>
+        /// The receipt manager's names: its default mode tells receipts from invoices (Auto), an
+        /// invoice document is read as one (Invoice), any other document as a receipt (Receipt).
+        /// </summary>
+        Commercial = Auto,
+        ExpensePlus = Invoice,
+        DefaultMivolixOcr = Receipt,
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Mivolix.OCR.Accounting.Common;
 using Mivolix.OCR.Intermediate;
 
 namespace Mivolix.OCR.Accounting.Receipt.EN

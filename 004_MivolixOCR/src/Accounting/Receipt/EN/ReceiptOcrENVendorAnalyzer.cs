@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Mivolix.OCR.Accounting.Common;
 
 namespace Mivolix.OCR.Accounting.Receipt.EN
 {

@@ -367,7 +367,7 @@ namespace Mivolix.OCR.Accounting.Receipt.EN
         private bool IsNeedUseOldDate(string ocredString)
         {
             // A null result means none of the keywords was found.
-            string ruledOutString = OcrHelper.SearchString(ocredString, NewDateRequireList, null, true);
+            string ruledOutString = OcrHelper.SearchString(ocredString, NewDateRequireList, null, true)?.OcredObj?.Value;
             return ruledOutString == null;
         }
 

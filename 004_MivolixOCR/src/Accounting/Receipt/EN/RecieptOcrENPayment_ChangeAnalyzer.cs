@@ -4,7 +4,6 @@ namespace Mivolix.OCR.Accounting.Receipt.EN
 
     using Mivolix.OCR.Accounting;
     using Mivolix.OCR.Accounting.Receipt;    
-    using static Mivolix.OCR.Accounting.Receipt.AbsTaxOcredObject;
 
     /// <summary>
     /// Finds the change amount, skipping lines such as cash back, savings or tendered that also

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using static Mivolix.OCR.Accounting.OcrHelper;
 
 namespace Mivolix.OCR.Accounting.Receipt.EN
 {

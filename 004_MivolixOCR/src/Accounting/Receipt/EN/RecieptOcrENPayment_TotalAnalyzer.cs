@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using com.mivolix.bizreceipt;
-using com.mivolix.bizreceipt.databean;
-using Mivolix.OCR.Accounting.Utility;
 
 namespace Mivolix.OCR.Accounting.Receipt.EN
 {

@@ -1,4 +1,3 @@
-using Mivolix.OCR.Helper;
 using System;
 using System.Globalization;
 using System.Linq;

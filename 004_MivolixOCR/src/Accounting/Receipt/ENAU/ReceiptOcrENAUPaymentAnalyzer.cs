@@ -1,5 +1,4 @@
 using Mivolix.OCR.Accounting.Receipt.EN;
-using Mivolix.OCR.Helper;
 using System;
 using System.Globalization;
 using System.Linq;

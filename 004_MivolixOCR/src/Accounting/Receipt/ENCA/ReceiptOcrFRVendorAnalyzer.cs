@@ -1,5 +1,4 @@
 using Mivolix.OCR.Accounting.Receipt.EN;
-using Mivolix.OCR.Helper;
 
 namespace Mivolix.OCR.Accounting.Receipt.ENCA
 {

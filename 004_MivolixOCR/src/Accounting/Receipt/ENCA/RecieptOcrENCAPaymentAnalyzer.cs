@@ -134,7 +134,7 @@ namespace Mivolix.OCR.Accounting.Receipt.ENCA
             res.OcredObj.Value = rPrice;
 
             decimal purePrice = 0;
-            if (SafeParse(rPrice, ref purePrice))
+            if (SafeParse(rPrice, out purePrice))
             {
                 //先頭部分のスペースの分を足しておく
                 var aObj = new AmountOcredObject(res.OcredObj, purePrice);

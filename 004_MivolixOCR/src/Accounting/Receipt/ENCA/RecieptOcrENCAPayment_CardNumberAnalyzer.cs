@@ -1,4 +1,3 @@
-using Mivolix.MrPh.Utility;
 
 namespace Mivolix.OCR.Accounting.Receipt.ENCA
 {

@@ -36,7 +36,7 @@ namespace Mivolix.OCR.Accounting.Receipt.ENCA
 
                 //Normarl search routine
                 foundObj = OcrHelper.SearchString(Parent.OcredString, InstantSearchValues, IgnorePaymentMethodList,
-                                        validationFunc: (ref CFoundObject canInfo) => {
+                                        validationMethod: (ref CFoundObject canInfo) => {
                                             // A candidate needs a decimal with two digits after
                                             // the point, allowing OCR spaces such as "12 . 3 4",
                                             // and a value over one dollar.
@@ -57,7 +57,7 @@ namespace Mivolix.OCR.Accounting.Receipt.ENCA
                         var CardTypeExpression = string.Format(@"(?<={0}.*)" + Parent.PRICE_EXPRESSION, OcrHelper.ExcapeExpressionString(cardName));
                         InstantSearchValues[0] = CardTypeExpression;
                         foundObj = OcrHelper.SearchString(Parent.OcredString, InstantSearchValues, IgnoreTotalList,
-                                    validationFunc: (ref CFoundObject canInfo) => {
+                                    validationMethod: (ref CFoundObject canInfo) => {
                                         return Parent.IsFoundValueOverOneDoller(canInfo.OcredObj);
                                     }
                                     );
@@ -77,7 +77,7 @@ namespace Mivolix.OCR.Accounting.Receipt.ENCA
                         var CardTypeExpression = string.Format(@"(?<={0}.*)" + Parent.PRICE_EXPRESSION, OcrHelper.ExcapeExpressionString(cardName));
                         InstantSearchValues[0] = CardTypeExpression;
                         foundObj = OcrHelper.SearchString(Parent.OcredString, InstantSearchValues, IgnoreTotalList,
-                                    validationFunc: (ref CFoundObject canInfo) => {
+                                    validationMethod: (ref CFoundObject canInfo) => {
                                         return Parent.IsFoundValueOverOneDoller(canInfo.OcredObj);
                                     }
                                     );
@@ -95,7 +95,7 @@ namespace Mivolix.OCR.Accounting.Receipt.ENCA
                     var CardTypeExpression = string.Format(@"(?<={0}.*)" + Parent.PRICE_EXPRESSION, OcrHelper.ExcapeExpressionString("CREDIT"));
                     InstantSearchValues[0] = CardTypeExpression;
                     foundObj = OcrHelper.SearchString(Parent.OcredString, InstantSearchValues, IgnoreTotalList,
-                                validationFunc: (ref CFoundObject canInfo) =>
+                                validationMethod: (ref CFoundObject canInfo) =>
                                 {
                                     return Parent.IsFoundValueOverOneDoller(canInfo.OcredObj);
                                 }
@@ -114,8 +114,8 @@ namespace Mivolix.OCR.Accounting.Receipt.ENCA
             // searching from the front of the text.
             if ((Price == null) || (Price.Amount == decimal.Zero))
             {
-                foundObj = OcrHelper.SearchString(Parent.OcredString, SearchPurchaseList, IgnoreTotalList, isFront: true,
-                                        validationFunc: (ref CFoundObject canInfo) => {
+                foundObj = OcrHelper.SearchString(Parent.OcredString, SearchPurchaseList, IgnoreTotalList,
+                                        validationMethod: (ref CFoundObject canInfo) => {
                                             return Parent.IsFoundValueOverOneDoller(canInfo.OcredObj);
                                         }
                                     );

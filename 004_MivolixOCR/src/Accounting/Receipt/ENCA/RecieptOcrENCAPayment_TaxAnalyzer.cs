@@ -1,5 +1,4 @@
 using Mivolix.OCR.Accounting.Receipt.EN;
-using Mivolix.OCR.Accounting.Receipt.RegionAnalyzer_US;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -119,8 +118,7 @@ namespace Mivolix.OCR.Accounting.Receipt.ENCA
             AmountOcredObject lastTax = null;
 
             // search complete tax method.
-            var foundObj = OcrHelper.SearchString(Parent.OcredString, SearchTaxList, IgnoreTexList,
-                FieldName:"tax");
+            var foundObj = OcrHelper.SearchString(Parent.OcredString, SearchTaxList, IgnoreTexList);
             if (foundObj != null)
             {
                 // Later search patterns get less reliability, 3 points lower for each step in the

@@ -115,7 +115,7 @@ namespace Mivolix.OCR.Accounting.Receipt.FR
 
             found.OcredObj.Value = strValue;
             decimal decimalValue = 0;
-            if (SafeParse(strValue, ref decimalValue))
+            if (SafeParse(strValue, out decimalValue))
             {
                 AmountOcredObject newObj = new AmountOcredObject(found.OcredObj, decimalValue);
                 // Positions found are relative to srcObj's text, so srcObj.Begin is added to place

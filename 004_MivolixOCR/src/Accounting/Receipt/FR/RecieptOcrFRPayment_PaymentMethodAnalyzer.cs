@@ -1,5 +1,4 @@
 using System.Linq;
-using Mivolix.MrPh.Utility;
 
 namespace Mivolix.OCR.Accounting.Receipt.FR
 {
