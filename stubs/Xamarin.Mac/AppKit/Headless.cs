@@ -60,6 +60,99 @@ namespace AppKit
 
         internal static void RaiseSheetBegun(NSWindow w) => SheetBegun?.Invoke(w);
 
+        /// <summary>
+        /// A person clicks: a control (disabled or hidden ones ignore it; checkboxes and radios change state), a menu
+        /// item (its action), a cell of a matrix, or a table row (with the column, optionally a double click).
+        /// </summary>
+        public static void Click(Foundation.NSObject target)
+        {
+            switch (target)
+            {
+                case NSMenuItem item:
+                    item.PerformAction();
+                    break;
+                case NSControl control:
+                    control.PerformClick(null);
+                    break;
+            }
+        }
+
+        public static void Click(NSMatrix matrix, NSCell cell) => matrix.UserClick(cell);
+
+        public static void Click(NSTableView table, nint row, nint column = -1, bool doubleClick = false) => table.UserClick(row, column, doubleClick);
+
+        public static void ClickHeader(NSTableView table, NSTableColumn column) => table.UserClickHeader(column);
+
+        /// <summary>
+        /// A person types into a text field or text view: begin editing, the new text with its change notice
+        /// (controlTextDidChange:/textDidChange:, Changed), and when <paramref name="endEditing"/> the end notice and
+        /// the field's action.
+        /// </summary>
+        public static void TypeText(NSView field, string text, bool endEditing = true)
+        {
+            switch (field)
+            {
+                case NSTextField tf:
+                    tf.UserBeginEditing();
+                    tf.UserChangeText(text);
+                    if (endEditing)
+                    {
+                        tf.UserEndEditing();
+                    }
+                    break;
+                case NSTextView tv:
+                    tv.UserBeginEditing();
+                    tv.UserChangeText(text);
+                    if (endEditing)
+                    {
+                        tv.UserEndEditing();
+                    }
+                    break;
+                default:
+                    throw new ArgumentException("not a text field or text view: " + field?.GetType().Name);
+            }
+        }
+
+        /// <summary>
+        /// A person picks an item: of a pop-up button (then its action), of a combo box (it opens, the item is
+        /// selected and its selection notice sent), or a date of a date picker, or a slider value.
+        /// </summary>
+        public static void Select(NSControl control, nint index)
+        {
+            switch (control)
+            {
+                case NSPopUpButton popup:
+                    popup.UserSelect(index);
+                    break;
+                case NSComboBox combo:
+                    combo.UserPopUp();
+                    combo.SelectItem(index);
+                    combo.UserDismiss();
+                    break;
+                case NSSlider slider:
+                    slider.UserSlide((long)index);
+                    break;
+                default:
+                    throw new ArgumentException("not a pop-up button, combo box or slider: " + control?.GetType().Name);
+            }
+        }
+
+        public static void Select(NSDatePicker picker, DateTime date) => picker.UserPick((Foundation.NSDate)date);
+
+        /// <summary>A person edits a table cell: the data source gets the value.</summary>
+        public static void EditCell(NSTableView table, nint row, NSTableColumn column, Foundation.NSObject value) => table.UserEdit(row, column, value);
+
+        /// <summary>The table's rows as drawing would show them (the data source and WillDisplayCell asked now).</summary>
+        public static List<string[]> ReadTable(NSTableView table) => table.DisplayRows();
+
+        /// <summary>Runs the main loop on this thread until the condition holds or the time is up; false on time-out.</summary>
+        public static bool RunUntil(Func<bool> condition, TimeSpan timeout)
+        {
+            var end = DateTime.UtcNow + timeout;
+            ObjCRuntime.MainLoop.RunUntil(() => condition() || DateTime.UtcNow > end);
+            return condition();
+        }
+
         /// <summary>Forgets queued answers, recorded alerts and URLs, and the event handlers.</summary>
         public static void Reset()
         {

@@ -1,0 +1,922 @@
+// Headless stand-in for Xamarin.Mac's AppKit.NSTableView, NSOutlineView, NSTableColumn and their data sources and
+// delegates: the table asks its data source for rows and values and tells its delegate (and the C# events) about
+// display, selection and clicks, as AppKit does; nothing is drawn. A table in a visible window "displays" its rows
+// on the main loop after ReloadData (values asked, WillDisplayCell raised); Headless.ReadTable does it at once.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using CoreGraphics;
+using Foundation;
+using ObjCRuntime;
+
+namespace AppKit
+{
+    public interface INSTableViewDataSource : INativeObject
+    {
+    }
+
+    public interface INSTableViewDelegate : INativeObject
+    {
+    }
+
+    public interface INSOutlineViewDataSource : INativeObject
+    {
+    }
+
+    public interface INSOutlineViewDelegate : INativeObject
+    {
+    }
+
+    [Register("NSTableViewDataSource", false)]
+    public class NSTableViewDataSource : NSObject, INSTableViewDataSource
+    {
+        public NSTableViewDataSource()
+        {
+        }
+
+        protected NSTableViewDataSource(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("numberOfRowsInTableView:")]
+        public virtual nint GetRowCount(NSTableView tableView) => 0;
+
+        [Export("tableView:objectValueForTableColumn:row:")]
+        public virtual NSObject GetObjectValue(NSTableView tableView, NSTableColumn tableColumn, nint row) => null;
+
+        [Export("tableView:setObjectValue:forTableColumn:row:")]
+        public virtual void SetObjectValue(NSTableView tableView, NSObject theObject, NSTableColumn tableColumn, nint row)
+        {
+        }
+    }
+
+    [Register("NSTableViewDelegate", false)]
+    public class NSTableViewDelegate : NSObject, INSTableViewDelegate
+    {
+        public NSTableViewDelegate()
+        {
+        }
+
+        protected NSTableViewDelegate(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("tableView:willDisplayCell:forTableColumn:row:")]
+        public virtual void WillDisplayCell(NSTableView tableView, NSObject cell, NSTableColumn tableColumn, nint row)
+        {
+        }
+
+        [Export("tableViewSelectionDidChange:")]
+        public virtual void SelectionDidChange(NSNotification notification)
+        {
+        }
+
+        [Export("tableView:shouldSelectRow:")]
+        public virtual bool ShouldSelectRow(NSTableView tableView, nint row) => true;
+
+        [Export("tableView:didClickTableColumn:")]
+        public virtual void DidClickTableColumn(NSTableView tableView, NSTableColumn tableColumn)
+        {
+        }
+    }
+
+    [Register("NSOutlineViewDataSource", false)]
+    public class NSOutlineViewDataSource : NSObject, INSOutlineViewDataSource
+    {
+        public NSOutlineViewDataSource()
+        {
+        }
+
+        protected NSOutlineViewDataSource(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("outlineView:numberOfChildrenOfItem:")]
+        public virtual nint GetChildrenCount(NSOutlineView outlineView, NSObject item) => 0;
+
+        [Export("outlineView:child:ofItem:")]
+        public virtual NSObject GetChild(NSOutlineView outlineView, nint childIndex, NSObject item) => null;
+
+        [Export("outlineView:isItemExpandable:")]
+        public virtual bool ItemExpandable(NSOutlineView outlineView, NSObject item) => false;
+
+        [Export("outlineView:objectValueForTableColumn:byItem:")]
+        public virtual NSObject GetObjectValue(NSOutlineView outlineView, NSTableColumn tableColumn, NSObject item) => null;
+
+        [Export("outlineView:setObjectValue:forTableColumn:byItem:")]
+        public virtual void SetObjectValue(NSOutlineView outlineView, NSObject theObject, NSTableColumn tableColumn, NSObject item)
+        {
+        }
+    }
+
+    public class NSTableViewCellEventArgs : EventArgs
+    {
+        public NSTableViewCellEventArgs(NSObject cell, NSTableColumn tableColumn, nint row)
+        {
+            Cell = cell;
+            TableColumn = tableColumn;
+            Row = row;
+        }
+
+        public NSObject Cell { get; }
+
+        public NSTableColumn TableColumn { get; }
+
+        public nint Row { get; }
+    }
+
+    public class NSTableViewTableEventArgs : EventArgs
+    {
+        public NSTableViewTableEventArgs(NSTableColumn tableColumn)
+        {
+            TableColumn = tableColumn;
+        }
+
+        public NSTableColumn TableColumn { get; }
+    }
+
+    [Flags]
+    public enum NSTableColumnResizing : ulong
+    {
+        None = 0,
+        Autoresizing = 1,
+        UserResizingMask = 2,
+    }
+
+    [Register("NSTableColumn", true)]
+    public partial class NSTableColumn : NSObject
+    {
+        NSTableHeaderCell headerCell = new NSTableHeaderCell();
+        NSCell dataCell = new NSTextFieldCell();
+
+        public NSTableColumn()
+        {
+        }
+
+        public NSTableColumn(string identifier)
+        {
+            Identifier = identifier;
+        }
+
+        protected NSTableColumn(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("initWithCoder:")]
+        public NSTableColumn(NSCoder coder) : base(coder)
+        {
+        }
+
+        public virtual string Identifier { get; set; }
+
+        public virtual NSTableView TableView { get; internal set; }
+
+        public virtual string Title
+        {
+            get => headerCell.StringValue;
+            set => headerCell.StringValue = value;
+        }
+
+        public virtual NSTableHeaderCell HeaderCell
+        {
+            get => headerCell;
+            set => headerCell = value ?? new NSTableHeaderCell();
+        }
+
+        public virtual NSCell DataCell
+        {
+            get => dataCell;
+            set => dataCell = value ?? new NSTextFieldCell();
+        }
+
+        public virtual nfloat Width { get; set; } = 100;
+
+        public virtual nfloat MinWidth { get; set; } = 10;
+
+        public virtual nfloat MaxWidth { get; set; } = 3.40282347e+38f;
+
+        public virtual bool Hidden { get; set; }
+
+        public virtual bool Editable { get; set; } = true;
+
+        public virtual string HeaderToolTip { get; set; }
+
+        public virtual NSTableColumnResizing ResizingMask { get; set; } = NSTableColumnResizing.Autoresizing | NSTableColumnResizing.UserResizingMask;
+
+        public virtual NSSortDescriptor SortDescriptorPrototype { get; set; }
+
+        public virtual void SizeToFit()
+        {
+        }
+
+        internal override void NibAttach(string key, string container, NSObject child)
+        {
+            if (key == "headerCell" && child is NSTableHeaderCell h)
+            {
+                headerCell = h;
+            }
+            else if (key == "dataCell" && child is NSCell c)
+            {
+                dataCell = c;
+            }
+        }
+
+        internal override void NibApply(XElement e)
+        {
+            Identifier = NibAttr(e, "identifier") ?? Identifier;
+            Width = (nfloat)((double?)e.Attribute("width") ?? (double)Width);
+            Hidden = NibYes(e, "hidden");
+            Editable = !NibNo(e, "editable");
+            HeaderToolTip = NibAttr(e, "headerToolTip");
+            var title = NibAttr(e, "title");
+            if (title != null)
+            {
+                Title = title;
+            }
+        }
+
+        public override string Description => $"<NSTableColumn: {Identifier}>";
+    }
+
+    [Register("NSSortDescriptor", true)]
+    public class NSSortDescriptor : NSObject
+    {
+        public NSSortDescriptor(string key, bool ascending)
+        {
+            Key = key;
+            Ascending = ascending;
+        }
+
+        public string Key { get; }
+
+        public bool Ascending { get; }
+
+        public NSSortDescriptor ReversedSortDescriptor => new NSSortDescriptor(Key, !Ascending);
+    }
+
+    [Register("NSTableHeaderView", true)]
+    public class NSTableHeaderView : NSView
+    {
+        public NSTableHeaderView()
+        {
+        }
+
+        protected NSTableHeaderView(IntPtr handle) : base(handle)
+        {
+        }
+
+        public virtual NSTableView TableView { get; set; }
+    }
+
+    [Flags]
+    public enum NSTableViewGridStyle : ulong
+    {
+        None = 0,
+        SolidVerticalLine = 1,
+        SolidHorizontalLine = 2,
+        DashedHorizontalGridLine = 8,
+    }
+
+    [Register("NSTableView", true)]
+    public partial class NSTableView : NSControl
+    {
+        readonly List<NSTableColumn> columns = new List<NSTableColumn>();
+        readonly SortedSet<nint> selection = new SortedSet<nint>();
+        NSObject dataSource;
+        NSObject tableDelegate;
+        nint rowCount = -1;
+        bool displayPosted;
+
+        public NSTableView()
+        {
+        }
+
+        public NSTableView(CGRect frameRect) : base(frameRect)
+        {
+        }
+
+        protected NSTableView(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("initWithCoder:")]
+        public NSTableView(NSCoder coder) : base(coder)
+        {
+        }
+
+        public event EventHandler SelectionDidChange;
+
+        public event EventHandler SelectionIsChanging;
+
+        public event EventHandler DoubleClick;
+
+        public event EventHandler<NSTableViewCellEventArgs> WillDisplayCell;
+
+        public event EventHandler<NSTableViewTableEventArgs> DidClickTableColumn;
+
+        public event EventHandler<NSTableViewTableEventArgs> DidDragTableColumn;
+
+        public event EventHandler ColumnDidMove;
+
+        public event EventHandler ColumnDidResize;
+
+        public virtual INSTableViewDataSource DataSource
+        {
+            get => dataSource as INSTableViewDataSource;
+            set => WeakDataSource = value as NSObject;
+        }
+
+        public virtual NSObject WeakDataSource
+        {
+            get => dataSource;
+            set
+            {
+                dataSource = value;
+                rowCount = -1;
+            }
+        }
+
+        public virtual INSTableViewDelegate Delegate
+        {
+            get => tableDelegate as INSTableViewDelegate;
+            set => tableDelegate = value as NSObject;
+        }
+
+        public virtual NSObject WeakDelegate
+        {
+            get => tableDelegate;
+            set => tableDelegate = value;
+        }
+
+        public virtual bool AllowsMultipleSelection { get; set; }
+
+        public virtual bool AllowsEmptySelection { get; set; } = true;
+
+        public virtual bool AllowsColumnReordering { get; set; } = true;
+
+        public virtual bool AllowsColumnResizing { get; set; } = true;
+
+        public virtual bool AllowsColumnSelection { get; set; }
+
+        public virtual bool UsesAlternatingRowBackgroundColors { get; set; }
+
+        public virtual nfloat RowHeight { get; set; } = 17;
+
+        public virtual NSTableViewGridStyle GridStyleMask { get; set; }
+
+        public virtual NSColor BackgroundColor { get; set; }
+
+        public virtual NSTableHeaderView HeaderView { get; set; } = new NSTableHeaderView();
+
+        public virtual NSTableColumn HighlightedTableColumn { get; set; }
+
+        public virtual Selector DoubleAction { get; set; }
+
+        public virtual NSSortDescriptor[] SortDescriptors { get; set; } = new NSSortDescriptor[0];
+
+        public virtual nint ClickedRow { get; private set; } = -1;
+
+        public virtual nint ClickedColumn { get; private set; } = -1;
+
+        public virtual nint EditedRow { get; private set; } = -1;
+
+        public virtual nint EditedColumn { get; private set; } = -1;
+
+        public virtual NSTableColumn[] TableColumns() => columns.ToArray();
+
+        public virtual nint ColumnCount => columns.Count;
+
+        /// <summary>Rows as the data source gives them (asked again after ReloadData).</summary>
+        public virtual nint RowCount
+        {
+            get
+            {
+                if (rowCount < 0)
+                {
+                    rowCount = AskRowCount();
+                }
+                return rowCount;
+            }
+        }
+
+        internal virtual nint AskRowCount()
+        {
+            if (dataSource == null)
+            {
+                return 0;
+            }
+            var r = Messaging.Send(dataSource, "numberOfRowsInTableView:", this);
+            return r is nint n ? n : r is int i ? i : 0;
+        }
+
+        public virtual nint SelectedRow => selection.Count == 0 ? -1 : selection.Min;
+
+        public virtual nint SelectedRowCount => selection.Count;
+
+        public virtual NSIndexSet SelectedRows
+        {
+            get
+            {
+                var s = new NSMutableIndexSet();
+                foreach (var r in selection)
+                {
+                    s.Add((nuint)(long)r);
+                }
+                return s;
+            }
+        }
+
+        public virtual nint SelectedColumn { get; private set; } = -1;
+
+        public virtual nint SelectedColumnsCount => SelectedColumn >= 0 ? 1 : 0;
+
+        public virtual void AddColumn(NSTableColumn tableColumn)
+        {
+            columns.Add(tableColumn);
+            tableColumn.TableView = this;
+        }
+
+        public virtual void RemoveColumn(NSTableColumn tableColumn)
+        {
+            if (columns.Remove(tableColumn))
+            {
+                tableColumn.TableView = null;
+                if (SelectedColumn >= columns.Count)
+                {
+                    SelectedColumn = -1;
+                }
+            }
+        }
+
+        public virtual void MoveColumn(nint oldIndex, nint newIndex)
+        {
+            var c = columns[(int)oldIndex];
+            columns.RemoveAt((int)oldIndex);
+            columns.Insert((int)newIndex, c);
+            ColumnDidMove?.Invoke(this, EventArgs.Empty);
+        }
+
+        public virtual nint FindColumn(NSString identifier) => columns.FindIndex(c => c.Identifier == identifier?.ToString());
+
+        public virtual NSTableColumn FindTableColumn(NSString identifier) => columns.FirstOrDefault(c => c.Identifier == identifier?.ToString());
+
+        public virtual nint IndexOfColumn(NSTableColumn column) => columns.IndexOf(column);
+
+        /// <summary>Asks the data source again; rows past the end leave the selection.</summary>
+        public virtual void ReloadData()
+        {
+            rowCount = AskRowCount();
+            var gone = selection.Where(r => r >= rowCount).ToList();
+            foreach (var r in gone)
+            {
+                selection.Remove(r);
+            }
+            if (gone.Count > 0)
+            {
+                NotifySelectionChanged();
+            }
+            PostDisplay();
+        }
+
+        public virtual void ReloadData(NSIndexSet rowIndexes, NSIndexSet columnIndexes) => PostDisplay();
+
+        public virtual void NoteNumberOfRowsChanged()
+        {
+            rowCount = AskRowCount();
+        }
+
+        void PostDisplay()
+        {
+            if (displayPosted || Window == null || !Window.IsVisible)
+            {
+                return;
+            }
+            displayPosted = true;
+            MainLoop.Post(() =>
+            {
+                displayPosted = false;
+                if (Window != null && Window.IsVisible && !IsHiddenOrHasHiddenAncestor)
+                {
+                    DisplayRows();
+                }
+            });
+        }
+
+        /// <summary>What drawing the rows asks: each visible column's value per row, then WillDisplayCell.</summary>
+        internal List<string[]> DisplayRows()
+        {
+            var rows = new List<string[]>();
+            var shown = columns.Where(c => !c.Hidden).ToList();
+            for (nint row = 0; row < RowCount; row++)
+            {
+                rows.Add(shown.Select(c => DisplayCell(c, row)).ToArray());
+            }
+            return rows;
+        }
+
+        string DisplayCell(NSTableColumn column, nint row)
+        {
+            var value = GetValue(column, row);
+            var cell = column.DataCell is NSTextFieldCell ? new NSTextFieldCell() : (NSCell)new NSCell();
+            cell.Font = column.DataCell.Font;
+            cell.Formatter = column.DataCell.Formatter;
+            cell.ObjectValue = value;
+            cell.ControlView = this;
+            WillDisplayCell?.Invoke(this, new NSTableViewCellEventArgs(cell, column, row));
+            Messaging.Send(tableDelegate, "tableView:willDisplayCell:forTableColumn:row:", this, cell, column, row);
+            return cell.StringValue;
+        }
+
+        internal virtual NSObject GetValue(NSTableColumn column, nint row)
+        {
+            return Messaging.Send(dataSource, "tableView:objectValueForTableColumn:row:", this, column, row) as NSObject;
+        }
+
+        internal virtual void SetValue(NSObject value, NSTableColumn column, nint row)
+        {
+            Messaging.Send(dataSource, "tableView:setObjectValue:forTableColumn:row:", this, value, column, row);
+        }
+
+        bool MaySelect(nint row)
+        {
+            if (tableDelegate == null || !Messaging.Responds(tableDelegate, "tableView:shouldSelectRow:"))
+            {
+                return true;
+            }
+            return (bool)Messaging.Send(tableDelegate, "tableView:shouldSelectRow:", this, row);
+        }
+
+        void NotifySelectionChanged()
+        {
+            SelectionDidChange?.Invoke(this, EventArgs.Empty);
+            Messaging.Send(tableDelegate, "tableViewSelectionDidChange:", NSNotification.FromName("NSTableViewSelectionDidChangeNotification", this));
+        }
+
+        public virtual void SelectRow(nint row, bool byExtendingSelection) => SelectRows(NSIndexSet.FromIndex(row), byExtendingSelection);
+
+        /// <summary>Selects the rows (as AppKit, a change in code also tells the delegate and SelectionDidChange).</summary>
+        public virtual void SelectRows(NSIndexSet indexes, bool byExtendingSelection)
+        {
+            var before = selection.ToList();
+            if (!byExtendingSelection)
+            {
+                selection.Clear();
+            }
+            foreach (var i in indexes)
+            {
+                var r = (nint)(long)i;
+                if (r >= 0 && r < RowCount)
+                {
+                    if (!AllowsMultipleSelection)
+                    {
+                        selection.Clear();
+                    }
+                    selection.Add(r);
+                }
+            }
+            if (!before.SequenceEqual(selection))
+            {
+                NotifySelectionChanged();
+            }
+        }
+
+        public virtual void DeselectRow(nint row)
+        {
+            if (selection.Remove(row))
+            {
+                NotifySelectionChanged();
+            }
+        }
+
+        public virtual void DeselectAll(NSObject sender)
+        {
+            if (selection.Count > 0)
+            {
+                selection.Clear();
+                NotifySelectionChanged();
+            }
+        }
+
+        public virtual void SelectAll(NSObject sender)
+        {
+            if (AllowsMultipleSelection)
+            {
+                SelectRows(NSIndexSet.FromNSRange(new NSRange(0, RowCount)), false);
+            }
+        }
+
+        public virtual bool IsRowSelected(nint row) => selection.Contains(row);
+
+        public virtual void SelectColumn(nint column, bool byExtendingSelection)
+        {
+            SelectedColumn = column;
+        }
+
+        public virtual void ScrollRowToVisible(nint row)
+        {
+        }
+
+        public virtual void ScrollColumnToVisible(nint column)
+        {
+        }
+
+        public virtual void EditColumn(nint column, nint row, NSEvent theEvent, bool select)
+        {
+            EditedColumn = column;
+            EditedRow = row;
+        }
+
+        public virtual void SetIndicatorImage(NSImage anImage, NSTableColumn tableColumn)
+        {
+            indicators[tableColumn] = anImage;
+        }
+
+        readonly Dictionary<NSTableColumn, NSImage> indicators = new Dictionary<NSTableColumn, NSImage>();
+
+        public virtual NSImage GetIndicatorImage(NSTableColumn tableColumn) => indicators.TryGetValue(tableColumn, out var i) ? i : null;
+
+        public virtual CGRect RectForRow(nint row) => new CGRect(0, row * RowHeight, Frame.Width, RowHeight);
+
+        public virtual nint RowAtPoint(CGPoint point) => RowHeight > 0 && point.Y >= 0 && point.Y < RowCount * RowHeight ? (nint)(long)(point.Y / RowHeight) : -1;
+
+        /// <summary>A person clicks a row (and column): the row is selected, then the action; a double click also
+        /// raises DoubleClick and sends the double action.</summary>
+        internal void UserClick(nint row, nint column, bool doubleClick)
+        {
+            ClickedRow = row;
+            ClickedColumn = column;
+            if (row >= 0 && row < RowCount && MaySelect(row) && !(selection.Count == 1 && selection.Contains(row)))
+            {
+                selection.Clear();
+                selection.Add(row);
+                NotifySelectionChanged();
+            }
+            SendAction(Action, Target);
+            if (doubleClick)
+            {
+                DoubleClick?.Invoke(this, EventArgs.Empty);
+                if (DoubleAction != null)
+                {
+                    NSApplication.SharedApplication.SendAction(DoubleAction, Target, this);
+                }
+            }
+            ClickedRow = -1;
+            ClickedColumn = -1;
+        }
+
+        /// <summary>A person clicks a column's header.</summary>
+        internal void UserClickHeader(NSTableColumn column)
+        {
+            DidClickTableColumn?.Invoke(this, new NSTableViewTableEventArgs(column));
+            Messaging.Send(tableDelegate, "tableView:didClickTableColumn:", this, column);
+        }
+
+        /// <summary>A person edits a cell: the data source gets the new value.</summary>
+        internal void UserEdit(nint row, NSTableColumn column, NSObject value)
+        {
+            EditedRow = row;
+            EditedColumn = columns.IndexOf(column);
+            SetValue(value, column, row);
+            EditedRow = -1;
+            EditedColumn = -1;
+            PostDisplay();
+        }
+
+        internal override void NibAttach(string key, string container, NSObject child)
+        {
+            if (container == "tableColumns" && child is NSTableColumn c)
+            {
+                AddColumn(c);
+            }
+            else if (key == "headerView" && child is NSTableHeaderView h)
+            {
+                HeaderView = h;
+                h.TableView = this;
+            }
+            else
+            {
+                base.NibAttach(key, container, child);
+            }
+        }
+
+        internal override bool NibSetOutlet(string property, NSObject destination)
+        {
+            switch (property)
+            {
+                case "dataSource":
+                    WeakDataSource = destination;
+                    return true;
+                case "delegate":
+                    WeakDelegate = destination;
+                    return true;
+            }
+            return base.NibSetOutlet(property, destination);
+        }
+
+        internal override void NibApply(XElement e)
+        {
+            base.NibApply(e);
+            AllowsMultipleSelection = NibYes(e, "allowsMultipleSelection");
+            AllowsEmptySelection = !NibNo(e, "allowsEmptySelection");
+            UsesAlternatingRowBackgroundColors = NibYes(e, "alternatingRowBackgroundColors");
+            RowHeight = (nfloat)((double?)e.Attribute("rowHeight") ?? (double)RowHeight);
+        }
+
+        internal override void NibConnectAction(NSObject target, Selector action)
+        {
+            Target = target;
+            Action = action;
+        }
+    }
+
+    [Register("NSOutlineView", true)]
+    public partial class NSOutlineView : NSTableView
+    {
+        readonly HashSet<NSObject> expanded = new HashSet<NSObject>();
+        List<(NSObject item, int level)> rows;
+
+        public NSOutlineView()
+        {
+        }
+
+        protected NSOutlineView(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("initWithCoder:")]
+        public NSOutlineView(NSCoder coder) : base(coder)
+        {
+        }
+
+        public new virtual INSOutlineViewDataSource DataSource
+        {
+            get => WeakDataSource as INSOutlineViewDataSource;
+            set => WeakDataSource = value as NSObject;
+        }
+
+        public override NSObject WeakDataSource
+        {
+            get => base.WeakDataSource;
+            set
+            {
+                base.WeakDataSource = value;
+                rows = null;
+            }
+        }
+
+        public virtual NSTableColumn OutlineTableColumn { get; set; }
+
+        public virtual bool AutoresizesOutlineColumn { get; set; } = true;
+
+        public virtual nfloat IndentationPerLevel { get; set; } = 16;
+
+        List<(NSObject item, int level)> Rows
+        {
+            get
+            {
+                if (rows == null)
+                {
+                    rows = new List<(NSObject, int)>();
+                    AddChildren(null, 0);
+                }
+                return rows;
+            }
+        }
+
+        void AddChildren(NSObject parent, int level)
+        {
+            var ds = WeakDataSource;
+            if (ds == null)
+            {
+                return;
+            }
+            var countObj = Messaging.Send(ds, "outlineView:numberOfChildrenOfItem:", this, parent);
+            var count = countObj is nint n ? (long)n : 0;
+            for (nint i = 0; i < count; i++)
+            {
+                var child = Messaging.Send(ds, "outlineView:child:ofItem:", this, i, parent) as NSObject;
+                rows.Add((child, level));
+                if (child != null && expanded.Contains(child) && IsExpandable(child))
+                {
+                    AddChildren(child, level + 1);
+                }
+            }
+        }
+
+        bool IsExpandable(NSObject item)
+        {
+            var r = Messaging.Send(WeakDataSource, "outlineView:isItemExpandable:", this, item);
+            return r is bool b && b;
+        }
+
+        internal override nint AskRowCount()
+        {
+            rows = null;
+            return Rows.Count;
+        }
+
+        public virtual NSObject ItemAtRow(nint row) => row >= 0 && row < Rows.Count ? Rows[(int)row].item : null;
+
+        public virtual nint RowForItem(NSObject item) => Rows.FindIndex(r => r.item == item || (r.item != null && r.item.IsEqual(item)));
+
+        public virtual nint LevelForItem(NSObject item)
+        {
+            var i = RowForItem(item);
+            return i < 0 ? -1 : Rows[(int)i].level;
+        }
+
+        public virtual nint LevelForRow(nint row) => row >= 0 && row < Rows.Count ? Rows[(int)row].level : -1;
+
+        public virtual bool IsExpandable(NSObject item, bool unused = false) => IsExpandable(item);
+
+        public virtual bool IsItemExpanded(NSObject item) => item != null && expanded.Contains(item);
+
+        public virtual void ExpandItem(NSObject item) => ExpandItem(item, false);
+
+        public virtual void ExpandItem(NSObject item, bool expandChildren)
+        {
+            if (item == null)
+            {
+                foreach (var r in Rows.ToList())
+                {
+                    if (r.item != null && IsExpandable(r.item))
+                    {
+                        ExpandItem(r.item, expandChildren);
+                    }
+                }
+                return;
+            }
+            if (!IsExpandable(item))
+            {
+                return;
+            }
+            expanded.Add(item);
+            ReloadData();
+            if (expandChildren)
+            {
+                foreach (var r in Rows.ToList().Where(r => r.item != null && GetParent(r.item) == item))
+                {
+                    ExpandItem(r.item, true);
+                }
+            }
+        }
+
+        public virtual void CollapseItem(NSObject item) => CollapseItem(item, false);
+
+        public virtual void CollapseItem(NSObject item, bool collapseChildren)
+        {
+            if (item == null)
+            {
+                expanded.Clear();
+            }
+            else
+            {
+                expanded.Remove(item);
+            }
+            ReloadData();
+        }
+
+        public virtual NSObject GetParent(NSObject item)
+        {
+            var i = RowForItem(item);
+            if (i < 0)
+            {
+                return null;
+            }
+            var level = Rows[(int)i].level;
+            for (var r = (int)i - 1; r >= 0; r--)
+            {
+                if (Rows[r].level < level)
+                {
+                    return Rows[r].item;
+                }
+            }
+            return null;
+        }
+
+        public virtual void ReloadItem(NSObject item) => ReloadData();
+
+        public virtual void ReloadItem(NSObject item, bool reloadChildren) => ReloadData();
+
+        internal override NSObject GetValue(NSTableColumn column, nint row)
+        {
+            return Messaging.Send(WeakDataSource, "outlineView:objectValueForTableColumn:byItem:", this, column, ItemAtRow(row)) as NSObject;
+        }
+
+        internal override void SetValue(NSObject value, NSTableColumn column, nint row)
+        {
+            Messaging.Send(WeakDataSource, "outlineView:setObjectValue:forTableColumn:byItem:", this, value, column, ItemAtRow(row));
+        }
+
+        internal override bool NibSetOutlet(string property, NSObject destination)
+        {
+            if (property == "outlineTableColumn")
+            {
+                OutlineTableColumn = destination as NSTableColumn;
+                return true;
+            }
+            return base.NibSetOutlet(property, destination);
+        }
+    }
+}
