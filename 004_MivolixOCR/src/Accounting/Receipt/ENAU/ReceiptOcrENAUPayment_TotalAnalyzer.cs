@@ -130,7 +130,7 @@ namespace Mivolix.OCR.Accounting.Receipt.ENAU
                 // positions stay the same. For example, "for 12 items" becomes "XXX XX XXXXX", so
                 // the item count is not read as a price.
                 foundObj.OcredObj.Value = OcrHelper.ReplaceWithExpressionNocase("[tf][o0a][tf][a9].", "XXXXX", foundObj.OcredObj.Value);
-                foundObj.OcredObj.Value = OcrHelper.ReplaceWithExpressionNocase("BAL\x08", "XXX ", foundObj.OcredObj.Value);	
+                foundObj.OcredObj.Value = OcrHelper.ReplaceWithExpressionNocase("BAL\\b", "XXX ", foundObj.OcredObj.Value);	
                 foundObj.OcredObj.Value = OcrHelper.ReplaceWithExpressionNocase("paid", "XXXX", foundObj.OcredObj.Value);
 
 
