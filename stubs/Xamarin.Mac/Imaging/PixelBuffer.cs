@@ -82,7 +82,7 @@ namespace CoreGraphics
             return copy;
         }
 
-        /// <summary>Decodes a JPEG, PNG, TIFF, GIF or BMP file image; null when the bytes are no image.</summary>
+        /// <summary>Decodes a JPEG, PNG, TIFF, GIF or BMP file; null when the bytes are no image.</summary>
         public static PixelBuffer Decode(byte[] bytes)
         {
             Image<Rgba32> image;
@@ -91,8 +91,9 @@ namespace CoreGraphics
             {
                 image = Image.Load<Rgba32>(bytes, out format);
             }
-            catch (Exception e) when (e is UnknownImageFormatException || e is InvalidImageContentException || e is NotSupportedException || e is ImageFormatException)
+            catch (Exception)
             {
+                // AppKit gives no image for anything it cannot decode, whatever the fault in the data.
                 return null;
             }
             using (image)
