@@ -13,9 +13,25 @@ namespace Enterprise.Tests.Ocr
     {
         public const string EngineDir = "/Applications/Mivolix Software/Mivolix ScanSmart.app/Contents/Resources";
 
+        private static readonly string Root = Path.Combine(Path.GetTempPath(), "ocrtest_" + Environment.ProcessId);
+
+        static OcrImage()
+        {
+            AppDomain.CurrentDomain.ProcessExit += (s, e) =>
+            {
+                try
+                {
+                    Directory.Delete(Root, true);
+                }
+                catch (IOException)
+                {
+                }
+            };
+        }
+
         public static string NewFolder()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "ocrtest_" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Root, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return dir;
         }
