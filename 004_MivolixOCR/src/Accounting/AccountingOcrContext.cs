@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Mivolix.OCR.Accounting.Receipt;
-// The invoice issue puts this using back once src/Accounting/Invoice/** is in the build.
-// using Mivolix.OCR.Accounting.Invoice;
+using Mivolix.OCR.Accounting.Invoice;
 using Mivolix.OCR.Engine;
 using Mivolix.OCR.Intermediate;
 using Mivolix.OCR.Analyzer;
@@ -134,10 +133,6 @@ namespace Mivolix.OCR.Accounting
 
         protected OcredData DoInvoiceAnalyze(ref IntermediateOcredData interData)
         {
-            // The invoice issue fills this branch: once src/Accounting/Invoice/** is in the build,
-            // it drops this return and the comment marks around the body below.
-            return null;
-            /*
             // If the factory returns null, an empty InvoiceOcredData is returned.
             OcredData  ocredData = new InvoiceOcredData();
             //Prepare OCR context to perform invoice analysis
@@ -151,7 +146,6 @@ namespace Mivolix.OCR.Accounting
             }
 
             return ocredData;
-            */
         }
     }
 }

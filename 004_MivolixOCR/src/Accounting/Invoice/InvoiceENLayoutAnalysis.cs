@@ -1,7 +1,6 @@
 using Mivolix.OCR.Accounting;
 using Mivolix.OCR.Accounting.Invoice;
 using Mivolix.OCR.Analyzer;
-using Mivolix.OCR.Analyzer.Helper;
 using Mivolix.OCR.Engine;
 using Mivolix.OCR.Intermediate;
 

@@ -1,6 +1,5 @@
 using Mivolix.OCR.Accounting.Invoice.EN;
 using Mivolix.OCR.Analyzer;
-using Mivolix.OCR.Analyzer.Helper;
 using Mivolix.OCR.Intermediate;
 
 namespace Mivolix.OCR.Accounting.Invoice

@@ -1,6 +1,5 @@
 using System;
 using Mivolix.OCR.Analyzer;
-using Mivolix.OCR.Analyzer.Helper;
 using Mivolix.OCR.Engine;
 using Mivolix.OCR.Intermediate;
 

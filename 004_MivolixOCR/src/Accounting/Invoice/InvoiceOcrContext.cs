@@ -2,7 +2,6 @@ using System;
 using Mivolix.OCR.Accounting;
 using Mivolix.OCR.Accounting.Invoice;
 using Mivolix.OCR.Analyzer;
-using Mivolix.OCR.Analyzer.Helper;
 using Mivolix.OCR.Engine;
 using Mivolix.OCR.Intermediate;
 using Mivolix.OCR.Parameter;

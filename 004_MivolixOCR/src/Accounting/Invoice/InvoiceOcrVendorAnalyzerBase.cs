@@ -150,7 +150,7 @@ namespace Mivolix.OCR.Accounting.Invoice
                     {
                         // BitAP search on the plain names, used only when the bounded search found
                         // nothing or threw.
-                        result = OcrHelper.CreateLikelihoodList(interData.OcredString, OcrHelper.SearchStringWithBitAP(interData.OcredString, CandicateVendorsRow, null, true, 0, VendorValidate))?.OrderByDescending(vendor => vendor.Likelihood)?.FirstOrDefault();
+                        result = OcrHelper.CreateLikelihoodList(interData.OcredString, OcrHelper.SearchStringWithBitAP(interData.OcredString, CandicateVendorsRow, null, true, 0, VendorValidate, null, 4, false))?.OrderByDescending(vendor => vendor.Likelihood)?.FirstOrDefault();
                         if (result != null)
                         {
                             string oldName = CandicateVendorsRow[result.FoundObject.KeywordIndex];

@@ -1,6 +1,4 @@
 using System.Linq;
-using Mivolix.OCR.Accounting.Common.Region;
-using Mivolix.OCR.Accounting.Common.Value;
 using Mivolix.OCR.Accounting.Invoice.EN;
 
 namespace Mivolix.OCR.Accounting.Invoice.ENCA

@@ -1,7 +1,5 @@
-using Mivolix.OCR.Accounting.Common.Value;
 using Mivolix.OCR.Accounting.Invoice.ENCA;
 using Mivolix.OCR.Accounting.Invoice.EN;
-using Mivolix.OCR.Accounting.Invoice.EN.LayoutAnalysis;
 namespace Mivolix.OCR.Accounting.Invoice.ENCA
 {
     /// <summary>

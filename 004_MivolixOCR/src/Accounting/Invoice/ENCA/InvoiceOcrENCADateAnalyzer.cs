@@ -1,6 +1,3 @@
-using Mivolix.OCR.Accounting.Common.Category;
-using Mivolix.OCR.Accounting.Common.Region;
-using Mivolix.OCR.Accounting.Common.Value;
 using Mivolix.OCR.Accounting.Invoice;
 using Mivolix.OCR.Accounting.Invoice.EN;
 

@@ -1,8 +1,4 @@
-using Mivolix.OCR.Accounting.Common.Category;
-using Mivolix.OCR.Accounting.Common.RuntimeEnvironment;
-using Mivolix.OCR.Accounting.Common.Value;
 using Mivolix.OCR.Accounting.Invoice.EN;
-using Mivolix.OCR.Accounting.Invoice.EN.Util;
 
 namespace Mivolix.OCR.Accounting.Invoice.ENCA
 {

@@ -1,6 +1,3 @@
-using Mivolix.OCR.Accounting.Common.Category;
-using Mivolix.OCR.Accounting.Common.RuntimeEnvironment;
-using Mivolix.OCR.Accounting.Common.Value;
 using Mivolix.OCR.Accounting.Invoice.EN;
 using System.Collections.Generic;
 using System.Linq;

@@ -217,7 +217,7 @@ namespace Mivolix.OCR.Accounting.Invoice.ENCA
 
             AmountOcredObject GSTPrice = null;
             CFoundObject foundGSTObject = OcrHelper.SearchString(interData.OcredString, GSTSearchString, GSTIgnoreSearchString
-                , validation: (ref CFoundObject canInfo) =>
+                , validationMethod: (ref CFoundObject canInfo) =>
                 {
                     // Rejects captures longer than 35 characters without spaces, such as a whole
                     // "Net Amount GST 48445.55" line, so the amount is not read from a running
@@ -240,7 +240,7 @@ namespace Mivolix.OCR.Accounting.Invoice.ENCA
 
             AmountOcredObject PSTPrice = null;
             CFoundObject foundPSTObject = OcrHelper.SearchString(interData.OcredString, PSTSearchString, PSTIgnoreSearchString
-                , validation: (ref CFoundObject canInfo) =>
+                , validationMethod: (ref CFoundObject canInfo) =>
                 {
                     if (canInfo.CaptureResult.Value.Replace(" ", "").Length > TOO_LONG_LENGTH)
                     {
@@ -260,7 +260,7 @@ namespace Mivolix.OCR.Accounting.Invoice.ENCA
 
             AmountOcredObject QSTPrice = null;
             CFoundObject foundQSTObject = OcrHelper.SearchString(interData.OcredString, QSTSearchString, QSTIgnoreSearchString
-                , validation: (ref CFoundObject canInfo) =>
+                , validationMethod: (ref CFoundObject canInfo) =>
                 {
                     if (canInfo.CaptureResult.Value.Replace(" ", "").Length > TOO_LONG_LENGTH)
                     {
@@ -302,9 +302,9 @@ namespace Mivolix.OCR.Accounting.Invoice.ENCA
                 {
                     canIncludeTaxKeywordObject = foundOtherObject2.OcredObj;
                     interData.ChrInfoList.UpdateOcredObjectRect(canIncludeTaxKeywordObject);
-                    // The search is limited to 7 characters of text in the price pattern.
+                    // The search reaches down 7 keyword heights.
                     OcredObject test = OcrHelper.SearchUnderKeyword(interData.ocredObjectList, canIncludeTaxKeywordObject,
-                        Parent.PRICE_EXPRESSION_FORTAXLIST, searchStrLength: 7, language: interData.OcredString);
+                        Parent.PRICE_EXPRESSION_FORTAXLIST, null, 7, interData.OcredString);
                     if (!string.IsNullOrEmpty(test.Value))
                     {
                         OtherPrice = Parent.SearchPrice(test);
@@ -313,7 +313,7 @@ namespace Mivolix.OCR.Accounting.Invoice.ENCA
                     {
                         Parent.ExpandKeywordArea(interData, canIncludeTaxKeywordObject);
                         test = OcrHelper.SearchUnderKeyword(interData.ocredObjectList, canIncludeTaxKeywordObject,
-                            Parent.PRICE_EXPRESSION_FORTAXLIST, searchStrLength: 7, language: interData.OcredString);
+                            Parent.PRICE_EXPRESSION_FORTAXLIST, null, 7, interData.OcredString);
                         if (!string.IsNullOrEmpty(test.Value))
                         {
                             OtherPrice = Parent.SearchPrice(test);

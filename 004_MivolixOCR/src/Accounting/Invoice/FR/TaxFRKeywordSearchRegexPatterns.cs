@@ -1,4 +1,3 @@
-using Mivolix.OCR.Accounting.Common.RuntimeEnvironment;
 using Mivolix.OCR.Accounting.Invoice;
 using Mivolix.OCR.Accounting.Invoice.ENCA;
 using System.Collections.Generic;
