@@ -52,12 +52,12 @@ namespace Mivolix.OCR.Accounting.Invoice.EN
             {
                 return new string[]
                 {
-                    @"\b\d{1,2}(\.\d+)?\s?[%/]\s*\d{1,2}\s*(days?)?\s*,?\s*Net\s*(?<Days>\d{1,3})(?![.,]\d)\b",
-                    @"\bNet\s*-?\s*(?<Days>\d{1,3})(?![.,]\d)(\s*days?)?\b",
-                    @"\b(?<Days>\d{1,3})(?![.,]\d)\s*days?\b",
-                    @"\b(?<Days>\d{1,3})(?![.,]\d)\s*jours?\b",
-                    @"\bnet\s*(?<Days>\d{1,3})(?![.,]\d)\s*jours?\b",
-                    @"\b(Due\s*(on|upon)\s*receipt|Upon\s*receipt|C\.?O\.?D\.?|Payable\s*sur\s*r[ée]ception|[àa]\s*r[ée]ception)\b",
+                    @"\b\d{1,2}(\.\d+)?[ \t]?[%/][ \t]*\d{1,2}[ \t]*(days?)?[ \t]*,?[ \t]*Net[ \t]*(?<Days>\d{1,3})(?![.,]\d)\b",
+                    @"\bNet[ \t]*-?[ \t]*(?<Days>\d{1,3})(?![.,]\d)([ \t]*days?)?\b",
+                    @"\b(?<Days>\d{1,3})(?![.,]\d)[ \t]*days?\b",
+                    @"\b(?<Days>\d{1,3})(?![.,]\d)[ \t]*jours?\b",
+                    @"\bnet[ \t]*(?<Days>\d{1,3})(?![.,]\d)[ \t]*jours?\b",
+                    @"\b(Due[ \t]*(on|upon)[ \t]*receipt|Upon[ \t]*receipt|C\.?O\.?D\.?|Payable[ \t]*sur[ \t]*r[ée]ception|[àa][ \t]*r[ée]ception)\b",
                 };
             }
         }
@@ -84,11 +84,11 @@ namespace Mivolix.OCR.Accounting.Invoice.EN
             {
                 return new string[]
                 {
-                    @"\b\d{1,2}(\.\d+)?\s?[%/]\s*\d{1,2}\s*(days?)?\s*,?\s*Net\s*(?<Days>\d{1,3})(?![.,]\d)\b",
-                    @"\bNet\s*-?\s*(?<Days>\d{1,3})(?![.,]\d)(\s*days?)?\b",
-                    @"\b(due|payable)\s*(with)?in\s*(?<Days>\d{1,3})(?![.,]\d)\s*days?\b",
-                    @"\bnet\s*(?<Days>\d{1,3})(?![.,]\d)\s*jours?\b",
-                    @"\b(Due|Payable)\s*(on|upon)\s*receipt\b",
+                    @"\b\d{1,2}(\.\d+)?[ \t]?[%/][ \t]*\d{1,2}[ \t]*(days?)?[ \t]*,?[ \t]*Net[ \t]*(?<Days>\d{1,3})(?![.,]\d)\b",
+                    @"\bNet[ \t]*-?[ \t]*(?<Days>\d{1,3})(?![.,]\d)([ \t]*days?)?\b",
+                    @"\b(due|payable)[ \t]*(with)?in[ \t]*(?<Days>\d{1,3})(?![.,]\d)[ \t]*days?\b",
+                    @"\bnet[ \t]*(?<Days>\d{1,3})(?![.,]\d)[ \t]*jours?\b",
+                    @"\b(Due|Payable)[ \t]*(on|upon)[ \t]*receipt\b",
                 };
             }
         }
