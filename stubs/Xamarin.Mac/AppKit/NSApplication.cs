@@ -399,9 +399,16 @@ namespace AppKit
             }
         }
 
-        /// <summary>Sends the message now, or on the main thread's loop.</summary>
         public virtual void SendEvent(NSEvent theEvent)
         {
+        }
+
+        internal override void NibAttach(string key, string container, NSObject child)
+        {
+            if (key == "mainMenu" && child is NSMenu m)
+            {
+                MainMenu = m;
+            }
         }
     }
 }

@@ -173,7 +173,7 @@ namespace AppKit
                 var c = Messaging.FindClass(custom);
                 if (c == null)
                 {
-                    Console.Error.WriteLine($"[nib] {fileName}: unknown class {custom} (id {id}), using the element's class");
+                    Warn($"[nib] {fileName}: unknown class {custom} (id {id}), using the element's class");
                 }
                 else
                 {
@@ -327,6 +327,20 @@ namespace AppKit
             }
         }
 
+        static readonly HashSet<string> warned = new HashSet<string>();
+
+        static void Warn(string message)
+        {
+            lock (warned)
+            {
+                if (!warned.Add(message))
+                {
+                    return;
+                }
+            }
+            Console.Error.WriteLine(message);
+        }
+
         internal static PropertyInfo FindOutletProperty(Type type, string name)
         {
             if (type == null || name == null)
@@ -367,12 +381,12 @@ namespace AppKit
             var p = FindOutletProperty(source.GetType(), property);
             if (p == null)
             {
-                Console.Error.WriteLine($"[nib] {fileName}: {source.GetType().Name} has no outlet {property}");
+                Warn($"[nib] {fileName}: {source.GetType().Name} has no outlet {property}");
                 return;
             }
             if (!p.PropertyType.IsInstanceOfType(dest))
             {
-                Console.Error.WriteLine($"[nib] {fileName}: outlet {source.GetType().Name}.{property} is {p.PropertyType.Name}, the file gives {dest.GetType().Name}");
+                Warn($"[nib] {fileName}: outlet {source.GetType().Name}.{property} is {p.PropertyType.Name}, the file gives {dest.GetType().Name}");
                 return;
             }
             p.SetValue(source, dest);

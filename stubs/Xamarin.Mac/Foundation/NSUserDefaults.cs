@@ -226,8 +226,6 @@ namespace Foundation
             }
         }
 
-        public void SetValueForKey(NSObject value, string key) => SetValueForKey(value, new NSString(key));
-
         public void RemoveObject(string defaultName)
         {
             lock (sync)

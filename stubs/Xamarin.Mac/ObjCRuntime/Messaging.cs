@@ -100,7 +100,84 @@ namespace ObjCRuntime
             return found;
         }
 
+        static bool referencesLoaded;
+
+        /// <summary>Loads the assemblies the program references (a class named only in a nib may be in one not loaded yet).</summary>
+        static void LoadReferences()
+        {
+            if (referencesLoaded)
+            {
+                return;
+            }
+            referencesLoaded = true;
+            var seen = new System.Collections.Generic.HashSet<string>(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetName().Name));
+            var pending = new System.Collections.Generic.Queue<Assembly>(AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic));
+            while (pending.Count > 0)
+            {
+                foreach (var r in pending.Dequeue().GetReferencedAssemblies())
+                {
+                    if (r.Name.StartsWith("System", StringComparison.Ordinal) || r.Name.StartsWith("Microsoft", StringComparison.Ordinal)
+                        || r.Name == "netstandard" || r.Name == "mscorlib" || !seen.Add(r.Name))
+                    {
+                        continue;
+                    }
+                    try
+                    {
+                        pending.Enqueue(Assembly.Load(r));
+                    }
+                    catch (Exception e) when (e is System.IO.IOException || e is BadImageFormatException)
+                    {
+                    }
+                }
+            }
+        }
+
+        static bool folderLoaded;
+
+        /// <summary>Loads the other assemblies beside the program (one that nothing references by code).</summary>
+        static void LoadFolder()
+        {
+            if (folderLoaded)
+            {
+                return;
+            }
+            folderLoaded = true;
+            var loaded = new System.Collections.Generic.HashSet<string>(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetName().Name));
+            foreach (var file in System.IO.Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+            {
+                var name = System.IO.Path.GetFileNameWithoutExtension(file);
+                if (loaded.Contains(name) || name.StartsWith("System", StringComparison.Ordinal) || name.StartsWith("Microsoft", StringComparison.Ordinal)
+                    || name.StartsWith("xunit", StringComparison.Ordinal) || name.StartsWith("SixLabors", StringComparison.Ordinal))
+                {
+                    continue;
+                }
+                try
+                {
+                    Assembly.LoadFrom(file);
+                }
+                catch (Exception e) when (e is System.IO.IOException || e is BadImageFormatException)
+                {
+                }
+            }
+        }
+
         static Type Lookup(string n)
+        {
+            LoadReferences();
+            return Search(n) ?? (LoadFolderThen(n));
+        }
+
+        static Type LoadFolderThen(string n)
+        {
+            if (folderLoaded)
+            {
+                return null;
+            }
+            LoadFolder();
+            return Search(n);
+        }
+
+        static Type Search(string n)
         {
             {
                 Type plain = null;
