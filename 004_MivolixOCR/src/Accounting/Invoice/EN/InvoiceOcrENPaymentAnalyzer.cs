@@ -218,7 +218,6 @@ namespace Mivolix.OCR.Accounting.Invoice.EN
                 var price = Parent.SearchPrice2(canInfo.OcredObj, patterns[canInfo.KeywordIndex]);
                 if (price != null && price.Amount > 0)
                 {
-                    price.WriteReasonTax(canInfo.OcredObj.Value, patterns[canInfo.KeywordIndex]);
                     result = price;
                     return true;
                 }
