@@ -56,7 +56,12 @@ namespace ScanManagerReceipt
         /// 0 is blank, 1 deductible, 2 not deductible; any other value is a TurboTax category id
         /// shown as "schedule-category", as TaxTypePopUpButton titles it.
         /// </summary>
-        public string GetTaxTypeString(int taxCategory)
+        public NSString GetTaxTypeString(int taxCategory)
+        {
+            return new NSString(TaxTypeText(taxCategory));
+        }
+
+        string TaxTypeText(int taxCategory)
         {
             switch (taxCategory)
             {
@@ -88,7 +93,12 @@ namespace ScanManagerReceipt
             }
         }
 
-        public string GetExpenseTypeString(ExpenseType type)
+        public NSString GetExpenseTypeString(ExpenseType type)
+        {
+            return new NSString(ExpenseTypeText(type));
+        }
+
+        string ExpenseTypeText(ExpenseType type)
         {
             switch (type)
             {

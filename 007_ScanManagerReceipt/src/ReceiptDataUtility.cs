@@ -31,7 +31,8 @@ namespace ScanManagerReceipt
 
         public static string GetReceiptDataFolder()
         {
-            var appdata = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            // DoNotVerify: .NET returns an empty path (the current folder) while ~/.config does not exist yet.
+            var appdata = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify);
             var dir = Path.Combine(appdata, "Mivolix");
             dir = Path.Combine(dir, "ScanSmart");
             dir = Path.Combine(dir, "ReceiptManager");
