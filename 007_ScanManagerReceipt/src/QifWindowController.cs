@@ -177,7 +177,7 @@ namespace ScanManagerReceipt
 			{
 				var strList = new List<string>();
 				var venderList = (NSArray)vendorMemory;
-				for (var i = 0;i< venderList .Count;i++)
+				for (var i = 0;i< (int)venderList .Count;i++)
 				{
 					strList.Add((NSString)venderList.GetItem<NSString>((nuint)i));
 				}
