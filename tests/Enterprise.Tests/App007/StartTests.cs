@@ -56,6 +56,8 @@ namespace Enterprise.Tests.App007
             var launched = new ManualResetEventSlim();
             NSNotificationCenter.DefaultCenter.AddObserver(new NSString(NSApplication.DidFinishLaunchingNotification), n => launched.Set());
             var main = new Thread(() => typeof(ViewController).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] }));
+            // As on a Mac in the US (the invariant culture has no region, which the column defaults ask for).
+            main.CurrentCulture = main.CurrentUICulture = new System.Globalization.CultureInfo("en-US");
             main.Start();
             Assert.True(launched.Wait(TimeSpan.FromSeconds(60)), "the app did not finish launching");
 
