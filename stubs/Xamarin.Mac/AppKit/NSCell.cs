@@ -257,12 +257,30 @@ namespace AppKit
             {
                 Title = title;
             }
-            Enabled = !NibNo(e, "enabled");
-            Editable = NibYes(e, "editable");
-            Selectable = NibYes(e, "selectable");
-            if (NibAttr(e, "state") == "on")
+            // Only what the element says: a control's own attributes are applied again to the cell it holds.
+            if (NibAttr(e, "enabled") != null)
             {
-                State = NSCellStateValue.On;
+                Enabled = !NibNo(e, "enabled");
+            }
+            if (NibAttr(e, "editable") != null)
+            {
+                Editable = NibYes(e, "editable");
+            }
+            if (NibAttr(e, "selectable") != null)
+            {
+                Selectable = NibYes(e, "selectable");
+            }
+            switch (NibAttr(e, "state"))
+            {
+                case "on":
+                    State = NSCellStateValue.On;
+                    break;
+                case "off":
+                    State = NSCellStateValue.Off;
+                    break;
+                case "mixed":
+                    State = NSCellStateValue.Mixed;
+                    break;
             }
             if (long.TryParse(NibAttr(e, "tag"), out var tag))
             {

@@ -237,6 +237,10 @@ namespace AppKit
             if (key == "cell" && child is NSCell c)
             {
                 Cell = c;
+                if (nibElement != null)
+                {
+                    ApplyOwnAttributes(nibElement);
+                }
             }
             else if (key == "formatter" && child is NSFormatter f)
             {
@@ -254,10 +258,18 @@ namespace AppKit
             Action = action;
         }
 
+        XElement nibElement;
+
         internal override void NibApply(XElement e)
         {
             base.NibApply(e);
-            // Attributes written on the control itself rather than on its cell.
+            nibElement = e;
+            ApplyOwnAttributes(e);
+        }
+
+        /// <summary>Attributes written on the control itself rather than on its cell.</summary>
+        void ApplyOwnAttributes(XElement e)
+        {
             Cell.NibApply(e);
             var value = NibAttr(e, "stringValue");
             if (value != null)

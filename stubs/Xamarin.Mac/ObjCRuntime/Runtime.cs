@@ -130,17 +130,34 @@ namespace ObjCRuntime
         }
 
         /// <summary>Runs posted work on this thread until <paramref name="done"/> says stop.</summary>
+        /// <remarks>
+        /// Outside NSApplication.Main (a test running a modal window), the thread is the main thread only while it
+        /// pumps, so that afterwards InvokeOnMainThread from a worker runs at once instead of waiting for a loop.
+        /// </remarks>
         public static void RunUntil(Func<bool> done)
         {
+            var previousThread = mainThread;
+            var previousContext = SynchronizationContext.Current;
             if (mainThread == null || Thread.CurrentThread != mainThread)
             {
                 Attach();
             }
-            while (!done())
+            try
             {
-                if (queue.TryTake(out var action, 20))
+                while (!done())
                 {
-                    action();
+                    if (queue.TryTake(out var action, 20))
+                    {
+                        action();
+                    }
+                }
+            }
+            finally
+            {
+                if (previousThread == null)
+                {
+                    mainThread = null;
+                    SynchronizationContext.SetSynchronizationContext(previousContext);
                 }
             }
         }
