@@ -166,10 +166,17 @@ namespace AppKit
         public bool IsTerminated => terminated;
 
         /// <summary>Reads Info.plist, loads the main storyboard, finishes launching and runs the loop until Terminate.</summary>
+        /// <remarks>
+        /// When the process is kept (Headless.ExitOnTerminate false), Main may run again: it starts with no window on
+        /// screen and reads the user defaults again (HOME may have changed).
+        /// </remarks>
         public static void Main(string[] args)
         {
             MainLoop.Attach();
             var app = SharedApplication;
+            app.terminated = false;
+            NSWindow.VisibleWindows.Clear();
+            NSUserDefaults.ResetStandardUserDefaults();
             var info = NSBundle.MainBundle.InfoDictionary;
             var storyboardName = info["NSMainStoryboardFile"]?.ToString();
             var nibName = info["NSMainNibFile"]?.ToString();
@@ -198,7 +205,14 @@ namespace AppKit
                     NSNotificationCenter.DefaultCenter.PostNotificationName(DidFinishLaunchingNotification, app);
                 }
             });
-            MainLoop.RunUntil(() => app.terminated);
+            try
+            {
+                MainLoop.RunUntil(() => app.terminated);
+            }
+            finally
+            {
+                MainLoop.Detach();
+            }
         }
 
         public virtual void Run()

@@ -90,6 +90,19 @@ namespace ObjCRuntime
             }
         }
 
+        /// <summary>The loop has ended (NSApplication.Main returned): no thread is the main thread any more.</summary>
+        public static void Detach()
+        {
+            if (Thread.CurrentThread == mainThread)
+            {
+                mainThread = null;
+                if (SynchronizationContext.Current is MainLoopSynchronizationContext)
+                {
+                    SynchronizationContext.SetSynchronizationContext(null);
+                }
+            }
+        }
+
         public static void Post(Action action)
         {
             queue.Add(action);
