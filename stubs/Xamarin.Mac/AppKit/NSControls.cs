@@ -324,6 +324,18 @@ namespace AppKit
             }
         }
 
+        internal override void NibAttach(string key, string container, NSObject child)
+        {
+            if (key == "menu" && child is NSMenu)
+            {
+                PopUpCell.NibAttach(key, container, child);
+            }
+            else
+            {
+                base.NibAttach(key, container, child);
+            }
+        }
+
         public override void PerformClick(NSObject sender)
         {
             Console.Error.WriteLine($"[menu] pop-up button {GetType().Name} opened: {string.Join(", ", ItemTitles)}");

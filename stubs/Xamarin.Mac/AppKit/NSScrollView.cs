@@ -77,6 +77,18 @@ namespace AppKit
             base.AddSubview(aView);
             documentView = documentView ?? aView;
         }
+
+        internal override void NibAttach(string key, string container, NSObject child)
+        {
+            if (key == "documentView" && child is NSView v)
+            {
+                DocumentView = v;
+            }
+            else
+            {
+                base.NibAttach(key, container, child);
+            }
+        }
     }
 
     [Register("NSScrollView", true)]

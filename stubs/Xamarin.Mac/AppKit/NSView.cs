@@ -318,6 +318,10 @@ namespace AppKit
             {
                 AddSubview(v);
             }
+            else if (key == "menu" && child is NSMenu m)
+            {
+                Menu = m;
+            }
         }
 
         internal override bool NibSetOutlet(string property, NSObject destination)
