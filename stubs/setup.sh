@@ -35,3 +35,11 @@ install -D -m 755 stubs/chrinfo/chrinfo "$OCR_RES/chrinfo.app/Contents/MacOS/chr
 install -D -m 644 stubs/chrinfo/setting.ini "$OCR_RES/setting.ini"
 mkdir -p "$OCR_RES/NuanceSDKHelper.app/Contents/Resources"
 # --- end OCR engine stand-in ----------------------------------------------------------------------
+
+# --- companion app stand-in (stubs/ScanSmart): the dispatcher and its parts, beside each other ---
+SS_MACOS="/Applications/Mivolix Software/Mivolix ScanSmart.app/Contents/MacOS"
+install -D -m 755 stubs/ScanSmart/ScanSmart "$SS_MACOS/Mivolix ScanSmart"
+for part in stubs/ScanSmart/*.sh; do
+    install -D -m 755 "$part" "$SS_MACOS/$(basename "$part")"
+done
+# --- end companion app stand-in -------------------------------------------------------------------
