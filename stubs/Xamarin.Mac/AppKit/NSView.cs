@@ -149,6 +149,7 @@ namespace AppKit
             subviews.Add(aView);
             aView.Superview = this;
             aView.ViewDidMoveToSuperview();
+            NotifyAppear(aView, null);
         }
 
         public virtual void AddSubview(NSView aView, NSWindowOrderingMode place, NSView otherView)
@@ -169,12 +170,17 @@ namespace AppKit
             }
             aView.Superview = this;
             aView.ViewDidMoveToSuperview();
+            NotifyAppear(aView, null);
         }
 
         public virtual void RemoveFromSuperview()
         {
             if (Superview != null)
             {
+                if (Window != null && Window.IsVisible)
+                {
+                    NotifyDisappear(this, null);
+                }
                 Superview.subviews.Remove(this);
                 Superview = null;
                 ViewDidMoveToSuperview();
@@ -193,6 +199,44 @@ namespace AppKit
             newView.RemoveFromSuperview();
             subviews.Insert(i, newView);
             newView.Superview = this;
+            NotifyAppear(newView, null);
+        }
+
+        /// <summary>
+        /// In a window on screen, the controllers of the view and of the views under it appear, parents first (AppKit
+        /// tells a view's controller when the view enters or leaves a window, whether or not it is a child controller).
+        /// </summary>
+        internal static void NotifyAppear(NSView view, NSViewController except)
+        {
+            if (view == null || view.Window == null || !view.Window.IsVisible)
+            {
+                return;
+            }
+            if (view.viewController != null && view.viewController != except)
+            {
+                view.viewController.NotifyAppear();
+            }
+            foreach (var v in view.subviews.ToArray())
+            {
+                NotifyAppear(v, except);
+            }
+        }
+
+        /// <summary>The controllers of the view and of the views under it disappear, innermost first.</summary>
+        internal static void NotifyDisappear(NSView view, NSViewController except)
+        {
+            if (view == null)
+            {
+                return;
+            }
+            foreach (var v in view.subviews.ToArray())
+            {
+                NotifyDisappear(v, except);
+            }
+            if (view.viewController != null && view.viewController != except)
+            {
+                view.viewController.NotifyDisappear();
+            }
         }
 
         [Export("viewDidMoveToSuperview")]

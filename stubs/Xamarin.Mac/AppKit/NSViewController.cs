@@ -1,6 +1,7 @@
 // Headless stand-in for Xamarin.Mac's AppKit.NSViewController: a controller made with a nib name loads
 // Resources/<name>.xib the first time View is read (outlets, actions, AwakeFromNib, then ViewDidLoad). Appear and
-// disappear calls follow the window the view is shown in (content view controllers and their children).
+// disappear calls follow the window the view is shown in (content view controllers, their children and any
+// controller whose view is in that window, as AppKit tells a view's controller when the view enters or leaves it).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -181,7 +182,7 @@ namespace AppKit
         {
         }
 
-        /// <summary>The view went on screen: this controller and the children whose views are shown with it.</summary>
+        /// <summary>The view went on screen (its window shown, or it was put into a shown window).</summary>
         internal void NotifyAppear()
         {
             if (appeared)
@@ -193,13 +194,6 @@ namespace AppKit
             ViewWillLayout();
             ViewDidLayout();
             ViewDidAppear();
-            foreach (var c in children.ToArray())
-            {
-                if (c.view != null && c.view.Window != null)
-                {
-                    c.NotifyAppear();
-                }
-            }
         }
 
         internal void NotifyDisappear()
@@ -208,16 +202,10 @@ namespace AppKit
             {
                 return;
             }
-            foreach (var c in children.ToArray())
-            {
-                c.NotifyDisappear();
-            }
             ViewWillDisappear();
             appeared = false;
             ViewDidDisappear();
         }
-
-        bool OnScreen => view?.Window != null && view.Window.IsVisible;
 
         public virtual void AddChildViewController(NSViewController childViewController)
         {
@@ -253,19 +241,10 @@ namespace AppKit
             var fromView = fromViewController.View;
             var toView = toViewController.View;
             var parent = fromView.Superview;
-            var wasOnScreen = fromViewController.OnScreen;
-            if (wasOnScreen)
-            {
-                fromViewController.NotifyDisappear();
-            }
             if (parent != null)
             {
                 toView.Frame = fromView.Frame;
                 parent.ReplaceSubviewWith(fromView, toView);
-            }
-            if (wasOnScreen || toViewController.OnScreen)
-            {
-                toViewController.NotifyAppear();
             }
             completion?.Invoke();
         }

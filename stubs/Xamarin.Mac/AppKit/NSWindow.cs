@@ -113,8 +113,16 @@ namespace AppKit
             get => contentView;
             set
             {
+                if (contentView == value)
+                {
+                    return;
+                }
                 if (contentView != null)
                 {
+                    if (IsVisible)
+                    {
+                        NSView.NotifyDisappear(contentView, null);
+                    }
                     contentView.window = null;
                 }
                 contentView = value;
@@ -122,6 +130,7 @@ namespace AppKit
                 {
                     value.RemoveFromSuperview();
                     value.window = this;
+                    NSView.NotifyAppear(value, null);
                 }
             }
         }
@@ -200,7 +209,7 @@ namespace AppKit
             }
             if (!wasVisible)
             {
-                contentViewController?.NotifyAppear();
+                NSView.NotifyAppear(contentView, null);
                 Headless.RaiseWindowShown(this);
             }
             DidBecomeKey?.Invoke(this, EventArgs.Empty);
@@ -220,7 +229,7 @@ namespace AppKit
         {
             if (VisibleWindows.Remove(this))
             {
-                contentViewController?.NotifyDisappear();
+                NSView.NotifyDisappear(contentView, null);
             }
         }
 
@@ -234,7 +243,7 @@ namespace AppKit
             if (wasVisible)
             {
                 Console.Error.WriteLine($"[window] {GetType().Name} \"{Title}\" closed");
-                contentViewController?.NotifyDisappear();
+                NSView.NotifyDisappear(contentView, null);
                 NSApplication.SharedApplication.WindowClosed(this);
             }
         }
