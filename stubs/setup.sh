@@ -43,3 +43,7 @@ for part in stubs/ScanSmart/*.sh; do
     install -D -m 755 "$part" "$SS_MACOS/$(basename "$part")"
 done
 # --- end companion app stand-in -------------------------------------------------------------------
+
+# --- PDF import tests (007 J2): ghostscript writes the test PDFs ----------------------------------
+apt_install ghostscript
+# --- end PDF import tests -------------------------------------------------------------------------

@@ -1,0 +1,114 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using AppKit;
+using Enterprise.Tests.Ocr;
+using Foundation;
+using ObjCRuntime;
+using ReceiptDB.Model;
+using ScanManagerReceipt;
+using Xunit;
+
+namespace Enterprise.Tests.App007
+{
+    /// <summary>
+    /// J2 add from files, J8 re-OCR with a language, J9 the image preview, through the running app.
+    /// </summary>
+    [Collection("App007")]
+    public class ImportPreviewTests
+    {
+        private readonly AppFixture app;
+
+        public ImportPreviewTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        private ReceiptListViewController List => app.OnMain(() => app.Main.ChildViewControllers.OfType<ReceiptListViewController>().First());
+
+        private ReceiptInfo[] Receipts(string vendor) => app.OnMain(() => app.Main.DataBase.Receipts().Where(r => r.Vendor == vendor).ToArray());
+
+        private void Send(string selector, NSObject target) => app.OnMain(() => NSApplication.SharedApplication.SendAction(new Selector(selector), target, null));
+
+        private static void WaitFor(Func<bool> condition, int seconds = 120)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition() && DateTime.UtcNow < end)
+            {
+                Thread.Sleep(200);
+            }
+            Assert.True(condition());
+        }
+
+        private static string Convert(params string[] args)
+        {
+            using (var p = Process.Start("/usr/bin/convert", args))
+            {
+                p.WaitForExit();
+            }
+            return args[args.Length - 1];
+        }
+
+        /// <summary>A PDF with one page of text lines per array, written by ghostscript.</summary>
+        private static string Pdf(string dir, params string[][] pages)
+        {
+            var ps = new System.Text.StringBuilder("%!PS\n<< /PageSize [600 400] >> setpagedevice /Helvetica findfont 28 scalefont setfont\n");
+            foreach (var lines in pages)
+            {
+                for (int i = 0; i < lines.Length; i++)
+                {
+                    ps.Append($"40 {350 - i * 45} moveto ({lines[i]}) show\n");
+                }
+                ps.Append("showpage\n");
+            }
+            string path = Path.Combine(dir, "pages.pdf");
+            File.WriteAllText(path + ".ps", ps.ToString());
+            using (var p = Process.Start("gs", new[] { "-q", "-sDEVICE=pdfwrite", "-o", path, path + ".ps" }))
+            {
+                p.WaitForExit();
+            }
+            return path;
+        }
+
+        [Fact]
+        public void AddFromFiles_JpegAndTwoPagePdf_OneReceiptPerPage()
+        {
+            string dir = OcrImage.NewFolder();
+            string jpeg = Convert(OcrImage.Make(OcrImage.NewFolder(), "KIWIMART", "03/15/2019 10:42", "TOTAL 12.34"), Path.Combine(dir, "r.jpg"));
+            string pdf = Pdf(dir, new[] { "PEARMART", "03/16/2019 09:10", "TOTAL 5.60" },
+                new[] { "Fig Supply Co.", "INVOICE", "Invoice #: INV-4711", "Terms: Net 30", "Total Due $108.00" });
+            var list = List;
+            int before = app.OnMain(() => app.Main.DataBase.Receipts().Count());
+
+            Headless.OpenPanelAnswers.Enqueue(new[] { jpeg, pdf });
+            // The add menu sits behind the licence check (the stand-in refuses): its item's action is sent directly.
+            Send("fromFileMenuItemClicked:", list);
+            WaitFor(() => app.OnMain(() => !list.IsBusy && app.Main.DataBase.Receipts().Count() == before + 3));
+
+            var added = app.OnMain(() => app.Main.DataBase.Receipts().OrderByDescending(r => r.Id).Take(3).Reverse().ToArray());
+            Assert.Equal("KIWIMART", added[0].Vendor);
+            Assert.Equal(12.34m, added[0].Total);
+            Assert.Equal("PEARMART", added[1].Vendor);
+            Assert.Equal(AccountingDocumentType.Receipt, added[1].DocumentType);
+            Assert.Equal(AccountingDocumentType.Invoice, added[2].DocumentType);
+            Assert.Equal(108.00m, added[2].Total);
+            string imageFolder = ReceiptDataUtility.GetReceiptDbImageFolder();
+            foreach (var r in added)
+            {
+                var page = Assert.Single(app.Main.EnumReceiptImages(r.Id));
+                Assert.True(File.Exists(Path.Combine(imageFolder, page.ImageFile)));
+            }
+            // The first new receipt opens in the editor; back to the list.
+            var editor = app.OnMain(() => app.Main.ChildViewControllers.OfType<EditReceiptViewController>().FirstOrDefault());
+            Assert.Equal("KIWIMART", app.OnMain(() => list.ReceiptList[editor.SelectedIndex].Vendor));
+            Send("returnButtonTapped:", editor);
+            foreach (var r in added)
+            {
+                app.OnMain(() => app.Main.DeleteReceipt((int)r.Id));
+            }
+        }
+    }
+}
