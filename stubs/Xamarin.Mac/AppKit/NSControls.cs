@@ -8,6 +8,9 @@ using CoreGraphics;
 using Foundation;
 using ObjCRuntime;
 
+// Events of the API that nothing raises headless.
+#pragma warning disable CS0067
+
 namespace AppKit
 {
     public interface INSComboBoxDelegate : INSTextFieldDelegate

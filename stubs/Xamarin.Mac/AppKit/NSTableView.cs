@@ -10,6 +10,9 @@ using CoreGraphics;
 using Foundation;
 using ObjCRuntime;
 
+// Events of the API that nothing raises headless.
+#pragma warning disable CS0067
+
 namespace AppKit
 {
     public interface INSTableViewDataSource : INativeObject
@@ -668,6 +671,11 @@ namespace AppKit
         /// <summary>A person clicks a column's header.</summary>
         internal void UserClickHeader(NSTableColumn column)
         {
+            if (AllowsColumnSelection)
+            {
+                // As in AppKit, a click on the header of a table that allows column selection selects that column.
+                SelectedColumn = columns.IndexOf(column);
+            }
             DidClickTableColumn?.Invoke(this, new NSTableViewTableEventArgs(column));
             Messaging.Send(tableDelegate, "tableView:didClickTableColumn:", this, column);
         }
@@ -718,6 +726,7 @@ namespace AppKit
         {
             base.NibApply(e);
             AllowsMultipleSelection = NibYes(e, "allowsMultipleSelection");
+            AllowsColumnSelection = NibYes(e, "allowsColumnSelection");
             AllowsEmptySelection = !NibNo(e, "allowsEmptySelection");
             UsesAlternatingRowBackgroundColors = NibYes(e, "alternatingRowBackgroundColors");
             RowHeight = (nfloat)((double?)e.Attribute("rowHeight") ?? (double)RowHeight);

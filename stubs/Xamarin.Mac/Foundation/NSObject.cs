@@ -194,9 +194,11 @@ namespace Foundation
             return Messaging.Send(this, sel.Name, obj) as NSObject;
         }
 
+        /// <summary>Sends the message on the main loop once the delay (seconds) has passed.</summary>
         public virtual void PerformSelector(Selector sel, NSObject obj, double delay)
         {
-            MainLoop.Post(() => Messaging.Send(this, sel.Name, obj));
+            System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(Math.Max(0, delay)))
+                .ContinueWith(_ => MainLoop.Post(() => Messaging.Send(this, sel.Name, obj)));
         }
     }
 

@@ -66,6 +66,8 @@ namespace Foundation
 
         public override int GetHashCode() => value.GetHashCode();
 
+        public override bool Equals(object obj) => obj is NSString s && s.value == value;
+
         public static bool operator ==(NSString a, NSString b) => ReferenceEquals(a, b) || (a is object && b is object && a.value == b.value);
 
         public static bool operator !=(NSString a, NSString b) => !(a == b);
