@@ -44,7 +44,7 @@ namespace Foundation
 
         public static NSNotificationCenter DefaultCenter => defaultCenter;
 
-        public NSObject AddObserver(NSString aName, Action<NSNotification> notify, NSObject fromObject)
+        public virtual NSObject AddObserver(NSString aName, Action<NSNotification> notify, NSObject fromObject)
         {
             var o = new Observer { Name = aName?.ToString(), Handler = notify, Sender = fromObject };
             lock (observers)
@@ -56,7 +56,7 @@ namespace Foundation
 
         public NSObject AddObserver(NSString aName, Action<NSNotification> notify) => AddObserver(aName, notify, null);
 
-        public void AddObserver(NSObject observer, ObjCRuntime.Selector aSelector, NSString aName, NSObject anObject)
+        public virtual void AddObserver(NSObject observer, ObjCRuntime.Selector aSelector, NSString aName, NSObject anObject)
         {
             lock (observers)
             {
