@@ -151,7 +151,16 @@ namespace ObjCRuntime
         {
             var previousThread = mainThread;
             var previousContext = SynchronizationContext.Current;
-            if (mainThread == null || Thread.CurrentThread != mainThread)
+            if (previousThread != null && Thread.CurrentThread != previousThread)
+            {
+                // The loop runs on its own main thread: wait for it there.
+                while (!done())
+                {
+                    Thread.Sleep(20);
+                }
+                return;
+            }
+            if (mainThread == null)
             {
                 Attach();
             }
