@@ -70,17 +70,23 @@ namespace ScanManagerReceipt
 
         /// <summary>
         /// An archive is accepted only if it holds "Receipt.db" at its root, matched
-        /// case-insensitively.
+        /// case-insensitively; a file that is no zip archive is refused.
         /// </summary>
         public static bool VerifyDatabase(string zipFileName)
         {
-            using (var fs = System.IO.File.Open(zipFileName, FileMode.Open, FileAccess.Read))
-            using (var ar = new ZipArchive(fs, ZipArchiveMode.Read))
+            try
             {
-                foreach (var entry in ar.Entries)
+                using (var fs = System.IO.File.Open(zipFileName, FileMode.Open, FileAccess.Read))
+                using (var ar = new ZipArchive(fs, ZipArchiveMode.Read))
                 {
-                    if (String.Compare(entry.FullName, "Receipt.db", StringComparison.OrdinalIgnoreCase) == 0) return true;
+                    foreach (var entry in ar.Entries)
+                    {
+                        if (String.Compare(entry.FullName, "Receipt.db", StringComparison.OrdinalIgnoreCase) == 0) return true;
+                    }
                 }
+            }
+            catch (InvalidDataException)
+            {
             }
             return false;
         }

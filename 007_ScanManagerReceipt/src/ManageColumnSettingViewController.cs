@@ -11,12 +11,14 @@ namespace ScanManagerReceipt
     /// Display columns pane of the settings dialog (nib ManageColumnSettingView): one row per
     /// receipt table column with a visibility checkbox; Up and Down move the selected row.
     /// SaveSettings writes the order and visibility back to the tableColumns user default, keeping
-    /// the saved widths.
+    /// the saved widths; a checkbox left as it was keeps what another pane (the currency) saved
+    /// meanwhile.
     /// </summary>
     [Register("ManageColumnSettingViewController")]
     public class ManageColumnSettingViewController : NSViewController
     {
         TableViewDataSource dataSource;
+        Dictionary<string, bool> shownAtLoad;
 
         public ManageColumnSettingViewController(IntPtr handle) : base(handle)
         {
@@ -44,6 +46,7 @@ namespace ScanManagerReceipt
                 titleLabel.StringValue = LocalizeManager.Instance.GetLocalizedString("RECEIPT_MANAGE_DISPLAY_COLUMS", "");
             }
             dataSource = new TableViewDataSource();
+            shownAtLoad = dataSource.Records.ToDictionary(r => r.identifier, r => r.isSelected);
             columnTableView.DataSource = dataSource;
             columnTableView.ReloadData();
         }
@@ -57,14 +60,14 @@ namespace ScanManagerReceipt
             {
                 return;
             }
-            var widths = ReceiptTableUtility.LoadColumnSettings().ToDictionary(c => c.Identifier, c => c.Width);
+            var saved = ReceiptTableUtility.LoadColumnSettings().ToDictionary(c => c.Identifier);
             var settings = new List<ReceiptTableColumnItem>();
             int order = 0;
             foreach (var record in dataSource.Records)
             {
-                float width;
-                widths.TryGetValue(record.identifier, out width);
-                settings.Add(new ReceiptTableColumnItem() { Identifier = record.identifier, IsVisible = record.isSelected, Order = order++, Width = width });
+                var item = saved[record.identifier];
+                var isVisible = record.isSelected != shownAtLoad[record.identifier] ? record.isSelected : item.IsVisible;
+                settings.Add(new ReceiptTableColumnItem() { Identifier = record.identifier, IsVisible = isVisible, Order = order++, Width = item.Width });
             }
             ReceiptTableUtility.SaveSettings(settings);
         }

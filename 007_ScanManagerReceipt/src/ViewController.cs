@@ -1266,10 +1266,12 @@ namespace ScanManagerReceipt
         }
         /// <summary>
         /// Opens receipt.db in the data folder. The callback decides whether an old or invalid
-        /// database may go on being used. If setup fails, the app exits after OK is pressed.
+        /// database may go on being used. If setup fails, the app exits after OK is pressed. A
+        /// database already open (before a restore) is closed first.
         /// </summary>
         public void InitDatabase()
         {
+            database?.Dispose();
             var folder = ReceiptDataUtility.GetReceiptDataFolder();
             folder = Path.Combine(folder, "receipt.db");
             if (ReceiptDataBase.InitializeDataBase(folder, initErr =>
