@@ -18,8 +18,8 @@ namespace ScanManagerReceipt
     public class QifwindowController : NSWindowController
     {
         /// <summary>
-        /// Index of the account chosen in the popup. Zero means the first item, which the export
-        /// treats as the cash account with no vendor or tag.
+        /// Index of the account chosen in the popup. Without imported accounts, zero is the cash
+        /// account with no vendor or tag.
         /// </summary>
         int selectflow;
         string str;
@@ -181,10 +181,8 @@ namespace ScanManagerReceipt
 				{
 					strList.Add((NSString)venderList.GetItem<NSString>((nuint)i));
 				}
-				// Sorting here changes the popup order, while QifContinue indexes the unsorted
-				// stored arrays with the popup index. The two lists must keep the same order for
-				// the right account to be picked.
-				strList.Sort();
+				// The popup keeps the stored order (QifReader already sorts the accounts), because
+				// QifContinue indexes the stored parallel arrays with the popup index.
 				foreach (var item in strList)
 				{
 					this.account.AddItem(item);
@@ -291,9 +289,10 @@ namespace ScanManagerReceipt
                 if (savePanel.RunModal() == 1)
                 {
                     var writer = new QifWriter();
-                    // A nonzero selection reads the vendor and tag at that same index from the
-                    // stored parallel arrays.
-                    if (selectflow != 0)
+                    // With imported accounts, the selected item reads the vendor and tag at that
+                    // same index from the stored parallel arrays; otherwise item 0 is the cash account.
+                    selectflow = (int)account.SelectedItemIndex;
+                    if (vendorMemory != null)
                     {
                         var tagArray = (NSArray)tagMemory;
                         var vendorArray = (NSArray)vendorMemory;

@@ -403,9 +403,9 @@ namespace ScanManagerReceipt
                         not_category++;
                     }
 
-                    // Only non-CAD receipts with TaxCategory of at least 2 are written. A category
-                    // of exactly 2 is both written and counted as missing a category above.
-                    if (receipt.Currency != "CAD" && receipt.TaxCategory >= 2)
+                    // Only non-CAD receipts with a tax category above 2 (one listed in
+                    // CategoryInformation.txt) are written; those counted above are left out.
+                    if (receipt.Currency != "CAD" && receipt.TaxCategory > 2)
                     {
                         other_cannotExport.Add(receipt);
                     }
