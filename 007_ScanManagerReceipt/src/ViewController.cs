@@ -2289,7 +2289,7 @@ namespace ScanManagerReceipt
                 }
                 // The grayscale OCR target is preferred when it exists. The file name is resolved
                 // inside the receipt image folder.
-                string src = Path.Combine(ReceiptDataUtility.GetReceiptDbImageFolder(), File.Exists(image?.OCRTargetFile) ?  image?.OCRTargetFile : image?.ImageFile);
+                string src = Path.Combine(ReceiptDataUtility.GetReceiptDbImageFolder(), File.Exists(Path.Combine(ReceiptDataUtility.GetReceiptDbImageFolder(), image?.OCRTargetFile ?? string.Empty)) ?  image?.OCRTargetFile : image?.ImageFile);
 
                 var currentImage = new ImageInfoImpl();
                 currentImage.Read(src);
@@ -2392,9 +2392,9 @@ namespace ScanManagerReceipt
 
                 try
                 {
-                    if (File.Exists(image.ImageFile))
+                    if (File.Exists(Path.Combine(ReceiptDataUtility.GetReceiptDbImageFolder(), image.ImageFile)))
                     {
-                        File.Delete(image.ImageFile);
+                        File.Delete(Path.Combine(ReceiptDataUtility.GetReceiptDbImageFolder(), image.ImageFile));
                     }
                 }
                 catch (Exception)
@@ -2403,9 +2403,9 @@ namespace ScanManagerReceipt
                 }
                 try
                 {
-                    if (File.Exists(image.OCRTargetFile))
+                    if (!String.IsNullOrEmpty(image.OCRTargetFile) && File.Exists(Path.Combine(ReceiptDataUtility.GetReceiptDbImageFolder(), image.OCRTargetFile)))
                     {
-                        File.Delete(image.OCRTargetFile);
+                        File.Delete(Path.Combine(ReceiptDataUtility.GetReceiptDbImageFolder(), image.OCRTargetFile));
                     }
                 }
                 catch (Exception)

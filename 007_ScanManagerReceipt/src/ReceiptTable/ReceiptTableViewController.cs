@@ -788,7 +788,7 @@ namespace ScanManagerReceipt.ReceiptTable
                 isMatch |= item.CardNumber?.ToString(CultureInfo.CurrentCulture)?.IndexOf(searchText, StringComparison.CurrentCultureIgnoreCase) >= 0;
             }
 
-            if (receiptTable.FindTableColumn(new NSString("cardNumberCol")) != null)
+            if (receiptTable.FindTableColumn(new NSString("invoiceNoCol")) != null)
             {
                 isMatch |= item.InvoiceNo?.ToString(CultureInfo.CurrentCulture)?.IndexOf(searchText, StringComparison.CurrentCultureIgnoreCase) >= 0;
             }
