@@ -1,19 +1,19 @@
 using System;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace ScanManagerReceipt
 {
     /// <summary>
-    /// Loads preview images in the background for one database controller. Only the newest
-    /// request is answered: an image that finishes after a newer request was made is dropped.
-    /// The callback runs on a worker thread.
+    /// Loads preview images in the background for one database controller, one at a time in
+    /// the order asked, and answers every request: the list and the editor previews share it, and
+    /// a rotation asks both, the one on screen first. The callback runs on a worker thread.
     /// </summary>
     internal class ReceiptImageLoader
     {
         static ReceiptImageLoader instance;
 
-        int latestRequest;
+        readonly object queueLock = new object();
+        Task queue = Task.CompletedTask;
 
         ReceiptImageLoader(IDataBaseController dataBaseController)
         {
@@ -34,27 +34,25 @@ namespace ScanManagerReceipt
 
         public void LoadImage(LoadReceiptInfo info, Action<ESMImage> onLoaded)
         {
-            int request = Interlocked.Increment(ref latestRequest);
-            Task.Run(async () =>
+            lock (queueLock)
             {
-                ESMImage image = null;
-                try
-                {
-                    image = await ReceiptDataUtility.LoadImage(DataBaseController, info.Receipt, info.FocusRect, info.PageIndex);
-                }
-                catch (Exception)
-                {
-                    image = null;
-                }
+                queue = queue.ContinueWith(_ => Load(info, onLoaded), TaskScheduler.Default).Unwrap();
+            }
+        }
 
-                if (request != Volatile.Read(ref latestRequest))
-                {
-                    image?.Dispose();
-                    return;
-                }
+        async Task Load(LoadReceiptInfo info, Action<ESMImage> onLoaded)
+        {
+            ESMImage image = null;
+            try
+            {
+                image = await ReceiptDataUtility.LoadImage(DataBaseController, info.Receipt, info.FocusRect, info.PageIndex);
+            }
+            catch (Exception)
+            {
+                image = null;
+            }
 
-                onLoaded?.Invoke(image);
-            });
+            onLoaded?.Invoke(image);
         }
     }
 }

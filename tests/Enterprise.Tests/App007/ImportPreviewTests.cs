@@ -110,5 +110,96 @@ namespace Enterprise.Tests.App007
                 app.OnMain(() => app.Main.DeleteReceipt((int)r.Id));
             }
         }
-    }
+    
+        [Fact]
+        public void AddFromFiles_UnreadablePdf_IsReportedAndAddsNothing()
+        {
+            string pdf = Path.Combine(OcrImage.NewFolder(), "broken.pdf");
+            File.WriteAllText(pdf, "not a PDF");
+            var list = List;
+            int before = app.OnMain(() => app.Main.DataBase.Receipts().Count());
+            int alerts = Headless.ShownAlerts.Count;
+
+            Headless.OpenPanelAnswers.Enqueue(new[] { pdf });
+            Send("fromFileMenuItemClicked:", list);
+            WaitFor(() => Headless.ShownAlerts.Count > alerts && app.OnMain(() => !list.IsBusy), 30);
+
+            Assert.Equal(before, app.OnMain(() => app.Main.DataBase.Receipts().Count()));
+        }
+
+        /// <summary>A receipt whose pages are the given images, copied into the image folder under new names.</summary>
+        private ReceiptInfo AddReceipt(string vendor, params string[] images)
+        {
+            string folder = ReceiptDataUtility.GetReceiptDbImageFolder();
+            var pages = images.Select(image =>
+            {
+                string name = Guid.NewGuid().ToString();
+                File.Copy(image, Path.Combine(folder, name));
+                return new ImageInfo(0, 0, name, string.Empty);
+            }).ToArray();
+            return app.OnMain(() =>
+            {
+                var receipt = app.Main.DataBase.AddReceipt(new ReceiptInfo(DateTime.Now, DateTime.Now) { Vendor = vendor, Status = DocumentStatus.Reviewed }, pages);
+                List.UpdateTableView();
+                return receipt;
+            });
+        }
+
+        private void Select(ReceiptInfo receipt)
+        {
+            var list = List;
+            app.OnMain(() => list.SelectedIndex = list.ReceiptList.FindIndex(r => r.Id == receipt.Id));
+        }
+
+        [Fact]
+        public void ReOcr_WithAustralianEnglish_RereadsPageAndNeedsReview()
+        {
+            string image = OcrImage.Make(OcrImage.NewFolder(), "WOOLWORTHS", "15/03/2019 10:42", "Total 22.00", "Total includes GST 2.00");
+            var receipt = AddReceipt("REOCR-ME", image);
+            Select(receipt);
+
+            Send("ocrAsAuTapped:", List);
+            WaitFor(() => Receipts("WOOLWORTHS").Any(r => r.Id == receipt.Id));
+
+            var read = Receipts("WOOLWORTHS").Single(r => r.Id == receipt.Id);
+            Assert.Equal(new DateTime(2019, 3, 15), read.DateIssued);
+            Assert.Equal(22.00m, read.Total);
+            Assert.Equal(2.00m, read.Tax);
+            Assert.Equal("AUD", read.Currency);
+            Assert.Equal(DocumentStatus.NotReviewed, read.Status);
+            app.OnMain(() => app.Main.DeleteReceipt((int)receipt.Id));
+        }
+
+        [Fact]
+        public void Preview_PagesThroughZoomsRotatesAndDeletesPage()
+        {
+            string dir = OcrImage.NewFolder();
+            var receipt = AddReceipt("PREVIEW-TWO", Convert("-size", "200x100", "xc:white", Path.Combine(dir, "a.png")),
+                Convert("-size", "120x300", "xc:white", Path.Combine(dir, "b.png")));
+            var list = List;
+            var preview = (ImagePreviewController)typeof(ReceiptListViewController).GetField("preview", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(list);
+            var shown = app.OnMain(() => StartTests.FindView<PreviewScrollView>(list.View));
+            Func<string> size = () => app.OnMain(() => shown.Image == null ? "" : $"{shown.Image.Size.Width}x{shown.Image.Size.Height}");
+            Select(receipt);
+            WaitFor(() => size() == "200x100", 20);
+
+            Send("OnNextButtonTapped:", preview);
+            WaitFor(() => size() == "120x300", 20);
+            int scale = app.OnMain(() => preview.Scale);
+            Send("OnPushZoomIn:", preview);
+            Assert.Equal(scale + 10, app.OnMain(() => preview.Scale));
+
+            Send("rotateRightMenuPressed:", preview);
+            WaitFor(() => size() == "300x120", 20);
+            Assert.Equal(RotateType.Right, app.Main.EnumReceiptImages(receipt.Id).ElementAt(1).RotateType);
+
+            string second = app.Main.EnumReceiptImages(receipt.Id).ElementAt(1).ImageFile;
+            Send("deletePageMenuPressed:", preview);
+            Assert.Single(app.Main.EnumReceiptImages(receipt.Id));
+            Assert.False(File.Exists(Path.Combine(ReceiptDataUtility.GetReceiptDbImageFolder(), second)));
+            Assert.Equal(1, app.OnMain(() => preview.TotalPageCount));
+            WaitFor(() => size() == "200x100", 20);
+            app.OnMain(() => app.Main.DeleteReceipt((int)receipt.Id));
+        }
+}
 }
