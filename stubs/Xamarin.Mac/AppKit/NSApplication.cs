@@ -149,7 +149,21 @@ namespace AppKit
 
         public virtual NSWindow KeyWindow => NSWindow.VisibleWindows.LastOrDefault(w => w.AttachedSheet == null && w.CanBecomeKeyWindow) ?? NSWindow.VisibleWindows.LastOrDefault();
 
-        public virtual NSWindow MainWindow => KeyWindow;
+        /// <summary>
+        /// The main window: the last one shown that can be main (not a sheet, not a panel, not in a modal run); a
+        /// sheet on it or a dialog over it is the key window instead.
+        /// </summary>
+        public virtual NSWindow MainWindow
+        {
+            get
+            {
+                lock (modalSessions)
+                {
+                    return NSWindow.VisibleWindows.LastOrDefault(w => w.SheetParent == null && w.CanBecomeMainWindow && !modalSessions.Any(s => s.Window == w))
+                        ?? KeyWindow;
+                }
+            }
+        }
 
         public virtual NSWindow ModalWindow
         {

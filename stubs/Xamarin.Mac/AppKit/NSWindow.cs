@@ -94,6 +94,10 @@ namespace AppKit
 
         public virtual bool CanBecomeKeyWindow => true;
 
+        public virtual bool CanBecomeMainWindow => !(this is NSPanel);
+
+        public virtual bool IsMainWindow => NSApplication.SharedApplication.MainWindow == this;
+
         public virtual NSObject Delegate { get; set; }
 
         public virtual NSWindowController WindowController { get; set; }
