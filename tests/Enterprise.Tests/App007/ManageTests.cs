@@ -153,9 +153,16 @@ namespace Enterprise.Tests.App007
             Assert.Equal(DocumentStatus.Reviewed, Stored(receipt.Id).Status);
             Send(Table, "markAsNotReviewMenuItemClicked:");
             Assert.Equal(DocumentStatus.NotReviewed, Stored(receipt.Id).Status);
-            // "All" means every receipt listed: here the two the search leaves.
+            // The editor's review button marks the receipt shown and moves on to the next one not reviewed.
             var search = Part<NSTextField>(Table, "searchTextField");
             app.OnMain(() => Headless.TypeText(search, mark));
+            var editor = OpenEditor(receipt);
+            Send(editor, "markAsReviedButtonTapped:");
+            Assert.Equal(DocumentStatus.Reviewed, Stored(receipt.Id).Status);
+            Assert.Equal(other.Id, app.OnMain(() => Part<ReceiptInfo>(editor, "Receipt").Id));
+            Send(editor, "closeEditorButtonTapped:");
+            Assert.NotEqual(DocumentStatus.Reviewed, Stored(other.Id).Status);
+            // "All" means every receipt listed: here the two the search leaves.
             Send(Table, "markReviewAllMenuItemCliked:");
             app.OnMain(() => Headless.TypeText(search, ""));
             Assert.Equal(DocumentStatus.Reviewed, Stored(receipt.Id).Status);
