@@ -347,6 +347,7 @@ namespace ScanManagerReceipt.MYOB
                 if(company.Count > 0)
                 {
                     MYOBConfig.Instance.CompanyURL = $"{company[0].CompanyURL}";
+                    MYOBConfig.Instance.IsOldEssentials = company[0].IsOldEssentials;
                 }
                 return true;
             }
