@@ -7,6 +7,7 @@ using System.Threading;
 using AppKit;
 using Enterprise.Tests.Ocr;
 using Foundation;
+using Mivolix.OCR.Accounting;
 using ObjCRuntime;
 using ReceiptDB.Model;
 using ScanManagerReceipt;
@@ -199,6 +200,70 @@ namespace Enterprise.Tests.App007
             Assert.False(File.Exists(Path.Combine(ReceiptDataUtility.GetReceiptDbImageFolder(), second)));
             Assert.Equal(1, app.OnMain(() => preview.TotalPageCount));
             WaitFor(() => size() == "200x100", 20);
+            app.OnMain(() => app.Main.DeleteReceipt((int)receipt.Id));
+        }
+
+        /// <summary>
+        /// Steps of the rotate buttons add up modulo 360, and the preview turns the page's pixels: the black corner
+        /// drawn top left of a 120x300 page ends where the turn puts it.
+        /// </summary>
+        [Theory]
+        [InlineData(1, 0, 285, 15)]
+        [InlineData(0, 1, 15, 105)]
+        [InlineData(2, 0, 105, 285)]
+        [InlineData(1, 1, 15, 15)]
+        public void Rotate_StepsAddUpAndPreviewTurnsPixels(int clockwise, int counterClockwise, int x, int y)
+        {
+            string page = Convert("-size", "120x300", "xc:white", "-fill", "black", "-draw", "rectangle 0,0 29,29", Path.Combine(OcrImage.NewFolder(), "p.png"));
+            var receipt = AddReceipt("ROTATE-ME", page);
+            for (int i = 0; i < clockwise + counterClockwise; i++)
+            {
+                app.OnMain(() => app.Main.Rotate(receipt, 0, i < clockwise ? RotateType.Clockwise : RotateType.CounterClockwise));
+            }
+
+            using (var image = ReceiptDataUtility.LoadImage(app.Main, receipt).Result)
+            {
+                var png = ((NSBitmapImageRep)image.Value.Representations()[0]).RepresentationUsingTypeProperties(NSBitmapImageFileType.Png, null);
+                using (var pixels = SixLabors.ImageSharp.Image.Load<SixLabors.ImageSharp.PixelFormats.Rgba32>(png.ToArray()))
+                {
+                    Assert.True(pixels[x, y].R < 64, "black at the turned corner");
+                    Assert.True(pixels[pixels.Width - 1 - x, pixels.Height - 1 - y].R > 192, "white opposite");
+                }
+            }
+            app.OnMain(() => app.Main.DeleteReceipt((int)receipt.Id));
+        }
+
+        [Fact]
+        public void DeletePage_OnlyPageIsKeptWithItsFile()
+        {
+            var receipt = AddReceipt("ONE-PAGE", Convert("-size", "50x50", "xc:white", Path.Combine(OcrImage.NewFolder(), "p.png")));
+            var page = app.Main.EnumReceiptImages(receipt.Id).Single();
+
+            app.OnMain(() => app.Main.DeleteReceiptPage(receipt, 0));
+
+            Assert.Single(app.Main.EnumReceiptImages(receipt.Id));
+            Assert.True(File.Exists(Path.Combine(ReceiptDataUtility.GetReceiptDbImageFolder(), page.ImageFile)));
+            app.OnMain(() => app.Main.DeleteReceipt((int)receipt.Id));
+        }
+
+        /// <summary>
+        /// A sideways page marked turned right is read turned (the engine gets the angle), and the vendor's box is
+        /// kept on the stored sideways image: near its left edge, low down, taller than wide.
+        /// </summary>
+        [Fact]
+        public void ReOcr_PageTurnedRight_ReadsTurnedPageAndBoxesStayOnStoredImage()
+        {
+            string upright = OcrImage.Make(OcrImage.NewFolder(), "SIDEWAYS MART", "03/15/2019 10:42", "TOTAL 9.99");
+            var receipt = AddReceipt("TURNED", Convert(upright, "-rotate", "-90", Path.Combine(OcrImage.NewFolder(), "s.png")));
+            app.OnMain(() => app.Main.Rotate(receipt, 0, RotateType.Clockwise));
+
+            app.Main.DoOcr((int)receipt.Id, 0, AccountingOcrLanguage.EN_US, AccountingOcrType.Receipt);
+
+            var read = app.Main.GetReceipt((int)receipt.Id);
+            Assert.Equal("SIDEWAYS MART", read.Vendor);
+            Assert.Equal(9.99m, read.Total);
+            Assert.InRange(read.VendorRect.X, 0, 120);
+            Assert.True(read.VendorRect.Y + read.VendorRect.Height > 300 && read.VendorRect.Height > read.VendorRect.Width, $"{read.VendorRect.X},{read.VendorRect.Y} {read.VendorRect.Width}x{read.VendorRect.Height}");
             app.OnMain(() => app.Main.DeleteReceipt((int)receipt.Id));
         }
 }
