@@ -170,6 +170,21 @@ namespace Enterprise.Tests.App007
         }
 
         [Fact]
+        public void CanadianReceiptWithoutSalesTax_Refused_NothingSent()
+        {
+            server.Start();
+            SignIn(() => new QBUploadWindowController().login());
+            var receipt = AddReceipt("Shell Canada", "Vehicle", null, null, "CAD");
+            int alerts = app.OnMain(() => Headless.ShownAlerts.Count);
+
+            Send("Bill", false, receipt);
+
+            Assert.Equal(new[] { "No sales tax selected." }, app.OnMain(() => Headless.ShownAlerts.Skip(alerts).Select(a => a.MessageText).ToList()));
+            Assert.DoesNotContain(server.Posts("quickbooks"), p => ((string)p["path"]).Contains("/v3/"));
+            Assert.False(IsExported(receipt));
+        }
+
+        [Fact]
         public void ImportWindow_SignsInAgainWhenRefreshRefused_ImportsVendorsAccountsAndTaxRates_StopsAtAnUnreadableRate()
         {
             server.Start(Data(d =>
@@ -286,7 +301,7 @@ namespace Enterprise.Tests.App007
             }
         }
 
-        private ReceiptInfo AddReceipt(string vendor, string category, string subCategory, string paymentAccount)
+        private ReceiptInfo AddReceipt(string vendor, string category, string subCategory, string paymentAccount, string currency = "USD")
         {
             var file = Guid.NewGuid().ToString("N") + ".jpg";
             using (var image = new Image<Rgb24>(20, 30))
@@ -297,7 +312,7 @@ namespace Enterprise.Tests.App007
             var receipt = new ReceiptInfo(day, day)
             {
                 Vendor = vendor, Category = category, SubCategory = subCategory, PaymentAccount = paymentAccount,
-                DateIssued = day, Total = 42.5m, Currency = "USD",
+                DateIssued = day, Total = 42.5m, Currency = currency,
             };
             return app.OnMain(() => vc.DataBase.AddReceipt(receipt, new[] { new ImageInfo(0, 0, file, file) }));
         }
