@@ -54,10 +54,11 @@ namespace Enterprise.Tests.App007
             {
                 throw new TimeoutException("the app did not finish launching");
             }
+            Main = OnMain(() => NSApplication.SharedApplication.MainWindow?.ContentViewController as ViewController);
         }
 
-        /// <summary>The main window's controller.</summary>
-        public ViewController Main => OnMain(() => NSApplication.SharedApplication.MainWindow?.ContentViewController as ViewController);
+        /// <summary>The main window's controller, taken at the start (a sheet left open would hide the main window).</summary>
+        public ViewController Main { get; private set; }
 
         /// <summary>Runs the action on the app's main thread and waits for it.</summary>
         public void OnMain(Action action)
