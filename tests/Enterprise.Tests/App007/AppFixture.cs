@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using AppKit;
 using Foundation;
@@ -71,6 +73,43 @@ namespace Enterprise.Tests.App007
             T result = default(T);
             NSApplication.SharedApplication.InvokeOnMainThread(() => result = func());
             return result;
+        }
+
+        /// <summary>Asks the probe on the main thread until it gives something (40 s at most).</summary>
+        public T Wait<T>(Func<T> probe) where T : class
+        {
+            var end = DateTime.UtcNow.AddSeconds(40);
+            while (DateTime.UtcNow < end)
+            {
+                var found = OnMain(probe);
+                if (found != null)
+                {
+                    return found;
+                }
+                Thread.Sleep(50);
+            }
+            throw new TimeoutException("the app did not get there in time");
+        }
+
+        public void Until(Func<bool> condition) => Wait(() => condition() ? "" : null);
+
+        /// <summary>The button under the view whose action is the selector.</summary>
+        public static NSButton Button(NSView view, string action) => Views<NSButton>(view).First(b => b.Action?.Name == action);
+
+        /// <summary>The view and every view under it that is a T.</summary>
+        public static IEnumerable<T> Views<T>(NSView view) where T : NSView
+        {
+            if (view is T found)
+            {
+                yield return found;
+            }
+            foreach (var child in view?.Subviews ?? new NSView[0])
+            {
+                foreach (var match in Views<T>(child))
+                {
+                    yield return match;
+                }
+            }
         }
 
         public void Dispose()

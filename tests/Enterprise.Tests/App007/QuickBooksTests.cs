@@ -60,10 +60,10 @@ namespace Enterprise.Tests.App007
             app.OnMain(() => Post("settingButtonTapped:", vc.ChildViewControllers.OfType<ReceiptListViewController>().First()));
             var settings = app.OnMain(() => vc.View.Window.AttachedSheet);
             app.OnMain(() => Post("QBButtonTapped:", settings.WindowController));
-            var view = app.OnMain(() => Views<QBView>(settings.ContentView).First());
-            var company = app.OnMain(() => Views<NSTextField>(view).First());
+            var view = app.OnMain(() => AppFixture.Views<QBView>(settings.ContentView).First());
+            var company = app.OnMain(() => AppFixture.Views<NSTextField>(view).First());
 
-            SignIn(() => Headless.Click(Button(view, "connectButtonTapped:")));
+            SignIn(() => Headless.Click(AppFixture.Button(view, "connectButtonTapped:")));
 
             Assert.Equal("Harbour Street Cafe", app.OnMain(() => company.StringValue));
             Assert.Equal(Realm, Default("RealmId"));
@@ -72,7 +72,7 @@ namespace Enterprise.Tests.App007
             Assert.Equal("authorization_code", (string)token["form"]["grant_type"]);
             Assert.Equal(server.BaseUrl + "/quickbooks/redirect", (string)token["form"]["redirect_uri"]);
 
-            app.OnMain(() => Headless.Click(Button(view, "disconnectButtonTapped:")));
+            app.OnMain(() => Headless.Click(AppFixture.Button(view, "disconnectButtonTapped:")));
             Assert.Equal("", app.OnMain(() => company.StringValue));
             Assert.Null(Default("RefreshToken"));
             Assert.Null(Default("RealmId"));
@@ -209,10 +209,10 @@ namespace Enterprise.Tests.App007
             Later(() => Post("import:", window.WindowController));
             var select = WaitModal(w => w.WindowController is SelectCompanyWindowController);
             server.Hook("expire?service=quickbooks&what=all");
-            Later(() => Headless.Click(Button(select.ContentView, "okButtonTapped:")));
+            Later(() => Headless.Click(AppFixture.Button(select.ContentView, "okButtonTapped:")));
             // The refused refresh token asks for a sign-in, then the import runs with the new tokens.
             PasteRedirect();
-            Until(() => result != 0);
+            app.Until(() => result != 0);
 
             Assert.Equal(1, result);
             var db = vc.DataBase;
@@ -248,20 +248,20 @@ namespace Enterprise.Tests.App007
                 returned = true;
             });
             PasteRedirect();
-            Until(() => returned);
+            app.Until(() => returned);
         }
 
         private NSWindow PasteRedirect()
         {
             var login = WaitModal(w => w.WindowController is QBLoginWindow2Controller);
-            var url = Wait(() => Headless.OpenedUrls.LastOrDefault(u => u.StartsWith(server.BaseUrl) && !usedUrls.Contains(u)));
+            var url = app.Wait(() => Headless.OpenedUrls.LastOrDefault(u => u.StartsWith(server.BaseUrl) && !usedUrls.Contains(u)));
             usedUrls.Add(url);
             Assert.StartsWith(server.BaseUrl + "/quickbooks/oauth2/authorize?client_id=test-client&response_type=code", url);
             var query = browser.GetAsync(url).Result.Headers.Location.Query;
             app.OnMain(() =>
             {
-                Headless.TypeText(Views<NSTextField>(login.ContentView).Single(t => t.Action?.Name == "QBTextFieldTapped:"), query);
-                Headless.Click(Button(login.ContentView, "okButtonTapped:"));
+                Headless.TypeText(AppFixture.Views<NSTextField>(login.ContentView).Single(t => t.Action?.Name == "QBTextFieldTapped:"), query);
+                Headless.Click(AppFixture.Button(login.ContentView, "okButtonTapped:"));
             });
             return login;
         }
@@ -287,14 +287,14 @@ namespace Enterprise.Tests.App007
             });
             var window = WaitModal(w => w.WindowController is ImportWindowController);
             var handled = new HashSet<NSWindow>();
-            if (app.OnMain(() => !Button(window.ContentView, "connectButtonTapped:").Hidden))
+            if (app.OnMain(() => !AppFixture.Button(window.ContentView, "connectButtonTapped:").Hidden))
             {
-                Later(() => Headless.Click(Button(window.ContentView, "connectButtonTapped:")));
+                Later(() => Headless.Click(AppFixture.Button(window.ContentView, "connectButtonTapped:")));
                 handled.Add(PasteRedirect());
-                Until(() => !Button(window.ContentView, "okButtonTapped:").Hidden);
+                app.Until(() => !AppFixture.Button(window.ContentView, "okButtonTapped:").Hidden);
             }
-            Later(() => Headless.Click(Button(window.ContentView, "okButtonTapped:")));
-            while (Wait(() => returned && NSApplication.SharedApplication.ModalWindow == null && vc.View.Window.AttachedSheet == null ? "done"
+            Later(() => Headless.Click(AppFixture.Button(window.ContentView, "okButtonTapped:")));
+            while (app.Wait(() => returned && NSApplication.SharedApplication.ModalWindow == null && vc.View.Window.AttachedSheet == null ? "done"
                 : NSApplication.SharedApplication.ModalWindow is QBLoginWindow2 w && !handled.Contains(w) ? "login" : null) == "login")
             {
                 handled.Add(PasteRedirect());
@@ -333,41 +333,7 @@ namespace Enterprise.Tests.App007
 
         private NSWindow WaitModal(Func<NSWindow, bool> match)
         {
-            return Wait(() => NSApplication.SharedApplication.ModalWindow is NSWindow w && match(w) ? w : null);
-        }
-
-        private void Until(Func<bool> condition) => Wait(() => condition() ? "" : null);
-
-        private T Wait<T>(Func<T> probe) where T : class
-        {
-            var end = DateTime.UtcNow.AddSeconds(40);
-            while (DateTime.UtcNow < end)
-            {
-                var found = app.OnMain(probe);
-                if (found != null)
-                {
-                    return found;
-                }
-                Thread.Sleep(50);
-            }
-            throw new TimeoutException("the app did not get there in time");
-        }
-
-        private static NSButton Button(NSView view, string action) => Views<NSButton>(view).First(b => b.Action?.Name == action);
-
-        private static IEnumerable<T> Views<T>(NSView view) where T : NSView
-        {
-            if (view is T found)
-            {
-                yield return found;
-            }
-            foreach (var child in view?.Subviews ?? new NSView[0])
-            {
-                foreach (var match in Views<T>(child))
-                {
-                    yield return match;
-                }
-            }
+            return app.Wait(() => NSApplication.SharedApplication.ModalWindow is NSWindow w && match(w) ? w : null);
         }
     }
 }

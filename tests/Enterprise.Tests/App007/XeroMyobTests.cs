@@ -72,7 +72,7 @@ namespace Enterprise.Tests.App007
             server.Start();
             var settings = OpenSettings("xeroButtonTapped:", out var view);
             ClickAndSignIn(view);
-            var popup = Wait(() => Views<XeroComanyPopupButton>(view).FirstOrDefault(p => p.ItemCount == 2));
+            var popup = app.Wait(() => AppFixture.Views<XeroComanyPopupButton>(view).FirstOrDefault(p => p.ItemCount == 2));
             Assert.Equal(new[] { "Harbour Street Cafe", "Demo Company (AU)" }, app.OnMain(() => popup.ItemTitles));
             Assert.Equal("4a7c2d1e-8b9f-4c3a-a1d2-3e4f5a6b7c8d", app.OnMain(() => XeroConfig.Instance.TenantId));
             app.OnMain(() => Headless.Select(popup, 1));
@@ -80,8 +80,8 @@ namespace Enterprise.Tests.App007
             // The tokens are kept encrypted.
             Assert.DoesNotContain("xero-refresh-", app.OnMain(() => NSUserDefaults.StandardUserDefaults.StringForKey("XERO_RefreshToken")));
 
-            app.OnMain(() => Headless.Click(Button(view, "disconnectButtonTapped:")));
-            Until(() => Views<XeroComanyPopupButton>(view).Single().ItemCount == 0);
+            app.OnMain(() => Headless.Click(AppFixture.Button(view, "disconnectButtonTapped:")));
+            app.Until(() => AppFixture.Views<XeroComanyPopupButton>(view).Single().ItemCount == 0);
             Assert.Equal("", app.OnMain(() => XeroConfig.Instance.RefreshToken));
             Assert.Contains(server.Posts("xero"), p => (string)p["path"] == "/xero/identity/connect/revocation");
             CloseSettings(settings);
@@ -94,19 +94,19 @@ namespace Enterprise.Tests.App007
             var settings = OpenSettings("myObButtonTapped:", out var view);
             ClickAndSignIn(view);
             // The AccountRight file and the Essentials business that is not cancelled.
-            var popup = Wait(() => Views<MYOBComanyPopupButton>(view).FirstOrDefault(p => p.ItemCount == 2));
+            var popup = app.Wait(() => AppFixture.Views<MYOBComanyPopupButton>(view).FirstOrDefault(p => p.ItemCount == 2));
             Assert.Equal(new[] { "Harbour Street Cafe", "Harbour Street Cafe (Essentials)" }, app.OnMain(() => popup.ItemTitles));
             app.OnMain(() => Headless.Select(popup, 1));
             Assert.Equal(server.BaseUrl + "/myob/au/essentials/businesses/1001234", app.OnMain(() => MYOBConfig.Instance.CompanyURL));
             Assert.True(app.OnMain(() => MYOBConfig.Instance.IsOldEssentials));
 
-            app.OnMain(() => Headless.Click(Button(view, "disconnectButtonTapped:")));
+            app.OnMain(() => Headless.Click(AppFixture.Button(view, "disconnectButtonTapped:")));
             Assert.Equal("", app.OnMain(() => MYOBConfig.Instance.RefreshToken));
             Assert.Equal(0, app.OnMain(() => popup.ItemCount));
 
             // Connecting again makes the first file current again, with its own API.
             ClickAndSignIn(view);
-            Until(() => popup.ItemCount == 2);
+            app.Until(() => popup.ItemCount == 2);
             Assert.Equal(server.BaseUrl + "/myob/accountright/c0ffee00-1111-4222-8333-444455556666", app.OnMain(() => MYOBConfig.Instance.CompanyURL));
             Assert.False(app.OnMain(() => MYOBConfig.Instance.IsOldEssentials));
             CloseSettings(settings);
@@ -278,7 +278,7 @@ namespace Enterprise.Tests.App007
             var receipt = AddReceipt("Old Api Supplier " + Guid.NewGuid().ToString("N"), "Office Supplies");
 
             Send("sendToMYOBItemClicked:", "billButtonTapped:", new[] { receipt },
-                choose: w => Headless.Select(Views<MYOBComanyPopupButton>(w.ContentView).Single(), 1));
+                choose: w => Headless.Select(AppFixture.Views<MYOBComanyPopupButton>(w.ContentView).Single(), 1));
 
             var posts = server.Posts("myob");
             Assert.Equal(201, (int)posts.Single(p => (string)p["path"] == "/myob/au/essentials/businesses/1001234/contacts")["status"]);
@@ -355,7 +355,7 @@ namespace Enterprise.Tests.App007
         {
             if (window is XeroCustomDialog || window is MYOBCustomDialog)
             {
-                dialogTexts.Add(string.Join("\n", Views<NSTextField>(window.ContentView).Select(t => t.StringValue)));
+                dialogTexts.Add(string.Join("\n", AppFixture.Views<NSTextField>(window.ContentView).Select(t => t.StringValue)));
                 NSApplication.SharedApplication.BeginInvokeOnMainThread(() => Post("customButtonTapped:", window.WindowController));
             }
         }
@@ -375,7 +375,7 @@ namespace Enterprise.Tests.App007
         private void Send(string menuAction, string typeAction, ReceiptInfo[] receipts, Action beforeOk = null, Action<NSWindow> choose = null)
         {
             var tableController = (NSViewController)typeof(ReceiptListViewController).GetField("tableViewController", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(list);
-            app.OnMain(() => Views<NSTableView>(tableController.View).First().SelectRows(
+            app.OnMain(() => AppFixture.Views<NSTableView>(tableController.View).First().SelectRows(
                 NSIndexSet.FromArray(receipts.Select(receipt => list.ReceiptList.FindIndex(r => r.Id == receipt.Id)).ToArray()), false));
             bool returned = false;
             NSApplication.SharedApplication.BeginInvokeOnMainThread(() =>
@@ -391,7 +391,7 @@ namespace Enterprise.Tests.App007
             });
             beforeOk?.Invoke();
             PostLater("okButtonTapped:", window.WindowController);
-            Until(() => returned && NSApplication.SharedApplication.ModalWindow == null && vc.View.Window.AttachedSheet == null);
+            app.Until(() => returned && NSApplication.SharedApplication.ModalWindow == null && vc.View.Window.AttachedSheet == null);
         }
 
         /// <summary>Opens the import window as Settings does, picks the service, waits for its refresh and presses OK.</summary>
@@ -409,7 +409,7 @@ namespace Enterprise.Tests.App007
             var select = WaitModal(w => w.WindowController is XEROSelectCompanyWindowController || w.WindowController is MYOBSelectCompanyWindowController);
             beforeOk?.Invoke();
             PostLater("okButtonTapped:", select.WindowController);
-            Until(() => returned);
+            app.Until(() => returned);
             return result;
         }
 
@@ -418,21 +418,21 @@ namespace Enterprise.Tests.App007
             app.OnMain(() => Post("settingButtonTapped:", list));
             var settings = app.OnMain(() => vc.View.Window.AttachedSheet);
             app.OnMain(() => Post(serviceAction, settings.WindowController));
-            view = app.OnMain(() => Views<NSView>(settings.ContentView).First(v => v is XeroView || v is MYOBView));
+            view = app.OnMain(() => AppFixture.Views<NSView>(settings.ContentView).First(v => v is XeroView || v is MYOBView));
             return settings;
         }
 
         private void CloseSettings(NSWindow settings)
         {
             app.OnMain(() => Post("closeButtonTapped:", settings.WindowController));
-            Until(() => vc.View.Window.AttachedSheet == null);
+            app.Until(() => vc.View.Window.AttachedSheet == null);
         }
 
         private void ClickAndSignIn(NSView view)
         {
             SignIn(() =>
             {
-                Headless.Click(Button(view, "connectButtonTapped:"));
+                Headless.Click(AppFixture.Button(view, "connectButtonTapped:"));
                 return Task.FromResult(true);
             });
         }
@@ -443,10 +443,10 @@ namespace Enterprise.Tests.App007
             int seen = app.OnMain(() => Headless.OpenedUrls.Count);
             var done = app.OnMain(login);
             // A sign-in whose listener can't start (port taken) ends at once without opening the browser.
-            var url = Wait(() => Headless.OpenedUrls.Skip(seen).FirstOrDefault() ?? (done.IsFaulted ? "" : null));
+            var url = app.Wait(() => Headless.OpenedUrls.Skip(seen).FirstOrDefault() ?? (done.IsFaulted ? "" : null));
             Assert.StartsWith(server.BaseUrl, url);
             browser.GetAsync(url).Result.EnsureSuccessStatusCode();
-            Until(() => done.IsCompleted && vc.View.Window.AttachedSheet?.AttachedSheet == null);
+            app.Until(() => done.IsCompleted && vc.View.Window.AttachedSheet?.AttachedSheet == null);
             Assert.True(done.Result);
         }
 
@@ -491,41 +491,7 @@ namespace Enterprise.Tests.App007
 
         private NSWindow WaitModal(Func<NSWindow, bool> match)
         {
-            return Wait(() => NSApplication.SharedApplication.ModalWindow is NSWindow w && w.AttachedSheet == null && match(w) ? w : null);
-        }
-
-        private void Until(Func<bool> condition) => Wait(() => condition() ? "" : null);
-
-        private T Wait<T>(Func<T> probe) where T : class
-        {
-            var end = DateTime.UtcNow.AddSeconds(40);
-            while (DateTime.UtcNow < end)
-            {
-                var found = app.OnMain(probe);
-                if (found != null)
-                {
-                    return found;
-                }
-                Thread.Sleep(50);
-            }
-            throw new TimeoutException("the app did not get there in time");
-        }
-
-        private static NSButton Button(NSView view, string action) => Views<NSButton>(view).First(b => b.Action?.Name == action);
-
-        private static IEnumerable<T> Views<T>(NSView view) where T : NSView
-        {
-            if (view is T found)
-            {
-                yield return found;
-            }
-            foreach (var child in view?.Subviews ?? new NSView[0])
-            {
-                foreach (var match in Views<T>(child))
-                {
-                    yield return match;
-                }
-            }
+            return app.Wait(() => NSApplication.SharedApplication.ModalWindow is NSWindow w && w.AttachedSheet == null && match(w) ? w : null);
         }
     }
 }
