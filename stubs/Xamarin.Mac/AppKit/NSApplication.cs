@@ -186,6 +186,11 @@ namespace AppKit
         /// </remarks>
         public static void Main(string[] args)
         {
+            // A Mac process always has a region: where the locale names none (LANG=C), it is en_US.
+            if (System.Globalization.CultureInfo.CurrentCulture.Name.Length == 0)
+            {
+                System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.CurrentUICulture = new System.Globalization.CultureInfo("en-US");
+            }
             MainLoop.Attach();
             var app = SharedApplication;
             app.terminated = false;
