@@ -79,6 +79,13 @@ namespace AppKit
 
         public static void Click(NSMatrix matrix, NSCell cell) => matrix.UserClick(cell);
 
+        /// <summary>A person right-clicks the view: its context menu (the view's menu) pops up and is returned, for Click on an item.</summary>
+        public static NSMenu RightClick(NSView view)
+        {
+            view.Menu?.PopUpMenu(null, CoreGraphics.CGPoint.Empty, view);
+            return view.Menu;
+        }
+
         public static void Click(NSTableView table, nint row, nint column = -1, bool doubleClick = false) => table.UserClick(row, column, doubleClick);
 
         public static void ClickHeader(NSTableView table, NSTableColumn column) => table.UserClickHeader(column);

@@ -96,6 +96,10 @@ namespace Enterprise.Tests.App007
         /// <summary>The button under the view whose action is the selector.</summary>
         public static NSButton Button(NSView view, string action) => Views<NSButton>(view).First(b => b.Action?.Name == action);
 
+        /// <summary>The item of the menu, or of a submenu under it, with the title a person reads.</summary>
+        public static NSMenuItem MenuItem(NSMenu menu, string title) =>
+            menu.Items.FirstOrDefault(i => i.Title == title && !i.Hidden) ?? menu.Items.Where(i => i.Submenu != null).Select(i => MenuItem(i.Submenu, title)).FirstOrDefault(i => i != null);
+
         /// <summary>The view and every view under it that is a T.</summary>
         public static IEnumerable<T> Views<T>(NSView view) where T : NSView
         {

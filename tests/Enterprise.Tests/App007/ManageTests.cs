@@ -51,6 +51,13 @@ namespace Enterprise.Tests.App007
             });
         }
 
+        /// <summary>A right-click on the receipt table, then a click on the context menu's item with that title.</summary>
+        private void ContextMenu(string title)
+        {
+            var grid = Part<NSTableView>(Table, "receiptTable");
+            app.OnMain(() => Headless.Click(AppFixture.MenuItem(Headless.RightClick(grid), title)));
+        }
+
         private void Send(NSObject target, string selector) => app.OnMain(() => NSApplication.SharedApplication.SendAction(new Selector(selector), target, null));
 
         private NSViewController OpenEditor(ReceiptInfo receipt)
@@ -149,9 +156,9 @@ namespace Enterprise.Tests.App007
             var receipt = Add("Review" + mark, 1m);
             var other = Add("Review" + mark, 1m);
             Select(receipt);
-            Send(Table, "markAsReviewMenuItemClicked:");
+            ContextMenu("Mark as Reviewed");
             Assert.Equal(DocumentStatus.Reviewed, Stored(receipt.Id).Status);
-            Send(Table, "markAsNotReviewMenuItemClicked:");
+            ContextMenu("Mark as Not Reviewed");
             Assert.Equal(DocumentStatus.NotReviewed, Stored(receipt.Id).Status);
             // The editor's review button marks the receipt shown and moves on to the next one not reviewed.
             var search = Part<NSTextField>(Table, "searchTextField");
@@ -163,7 +170,7 @@ namespace Enterprise.Tests.App007
             Send(editor, "closeEditorButtonTapped:");
             Assert.NotEqual(DocumentStatus.Reviewed, Stored(other.Id).Status);
             // "All" means every receipt listed: here the two the search leaves.
-            Send(Table, "markReviewAllMenuItemCliked:");
+            ContextMenu("Mark All as Reviewed");
             app.OnMain(() => Headless.TypeText(search, ""));
             Assert.Equal(DocumentStatus.Reviewed, Stored(receipt.Id).Status);
             Assert.Equal(DocumentStatus.Reviewed, Stored(other.Id).Status);

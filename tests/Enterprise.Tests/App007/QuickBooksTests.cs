@@ -267,25 +267,34 @@ namespace Enterprise.Tests.App007
         }
 
         /// <summary>
-        /// Sends the receipt as the send method does, with the transaction type chosen before (the window shows
-        /// it), connecting from the window when signed out and signing in again whenever the login window asks,
-        /// then waits for the upload sheet (and the import after it when <paramref name="import"/>) to end.
+        /// Sends the receipt as the send method does: in the window, opened with no type saved and so showing Bill,
+        /// the person clicks the transaction type's cell (and the import box when <paramref name="import"/>),
+        /// connects when signed out and signs in again whenever the login window asks; then waits for the upload
+        /// sheet (and the import after it) to end.
         /// </summary>
         private void Send(string kind, bool import, params ReceiptInfo[] receipts)
         {
             var send = typeof(ViewController).GetMethod("SendToQuickBooks", BindingFlags.NonPublic | BindingFlags.Instance);
             bool returned = false;
-            app.OnMain(() =>
-            {
-                NSUserDefaults.StandardUserDefaults.SetString(kind, "SelectAccount");
-                NSUserDefaults.StandardUserDefaults.SetBool(import, "PayAccountList");
-            });
             Later(() =>
             {
                 send.Invoke(vc, new object[] { new ReceiptEventArgs(receipts.Select(r => vc.DataBase.ReceiptInfoAtId(r.Id)).ToArray()) });
                 returned = true;
             });
             var window = WaitModal(w => w.WindowController is ImportWindowController);
+            var types = app.OnMain(() => AppFixture.Views<NSMatrix>(window.ContentView).Single());
+            Func<string[]> chosen = () => app.OnMain(() => types.Cells.Where(c => c.State == NSCellStateValue.On).Select(c => ((NSActionCell)c).Action.Name).ToArray());
+            Assert.Equal(new[] { "billButtonTapped:" }, chosen());
+            app.OnMain(() =>
+            {
+                Headless.Click(types, types.Cells.Single(c => ((NSActionCell)c).Action.Name == kind.ToLowerInvariant() + "ButtonTapped:"));
+                if (import)
+                {
+                    Headless.Click(AppFixture.Button(window.ContentView, "importButtonTapped:"));
+                }
+            });
+            // A radio matrix: the clicked cell alone is on.
+            Assert.Equal(new[] { kind.ToLowerInvariant() + "ButtonTapped:" }, chosen());
             var handled = new HashSet<NSWindow>();
             if (app.OnMain(() => !AppFixture.Button(window.ContentView, "connectButtonTapped:").Hidden))
             {

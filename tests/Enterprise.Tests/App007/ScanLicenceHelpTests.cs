@@ -95,9 +95,22 @@ namespace Enterprise.Tests.App007
             app.OnMain(() => Headless.Click(purchase));
             Assert.Contains("https://www.example.com/scansmart-receipt-manager/purchase", Headless.OpenedUrls);
 
-            // Key entry and licence settings are handed to the companion app (which refuses them): no failure alert.
+            // Key entry and licence settings (the settings' licence pane, its texts readable) are handed to the
+            // companion app (which refuses them): no failure alert.
             Send(enterKey.Target, "pusuInputLicenseButton:");
-            Send(app.OnMain(() => new ManageLicenseViewController()), "openLicenseSettingsButtonTapped:");
+            var settings = app.OnMain(() =>
+            {
+                Headless.Click(AppFixture.Button(List.View, "settingButtonTapped:"));
+                var sheet = app.Main.View.Window.AttachedSheet;
+                Headless.Click(AppFixture.Button(sheet.ContentView, "upgradeFunctionButtonTapped:"));
+                return sheet;
+            });
+            var pane = app.OnMain(() => AppFixture.Views<ManageLicenseView>(settings.ContentView).Single());
+            var open = AppFixture.Button(pane, "openLicenseSettingsButtonTapped:");
+            Assert.Equal("Open", open.Title);
+            Assert.DoesNotContain("LICENSE_MANAGEMENT_DESC", app.OnMain(() => AppFixture.Views<NSTextField>(pane).Select(t => t.StringValue).ToList()));
+            app.OnMain(() => Headless.Click(open));
+            app.OnMain(() => Headless.Click(AppFixture.Button(settings.ContentView, "closeButtonTapped:")));
             Assert.Equal(alerts, Headless.ShownAlerts.Count);
             Assert.False(ActivationStatus.IsAvailable);
         }
