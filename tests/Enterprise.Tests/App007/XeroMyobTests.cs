@@ -277,7 +277,7 @@ namespace Enterprise.Tests.App007
             SignIn(() => new MYOBUploadWindowController().LoginAsync(CancellationToken.None));
             var receipt = AddReceipt("Old Api Supplier " + Guid.NewGuid().ToString("N"), "Office Supplies");
 
-            Send("sendToMYOBItemClicked:", "billButtonTapped:", new[] { receipt },
+            Send("sendToMYOBItemClicked:", null, new[] { receipt },
                 choose: w => Headless.Select(AppFixture.Views<MYOBComanyPopupButton>(w.ContentView).Single(), 1));
 
             var posts = server.Posts("myob");
@@ -370,8 +370,9 @@ namespace Enterprise.Tests.App007
             NSApplication.SharedApplication.BeginInvokeOnMainThread(() => Post(action, target));
         }
 
-        /// <summary>Selects the receipts, sends the menu action, picks the transaction type (and whatever choose does)
-        /// and presses OK, then waits until the upload sheet and the import after it are over.</summary>
+        /// <summary>Selects the receipts, sends the menu action, clicks the transaction type's cell (none where the window
+        /// offers no choice) after whatever choose does, and presses OK, then waits until the upload sheet and the import
+        /// after it are over.</summary>
         private void Send(string menuAction, string typeAction, ReceiptInfo[] receipts, Action beforeOk = null, Action<NSWindow> choose = null)
         {
             var tableController = (NSViewController)typeof(ReceiptListViewController).GetField("tableViewController", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(list);
@@ -387,7 +388,11 @@ namespace Enterprise.Tests.App007
             app.OnMain(() =>
             {
                 choose?.Invoke(window);
-                Post(typeAction, window.WindowController);
+                if (typeAction != null)
+                {
+                    var types = AppFixture.Views<NSMatrix>(window.ContentView).Single(m => !m.Hidden);
+                    Headless.Click(types, types.Cells.Single(c => ((NSActionCell)c).Action.Name == typeAction));
+                }
             });
             beforeOk?.Invoke();
             PostLater("okButtonTapped:", window.WindowController);
