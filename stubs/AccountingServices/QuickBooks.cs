@@ -59,7 +59,7 @@ namespace AccountingServices
 
         private static string Realm(Store store)
         {
-            return Store.Text(store.Section(Service)["realmId"]) ?? "1234567890";
+            return Store.Text(store.Section(Service)["realmId"]);
         }
 
         private static string Now()
