@@ -1,7 +1,6 @@
 // Stand-in replacement for MYOB (sign-in, the AccountRight API v2 and the older Essentials API
 // calls the receipt manager makes), answering from the data file's "myob" section. Not MYOB's code.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -14,7 +13,7 @@ namespace AccountingServices
     /// <summary>
     /// Paths: /myob/oauth2/account/authorize, /myob/oauth2/v1/authorize (token), /myob/accountright
     /// (company files, each Uri /myob/accountright/{Id}) with Contact/Supplier, GeneralLedger/Account,
-    /// Purchase/Bill/Service, Banking/SpendMoneyTxn and CurrentUser under it, and
+    /// Purchase/Bill/Service and Banking/SpendMoneyTxn under it, and
     /// /myob/au/essentials/businesses (each uri /myob/au/essentials/businesses/{uid}) with contacts,
     /// generalledger/accounts and purchases/bills under it. The section holds "companyFiles" [{Id,
     /// Name}], "businesses" [{uid, name, status}], "conversionDate" (earlier dates are refused with
@@ -34,9 +33,7 @@ namespace AccountingServices
             app.MapGet("/myob/accountright", (HttpRequest req) => Guard(store, req, null, false) ?? Answer(store, myob =>
                 new JsonArray(Store.List(myob, "companyFiles").OfType<JsonObject>().Select(f => (JsonNode)new JsonObject
                 {
-                    ["Id"] = f["Id"]?.DeepClone(),
                     ["Name"] = f["Name"]?.DeepClone(),
-                    ["Country"] = "AU",
                     ["Uri"] = Base(req) + "/myob/accountright/" + Store.Text(f["Id"]),
                 }).ToArray())));
             app.MapGet("/myob/au/essentials/businesses", (HttpRequest req) => Guard(store, req, null, true) ?? Answer(store, myob =>
@@ -44,9 +41,8 @@ namespace AccountingServices
                 {
                     ["items"] = new JsonArray(Store.List(myob, "businesses").OfType<JsonObject>().Select(b => (JsonNode)new JsonObject
                     {
-                        ["uid"] = b["uid"]?.DeepClone(),
                         ["name"] = b["name"]?.DeepClone(),
-                        ["status"] = b["status"]?.DeepClone() ?? "ACTIVE",
+                        ["status"] = b["status"]?.DeepClone(),
                         ["uri"] = Base(req) + "/myob/au/essentials/businesses/" + Store.Text(b["uid"]),
                     }).ToArray()),
                 }));
@@ -56,8 +52,6 @@ namespace AccountingServices
                 Guard(store, req, cf, false) ?? Answer(store, myob => Items(myob, "Supplier")));
             app.MapGet(file + "GeneralLedger/Account", (HttpRequest req, string cf) =>
                 Guard(store, req, cf, false) ?? Answer(store, myob => Items(myob, "Account")));
-            app.MapGet(file + "CurrentUser", (HttpRequest req, string cf) =>
-                Guard(store, req, cf, false) ?? Store.Json(200, new JsonObject { ["UserAccess"] = new JsonArray() }));
             app.MapPost(file + "Contact/Supplier", async (HttpRequest req, string cf) =>
                 Guard(store, req, cf, false) ?? CreateSupplier(store, req, await Store.ReadJson(req)));
             app.MapPost(file + "Purchase/Bill/Service", async (HttpRequest req, string cf) =>
@@ -87,7 +81,7 @@ namespace AccountingServices
             return req.Scheme + "://" + req.Host.Value;
         }
 
-        private static IResult Errors(int status, string name, string message, int code, string details = "")
+        private static IResult Errors(int status, string name, string message, int code)
         {
             return Store.Json(status, new JsonObject
             {
@@ -95,37 +89,29 @@ namespace AccountingServices
                 {
                     ["Name"] = name,
                     ["Message"] = message,
-                    ["AdditionalDetails"] = details,
                     ["ErrorCode"] = code,
                     ["Severity"] = "Error",
                 }),
-                ["Information"] = "",
             });
         }
 
-        private static IResult OldErrors(int status, string detail, string pointer)
+        private static IResult OldErrors(int status, string detail)
         {
             return Store.Json(status, new JsonObject
             {
-                ["errors"] = new JsonArray(new JsonObject { ["detail"] = detail, ["source"] = new JsonObject { ["pointer"] = pointer } }),
+                ["errors"] = new JsonArray(new JsonObject { ["detail"] = detail }),
             });
         }
 
         /// <summary>
-        /// Null when the call may go on; else a failure asked for by a test, 401 without a live access
-        /// token, 404 for an unknown company file or business (a cancelled business included).
+        /// Null when the call may go on; else 401 without a live access token, 404 for an unknown
+        /// company file or business (a cancelled business included).
         /// </summary>
         private static IResult Guard(Store store, HttpRequest req, string id, bool old)
         {
-            var failure = store.TakeFailure(Service);
-            if (failure != null)
-            {
-                return old ? OldErrors(failure.Value, "Failure asked for by the test", "")
-                    : Errors(failure.Value, "ServiceFailure", "Failure asked for by the test", failure.Value);
-            }
             if (!store.IsAuthorized(Service, req))
             {
-                return old ? OldErrors(401, "The supplied OAuth token is not valid", "")
+                return old ? OldErrors(401, "The supplied OAuth token is not valid")
                     : Errors(401, "OAuthTokenIsInvalid", "The supplied OAuth token (Bearer) is not valid", 31001);
             }
             if (id == null)
@@ -140,7 +126,7 @@ namespace AccountingServices
                     : Store.Find(Store.List(myob, "companyFiles"), "Id", id) != null;
                 if (!found)
                 {
-                    return old ? OldErrors(404, "Business " + id + " not found", "")
+                    return old ? OldErrors(404, "Business " + id + " not found")
                         : Errors(404, "ResourceNotFound", "The company file " + id + " was not found", 404);
                 }
             }
@@ -158,7 +144,7 @@ namespace AccountingServices
         private static JsonObject Items(JsonObject myob, string name)
         {
             var items = Store.List(myob, name).Select(i => i.DeepClone()).ToArray();
-            return new JsonObject { ["Items"] = new JsonArray(items), ["NextPageLink"] = null, ["Count"] = items.Length };
+            return new JsonObject { ["Items"] = new JsonArray(items) };
         }
 
         private static JsonNode OldSupplier(JsonObject supplier)
@@ -183,7 +169,6 @@ namespace AccountingServices
             {
                 ["uid"] = account["UID"]?.DeepClone(),
                 ["name"] = account["Name"]?.DeepClone(),
-                ["displayId"] = account["DisplayID"]?.DeepClone(),
                 ["type"] = new JsonObject { ["name"] = type == "Bank" ? "Banking" : type == "CreditCard" ? "Credit Card" : type },
                 ["taxType"] = new JsonObject(),
             };
@@ -206,29 +191,25 @@ namespace AccountingServices
 
         private static IResult CreateSupplier(Store store, HttpRequest req, JsonNode body)
         {
-            if (body is not JsonObject supplier)
-            {
-                return Errors(400, "ValidationError", "The request body is not valid JSON", 4);
-            }
+            var supplier = (JsonObject)body;
             lock (store.Gate)
             {
                 var myob = store.Section(Service);
                 var name = Store.Text(supplier["CompanyName"]);
-                if (string.IsNullOrWhiteSpace(name) && string.IsNullOrWhiteSpace(Store.Text(supplier["LastName"])))
+                if (string.IsNullOrWhiteSpace(name))
                 {
-                    return Errors(400, "ValidationError", "A company name or last name is required", 4, "CompanyName");
+                    return Errors(400, "ValidationError", "A company name is required", 4);
                 }
                 foreach (var field in new[] { "TaxCode", "FreightTaxCode" })
                 {
                     var uid = Store.Text(supplier["BuyingDetails"]?[field]?["UID"]);
                     if (!HasTaxCode(myob, uid))
                     {
-                        return Errors(400, "ValidationError", "BuyingDetails." + field + " is missing or not a tax code", 4, "BuyingDetails." + field);
+                        return Errors(400, "ValidationError", "BuyingDetails." + field + " is missing or not a tax code", 4);
                     }
                 }
                 var uidNew = Guid.NewGuid().ToString();
                 supplier["UID"] = uidNew;
-                supplier["IsIndividual"] = Store.Text(supplier["IsIndividual"]) == "true";
                 Store.List(myob, "Supplier").Add(supplier);
                 return Created(req, uidNew);
             }
@@ -241,10 +222,7 @@ namespace AccountingServices
         /// </summary>
         private static IResult Post(Store store, HttpRequest req, string kind, JsonNode body)
         {
-            if (body is not JsonObject item)
-            {
-                return Errors(400, "ValidationError", "The request body is not valid JSON", 4);
-            }
+            var item = (JsonObject)body;
             lock (store.Gate)
             {
                 var myob = store.Section(Service);
@@ -254,12 +232,12 @@ namespace AccountingServices
                 {
                     if (Store.Find(suppliers, "UID", Store.Text(item["Supplier"]?["UID"])) == null)
                     {
-                        return Errors(400, "ValidationError", "Supplier is missing or not found", 4, "Supplier.UID");
+                        return Errors(400, "ValidationError", "Supplier is missing or not found", 4);
                     }
                     var freight = Store.Text(item["FreightTaxCode"]?["UID"]);
                     if (freight != null && !HasTaxCode(myob, freight))
                     {
-                        return Errors(400, "ValidationError", "The freight tax code was not found", 4, "FreightTaxCode.UID");
+                        return Errors(400, "ValidationError", "The freight tax code was not found", 4);
                     }
                 }
                 else
@@ -267,12 +245,12 @@ namespace AccountingServices
                     var payFrom = Store.Find(accounts, "UID", Store.Text(item["Account"]?["UID"]));
                     if (payFrom == null || (Store.Text(payFrom["Type"]) != "Bank" && Store.Text(payFrom["Type"]) != "CreditCard"))
                     {
-                        return Errors(400, "ValidationError", "The account to pay from is missing or not a bank account", 4, "Account.UID");
+                        return Errors(400, "ValidationError", "The account to pay from is missing or not a bank account", 4);
                     }
                     var contact = Store.Text(item["Contact"]?["UID"]);
                     if (contact != null && Store.Find(suppliers, "UID", contact) == null)
                     {
-                        return Errors(400, "ValidationError", "The contact was not found", 4, "Contact.UID");
+                        return Errors(400, "ValidationError", "The contact was not found", 4);
                     }
                 }
                 var dateError = CheckDate(myob, Store.Text(item["Date"]));
@@ -280,23 +258,15 @@ namespace AccountingServices
                 {
                     return dateError;
                 }
-                if (item["Lines"] is not JsonArray lines || lines.Count == 0)
-                {
-                    return Errors(400, "ValidationError", "At least one line is required", 4, "Lines");
-                }
-                foreach (var line in lines.OfType<JsonObject>())
+                foreach (var line in ((JsonArray)item["Lines"]).OfType<JsonObject>())
                 {
                     if (Store.Find(accounts, "UID", Store.Text(line["Account"]?["UID"])) == null)
                     {
-                        return Errors(400, "ValidationError", "The line account was not found", 4, "Lines.Account.UID");
+                        return Errors(400, "ValidationError", "The line account was not found", 4);
                     }
                     if (!HasTaxCode(myob, Store.Text(line["TaxCode"]?["UID"])))
                     {
-                        return Errors(400, "ValidationError", "The line tax code was not found", 4, "Lines.TaxCode.UID");
-                    }
-                    if (Store.Number(line[kind == "Bill" ? "Total" : "Amount"]) == null)
-                    {
-                        return Errors(400, "ValidationError", "The line amount is not a number", 4, "Lines");
+                        return Errors(400, "ValidationError", "The line tax code was not found", 4);
                     }
                 }
                 var uid = Guid.NewGuid().ToString();
@@ -308,14 +278,11 @@ namespace AccountingServices
 
         private static IResult CheckDate(JsonObject myob, string text)
         {
-            if (!DateTime.TryParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
-            {
-                return Errors(400, "ValidationError", "Date is missing or not a date", 4, "Date");
-            }
+            var date = DateTime.ParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture);
             var conversion = Store.Text(myob["conversionDate"]);
             if (conversion != null && date < DateTime.ParseExact(conversion, "yyyy-MM-dd", CultureInfo.InvariantCulture))
             {
-                return Errors(400, "DateBeforeConversionMonth", "The date is earlier than the conversion month", 4224, "Date");
+                return Errors(400, "DateBeforeConversionMonth", "The date is earlier than the conversion month", 4224);
             }
             return null;
         }
@@ -325,13 +292,13 @@ namespace AccountingServices
             var name = Store.Text(body?["name"]);
             if (string.IsNullOrWhiteSpace(name))
             {
-                return OldErrors(400, "name is required", "/name");
+                return OldErrors(400, "name is required");
             }
             lock (store.Gate)
             {
                 var uid = Guid.NewGuid().ToString();
                 Store.List(store.Section(Service), "Supplier").Add(new JsonObject { ["UID"] = uid, ["CompanyName"] = name });
-                return Store.Json(201, new JsonObject { ["uid"] = uid, ["name"] = name });
+                return Store.Json(201, new JsonObject { ["uid"] = uid });
             }
         }
 
@@ -340,31 +307,19 @@ namespace AccountingServices
         /// </summary>
         private static IResult PostOldBill(Store store, JsonNode body)
         {
-            var attributes = body?["data"]?["attributes"] as JsonObject;
-            if (attributes == null || Store.Text(body["data"]["type"]) != "bill")
-            {
-                return OldErrors(400, "A bill resource is required", "/data");
-            }
+            var attributes = body["data"]["attributes"];
             lock (store.Gate)
             {
                 var myob = store.Section(Service);
                 if (Store.Find(Store.List(myob, "Supplier"), "UID", Store.Text(attributes["supplier"]?["id"])) == null)
                 {
-                    return OldErrors(400, "supplier is missing or not found", "/data/attributes/supplier");
+                    return OldErrors(400, "supplier is missing or not found");
                 }
-                if (!DateTime.TryParseExact(Store.Text(attributes["dateIssued"]), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out _))
-                {
-                    return OldErrors(400, "dateIssued is missing or not a date", "/data/attributes/dateIssued");
-                }
-                if (attributes["lineItems"] is not JsonArray lines || lines.Count == 0)
-                {
-                    return OldErrors(400, "at least one line item is required", "/data/attributes/lineItems");
-                }
-                foreach (var line in lines.OfType<JsonObject>())
+                foreach (var line in ((JsonArray)attributes["lineItems"]).OfType<JsonObject>())
                 {
                     if (Store.Find(Store.List(myob, "Account"), "UID", Store.Text(line["account"]?["id"])) == null)
                     {
-                        return OldErrors(400, "account is missing or not found", "/data/attributes/lineItems/account");
+                        return OldErrors(400, "account is missing or not found");
                     }
                 }
                 var id = Guid.NewGuid().ToString();

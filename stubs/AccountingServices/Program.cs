@@ -3,10 +3,10 @@
 //
 //   dotnet run --project stubs/AccountingServices -- <data.json> [--urls http://127.0.0.1:5151]
 //
-// State is loaded from the data file and kept in memory. Every POST/PUT/DELETE is recorded and can
-// be read back with GET /_stub/posts (DELETE /_stub/posts clears it); GET /_stub/state returns the
-// current data. POST /_stub/expire?service=quickbooks|xero|myob&what=access|all ends issued tokens,
-// POST /_stub/fail-next?status=503[&service=xero] makes the next API call of that service fail.
+// State is loaded from the data file and kept in memory. Every POST/PUT is recorded and can be read
+// back with GET /_stub/posts[?service=xero]; GET /_stub/state returns the current data.
+// POST /_stub/expire?service=quickbooks|xero|myob&what=access|all ends issued tokens,
+// POST /_stub/fail-next?status=503&service=xero makes the next API call of Xero fail.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -80,14 +80,6 @@ namespace AccountingServices
                     return Store.Json(200, new JsonArray(posts.Select(p => p.DeepClone()).ToArray()));
                 }
             });
-            app.MapDelete("/_stub/posts", () =>
-            {
-                lock (store.Gate)
-                {
-                    store.Posts.Clear();
-                }
-                return Results.NoContent();
-            });
             app.MapGet("/_stub/state", () =>
             {
                 lock (store.Gate)
@@ -104,7 +96,7 @@ namespace AccountingServices
             {
                 lock (store.Gate)
                 {
-                    store.FailNext[(string)req.Query["service"] ?? "*"] = int.Parse(req.Query["status"]);
+                    store.FailNext[req.Query["service"]] = int.Parse(req.Query["status"]);
                 }
                 return Results.NoContent();
             });
@@ -179,14 +171,13 @@ namespace AccountingServices
         {
             lock (Gate)
             {
-                record["seq"] = Posts.Count + 1;
                 Posts.Add(record);
             }
         }
 
         /// <summary>
-        /// Describes a request for the record: method, path, query, the headers the services key on,
-        /// and the body (JSON, form fields, multipart parts or just the length of binary content).
+        /// Describes a request for the record: path, content type, the MYOB API version header and the
+        /// body (JSON or form fields).
         /// The body stays readable for the endpoint.
         /// </summary>
         public static async Task<JsonObject> Describe(HttpRequest req)
@@ -195,17 +186,12 @@ namespace AccountingServices
             var record = new JsonObject
             {
                 ["service"] = segments[0],
-                ["method"] = req.Method,
                 ["path"] = req.Path.Value,
-                ["query"] = req.QueryString.Value,
                 ["contentType"] = req.ContentType,
             };
-            foreach (var name in new[] { "xero-tenant-id", "x-myobapi-version" })
+            if (req.Headers.ContainsKey("x-myobapi-version"))
             {
-                if (req.Headers.ContainsKey(name))
-                {
-                    record[name] = req.Headers[name].ToString();
-                }
+                record["x-myobapi-version"] = req.Headers["x-myobapi-version"].ToString();
             }
             req.EnableBuffering();
             if (req.HasFormContentType)
@@ -214,86 +200,35 @@ namespace AccountingServices
                 var fields = new JsonObject();
                 foreach (var field in form)
                 {
-                    fields[field.Key] = ParseOrText(field.Value.ToString());
+                    fields[field.Key] = field.Value.ToString();
                 }
                 record["form"] = fields;
-                var files = new JsonArray();
-                foreach (var file in form.Files)
-                {
-                    JsonNode content = file.Length;
-                    if (file.ContentType != null && file.ContentType.Contains("json"))
-                    {
-                        using (var reader = new StreamReader(file.OpenReadStream()))
-                        {
-                            content = ParseOrText(await reader.ReadToEndAsync());
-                        }
-                    }
-                    files.Add(new JsonObject
-                    {
-                        ["name"] = file.Name,
-                        ["fileName"] = file.FileName,
-                        ["contentType"] = file.ContentType,
-                        ["length"] = file.Length,
-                        ["content"] = content,
-                    });
-                }
-                record["files"] = files;
             }
-            else if (req.ContentType != null && (req.ContentType.Contains("json") || req.ContentType.StartsWith("text/")))
+            else if (req.ContentType != null && req.ContentType.Contains("json"))
             {
                 using (var reader = new StreamReader(req.Body, leaveOpen: true))
                 {
-                    record["body"] = ParseOrText(await reader.ReadToEndAsync());
+                    record["body"] = JsonNode.Parse(await reader.ReadToEndAsync());
                 }
-            }
-            else
-            {
-                var buffer = new MemoryStream();
-                await req.Body.CopyToAsync(buffer);
-                record["length"] = buffer.Length;
             }
             req.Body.Position = 0;
             return record;
         }
 
-        private static JsonNode ParseOrText(string text)
-        {
-            try
-            {
-                return JsonNode.Parse(text);
-            }
-            catch
-            {
-                return text;
-            }
-        }
-
         /// <summary>
-        /// Reads a JSON request body; null when it is not valid JSON.
+        /// Reads a JSON request body.
         /// </summary>
         public static async Task<JsonNode> ReadJson(HttpRequest req)
         {
             using (var reader = new StreamReader(req.Body))
             {
-                try
-                {
-                    return JsonNode.Parse(await reader.ReadToEndAsync());
-                }
-                catch
-                {
-                    return null;
-                }
+                return JsonNode.Parse(await reader.ReadToEndAsync());
             }
         }
 
-        private static readonly System.Text.Json.JsonSerializerOptions JsonOptions = new System.Text.Json.JsonSerializerOptions
-        {
-            Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping,
-        };
-
         public static IResult Json(int status, JsonNode body)
         {
-            return Results.Content(body.ToJsonString(JsonOptions), "application/json", null, status);
+            return Results.Content(body.ToJsonString(), "application/json", null, status);
         }
 
         /// <summary>
@@ -303,10 +238,6 @@ namespace AccountingServices
         public IResult Authorize(string service, HttpRequest req, params (string, string)[] extra)
         {
             var redirect = (string)req.Query["redirect_uri"];
-            if (string.IsNullOrEmpty(redirect) || string.IsNullOrEmpty(req.Query["client_id"]))
-            {
-                return Results.BadRequest("client_id and redirect_uri are required");
-            }
             var code = service + "-code-" + Guid.NewGuid().ToString("N");
             lock (Gate)
             {
@@ -321,20 +252,16 @@ namespace AccountingServices
             {
                 query += "&" + key + "=" + Uri.EscapeDataString(value);
             }
-            return Results.Redirect(redirect + (redirect.Contains('?') ? "&" : "?") + query);
+            return Results.Redirect(redirect + "?" + query);
         }
 
         /// <summary>
         /// Token endpoint: grant_type authorization_code (a code this server issued, used once, with
-        /// the same redirect_uri when one is sent) or refresh_token (a live refresh token, which is
-        /// replaced by the new one). Anything else is answered 400 invalid_grant.
+        /// the same redirect_uri) or refresh_token (a live refresh token, which is replaced by the new
+        /// one). A code or refresh token it does not know is answered 400 invalid_grant.
         /// </summary>
         public async Task<IResult> Token(string service, HttpRequest req)
         {
-            if (!req.HasFormContentType)
-            {
-                return Json(400, new JsonObject { ["error"] = "invalid_request" });
-            }
             var form = await req.ReadFormAsync();
             lock (Gate)
             {
@@ -342,25 +269,21 @@ namespace AccountingServices
                 if (grantType == "authorization_code")
                 {
                     string code = form["code"];
-                    if (code == null || !codes.TryGetValue(code, out var grant) || grant.Service != service
-                        || (!string.IsNullOrEmpty(form["redirect_uri"]) && form["redirect_uri"] != grant.RedirectUri))
+                    if (!codes.TryGetValue(code, out var grant) || grant.Service != service
+                        || form["redirect_uri"] != grant.RedirectUri)
                     {
                         return Json(400, new JsonObject { ["error"] = "invalid_grant" });
                     }
                     codes.Remove(code);
                 }
-                else if (grantType == "refresh_token")
+                else
                 {
                     string refresh = form["refresh_token"];
-                    if (refresh == null || !refreshTokens.TryGetValue(refresh, out var owner) || owner != service)
+                    if (!refreshTokens.TryGetValue(refresh, out var owner) || owner != service)
                     {
                         return Json(400, new JsonObject { ["error"] = "invalid_grant" });
                     }
                     refreshTokens.Remove(refresh);
-                }
-                else
-                {
-                    return Json(400, new JsonObject { ["error"] = "unsupported_grant_type" });
                 }
                 var access = service + "-access-" + Guid.NewGuid().ToString("N");
                 var newRefresh = service + "-refresh-" + Guid.NewGuid().ToString("N");
@@ -370,8 +293,6 @@ namespace AccountingServices
                 {
                     ["access_token"] = access,
                     ["refresh_token"] = newRefresh,
-                    ["token_type"] = "bearer",
-                    ["expires_in"] = 3600,
                 });
             }
         }
@@ -383,28 +304,25 @@ namespace AccountingServices
         {
             lock (Gate)
             {
-                if (token != null)
-                {
-                    refreshTokens.Remove(token);
-                }
+                refreshTokens.Remove(token);
             }
         }
 
         /// <summary>
-        /// Ends issued tokens of one service (or all): the access tokens only, as when they time out,
-        /// or the refresh tokens as well.
+        /// Ends issued tokens of one service: the access tokens only, as when they time out, or the
+        /// refresh tokens as well.
         /// </summary>
         public void Expire(string service, bool accessOnly)
         {
             lock (Gate)
             {
-                foreach (var token in accessTokens.Where(t => service == null || t.Value == service).Select(t => t.Key).ToList())
+                foreach (var token in accessTokens.Where(t => t.Value == service).Select(t => t.Key).ToList())
                 {
                     accessTokens.Remove(token);
                 }
                 if (!accessOnly)
                 {
-                    foreach (var token in refreshTokens.Where(t => service == null || t.Value == service).Select(t => t.Key).ToList())
+                    foreach (var token in refreshTokens.Where(t => t.Value == service).Select(t => t.Key).ToList())
                     {
                         refreshTokens.Remove(token);
                     }
@@ -435,15 +353,7 @@ namespace AccountingServices
         {
             lock (Gate)
             {
-                foreach (var key in new[] { service, "*" })
-                {
-                    if (FailNext.TryGetValue(key, out var status))
-                    {
-                        FailNext.Remove(key);
-                        return status;
-                    }
-                }
-                return null;
+                return FailNext.Remove(service, out var status) ? status : null;
             }
         }
 
@@ -457,15 +367,6 @@ namespace AccountingServices
                 return value.GetValueKind() == System.Text.Json.JsonValueKind.String ? value.GetValue<string>() : value.ToJsonString();
             }
             return null;
-        }
-
-        /// <summary>
-        /// A number given as a JSON number or numeric string; null when it is neither.
-        /// </summary>
-        public static decimal? Number(JsonNode node)
-        {
-            var text = Text(node);
-            return decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out var number) ? number : null;
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 // Stand-in replacement for QuickBooks Online (sign-in and the v3 accounting calls the receipt
 // manager makes), answering from the data file's "quickbooks" section. Not Intuit's code.
 using System;
-using System.Globalization;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -15,7 +14,7 @@ namespace AccountingServices
     /// Paths: /quickbooks/oauth2/authorize, /quickbooks/oauth2/token, /quickbooks/redirect (shows the
     /// query to paste into the app) and the API under /quickbooks/v3/company/{realm}/: companyinfo,
     /// query, taxrate, bill, purchase, vendorcredit, vendor and upload. The section holds the realm
-    /// ("realmId"), "companyName", "country", "requireTaxCode" and one array per entity, named as the
+    /// ("realmId"), "companyName", "requireTaxCode" and one array per entity, named as the
     /// service names it (Vendor, Account, PaymentMethod, TaxCode, TaxRate, Term; posts add Bill,
     /// Purchase, VendorCredit, Attachable).
     /// </summary>
@@ -37,10 +36,7 @@ namespace AccountingServices
                 {
                     ["CompanyInfo"] = new JsonObject
                     {
-                        ["Id"] = realm,
-                        ["CompanyName"] = Store.Text(qb["companyName"]) ?? Store.Text(store.Data["company"]),
-                        ["LegalName"] = Store.Text(qb["companyName"]) ?? Store.Text(store.Data["company"]),
-                        ["Country"] = Store.Text(qb["country"]) ?? "US",
+                        ["CompanyName"] = Store.Text(qb["companyName"]),
                     },
                 }));
             app.MapGet(api + "/query", (HttpRequest req, string realm) =>
@@ -62,13 +58,8 @@ namespace AccountingServices
             return Store.Text(store.Section(Service)["realmId"]);
         }
 
-        private static string Now()
-        {
-            return DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.fffzzz", CultureInfo.InvariantCulture);
-        }
-
         /// <summary>
-        /// The service's error body: {"Fault":{"Error":[{"Message","Detail","code"}],"type"},"time"}.
+        /// The service's error body: {"Fault":{"Error":[{"Message","Detail","code"}],"type"}}.
         /// </summary>
         public static IResult Fault(int status, string type, string code, string message, string detail)
         {
@@ -81,25 +72,18 @@ namespace AccountingServices
                         ["Message"] = message,
                         ["Detail"] = detail,
                         ["code"] = code,
-                        ["element"] = "",
                     }),
                     ["type"] = type,
                 },
-                ["time"] = Now(),
             });
         }
 
         /// <summary>
-        /// Null when the call may go on; else the answer: a failure asked for by a test, 401 without a
-        /// live access token, 403 for another company than the signed-in one.
+        /// Null when the call may go on; else the answer: 401 without a live access token, 403 for
+        /// another company than the signed-in one.
         /// </summary>
         private static IResult Guard(Store store, HttpRequest req, string realm)
         {
-            var failure = store.TakeFailure(Service);
-            if (failure != null)
-            {
-                return Fault(failure.Value, "SystemFault", failure.Value.ToString(CultureInfo.InvariantCulture), "A service failure occurred", "Failure asked for by the test");
-            }
             if (!store.IsAuthorized(Service, req))
             {
                 return Fault(401, "AUTHENTICATION", "3200", "message=AuthenticationFailed; errorCode=003200; statusCode=401", "Token expired or not valid");
@@ -120,54 +104,41 @@ namespace AccountingServices
                 {
                     return null;
                 }
-                body["time"] = Now();
                 return Store.Json(200, body);
             }
         }
 
         private static readonly Regex QueryPattern = new Regex(
-            @"^\s*select\s+\*\s+from\s+(\w+)(?:\s+where\s+(\w+)\s*=\s*'((?:[^'\\]|\\.)*)')?(?:\s+startposition\s+(\d+))?(?:\s+maxresults\s+(\d+))?\s*$",
-            RegexOptions.IgnoreCase);
+            @"^select \* from (\w+) STARTPOSITION (\d+) MAXRESULTS (\d+)$");
 
         /// <summary>
-        /// "select * from Entity [where Field = 'value'] [STARTPOSITION n] [MAXRESULTS m]". Inactive
-        /// rows ("Active": false) are left out as the service does. No rows give an empty QueryResponse.
+        /// "select * from Entity STARTPOSITION n MAXRESULTS m". Inactive rows ("Active": false) are
+        /// left out as the service does. No rows give an empty QueryResponse.
         /// </summary>
         private static IResult Query(Store store, string query)
         {
-            var match = QueryPattern.Match(query ?? "");
-            if (!match.Success)
-            {
-                return Fault(400, "ValidationFault", "4000", "Error parsing query", "QueryParserError: Encountered an unsupported or malformed query: " + query);
-            }
+            var match = QueryPattern.Match(query);
             lock (store.Gate)
             {
                 var qb = store.Section(Service);
                 var name = qb.Select(p => p.Key).FirstOrDefault(k => qb[k] is JsonArray && string.Equals(k, match.Groups[1].Value, StringComparison.OrdinalIgnoreCase));
                 var rows = name == null ? Enumerable.Empty<JsonObject>() : ((JsonArray)qb[name]).OfType<JsonObject>();
                 rows = rows.Where(r => Store.Text(r["Active"]) != "false");
-                if (match.Groups[2].Success)
-                {
-                    var value = match.Groups[3].Value.Replace("\\'", "'");
-                    rows = rows.Where(r => string.Equals(Store.Text(r[match.Groups[2].Value]), value, StringComparison.OrdinalIgnoreCase));
-                }
-                var start = match.Groups[4].Success ? int.Parse(match.Groups[4].Value) : 1;
-                var max = match.Groups[5].Success ? int.Parse(match.Groups[5].Value) : 100;
-                var page = rows.Skip(Math.Max(start, 1) - 1).Take(max).Select(r => r.DeepClone()).ToArray();
+                var start = int.Parse(match.Groups[2].Value);
+                var max = int.Parse(match.Groups[3].Value);
+                var page = rows.Skip(start - 1).Take(max).Select(r => r.DeepClone()).ToArray();
                 var response = new JsonObject();
                 if (page.Length > 0)
                 {
                     response[name] = new JsonArray(page);
-                    response["startPosition"] = start;
-                    response["maxResults"] = page.Length;
                 }
-                return Store.Json(200, new JsonObject { ["QueryResponse"] = response, ["time"] = Now() });
+                return Store.Json(200, new JsonObject { ["QueryResponse"] = response });
             }
         }
 
         /// <summary>
         /// Creates a Bill, Purchase (expense or check), VendorCredit or Vendor after the checks the
-        /// service makes on what the receipt manager sends, and answers {"Entity":{...,"Id"},"time"}.
+        /// service makes on what the receipt manager sends, and answers {"Entity":{...,"Id"}}.
         /// </summary>
         private static IResult Create(Store store, string entity, JsonNode body)
         {
@@ -177,10 +148,7 @@ namespace AccountingServices
             {
                 return Fault(400, "ValidationFault", "500", "Unsupported Operation", "Operation create is not supported for " + entity);
             }
-            if (body is not JsonObject item)
-            {
-                return Fault(400, "ValidationFault", "2010", "Request has invalid or unsupported property", "The request body is not a JSON object");
-            }
+            var item = (JsonObject)body;
             lock (store.Gate)
             {
                 var qb = store.Section(Service);
@@ -190,14 +158,8 @@ namespace AccountingServices
                     return error;
                 }
                 item["Id"] = store.NewId();
-                item["SyncToken"] = "0";
-                item["MetaData"] = new JsonObject { ["CreateTime"] = Now() };
-                if (item["Line"] is JsonArray lines)
-                {
-                    item["TotalAmt"] = lines.Sum(l => Store.Number(l["Amount"]) ?? 0);
-                }
                 Store.List(qb, name).Add(item);
-                return Store.Json(200, new JsonObject { [name] = item.DeepClone(), ["time"] = Now() });
+                return Store.Json(200, new JsonObject { [name] = item.DeepClone() });
             }
         }
 
@@ -236,17 +198,11 @@ namespace AccountingServices
             if (name == "Purchase")
             {
                 var paymentType = Store.Text(item["PaymentType"]);
-                if (paymentType != "Cash" && paymentType != "Check" && paymentType != "CreditCard")
-                {
-                    return Fault(400, "ValidationFault", "2010", "Request has invalid or unsupported property", "Property Name:PaymentType specified is unsupported or invalid: " + paymentType);
-                }
-                var accountId = Store.Text(item["AccountRef"]?["value"]);
+                var accountId = Store.Text(item["AccountRef"]["value"]);
                 var account = Store.Find(accounts, "Id", accountId);
                 if (account == null)
                 {
-                    return accountId == null
-                        ? Fault(400, "ValidationFault", "2020", "Required param missing, need to supply the required value for the API", "Required parameter AccountRef is missing in the request")
-                        : InvalidReference("Accounts", accountId);
+                    return InvalidReference("Accounts", accountId);
                 }
                 var type = Store.Text(account["AccountType"]);
                 var allowed = paymentType == "Check" ? new[] { "Bank" }
@@ -262,21 +218,8 @@ namespace AccountingServices
                     return InvalidReference("PaymentMethod", methodId);
                 }
             }
-            var date = Store.Text(item["TxnDate"]);
-            if (date != null && !DateTime.TryParseExact(date, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out _))
+            foreach (var line in ((JsonArray)item["Line"]).OfType<JsonObject>())
             {
-                return Fault(400, "ValidationFault", "2010", "Request has invalid or unsupported property", "Property Name:TxnDate specified is unsupported or invalid: " + date);
-            }
-            if (item["Line"] is not JsonArray lines || lines.Count == 0)
-            {
-                return Fault(400, "ValidationFault", "2020", "Required param missing, need to supply the required value for the API", "Required parameter Line is missing in the request");
-            }
-            foreach (var line in lines.OfType<JsonObject>())
-            {
-                if (Store.Number(line["Amount"]) == null || Store.Text(line["DetailType"]) != "AccountBasedExpenseLineDetail")
-                {
-                    return Fault(400, "ValidationFault", "2010", "Request has invalid or unsupported property", "Each Line needs an Amount and DetailType AccountBasedExpenseLineDetail");
-                }
                 var detail = line["AccountBasedExpenseLineDetail"];
                 var accountId = Store.Text(detail?["AccountRef"]?["value"]);
                 if (Store.Find(accounts, "Id", accountId) == null)
@@ -301,14 +244,10 @@ namespace AccountingServices
         /// <summary>
         /// Attachments: multipart parts file_metadata_N (JSON: AttachableRef[].EntityRef{type,value},
         /// FileName, ContentType) and file_content_N (the file). Each becomes an Attachable linked to
-        /// an existing transaction; answers {"AttachableResponse":[{"Attachable":{...}}],"time"}.
+        /// an existing transaction; answers {"AttachableResponse":[{"Attachable":{...}}]}.
         /// </summary>
         private static async Task<IResult> Upload(Store store, HttpRequest req)
         {
-            if (!req.HasFormContentType)
-            {
-                return Fault(400, "ValidationFault", "2010", "Request has invalid or unsupported property", "Attachments are sent as multipart/form-data");
-            }
             var form = await req.ReadFormAsync();
             var responses = new JsonArray();
             lock (store.Gate)
@@ -317,46 +256,22 @@ namespace AccountingServices
                 foreach (var content in form.Files.Where(f => f.Name.StartsWith("file_content_")))
                 {
                     var index = content.Name.Substring("file_content_".Length);
-                    var metadataText = form["file_metadata_" + index].ToString();
-                    var metadataFile = form.Files["file_metadata_" + index];
-                    if (string.IsNullOrEmpty(metadataText) && metadataFile != null)
+                    var metadata = JsonNode.Parse(form["file_metadata_" + index].ToString()).AsObject();
+                    foreach (var reference in ((JsonArray)metadata["AttachableRef"]).OfType<JsonObject>())
                     {
-                        using (var reader = new System.IO.StreamReader(metadataFile.OpenReadStream()))
+                        var type = Store.Text(reference["EntityRef"]["type"]);
+                        var id = Store.Text(reference["EntityRef"]["value"]);
+                        if (Store.Find(Store.List(qb, type), "Id", id) == null)
                         {
-                            metadataText = reader.ReadToEnd();
-                        }
-                    }
-                    JsonObject metadata;
-                    try
-                    {
-                        metadata = JsonNode.Parse(metadataText).AsObject();
-                    }
-                    catch
-                    {
-                        return Fault(400, "ValidationFault", "2020", "Required param missing, need to supply the required value for the API", "file_metadata_" + index + " is missing or not JSON");
-                    }
-                    foreach (var reference in (metadata["AttachableRef"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
-                    {
-                        var type = Store.Text(reference["EntityRef"]?["type"]);
-                        var id = Store.Text(reference["EntityRef"]?["value"]);
-                        if (type == null || !(qb[type] is JsonArray targets) || Store.Find(targets, "Id", id) == null)
-                        {
-                            return InvalidReference(type ?? "EntityRef", id);
+                            return InvalidReference(type, id);
                         }
                     }
                     metadata["Id"] = store.NewId();
-                    metadata["FileName"] = Store.Text(metadata["FileName"]) ?? content.FileName;
-                    metadata["ContentType"] = Store.Text(metadata["ContentType"]) ?? content.ContentType;
-                    metadata["Size"] = content.Length;
                     Store.List(qb, "Attachable").Add(metadata);
                     responses.Add(new JsonObject { ["Attachable"] = metadata.DeepClone() });
                 }
             }
-            if (responses.Count == 0)
-            {
-                return Fault(400, "ValidationFault", "2020", "Required param missing, need to supply the required value for the API", "No file_content_N part in the request");
-            }
-            return Store.Json(200, new JsonObject { ["AttachableResponse"] = responses, ["time"] = Now() });
+            return Store.Json(200, new JsonObject { ["AttachableResponse"] = responses });
         }
     }
 }

@@ -3,11 +3,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
-using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 
@@ -31,8 +29,8 @@ namespace AccountingServices
             app.MapPost("/xero/identity/connect/token", (HttpRequest req) => store.Token(Service, req));
             app.MapPost("/xero/identity/connect/revocation", async (HttpRequest req) =>
             {
-                var form = req.HasFormContentType ? await req.ReadFormAsync() : null;
-                store.Revoke(form?["token"]);
+                var form = await req.ReadFormAsync();
+                store.Revoke(form["token"]);
                 return Results.Ok();
             });
             app.MapGet("/xero/connections", (HttpRequest req) =>
@@ -45,9 +43,7 @@ namespace AccountingServices
                 {
                     var tenants = Store.List(store.Section(Service), "tenants").OfType<JsonObject>().Select(t => (JsonNode)new JsonObject
                     {
-                        ["id"] = Guid.NewGuid().ToString(),
                         ["tenantId"] = t["tenantId"]?.DeepClone(),
-                        ["tenantType"] = "ORGANISATION",
                         ["tenantName"] = t["tenantName"]?.DeepClone(),
                     });
                     return Store.Json(200, new JsonArray(tenants.ToArray()));
@@ -57,10 +53,10 @@ namespace AccountingServices
             const string api = "/xero/api.xro/2.0/";
             app.MapGet(api + "{collection}", (HttpRequest req, string collection) =>
                 Guard(store, req) ?? List(store, req, collection));
-            app.MapMethods(api + "{collection}", new[] { "POST", "PUT" }, async (HttpRequest req, string collection) =>
+            app.MapPost(api + "{collection}", async (HttpRequest req, string collection) =>
                 Guard(store, req) ?? Create(store, collection, await Store.ReadJson(req)));
-            app.MapMethods(api + "{collection}/{id}/Attachments/{fileName}", new[] { "POST", "PUT" }, async (HttpRequest req, string collection, string id, string fileName) =>
-                Guard(store, req) ?? await Attach(store, req, collection, id, fileName));
+            app.MapPut(api + "{collection}/{id}/Attachments/{fileName}", (HttpRequest req, string collection, string id, string fileName) =>
+                Guard(store, req) ?? Attach(store, collection, id, fileName));
         }
 
         private static IResult Unauthorized()
@@ -109,10 +105,6 @@ namespace AccountingServices
         {
             return Store.Json(200, new JsonObject
             {
-                ["Id"] = Guid.NewGuid().ToString(),
-                ["Status"] = "OK",
-                ["ProviderName"] = "AccountingServices stand-in",
-                ["DateTimeUTC"] = Date(DateTime.UtcNow),
                 [collection] = items,
             });
         }
@@ -153,7 +145,7 @@ namespace AccountingServices
         /// </summary>
         private static IResult ValidationError(JsonObject element, IEnumerable<string> messages)
         {
-            var copy = element?.DeepClone() as JsonObject ?? new JsonObject();
+            var copy = (JsonObject)element.DeepClone();
             copy["ValidationErrors"] = new JsonArray(messages.Select(m => (JsonNode)new JsonObject { ["Message"] = m }).ToArray());
             return Store.Json(400, new JsonObject
             {
@@ -165,8 +157,8 @@ namespace AccountingServices
         }
 
         /// <summary>
-        /// Creates bills and credit notes ({"Invoices":[...]} / {"CreditNotes":[...]} or one object).
-        /// A contact given by name only is found or created, as the service does.
+        /// Creates bills and credit notes ({"Invoices":[...]} / {"CreditNotes":[...]}). A contact given
+        /// by name is found or created, as the service does.
         /// </summary>
         private static IResult Create(Store store, string collection, JsonNode body)
         {
@@ -175,12 +167,7 @@ namespace AccountingServices
             {
                 return Results.NotFound("The resource you're looking for cannot be found");
             }
-            var items = (body?[name] as JsonArray)?.OfType<JsonObject>().ToList()
-                ?? (body is JsonObject single ? new List<JsonObject> { single } : null);
-            if (items == null || items.Count == 0)
-            {
-                return ValidationError(null, new[] { "The request does not contain any " + name });
-            }
+            var items = ((JsonArray)body[name]).OfType<JsonObject>().ToList();
             lock (store.Gate)
             {
                 var xero = store.Section(Service);
@@ -194,25 +181,19 @@ namespace AccountingServices
                         return ValidationError(source, errors);
                     }
                     var contacts = Store.List(xero, "Contacts");
-                    var contact = Store.Find(contacts, "ContactID", Store.Text(item["Contact"]?["ContactID"]))
-                        ?? Store.Find(contacts, "Name", Store.Text(item["Contact"]?["Name"]));
+                    var contact = Store.Find(contacts, "Name", Store.Text(item["Contact"]["Name"]));
                     if (contact == null)
                     {
                         contact = new JsonObject
                         {
                             ["ContactID"] = Guid.NewGuid().ToString(),
-                            ["Name"] = Store.Text(item["Contact"]?["Name"]),
-                            ["ContactStatus"] = "ACTIVE",
-                            ["IsSupplier"] = true,
+                            ["Name"] = Store.Text(item["Contact"]["Name"]),
                             ["UpdatedDateUTC"] = Date(DateTime.UtcNow),
                         };
                         contacts.Add(contact);
                     }
                     item["Contact"] = new JsonObject { ["ContactID"] = contact["ContactID"]?.DeepClone(), ["Name"] = contact["Name"]?.DeepClone() };
                     item[name == "Invoices" ? "InvoiceID" : "CreditNoteID"] = Guid.NewGuid().ToString();
-                    item["Status"] = Store.Text(item["Status"]) ?? "DRAFT";
-                    item["Total"] = ((JsonArray)item["LineItems"]).Sum(l => (Store.Number(l["UnitAmount"]) ?? 0) * (Store.Number(l["Quantity"]) ?? 1));
-                    item["UpdatedDateUTC"] = Date(DateTime.UtcNow);
                     Store.List(xero, name).Add(item);
                     created.Add(item.DeepClone());
                 }
@@ -223,50 +204,18 @@ namespace AccountingServices
         private static List<string> Check(JsonObject xero, string name, JsonObject item)
         {
             var errors = new List<string>();
-            var type = Store.Text(item["Type"]);
-            var types = name == "Invoices" ? new[] { "ACCPAY", "ACCREC" } : new[] { "ACCPAYCREDIT", "ACCRECCREDIT" };
-            if (!types.Contains(type))
-            {
-                errors.Add((name == "Invoices" ? "Invoice" : "Credit Note") + " Type must be specified");
-            }
-            var contactId = Store.Text(item["Contact"]?["ContactID"]);
-            if (contactId != null && Store.Find(Store.List(xero, "Contacts"), "ContactID", contactId) == null)
-            {
-                errors.Add("The contact with ID " + contactId + " could not be found");
-            }
-            else if (contactId == null && string.IsNullOrWhiteSpace(Store.Text(item["Contact"]?["Name"])))
+            if (string.IsNullOrWhiteSpace(Store.Text(item["Contact"]["Name"])))
             {
                 errors.Add("A Contact must be specified for this type of transaction");
             }
-            foreach (var field in new[] { "Date", "DueDate" })
-            {
-                var date = Store.Text(item[field]);
-                if (date != null && !DateTime.TryParse(date, CultureInfo.InvariantCulture, DateTimeStyles.None, out _))
-                {
-                    errors.Add(field + " is not a valid date");
-                }
-            }
-            if (item["LineItems"] is not JsonArray lines || lines.Count == 0)
-            {
-                errors.Add("At least one line item must be specified");
-                return errors;
-            }
             var accounts = Store.List(xero, "Accounts");
-            foreach (var line in lines.OfType<JsonObject>())
+            foreach (var line in ((JsonArray)item["LineItems"]).OfType<JsonObject>())
             {
                 var code = Store.Text(line["AccountCode"]);
                 var id = Store.Text(line["AccountID"]);
-                if (code == null && id == null)
-                {
-                    errors.Add("An account must be specified for each line item");
-                }
-                else if (code != null ? Store.Find(accounts, "Code", code) == null : Store.Find(accounts, "AccountID", id) == null)
+                if (code != null ? Store.Find(accounts, "Code", code) == null : Store.Find(accounts, "AccountID", id) == null)
                 {
                     errors.Add("Account code '" + (code ?? id) + "' is not a valid code for this document.");
-                }
-                if (Store.Number(line["UnitAmount"] ?? line["LineAmount"]) == null)
-                {
-                    errors.Add("Line item amounts must be numbers");
                 }
             }
             return errors;
@@ -275,29 +224,21 @@ namespace AccountingServices
         /// <summary>
         /// Attaches the request body as a file of an existing bill or credit note.
         /// </summary>
-        private static async Task<IResult> Attach(Store store, HttpRequest req, string collection, string id, string fileName)
+        private static IResult Attach(Store store, string collection, string id, string fileName)
         {
             var name = Name(collection);
-            var buffer = new MemoryStream();
-            await req.Body.CopyToAsync(buffer);
             lock (store.Gate)
             {
                 var xero = store.Section(Service);
                 var idField = name == "Invoices" ? "InvoiceID" : "CreditNoteID";
-                if ((name != "Invoices" && name != "CreditNotes") || Store.Find(Store.List(xero, name), idField, id) == null)
+                if (Store.Find(Store.List(xero, name), idField, id) == null)
                 {
                     return Results.NotFound("The resource you're looking for cannot be found");
-                }
-                if (buffer.Length == 0)
-                {
-                    return ValidationError(null, new[] { "The attachment is empty" });
                 }
                 var attachment = new JsonObject
                 {
                     ["AttachmentID"] = Guid.NewGuid().ToString(),
                     ["FileName"] = fileName,
-                    ["MimeType"] = req.ContentType,
-                    ["ContentLength"] = buffer.Length,
                     ["ParentID"] = id,
                 };
                 Store.List(xero, "Attachments").Add(attachment);
