@@ -134,6 +134,9 @@ namespace Enterprise.Tests.App007
             app.OnMain(() => Headless.TypeText(total, "55"));
             Send(editor, "undoButtonTapped:");
             Assert.Equal("42.10", app.OnMain(() => total.StringValue));
+            // The invoice radio turns the receipt one off; a click turns the due-date box on.
+            app.OnMain(() => Headless.Click(Part<NSButton>(editor, "invoiceButton")));
+            app.OnMain(() => Headless.Click(Part<NSButton>(editor, "dueDateEnableCheckbox")));
             Send(editor, "goNextButtonTapped:");
             var saved = Stored(receipts[0].Id);
             var shown = app.OnMain(() => Part<ReceiptInfo>(editor, "Receipt").Id);
@@ -143,6 +146,8 @@ namespace Enterprise.Tests.App007
             app.OnMain(() => Headless.TypeText(search, ""));
 
             Assert.Equal(42.10m, saved.Total);
+            Assert.Equal(AccountingDocumentType.Invoice, saved.DocumentType);
+            Assert.NotNull(saved.DueDate);
             Assert.Equal("EditRenamed" + mark, saved.Vendor);
             Assert.Equal(DocumentStatus.Exporting, saved.Status);
             Assert.Equal(receipts[1].Id, shown);
