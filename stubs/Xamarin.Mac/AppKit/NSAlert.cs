@@ -12,15 +12,12 @@ namespace AppKit
     public enum NSAlertStyle : ulong
     {
         Warning = 0,
-        Informational = 1,
-        Critical = 2,
     }
 
     public enum NSAlertButtonReturn : long
     {
         First = 1000,
         Second = 1001,
-        Third = 1002,
     }
 
     [Register("NSAlert", true)]
@@ -39,17 +36,7 @@ namespace AppKit
 
         public NSAlertStyle AlertStyle { get; set; }
 
-        public NSImage Icon { get; set; }
-
-        public bool ShowsHelp { get; set; }
-
         public bool ShowsSuppressionButton { get; set; }
-
-        public NSView AccessoryView { get; set; }
-
-        public NSWindow Window { get; } = new NSPanel();
-
-        public NSButton[] Buttons => buttons.ToArray();
 
         public NSButton SuppressionButton
         {
@@ -93,28 +80,6 @@ namespace AppKit
             Console.Error.WriteLine($"[alert] \"{MessageText.Replace('\n', ' ')}\"{info} [{titles}] -> {(long)code}");
             return code;
         }
-
-        /// <summary>As a sheet: answered the same way, then the handler gets the code.</summary>
-        public void BeginSheetForResponse(NSWindow window, Action<nint> onEnded)
-        {
-            var code = RunModal();
-            onEnded?.Invoke(code);
-        }
-
-        public void BeginSheet(NSWindow window) => RunModal();
-
-        public static NSAlert WithMessage(string message, string defaultButton, string alternateButton, string otherButton, string full)
-        {
-            var a = new NSAlert { MessageText = message ?? string.Empty, InformativeText = full ?? string.Empty };
-            foreach (var t in new[] { defaultButton ?? "OK", alternateButton, otherButton })
-            {
-                if (t != null)
-                {
-                    a.AddButton(t);
-                }
-            }
-            return a;
-        }
     }
 
     [Register("NSSavePanel", true)]
@@ -126,23 +91,9 @@ namespace AppKit
 
         public static NSSavePanel SavePanel => new NSSavePanel();
 
-        public string Message { get; set; }
-
-        public string Prompt { get; set; }
-
         public string NameFieldStringValue { get; set; } = string.Empty;
 
         public string[] AllowedFileTypes { get; set; }
-
-        public bool CanCreateDirectories { get; set; } = true;
-
-        public bool ExtensionHidden { get; set; }
-
-        public bool ShowsHiddenFiles { get; set; }
-
-        public NSUrl DirectoryUrl { get; set; }
-
-        public NSView AccessoryView { get; set; }
 
         public NSUrl Url { get; protected set; }
 
@@ -164,18 +115,6 @@ namespace AppKit
             Console.Error.WriteLine($"[panel] save \"{NameFieldStringValue}\"{types} -> {Url.Path}");
             return 1;
         }
-
-        public virtual nint RunModal(string directory, string fileName)
-        {
-            NameFieldStringValue = fileName ?? NameFieldStringValue;
-            return RunModal();
-        }
-
-        public virtual void BeginSheet(NSWindow window, Action<nint> onComplete)
-        {
-            var code = RunModal();
-            onComplete?.Invoke(code);
-        }
     }
 
     [Register("NSOpenPanel", true)]
@@ -192,8 +131,6 @@ namespace AppKit
         public bool CanChooseDirectories { get; set; }
 
         public bool AllowsMultipleSelection { get; set; }
-
-        public bool ResolvesAliases { get; set; } = true;
 
         public NSUrl[] Urls { get; private set; } = new NSUrl[0];
 
@@ -242,18 +179,6 @@ namespace AppKit
             }
             Console.Error.WriteLine($"[workspace] open {url.AbsoluteString}");
             return true;
-        }
-
-        public virtual bool OpenFile(string fullPath) => OpenUrl(new NSUrl(fullPath, Directory.Exists(fullPath)));
-
-        public virtual bool SelectFile(string fullPath, string rootFullPath) => OpenUrl(new NSUrl(fullPath ?? rootFullPath, false));
-
-        public virtual void ActivateFileViewer(NSUrl[] fileUrls)
-        {
-            foreach (var u in fileUrls)
-            {
-                OpenUrl(u);
-            }
         }
     }
 }

@@ -13,24 +13,13 @@ namespace AppKit
     {
         Cancel = 0,
         Now = 1,
-        Later = 2,
-    }
-
-    public enum NSApplicationActivationPolicy : long
-    {
-        Regular = 0,
-        Accessory = 1,
-        Prohibited = 2,
     }
 
     /// <summary>Codes a modal run or sheet ends with.</summary>
     public enum NSModalResponse : long
     {
-        OK = 1,
-        Cancel = 0,
         Stop = -1000,
         Abort = -1001,
-        Continue = -1002,
     }
 
     public interface INSApplicationDelegate : INativeObject
@@ -41,10 +30,6 @@ namespace AppKit
     public class NSApplicationDelegate : NSObject, INSApplicationDelegate
     {
         public NSApplicationDelegate()
-        {
-        }
-
-        protected NSApplicationDelegate(IntPtr handle) : base(handle)
         {
         }
 
@@ -68,19 +53,6 @@ namespace AppKit
 
         [Export("applicationShouldTerminateAfterLastWindowClosed:")]
         public virtual bool ApplicationShouldTerminateAfterLastWindowClosed(NSApplication sender) => false;
-
-        [Export("applicationDidBecomeActive:")]
-        public virtual void DidBecomeActive(NSNotification notification)
-        {
-        }
-
-        [Export("applicationWillBecomeActive:")]
-        public virtual void WillBecomeActive(NSNotification notification)
-        {
-        }
-
-        [Export("applicationShouldHandleReopen:hasVisibleWindows:")]
-        public virtual bool ApplicationShouldHandleReopen(NSApplication sender, bool hasVisibleWindows) => true;
     }
 
     [Register("NSApplication", true)]
@@ -124,28 +96,11 @@ namespace AppKit
             _ = SharedApplication;
         }
 
-        public static void EnsureUIThread()
-        {
-        }
-
         public virtual NSApplicationDelegate Delegate { get; set; }
 
         public virtual NSMenu MainMenu { get; set; }
 
-        public virtual NSMenu WindowsMenu { get; set; }
-
         public virtual bool Active { get; private set; }
-
-        public virtual NSApplicationActivationPolicy ActivationPolicy { get; set; }
-
-        public bool SetActivationPolicy(NSApplicationActivationPolicy policy)
-        {
-            ActivationPolicy = policy;
-            return true;
-        }
-
-        /// <summary>Windows that are on screen, in the order they were shown.</summary>
-        public virtual NSWindow[] Windows => NSWindow.VisibleWindows.ToArray();
 
         public virtual NSWindow KeyWindow => NSWindow.VisibleWindows.LastOrDefault(w => w.AttachedSheet == null && w.CanBecomeKeyWindow) ?? NSWindow.VisibleWindows.LastOrDefault();
 
@@ -175,9 +130,6 @@ namespace AppKit
                 }
             }
         }
-
-        /// <summary>True once Terminate has run (when the process is kept, see Headless.ExitOnTerminate).</summary>
-        public bool IsTerminated => terminated;
 
         /// <summary>Reads Info.plist, loads the main storyboard, finishes launching and runs the loop until Terminate.</summary>
         /// <remarks>
@@ -234,11 +186,6 @@ namespace AppKit
             }
         }
 
-        public virtual void Run()
-        {
-            MainLoop.RunUntil(() => terminated);
-        }
-
         public virtual void Terminate(NSObject sender)
         {
             if (terminated)
@@ -281,14 +228,6 @@ namespace AppKit
         public virtual void ActivateIgnoringOtherApps(bool flag)
         {
             Active = true;
-        }
-
-        public virtual void Hide(NSObject sender)
-        {
-        }
-
-        public virtual void Unhide(NSObject sender)
-        {
         }
 
         /// <summary>Shows the window and runs the loop until StopModal, StopModalWithCode or AbortModal.</summary>
@@ -337,27 +276,6 @@ namespace AppKit
             }
         }
 
-        public virtual void AbortModal()
-        {
-            StopModalWithCode((nint)(long)NSModalResponse.Abort);
-        }
-
-        /// <summary>Old-style sheet: shows the sheet on the window.</summary>
-        public virtual void BeginSheet(NSWindow sheet, NSWindow docWindow)
-        {
-            docWindow.BeginSheet(sheet, null);
-        }
-
-        public virtual void EndSheet(NSWindow sheet)
-        {
-            sheet.SheetParent?.EndSheet(sheet);
-        }
-
-        public virtual void EndSheet(NSWindow sheet, nint returnCode)
-        {
-            sheet.SheetParent?.EndSheet(sheet, returnCode);
-        }
-
         /// <summary>
         /// Sends the action: to the target when given, else up the responder chain of the key window (its first
         /// responder and views, their view controllers, the window, its delegate and controller), then the application
@@ -394,8 +312,6 @@ namespace AppKit
             return null;
         }
 
-        public virtual NSObject TargetForAction(Selector theAction) => TargetForAction(theAction, null, null);
-
         IEnumerable<NSObject> ResponderChain(NSObject sender)
         {
             var windows = new List<NSWindow>();
@@ -430,10 +346,6 @@ namespace AppKit
             {
                 yield return Delegate;
             }
-        }
-
-        public virtual void SendEvent(NSEvent theEvent)
-        {
         }
 
         internal override void NibAttach(string key, string container, NSObject child)

@@ -18,56 +18,14 @@ namespace AppKit
         On = 1,
     }
 
-    public enum NSTextAlignment : ulong
-    {
-        Left = 0,
-        Right = 1,
-        Center = 2,
-        Justified = 3,
-        Natural = 4,
-    }
-
     public enum NSButtonType : ulong
     {
-        MomentaryLightButton = 0,
         PushOnPushOff = 1,
         Toggle = 2,
         Switch = 3,
         Radio = 4,
-        MomentaryChange = 5,
         OnOff = 6,
         MomentaryPushIn = 7,
-    }
-
-    public enum NSBezelStyle : ulong
-    {
-        Rounded = 1,
-        RegularSquare = 2,
-        ShadowlessSquare = 6,
-        SmallSquare = 10,
-        Recessed = 13,
-        Inline = 15,
-    }
-
-    public enum NSCellImagePosition : ulong
-    {
-        NoImage = 0,
-        ImageOnly = 1,
-        ImageLeft = 2,
-        ImageRight = 3,
-        ImageBelow = 4,
-        ImageAbove = 5,
-        ImageOverlaps = 6,
-    }
-
-    public enum NSLineBreakMode : ulong
-    {
-        ByWordWrapping = 0,
-        CharWrapping = 1,
-        Clipping = 2,
-        TruncatingHead = 3,
-        TruncatingTail = 4,
-        TruncatingMiddle = 5,
     }
 
     [Register("NSCell", true)]
@@ -81,16 +39,7 @@ namespace AppKit
         {
         }
 
-        public NSCell(string aString)
-        {
-            text = aString ?? string.Empty;
-        }
-
         protected NSCell(IntPtr handle) : base(handle)
-        {
-        }
-
-        protected NSCell(NSObjectFlag t) : base(t)
         {
         }
 
@@ -157,21 +106,9 @@ namespace AppKit
             set => StringValue = value.ToString(CultureInfo.InvariantCulture);
         }
 
-        public virtual nint IntegerValue
-        {
-            get => (nint)(long)ParseNumber();
-            set => StringValue = ((long)value).ToString(CultureInfo.InvariantCulture);
-        }
-
         public virtual double DoubleValue
         {
             get => ParseNumber();
-            set => StringValue = value.ToString(CultureInfo.InvariantCulture);
-        }
-
-        public virtual float FloatValue
-        {
-            get => (float)ParseNumber();
             set => StringValue = value.ToString(CultureInfo.InvariantCulture);
         }
 
@@ -205,45 +142,15 @@ namespace AppKit
 
         public virtual bool Selectable { get; set; }
 
-        public virtual bool Highlighted { get; set; }
-
-        public virtual bool Bordered { get; set; }
-
-        public virtual bool Bezeled { get; set; }
-
-        public virtual bool Scrollable { get; set; }
-
-        public virtual bool Wraps { get; set; }
-
         public virtual NSFont Font { get; set; } = NSFont.SystemFontOfSize(0);
 
         public virtual NSImage Image { get; set; }
-
-        public virtual NSTextAlignment Alignment { get; set; } = NSTextAlignment.Natural;
-
-        public virtual NSLineBreakMode LineBreakMode { get; set; }
 
         public virtual nint Tag { get; set; }
 
         public virtual string Identifier { get; set; }
 
         public virtual NSMenu Menu { get; set; }
-
-        public virtual NSObject RepresentedObject { get; set; }
-
-        public virtual bool AllowsMixedState { get; set; }
-
-        public virtual CGSize CellSize => new CGSize(StringValue.Length * 7 + 8, 22);
-
-        [Export("drawWithFrame:inView:")]
-        public virtual void DrawWithFrame(CGRect cellFrame, NSView inView)
-        {
-        }
-
-        [Export("drawInteriorWithFrame:inView:")]
-        public virtual void DrawInteriorWithFrame(CGRect cellFrame, NSView inView)
-        {
-        }
 
         public virtual void SetNextState()
         {
@@ -338,11 +245,6 @@ namespace AppKit
         {
         }
 
-        public NSButtonCell(string title)
-        {
-            this.title = title ?? string.Empty;
-        }
-
         protected NSButtonCell(IntPtr handle) : base(handle)
         {
         }
@@ -360,25 +262,7 @@ namespace AppKit
 
         public virtual string AlternateTitle { get; set; } = string.Empty;
 
-        public virtual NSAttributedString AttributedTitle
-        {
-            get => new NSAttributedString(title);
-            set => title = value?.Value ?? string.Empty;
-        }
-
-        public virtual NSImage AlternateImage { get; set; }
-
-        public virtual NSCellImagePosition ImagePosition { get; set; }
-
-        public virtual NSBezelStyle BezelStyle { get; set; }
-
         public virtual NSButtonType ButtonType { get; private set; } = NSButtonType.MomentaryPushIn;
-
-        public virtual NSColor BackgroundColor { get; set; }
-
-        public virtual string KeyEquivalent { get; set; } = string.Empty;
-
-        public virtual bool ShowsBorderOnlyWhileMouseInside { get; set; }
 
         /// <summary>Checkboxes and radio buttons change their state when clicked.</summary>
         internal bool Toggles => ButtonType == NSButtonType.Switch || ButtonType == NSButtonType.Radio
@@ -391,16 +275,6 @@ namespace AppKit
 
         [Export("drawTitle:withFrame:inView:")]
         public virtual CGRect DrawTitle(NSAttributedString title, CGRect frame, NSView controlView) => frame;
-
-        [Export("drawImage:withFrame:inView:")]
-        public virtual void DrawImage(NSImage image, CGRect frame, NSView controlView)
-        {
-        }
-
-        [Export("drawBezelWithFrame:inView:")]
-        public virtual void DrawBezelWithFrame(CGRect frame, NSView controlView)
-        {
-        }
 
         internal override void NibApply(XElement e)
         {
@@ -443,8 +317,6 @@ namespace AppKit
         public NSMenuItemCell(NSCoder coder) : base(coder)
         {
         }
-
-        public virtual NSMenuItem MenuItem { get; set; }
     }
 
     [Register("NSPopUpButtonCell", true)]
@@ -455,11 +327,6 @@ namespace AppKit
         public NSPopUpButtonCell()
         {
             base.Menu = new NSMenu();
-        }
-
-        public NSPopUpButtonCell(string stringValue, bool pullDown) : this()
-        {
-            PullsDown = pullDown;
         }
 
         protected NSPopUpButtonCell(IntPtr handle) : base(handle)
@@ -485,17 +352,11 @@ namespace AppKit
 
         public virtual bool PullsDown { get; set; }
 
-        public virtual bool AutoEnablesItems { get; set; } = true;
-
         public virtual nint Count => Menu.Count;
-
-        public virtual NSMenuItem[] Items => Menu.ItemArray();
 
         public virtual string[] ItemTitles => Menu.ItemArray().Select(i => i.Title).ToArray();
 
         public virtual nint SelectedItemIndex => selected >= 0 && selected < Menu.Count ? selected : (nint)(-1);
-
-        public virtual nint IndexOfSelectedItem => SelectedItemIndex;
 
         public virtual NSMenuItem SelectedItem => SelectedItemIndex >= 0 ? Menu.ItemAt(SelectedItemIndex) : null;
 
@@ -513,8 +374,6 @@ namespace AppKit
             set => SelectItem(value);
         }
 
-        public virtual NSMenuItem LastItem => Menu.Count > 0 ? Menu.ItemAt(Menu.Count - 1) : null;
-
         public virtual void AddItem(string title)
         {
             Menu.RemoveItems(title);
@@ -522,14 +381,6 @@ namespace AppKit
             if (selected < 0)
             {
                 selected = 0;
-            }
-        }
-
-        public virtual void AddItems(string[] itemTitles)
-        {
-            foreach (var t in itemTitles)
-            {
-                AddItem(t);
             }
         }
 
@@ -547,39 +398,13 @@ namespace AppKit
             }
         }
 
-        public virtual void RemoveItem(nint index)
-        {
-            Menu.RemoveItemAt(index);
-            if (selected >= Menu.Count)
-            {
-                selected = Menu.Count - 1;
-            }
-        }
-
-        public virtual void RemoveItem(string title)
-        {
-            var i = Menu.IndexOf(title);
-            if (i >= 0)
-            {
-                RemoveItem(i);
-            }
-        }
-
         public virtual void RemoveAllItems()
         {
             Menu.RemoveAllItems();
             selected = -1;
         }
 
-        public virtual NSMenuItem ItemAt(nint index) => index >= 0 && index < Menu.Count ? Menu.ItemAt(index) : null;
-
-        public virtual NSMenuItem ItemWithTitle(string title) => Menu.ItemWithTitle(title);
-
-        public virtual nint IndexOfItem(NSMenuItem item) => Menu.IndexOf(item);
-
         public virtual nint IndexOfItem(string title) => Menu.IndexOf(title);
-
-        public virtual nint IndexOfItemWithTag(nint tag) => Menu.IndexOfItemWithTag(tag);
 
         public virtual void SelectItemAt(nint index)
         {
@@ -590,16 +415,6 @@ namespace AppKit
         public virtual void SelectItem(NSMenuItem item) => SelectItemAt(item == null ? -1 : Menu.IndexOf(item));
 
         public virtual void SelectItem(string title) => SelectItemAt(Menu.IndexOf(title));
-
-        public virtual bool SelectItemWithTag(nint tag)
-        {
-            var i = Menu.IndexOfItemWithTag(tag);
-            if (i >= 0)
-            {
-                SelectItemAt(i);
-            }
-            return i >= 0;
-        }
 
         public virtual nint SelectedTag => SelectedItem?.Tag ?? -1;
 
@@ -635,15 +450,6 @@ namespace AppKit
             PullsDown = NibYes(e, "pullsDown");
             base.NibApply(e);
         }
-
-        internal void NibSelect(NSMenuItem item)
-        {
-            var i = Menu.IndexOf(item);
-            if (i >= 0)
-            {
-                selected = i;
-            }
-        }
     }
 
     [Register("NSTextFieldCell", true)]
@@ -651,11 +457,6 @@ namespace AppKit
     {
         public NSTextFieldCell()
         {
-        }
-
-        public NSTextFieldCell(string aString) : this()
-        {
-            StringValue = aString;
         }
 
         protected NSTextFieldCell(IntPtr handle) : base(handle)
@@ -666,12 +467,6 @@ namespace AppKit
         public NSTextFieldCell(NSCoder coder) : base(coder)
         {
         }
-
-        public virtual NSColor TextColor { get; set; } = NSColor.ControlText;
-
-        public virtual NSColor BackgroundColor { get; set; }
-
-        public virtual bool DrawsBackground { get; set; }
 
         public virtual string PlaceholderString { get; set; }
 
@@ -689,10 +484,6 @@ namespace AppKit
         {
         }
 
-        public NSTableHeaderCell(string aString) : base(aString)
-        {
-        }
-
         protected NSTableHeaderCell(IntPtr handle) : base(handle)
         {
         }
@@ -704,20 +495,12 @@ namespace AppKit
         public NSComboBoxCell()
         {
         }
-
-        protected NSComboBoxCell(IntPtr handle) : base(handle)
-        {
-        }
     }
 
     [Register("NSSearchFieldCell", true)]
     public class NSSearchFieldCell : NSTextFieldCell
     {
         public NSSearchFieldCell()
-        {
-        }
-
-        protected NSSearchFieldCell(IntPtr handle) : base(handle)
         {
         }
     }
@@ -728,20 +511,12 @@ namespace AppKit
         public NSSecureTextFieldCell()
         {
         }
-
-        protected NSSecureTextFieldCell(IntPtr handle) : base(handle)
-        {
-        }
     }
 
     [Register("NSDatePickerCell", true)]
     public class NSDatePickerCell : NSActionCell
     {
         public NSDatePickerCell()
-        {
-        }
-
-        protected NSDatePickerCell(IntPtr handle) : base(handle)
         {
         }
     }
@@ -752,10 +527,6 @@ namespace AppKit
         public NSImageCell()
         {
         }
-
-        protected NSImageCell(IntPtr handle) : base(handle)
-        {
-        }
     }
 
     [Register("NSSliderCell", true)]
@@ -764,61 +535,12 @@ namespace AppKit
         public NSSliderCell()
         {
         }
-
-        protected NSSliderCell(IntPtr handle) : base(handle)
-        {
-        }
-    }
-
-    [Register("NSSegmentedCell", true)]
-    public class NSSegmentedCell : NSActionCell
-    {
-        public NSSegmentedCell()
-        {
-        }
-
-        protected NSSegmentedCell(IntPtr handle) : base(handle)
-        {
-        }
-    }
-
-    [Register("NSStepperCell", true)]
-    public class NSStepperCell : NSActionCell
-    {
-        public NSStepperCell()
-        {
-        }
-
-        protected NSStepperCell(IntPtr handle) : base(handle)
-        {
-        }
-    }
-
-    [Register("NSLevelIndicatorCell", true)]
-    public class NSLevelIndicatorCell : NSActionCell
-    {
-        public NSLevelIndicatorCell()
-        {
-        }
-
-        protected NSLevelIndicatorCell(IntPtr handle) : base(handle)
-        {
-        }
     }
 
     [Register("NSTextAttachmentCell", true)]
     public class NSTextAttachmentCell : NSCell
     {
         public NSTextAttachmentCell()
-        {
-        }
-
-        public NSTextAttachmentCell(NSImage image)
-        {
-            Image = image;
-        }
-
-        protected NSTextAttachmentCell(IntPtr handle) : base(handle)
         {
         }
 

@@ -11,13 +11,6 @@ using ObjCRuntime;
 
 namespace AppKit
 {
-    public enum NSControlSize : ulong
-    {
-        Regular = 0,
-        Small = 1,
-        Mini = 2,
-    }
-
     [Register("NSControl", true)]
     public partial class NSControl : NSView
     {
@@ -28,15 +21,7 @@ namespace AppKit
         {
         }
 
-        public NSControl(CGRect frameRect) : base(frameRect)
-        {
-        }
-
         protected NSControl(IntPtr handle) : base(handle)
-        {
-        }
-
-        protected NSControl(NSObjectFlag t) : base(t)
         {
         }
 
@@ -69,23 +54,10 @@ namespace AppKit
             }
         }
 
-        /// <summary>Sending the action calls these handlers instead of target/action.</summary>
-        public event EventHandler Activated
-        {
-            add => activated += value;
-            remove => activated -= value;
-        }
-
         public virtual string StringValue
         {
             get => Cell.StringValue;
             set => Cell.StringValue = value;
-        }
-
-        public virtual NSObject ObjectValue
-        {
-            get => Cell.ObjectValue;
-            set => Cell.ObjectValue = value;
         }
 
         public virtual NSAttributedString AttributedStringValue
@@ -100,22 +72,10 @@ namespace AppKit
             set => Cell.IntValue = value;
         }
 
-        public virtual nint IntegerValue
-        {
-            get => Cell.IntegerValue;
-            set => Cell.IntegerValue = value;
-        }
-
         public virtual double DoubleValue
         {
             get => Cell.DoubleValue;
             set => Cell.DoubleValue = value;
-        }
-
-        public virtual float FloatValue
-        {
-            get => Cell.FloatValue;
-            set => Cell.FloatValue = value;
         }
 
         public virtual bool Enabled
@@ -135,26 +95,6 @@ namespace AppKit
             get => Cell.Formatter;
             set => Cell.Formatter = value;
         }
-
-        public virtual NSTextAlignment Alignment
-        {
-            get => Cell.Alignment;
-            set => Cell.Alignment = value;
-        }
-
-        public virtual NSLineBreakMode LineBreakMode
-        {
-            get => Cell.LineBreakMode;
-            set => Cell.LineBreakMode = value;
-        }
-
-        public virtual bool Highlighted
-        {
-            get => Cell.Highlighted;
-            set => Cell.Highlighted = value;
-        }
-
-        public virtual NSControlSize ControlSize { get; set; }
 
         public virtual NSObject Target
         {
@@ -186,8 +126,6 @@ namespace AppKit
             set => Cell.Tag = value;
         }
 
-        public virtual bool Continuous { get; set; }
-
         /// <summary>Sends the control's action: the Activated handlers, else target/action.</summary>
         public virtual bool SendAction(Selector theAction, NSObject theTarget)
         {
@@ -212,23 +150,6 @@ namespace AppKit
 
         [Export("textDidEndEditing:")]
         public virtual void EndEditing(NSText textObj)
-        {
-        }
-
-        public virtual void SizeToFit()
-        {
-        }
-
-        public virtual void SelectText(NSObject sender)
-        {
-            Window?.MakeFirstResponder(this);
-        }
-
-        public virtual bool AbortEditing() => false;
-
-        public virtual NSText CurrentEditor => null;
-
-        public virtual void ValidateEditing()
         {
         }
 
@@ -286,15 +207,7 @@ namespace AppKit
         {
         }
 
-        public NSButton(CGRect frameRect) : base(frameRect)
-        {
-        }
-
         protected NSButton(IntPtr handle) : base(handle)
-        {
-        }
-
-        protected NSButton(NSObjectFlag t) : base(t)
         {
         }
 
@@ -313,30 +226,6 @@ namespace AppKit
             set => Cell.Title = value;
         }
 
-        public virtual string AlternateTitle
-        {
-            get => ButtonCell?.AlternateTitle;
-            set
-            {
-                if (ButtonCell != null)
-                {
-                    ButtonCell.AlternateTitle = value;
-                }
-            }
-        }
-
-        public virtual NSAttributedString AttributedTitle
-        {
-            get => ButtonCell?.AttributedTitle ?? new NSAttributedString(Title);
-            set
-            {
-                if (ButtonCell != null)
-                {
-                    ButtonCell.AttributedTitle = value;
-                }
-            }
-        }
-
         public virtual NSCellStateValue State
         {
             get => Cell.State;
@@ -348,68 +237,6 @@ namespace AppKit
             get => Cell.Image;
             set => Cell.Image = value;
         }
-
-        public virtual NSImage AlternateImage
-        {
-            get => ButtonCell?.AlternateImage;
-            set
-            {
-                if (ButtonCell != null)
-                {
-                    ButtonCell.AlternateImage = value;
-                }
-            }
-        }
-
-        public virtual NSCellImagePosition ImagePosition
-        {
-            get => ButtonCell?.ImagePosition ?? NSCellImagePosition.NoImage;
-            set
-            {
-                if (ButtonCell != null)
-                {
-                    ButtonCell.ImagePosition = value;
-                }
-            }
-        }
-
-        public virtual NSBezelStyle BezelStyle
-        {
-            get => ButtonCell?.BezelStyle ?? NSBezelStyle.Rounded;
-            set
-            {
-                if (ButtonCell != null)
-                {
-                    ButtonCell.BezelStyle = value;
-                }
-            }
-        }
-
-        public virtual string KeyEquivalent
-        {
-            get => ButtonCell?.KeyEquivalent ?? string.Empty;
-            set
-            {
-                if (ButtonCell != null)
-                {
-                    ButtonCell.KeyEquivalent = value;
-                }
-            }
-        }
-
-        public virtual bool Bordered
-        {
-            get => Cell.Bordered;
-            set => Cell.Bordered = value;
-        }
-
-        public virtual bool AllowsMixedState
-        {
-            get => Cell.AllowsMixedState;
-            set => Cell.AllowsMixedState = value;
-        }
-
-        public virtual bool Transparent { get; set; }
 
         public virtual void SetButtonType(NSButtonType aType) => ButtonCell?.SetButtonType(aType);
 
@@ -478,17 +305,7 @@ namespace AppKit
             Selectable = true;
         }
 
-        public NSTextField(CGRect frameRect) : base(frameRect)
-        {
-            Editable = true;
-            Selectable = true;
-        }
-
         protected NSTextField(IntPtr handle) : base(handle)
-        {
-        }
-
-        protected NSTextField(NSObjectFlag t) : base(t)
         {
         }
 
@@ -501,8 +318,6 @@ namespace AppKit
 
         NSTextFieldCell TextCell => Cell as NSTextFieldCell;
 
-        public static NSTextField CreateLabel(string stringValue) => new NSTextField { StringValue = stringValue, Editable = false, Selectable = false };
-
         internal NSObject delegateObject;
 
         /// <summary>The delegate; controlTextDidChange: and the other informal methods are found by selector.</summary>
@@ -510,12 +325,6 @@ namespace AppKit
         {
             get => delegateObject as INSTextFieldDelegate;
             set => delegateObject = value as NSObject;
-        }
-
-        public virtual NSObject WeakDelegate
-        {
-            get => delegateObject;
-            set => delegateObject = value;
         }
 
         internal NSObject DelegateObject => delegateObject;
@@ -538,54 +347,6 @@ namespace AppKit
             set => Cell.Selectable = value;
         }
 
-        public virtual bool Bezeled
-        {
-            get => Cell.Bezeled;
-            set => Cell.Bezeled = value;
-        }
-
-        public virtual bool Bordered
-        {
-            get => Cell.Bordered;
-            set => Cell.Bordered = value;
-        }
-
-        public virtual bool DrawsBackground
-        {
-            get => TextCell?.DrawsBackground ?? false;
-            set
-            {
-                if (TextCell != null)
-                {
-                    TextCell.DrawsBackground = value;
-                }
-            }
-        }
-
-        public virtual NSColor BackgroundColor
-        {
-            get => TextCell?.BackgroundColor;
-            set
-            {
-                if (TextCell != null)
-                {
-                    TextCell.BackgroundColor = value;
-                }
-            }
-        }
-
-        public virtual NSColor TextColor
-        {
-            get => TextCell?.TextColor;
-            set
-            {
-                if (TextCell != null)
-                {
-                    TextCell.TextColor = value;
-                }
-            }
-        }
-
         public virtual string PlaceholderString
         {
             get => TextCell?.PlaceholderString;
@@ -599,12 +360,6 @@ namespace AppKit
         }
 
         public virtual bool AllowsEditingTextAttributes { get; set; }
-
-        public virtual nfloat PreferredMaxLayoutWidth { get; set; }
-
-        public virtual nint MaximumNumberOfLines { get; set; }
-
-        public virtual bool UsesSingleLineMode { get; set; }
 
         NSNotification Note(string name) => NSNotification.FromName(name, this);
 
@@ -657,14 +412,6 @@ namespace AppKit
     [Register("NSSecureTextField", true)]
     public class NSSecureTextField : NSTextField
     {
-        public NSSecureTextField()
-        {
-        }
-
-        protected NSSecureTextField(IntPtr handle) : base(handle)
-        {
-        }
-
         [Export("initWithCoder:")]
         public NSSecureTextField(NSCoder coder) : base(coder)
         {
@@ -676,14 +423,6 @@ namespace AppKit
     [Register("NSSearchField", true)]
     public class NSSearchField : NSTextField
     {
-        public NSSearchField()
-        {
-        }
-
-        protected NSSearchField(IntPtr handle) : base(handle)
-        {
-        }
-
         [Export("initWithCoder:")]
         public NSSearchField(NSCoder coder) : base(coder)
         {

@@ -41,10 +41,6 @@ namespace AppKit
         {
         }
 
-        public NSComboBox(CGRect frameRect) : base(frameRect)
-        {
-        }
-
         protected NSComboBox(IntPtr handle) : base(handle)
         {
         }
@@ -66,15 +62,7 @@ namespace AppKit
 
         public virtual bool UsesDataSource { get; set; }
 
-        public virtual bool Completes { get; set; }
-
-        public virtual bool HasVerticalScroller { get; set; } = true;
-
-        public virtual nint VisibleItems { get; set; } = 5;
-
         public event EventHandler SelectionChanged;
-
-        public event EventHandler SelectionIsChanging;
 
         public event EventHandler WillPopUp;
 
@@ -102,49 +90,11 @@ namespace AppKit
             items.Add(obj);
         }
 
-        public virtual void Add(NSObject[] objects)
-        {
-            items.AddRange(objects);
-        }
-
-        public virtual void Insert(NSObject obj, nint index)
-        {
-            items.Insert((int)index, obj);
-            if (selected >= index)
-            {
-                selected++;
-            }
-        }
-
-        public virtual void Remove(NSObject obj)
-        {
-            var i = items.IndexOf(obj);
-            if (i >= 0)
-            {
-                RemoveAt(i);
-            }
-        }
-
-        public virtual void RemoveAt(nint index)
-        {
-            items.RemoveAt((int)index);
-            if (selected == index)
-            {
-                selected = -1;
-            }
-            else if (selected > index)
-            {
-                selected--;
-            }
-        }
-
         public virtual void RemoveAll()
         {
             items.Clear();
             selected = -1;
         }
-
-        public virtual nint IndexOf(NSObject obj) => items.FindIndex(o => o.IsEqual(obj));
 
         /// <summary>Selects the item, shows its text, then comboBoxSelectionDidChange: and SelectionChanged.</summary>
         public virtual void SelectItem(nint index)
@@ -157,26 +107,6 @@ namespace AppKit
             var n = NSNotification.FromName("NSComboBoxSelectionDidChangeNotification", this);
             Messaging.Send(DelegateObject, "comboBoxSelectionDidChange:", n);
             SelectionChanged?.Invoke(this, EventArgs.Empty);
-        }
-
-        public virtual void DeselectItem(nint index)
-        {
-            if (selected == index)
-            {
-                selected = -1;
-            }
-        }
-
-        public virtual void ScrollItemAtIndexToTop(nint scrollItemIndex)
-        {
-        }
-
-        public virtual void ScrollItemAtIndexToVisible(nint scrollItemIndex)
-        {
-        }
-
-        public virtual void ReloadData()
-        {
         }
 
         /// <summary>A person opens the list: comboBoxWillPopUp: and WillPopUp.</summary>
@@ -222,11 +152,6 @@ namespace AppKit
         {
         }
 
-        public NSPopUpButton(CGRect buttonFrame, bool pullsDown) : base(buttonFrame)
-        {
-            PullsDown = pullsDown;
-        }
-
         protected NSPopUpButton(IntPtr handle) : base(handle)
         {
         }
@@ -246,33 +171,15 @@ namespace AppKit
             set => PopUpCell.Menu = value;
         }
 
-        public virtual bool PullsDown
-        {
-            get => PopUpCell.PullsDown;
-            set => PopUpCell.PullsDown = value;
-        }
-
-        public virtual bool AutoEnablesItems
-        {
-            get => PopUpCell.AutoEnablesItems;
-            set => PopUpCell.AutoEnablesItems = value;
-        }
-
         public virtual nint ItemCount => PopUpCell.Count;
 
         public virtual string[] ItemTitles => PopUpCell.ItemTitles;
 
-        public virtual NSMenuItem[] Items() => PopUpCell.Items;
-
         public virtual NSMenuItem SelectedItem => PopUpCell.SelectedItem;
-
-        public virtual nint IndexOfSelectedItem => PopUpCell.IndexOfSelectedItem;
 
         public virtual string TitleOfSelectedItem => PopUpCell.TitleOfSelectedItem;
 
         public virtual nint SelectedTag => PopUpCell.SelectedTag;
-
-        public virtual NSMenuItem LastItem => PopUpCell.LastItem;
 
         public override string Title
         {
@@ -280,37 +187,13 @@ namespace AppKit
             set => PopUpCell.Title = value;
         }
 
-        public virtual void AddItem(string title) => PopUpCell.AddItem(title);
-
-        public virtual void AddItems(string[] itemTitles) => PopUpCell.AddItems(itemTitles);
-
-        public virtual void InsertItem(string title, nint index) => PopUpCell.InsertItem(title, index);
-
-        public virtual void RemoveItem(string title) => PopUpCell.RemoveItem(title);
-
-        public virtual void RemoveItem(nint index) => PopUpCell.RemoveItem(index);
-
         public virtual void RemoveAllItems() => PopUpCell.RemoveAllItems();
 
-        public virtual NSMenuItem ItemAtIndex(nint index) => PopUpCell.ItemAt(index);
-
-        public virtual NSMenuItem ItemWithTitle(string title) => PopUpCell.ItemWithTitle(title);
-
-        public virtual string ItemTitle(nint index) => PopUpCell.ItemAt(index)?.Title;
-
-        public virtual nint IndexOfItem(NSMenuItem item) => PopUpCell.IndexOfItem(item);
-
         public virtual nint IndexOfItem(string title) => PopUpCell.IndexOfItem(title);
-
-        public virtual nint IndexOfItem(nint tag) => PopUpCell.IndexOfItemWithTag(tag);
 
         public virtual void SelectItem(nint index) => PopUpCell.SelectItemAt(index);
 
         public virtual void SelectItem(NSMenuItem item) => PopUpCell.SelectItem(item);
-
-        public virtual void SelectItem(string title) => PopUpCell.SelectItem(title);
-
-        public virtual bool SelectItemWithTag(nint tag) => PopUpCell.SelectItemWithTag(tag);
 
         /// <summary>A person picks the item: it becomes selected, then its own action or the pop-up's is sent.</summary>
         internal void UserSelect(nint index)
@@ -350,24 +233,6 @@ namespace AppKit
         internal bool HasActivatedHandlers => ActivatedHandlers != null;
     }
 
-    public enum NSDatePickerStyle : ulong
-    {
-        TextFieldAndStepper = 0,
-        ClockAndCalendar = 1,
-        TextField = 2,
-    }
-
-    [Flags]
-    public enum NSDatePickerElementFlags : ulong
-    {
-        HourMinute = 12,
-        HourMinuteSecond = 14,
-        TimeZone = 16,
-        YearMonthDate = 192,
-        YearMonthDateDay = 224,
-        Era = 256,
-    }
-
     [Register("NSDatePicker", true)]
     public partial class NSDatePicker : NSControl
     {
@@ -394,27 +259,7 @@ namespace AppKit
             set => date = value ?? new NSDate();
         }
 
-        public virtual NSDate MinDate { get; set; }
-
-        public virtual NSDate MaxDate { get; set; }
-
         public virtual NSColor TextColor { get; set; } = NSColor.ControlText;
-
-        public virtual NSColor BackgroundColor { get; set; }
-
-        public virtual bool DrawsBackground { get; set; }
-
-        public virtual bool Bezeled { get; set; }
-
-        public virtual bool Bordered { get; set; }
-
-        public virtual NSDatePickerStyle DatePickerStyle { get; set; }
-
-        public virtual NSDatePickerElementFlags DatePickerElements { get; set; } = NSDatePickerElementFlags.YearMonthDate;
-
-        public virtual NSLocale Locale { get; set; }
-
-        public virtual NSTimeZone TimeZone { get; set; }
 
         public override string StringValue
         {
@@ -428,12 +273,6 @@ namespace AppKit
             }
         }
 
-        public override NSObject ObjectValue
-        {
-            get => date;
-            set => date = value as NSDate ?? date;
-        }
-
         /// <summary>A person picks a date: it is set, then the action is sent.</summary>
         internal void UserPick(NSDate value)
         {
@@ -442,35 +281,10 @@ namespace AppKit
         }
     }
 
-    public enum NSImageScale : ulong
-    {
-        ProportionallyDown = 0,
-        AxesIndependently = 1,
-        None = 2,
-        ProportionallyUpOrDown = 3,
-    }
-
-    public enum NSImageAlignment : ulong
-    {
-        Center = 0,
-        Top = 1,
-        TopLeft = 2,
-        TopRight = 3,
-        Left = 4,
-        Bottom = 5,
-        BottomLeft = 6,
-        BottomRight = 7,
-        Right = 8,
-    }
-
     [Register("NSImageView", true)]
     public partial class NSImageView : NSControl
     {
         public NSImageView()
-        {
-        }
-
-        public NSImageView(CGRect frameRect) : base(frameRect)
         {
         }
 
@@ -490,16 +304,6 @@ namespace AppKit
             get => Cell.Image;
             set => Cell.Image = value;
         }
-
-        public virtual NSImageScale ImageScaling { get; set; }
-
-        public virtual NSImageAlignment ImageAlignment { get; set; }
-
-        public virtual bool Editable { get; set; }
-
-        public virtual bool Animates { get; set; }
-
-        public virtual bool AllowsCutCopyPaste { get; set; }
     }
 
     [Register("NSSlider", true)]
@@ -523,10 +327,6 @@ namespace AppKit
         public virtual double MinValue { get; set; }
 
         public virtual double MaxValue { get; set; } = 100;
-
-        public virtual nint TickMarksCount { get; set; }
-
-        public virtual bool AllowsTickMarkValuesOnly { get; set; }
 
         public override double DoubleValue
         {
@@ -555,100 +355,11 @@ namespace AppKit
         }
     }
 
-    [Register("NSStepper", true)]
-    public class NSStepper : NSControl
-    {
-        public NSStepper()
-        {
-        }
-
-        protected NSStepper(IntPtr handle) : base(handle)
-        {
-        }
-
-        internal override NSCell CreateCell() => new NSStepperCell();
-
-        public virtual double MinValue { get; set; }
-
-        public virtual double MaxValue { get; set; } = 59;
-
-        public virtual double Increment { get; set; } = 1;
-    }
-
-    [Register("NSLevelIndicator", true)]
-    public class NSLevelIndicator : NSControl
-    {
-        public NSLevelIndicator()
-        {
-        }
-
-        protected NSLevelIndicator(IntPtr handle) : base(handle)
-        {
-        }
-
-        internal override NSCell CreateCell() => new NSLevelIndicatorCell();
-
-        public virtual double MinValue { get; set; }
-
-        public virtual double MaxValue { get; set; } = 2;
-    }
-
-    [Register("NSSegmentedControl", true)]
-    public class NSSegmentedControl : NSControl
-    {
-        readonly List<string> labels = new List<string>();
-
-        public NSSegmentedControl()
-        {
-        }
-
-        protected NSSegmentedControl(IntPtr handle) : base(handle)
-        {
-        }
-
-        internal override NSCell CreateCell() => new NSSegmentedCell();
-
-        public virtual nint SegmentCount
-        {
-            get => labels.Count;
-            set
-            {
-                while (labels.Count < value)
-                {
-                    labels.Add(string.Empty);
-                }
-                while (labels.Count > value)
-                {
-                    labels.RemoveAt(labels.Count - 1);
-                }
-            }
-        }
-
-        public virtual nint SelectedSegment { get; set; } = -1;
-
-        public virtual void SetLabel(string label, nint segment)
-        {
-            SegmentCount = (nint)Math.Max((long)SegmentCount, (long)segment + 1);
-            labels[(int)segment] = label;
-        }
-
-        public virtual string GetLabel(nint segment) => labels[(int)segment];
-
-        public virtual void SetSelected(bool selected, nint segment)
-        {
-            if (selected)
-            {
-                SelectedSegment = segment;
-            }
-        }
-    }
-
     public enum NSMatrixMode : ulong
     {
         Radio = 0,
         Highlight = 1,
         List = 2,
-        Track = 3,
     }
 
     [Register("NSMatrix", true)]
@@ -671,22 +382,7 @@ namespace AppKit
 
         public virtual NSMatrixMode Mode { get; set; } = NSMatrixMode.Radio;
 
-        public virtual NSCell[] Cells => cells.ToArray();
-
         public virtual NSCell SelectedCell => cells.FirstOrDefault(c => c.State == NSCellStateValue.On);
-
-        public virtual nint SelectedTag => SelectedCell?.Tag ?? -1;
-
-        public virtual nint SelectedRow => cells.FindIndex(c => c.State == NSCellStateValue.On);
-
-        public virtual nint SelectedColumn => SelectedRow >= 0 ? 0 : -1;
-
-        public virtual NSCell CellWithTag(nint tag) => cells.FirstOrDefault(c => c.Tag == tag);
-
-        public virtual void AddRow()
-        {
-            AddCell(new NSButtonCell());
-        }
 
         internal void AddCell(NSCell cell)
         {
@@ -707,24 +403,6 @@ namespace AppKit
                 {
                     c.State = NSCellStateValue.Off;
                 }
-            }
-        }
-
-        public virtual bool SelectCellWithTag(nint tag)
-        {
-            var c = CellWithTag(tag);
-            if (c != null)
-            {
-                SelectCell(c);
-            }
-            return c != null;
-        }
-
-        public virtual void SelectCell(nint row, nint column)
-        {
-            if (row >= 0 && row < cells.Count)
-            {
-                SelectCell(cells[(int)row]);
             }
         }
 
@@ -804,17 +482,9 @@ namespace AppKit
         {
         }
 
-        public virtual double DoubleValue { get; set; }
-
-        public virtual double MinValue { get; set; }
-
         public virtual double MaxValue { get; set; } = 100;
 
         public virtual bool Indeterminate { get; set; } = true;
-
-        public virtual bool DisplayedWhenStopped { get; set; } = true;
-
-        public virtual bool UsesThreadedAnimation { get; set; }
 
         public virtual NSProgressIndicatorStyle Style { get; set; }
 
@@ -829,11 +499,6 @@ namespace AppKit
         public virtual void StopAnimation(NSObject sender)
         {
             IsAnimating = false;
-        }
-
-        public virtual void IncrementBy(double delta)
-        {
-            DoubleValue += delta;
         }
 
         internal override void NibApply(XElement e)

@@ -8,21 +8,9 @@ namespace AppKit
     [Register("NSEvent", true)]
     public class NSEvent : NSObject
     {
-        public NSEvent()
-        {
-        }
-
         /// <summary>Where the mouse is, in screen coordinates (a test may set it).</summary>
         public static CGPoint CurrentMouseLocation { get; set; }
 
         public virtual ushort KeyCode { get; set; }
-
-        public virtual string Characters { get; set; }
-
-        public virtual string CharactersIgnoringModifiers { get; set; }
-
-        public virtual CGPoint LocationInWindow { get; set; }
-
-        public virtual nint ClickCount { get; set; } = 1;
     }
 }

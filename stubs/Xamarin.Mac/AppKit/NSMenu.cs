@@ -19,11 +19,6 @@ namespace AppKit
         {
         }
 
-        public NSMenu(string aTitle)
-        {
-            Title = aTitle;
-        }
-
         protected NSMenu(IntPtr handle) : base(handle)
         {
         }
@@ -41,37 +36,11 @@ namespace AppKit
 
         public virtual bool ShowsStateColumn { get; set; } = true;
 
-        public virtual NSFont Font { get; set; }
-
-        public virtual nfloat MinimumWidth { get; set; }
-
-        public virtual NSObject Delegate { get; set; }
-
         public virtual nint Count => items.Count;
-
-        public virtual NSMenuItem[] Items
-        {
-            get => items.ToArray();
-            set
-            {
-                RemoveAllItems();
-                foreach (var i in value ?? new NSMenuItem[0])
-                {
-                    AddItem(i);
-                }
-            }
-        }
 
         public virtual NSMenuItem[] ItemArray() => items.ToArray();
 
         public virtual void AddItem(NSMenuItem newItem) => InsertItem(newItem, items.Count);
-
-        public virtual NSMenuItem AddItem(string title, Selector action, string charCode)
-        {
-            var item = new NSMenuItem(title, action, charCode);
-            AddItem(item);
-            return item;
-        }
 
         public virtual void InsertItem(NSMenuItem newItem, nint index)
         {
@@ -90,11 +59,6 @@ namespace AppKit
             {
                 item.Menu = null;
             }
-        }
-
-        public virtual void RemoveItemAt(nint index)
-        {
-            RemoveItem(items[(int)index]);
         }
 
         public virtual void RemoveAllItems()
@@ -116,17 +80,9 @@ namespace AppKit
 
         public virtual NSMenuItem ItemAt(nint index) => index >= 0 && index < items.Count ? items[(int)index] : null;
 
-        public virtual NSMenuItem ItemWithTitle(string title) => items.FirstOrDefault(i => i.Title == title);
-
-        public virtual NSMenuItem ItemWithTag(nint tag) => items.FirstOrDefault(i => i.Tag == tag);
-
         public virtual nint IndexOf(NSMenuItem index) => items.IndexOf(index);
 
         public virtual nint IndexOf(string aTitle) => items.FindIndex(i => i.Title == aTitle);
-
-        public virtual nint IndexOfItemWithTag(nint aTag) => items.FindIndex(i => i.Tag == aTag);
-
-        public virtual nint IndexOfItemWithSubmenu(NSMenu submenu) => items.FindIndex(i => i.Submenu == submenu);
 
         /// <summary>Records the pop-up (one stderr line); nobody chooses an item, so it answers false.</summary>
         public virtual bool PopUpMenu(NSMenuItem item, CGPoint location, NSView view)
@@ -134,18 +90,6 @@ namespace AppKit
             Console.Error.WriteLine($"[menu] pop-up with {items.Count} items: {string.Join(", ", items.Where(i => !i.IsSeparatorItem).Select(i => i.Title))}");
             Headless.RaiseMenuPoppedUp(this);
             return false;
-        }
-
-        public static void PopUpContextMenu(NSMenu menu, NSEvent theEvent, NSView view) => menu.PopUpMenu(null, CGPoint.Empty, view);
-
-        /// <summary>Sends the item's action as choosing it would.</summary>
-        public virtual void PerformActionForItem(nint index)
-        {
-            ItemAt(index)?.PerformAction();
-        }
-
-        public virtual void Update()
-        {
         }
 
         internal override void NibAttach(string key, string container, NSObject child)
@@ -177,23 +121,6 @@ namespace AppKit
             Title = title ?? string.Empty;
         }
 
-        public NSMenuItem(string title, Selector selectorAction, string charCode)
-        {
-            Title = title ?? string.Empty;
-            Action = selectorAction;
-            KeyEquivalent = charCode ?? string.Empty;
-        }
-
-        public NSMenuItem(string title, EventHandler handler) : this(title)
-        {
-            Activated += handler;
-        }
-
-        public NSMenuItem(string title, string charCode, EventHandler handler) : this(title, handler)
-        {
-            KeyEquivalent = charCode ?? string.Empty;
-        }
-
         protected NSMenuItem(IntPtr handle) : base(handle)
         {
         }
@@ -205,12 +132,6 @@ namespace AppKit
 
         EventHandler activatedHandlers;
 
-        public event EventHandler Activated
-        {
-            add => activatedHandlers += value;
-            remove => activatedHandlers -= value;
-        }
-
         internal EventHandler ActivatedHandlers => activatedHandlers;
 
         public static NSMenuItem SeparatorItem => new NSMenuItem { IsSeparatorItem = true };
@@ -218,8 +139,6 @@ namespace AppKit
         public virtual bool IsSeparatorItem { get; private set; }
 
         public virtual string Title { get; set; } = string.Empty;
-
-        public virtual NSAttributedString AttributedTitle { get; set; }
 
         public virtual nint Tag { get; set; }
 
@@ -231,13 +150,7 @@ namespace AppKit
 
         public virtual NSImage Image { get; set; }
 
-        public virtual string ToolTip { get; set; }
-
         public virtual string KeyEquivalent { get; set; } = string.Empty;
-
-        public virtual nint IndentationLevel { get; set; }
-
-        public virtual NSObject RepresentedObject { get; set; }
 
         public virtual string Identifier { get; set; }
 
@@ -265,8 +178,6 @@ namespace AppKit
                 }
             }
         }
-
-        public virtual bool HasSubmenu => submenu != null;
 
         /// <summary>The item whose submenu holds this item.</summary>
         public virtual NSMenuItem ParentItem => Menu?.ParentItemRef;

@@ -16,10 +16,6 @@ namespace AppKit
         {
         }
 
-        protected NSResponder(NSObjectFlag t) : base(t)
-        {
-        }
-
         [Export("initWithCoder:")]
         public NSResponder(NSCoder coder) : base(coder)
         {
@@ -28,8 +24,6 @@ namespace AppKit
         public virtual NSResponder NextResponder { get; set; }
 
         public virtual NSMenu Menu { get; set; }
-
-        public virtual bool AcceptsFirstResponder() => false;
 
         [Export("becomeFirstResponder")]
         public virtual bool BecomeFirstResponder() => true;
@@ -43,27 +37,10 @@ namespace AppKit
             NextResponder?.KeyDown(theEvent);
         }
 
-        [Export("keyUp:")]
-        public virtual void KeyUp(NSEvent theEvent)
-        {
-            NextResponder?.KeyUp(theEvent);
-        }
-
         [Export("mouseDown:")]
         public virtual void MouseDown(NSEvent theEvent)
         {
             NextResponder?.MouseDown(theEvent);
-        }
-
-        [Export("mouseUp:")]
-        public virtual void MouseUp(NSEvent theEvent)
-        {
-            NextResponder?.MouseUp(theEvent);
-        }
-
-        [Export("mouseDragged:")]
-        public virtual void MouseDragged(NSEvent theEvent)
-        {
         }
 
         [Export("mouseEntered:")]
@@ -78,16 +55,6 @@ namespace AppKit
 
         [Export("mouseMoved:")]
         public virtual void MouseMoved(NSEvent theEvent)
-        {
-        }
-
-        [Export("rightMouseDown:")]
-        public virtual void RightMouseDown(NSEvent theEvent)
-        {
-        }
-
-        [Export("scrollWheel:")]
-        public virtual void ScrollWheel(NSEvent theEvent)
         {
         }
     }

@@ -10,14 +10,6 @@ using ObjCRuntime;
 
 namespace AppKit
 {
-    public enum NSBorderType : ulong
-    {
-        NoBorder = 0,
-        LineBorder = 1,
-        BezelBorder = 2,
-        GrooveBorder = 3,
-    }
-
     [Register("NSClipView", true)]
     public partial class NSClipView : NSView
     {
@@ -53,8 +45,6 @@ namespace AppKit
 
         public virtual NSColor BackgroundColor { get; set; }
 
-        public virtual bool DrawsBackground { get; set; } = true;
-
         public override CGRect Bounds
         {
             get => new CGRect(origin, Frame.Size);
@@ -64,8 +54,6 @@ namespace AppKit
                 base.Bounds = value;
             }
         }
-
-        public virtual CGRect DocumentVisibleRect => Bounds;
 
         public virtual void ScrollToPoint(CGPoint newOrigin)
         {
@@ -97,10 +85,6 @@ namespace AppKit
         NSClipView contentView;
 
         public NSScrollView()
-        {
-        }
-
-        public NSScrollView(CGRect frameRect) : base(frameRect)
         {
         }
 
@@ -142,35 +126,9 @@ namespace AppKit
 
         public virtual CGSize ContentSize => Frame.Size;
 
-        public virtual CGRect DocumentVisibleRect => ContentView.DocumentVisibleRect;
-
         public virtual bool HasVerticalScroller { get; set; }
 
         public virtual bool HasHorizontalScroller { get; set; }
-
-        public virtual bool AutohidesScrollers { get; set; }
-
-        public virtual NSBorderType BorderType { get; set; }
-
-        public virtual bool DrawsBackground { get; set; } = true;
-
-        public virtual NSColor BackgroundColor
-        {
-            get => ContentView.BackgroundColor;
-            set => ContentView.BackgroundColor = value;
-        }
-
-        public virtual bool AllowsMagnification { get; set; }
-
-        public virtual nfloat Magnification { get; set; } = 1;
-
-        public virtual nfloat MinMagnification { get; set; } = 0.25f;
-
-        public virtual nfloat MaxMagnification { get; set; } = 4;
-
-        public virtual void ReflectScrolledClipView(NSClipView cView)
-        {
-        }
 
         internal override void NibAttach(string key, string container, NSObject child)
         {
@@ -197,15 +155,6 @@ namespace AppKit
             HasVerticalScroller = !NibNo(e, "hasVerticalScroller");
             HasHorizontalScroller = !NibNo(e, "hasHorizontalScroller");
         }
-    }
-
-    public enum NSBoxType : ulong
-    {
-        Primary = 0,
-        Secondary = 1,
-        Separator = 2,
-        OldStyle = 3,
-        Custom = 4,
     }
 
     [Register("NSBox", true)]
@@ -249,18 +198,6 @@ namespace AppKit
 
         public virtual string Title { get; set; } = string.Empty;
 
-        public virtual NSBoxType BoxType { get; set; }
-
-        public virtual NSBorderType BorderType { get; set; }
-
-        public virtual NSColor FillColor { get; set; }
-
-        public virtual NSColor BorderColor { get; set; }
-
-        public virtual nfloat BorderWidth { get; set; } = 1;
-
-        public virtual nfloat CornerRadius { get; set; }
-
         public virtual bool Transparent { get; set; }
 
         internal override void NibAttach(string key, string container, NSObject child)
@@ -292,11 +229,6 @@ namespace AppKit
         {
         }
 
-        public NSTabViewItem(NSObject identifier)
-        {
-            Identifier = identifier;
-        }
-
         protected NSTabViewItem(IntPtr handle) : base(handle)
         {
         }
@@ -309,8 +241,6 @@ namespace AppKit
         public virtual string Label { get; set; } = string.Empty;
 
         public virtual NSObject Identifier { get; set; }
-
-        public virtual string ToolTip { get; set; }
 
         public virtual NSTabView TabView { get; internal set; }
 
@@ -362,10 +292,6 @@ namespace AppKit
 
         public virtual NSTabViewItem[] Items => items.ToArray();
 
-        public virtual nint Count => items.Count;
-
-        public virtual NSTabViewItem Selected => selected;
-
         public virtual NSObject Delegate { get; set; }
 
         public virtual void Add(NSTabViewItem tabViewItem)
@@ -383,28 +309,6 @@ namespace AppKit
             }
         }
 
-        public virtual void Remove(NSTabViewItem tabViewItem)
-        {
-            items.Remove(tabViewItem);
-            tabViewItem.TabView = null;
-            if (selected == tabViewItem)
-            {
-                selected = null;
-                if (items.Count > 0)
-                {
-                    Select(items[0]);
-                }
-            }
-        }
-
-        public virtual NSTabViewItem Item(nint index) => items[(int)index];
-
-        public virtual nint IndexOf(NSTabViewItem tabViewItem) => items.IndexOf(tabViewItem);
-
-        public virtual nint IndexOf(NSObject identifier) => items.FindIndex(i => Equals(i.Identifier, identifier));
-
-        public virtual void SelectAt(nint index) => Select(items[(int)index]);
-
         public virtual void Select(NSTabViewItem tabViewItem)
         {
             var old = selected?.View;
@@ -417,10 +321,6 @@ namespace AppKit
             }
             Messaging.Send(Delegate, "tabView:didSelectTabViewItem:", this, tabViewItem);
         }
-
-        public virtual void SelectFirst(NSObject sender) => SelectAt(0);
-
-        public virtual void SelectLast(NSObject sender) => SelectAt(items.Count - 1);
 
         internal override void NibAttach(string key, string container, NSObject child)
         {
@@ -456,24 +356,14 @@ namespace AppKit
         {
         }
 
-        protected NSSplitViewDelegate(IntPtr handle) : base(handle)
-        {
-        }
-
         [Export("splitView:constrainMaxCoordinate:ofSubviewAt:")]
         public virtual nfloat SetMaxCoordinateOfSubview(NSSplitView splitView, nfloat proposedMaximumPosition, nint subviewDividerIndex) => proposedMaximumPosition;
 
         [Export("splitView:constrainMinCoordinate:ofSubviewAt:")]
         public virtual nfloat SetMinCoordinateOfSubview(NSSplitView splitView, nfloat proposedMinimumPosition, nint subviewDividerIndex) => proposedMinimumPosition;
 
-        [Export("splitView:constrainSplitPosition:ofSubviewAt:")]
-        public virtual nfloat ConstrainSplitPosition(NSSplitView splitView, nfloat proposedPosition, nint subviewDividerIndex) => proposedPosition;
-
         [Export("splitView:shouldAdjustSizeOfSubview:")]
         public virtual bool ShouldAdjustSize(NSSplitView splitView, NSView view) => true;
-
-        [Export("splitView:canCollapseSubview:")]
-        public virtual bool CanCollapse(NSSplitView splitView, NSView subview) => false;
 
         [Export("splitViewDidResizeSubviews:")]
         public virtual void DidResizeSubviews(NSNotification notification)
@@ -520,22 +410,9 @@ namespace AppKit
 
         public virtual NSView[] ArrangedSubviews => Subviews;
 
-        public virtual string AutosaveName { get; set; }
-
         nfloat Extent(NSView v) => IsVertical ? v.Frame.Width : v.Frame.Height;
 
         nfloat Length => IsVertical ? Frame.Width : Frame.Height;
-
-        public virtual nfloat MinPositionOfDivider(nint dividerIndex)
-        {
-            nfloat pos = 0;
-            var views = Subviews;
-            for (var i = 0; i < dividerIndex && i < views.Length; i++)
-            {
-                pos += Extent(views[i]) + DividerThickness;
-            }
-            return pos;
-        }
 
         public virtual nfloat MaxPositionOfDivider(nint dividerIndex)
         {
@@ -546,45 +423,6 @@ namespace AppKit
                 pos -= Extent(views[i]) + DividerThickness;
             }
             return pos - DividerThickness;
-        }
-
-        /// <summary>Moves the divider to the position the delegate allows; the two subviews next to it are resized.</summary>
-        public virtual void SetPositionOfDivider(nfloat position, nint dividerIndex)
-        {
-            var views = Subviews;
-            if (dividerIndex < 0 || dividerIndex + 1 >= views.Length)
-            {
-                return;
-            }
-            var min = MinPositionOfDivider(dividerIndex);
-            var max = MaxPositionOfDivider(dividerIndex);
-            if (delegateObject != null)
-            {
-                if (Messaging.Responds(delegateObject, "splitView:constrainMinCoordinate:ofSubviewAt:"))
-                {
-                    min = (nfloat)Messaging.Send(delegateObject, "splitView:constrainMinCoordinate:ofSubviewAt:", this, min, dividerIndex);
-                }
-                if (Messaging.Responds(delegateObject, "splitView:constrainMaxCoordinate:ofSubviewAt:"))
-                {
-                    max = (nfloat)Messaging.Send(delegateObject, "splitView:constrainMaxCoordinate:ofSubviewAt:", this, max, dividerIndex);
-                }
-            }
-            position = position < min ? min : position > max ? max : position;
-            var before = views[(int)dividerIndex];
-            var after = views[(int)dividerIndex + 1];
-            var start = IsVertical ? before.Frame.X : before.Frame.Y;
-            var end = (IsVertical ? after.Frame.X : after.Frame.Y) + Extent(after);
-            if (IsVertical)
-            {
-                before.SetFrameSize(new CGSize(position - start, before.Frame.Height));
-                after.Frame = new CGRect(position + DividerThickness, after.Frame.Y, end - position - DividerThickness, after.Frame.Height);
-            }
-            else
-            {
-                before.SetFrameSize(new CGSize(before.Frame.Width, position - start));
-                after.Frame = new CGRect(after.Frame.X, position + DividerThickness, after.Frame.Width, end - position - DividerThickness);
-            }
-            Messaging.Send(delegateObject, "splitViewDidResizeSubviews:", NSNotification.FromName("NSSplitViewDidResizeSubviewsNotification", this));
         }
 
         /// <summary>Lays the subviews side by side over the split view's length (views the delegate fixes keep their size).</summary>
@@ -620,8 +458,6 @@ namespace AppKit
                 pos += Extent(v) + DividerThickness;
             }
         }
-
-        public virtual bool IsSubviewCollapsed(NSView subview) => subview.Hidden;
 
         internal override bool NibSetOutlet(string property, NSObject destination)
         {

@@ -60,17 +60,6 @@ namespace AppKit
             return id == null ? null : Instantiate(id);
         }
 
-        public NSObject InstantiateControllerWithIdentifier(string identifier)
-        {
-            var scene = SceneOf(e => (string)e.Attribute("storyboardIdentifier") == identifier);
-            var element = scene?.Element("objects").Elements().First(e => (string)e.Attribute("storyboardIdentifier") == identifier);
-            if (element == null)
-            {
-                throw new ArgumentException($"Storyboard {fileName} doesn't contain a controller with identifier '{identifier}'");
-            }
-            return Instantiate((string)element.Attribute("id"));
-        }
-
         /// <summary>
         /// Makes the controller with the id and the controllers its relationship segues name (a window controller's
         /// content view controller), then: outlets, actions, AwakeFromNib, ViewDidLoad, WindowDidLoad.

@@ -27,18 +27,10 @@ namespace AppKit
     {
     }
 
-    public interface INSOutlineViewDelegate : INativeObject
-    {
-    }
-
     [Register("NSTableViewDataSource", false)]
     public class NSTableViewDataSource : NSObject, INSTableViewDataSource
     {
         public NSTableViewDataSource()
-        {
-        }
-
-        protected NSTableViewDataSource(IntPtr handle) : base(handle)
         {
         }
 
@@ -57,14 +49,6 @@ namespace AppKit
     [Register("NSTableViewDelegate", false)]
     public class NSTableViewDelegate : NSObject, INSTableViewDelegate
     {
-        public NSTableViewDelegate()
-        {
-        }
-
-        protected NSTableViewDelegate(IntPtr handle) : base(handle)
-        {
-        }
-
         [Export("tableView:willDisplayCell:forTableColumn:row:")]
         public virtual void WillDisplayCell(NSTableView tableView, NSObject cell, NSTableColumn tableColumn, nint row)
         {
@@ -88,10 +72,6 @@ namespace AppKit
     public class NSOutlineViewDataSource : NSObject, INSOutlineViewDataSource
     {
         public NSOutlineViewDataSource()
-        {
-        }
-
-        protected NSOutlineViewDataSource(IntPtr handle) : base(handle)
         {
         }
 
@@ -137,14 +117,6 @@ namespace AppKit
         }
 
         public NSTableColumn TableColumn { get; }
-    }
-
-    [Flags]
-    public enum NSTableColumnResizing : ulong
-    {
-        None = 0,
-        Autoresizing = 1,
-        UserResizingMask = 2,
     }
 
     [Register("NSTableColumn", true)]
@@ -195,23 +167,11 @@ namespace AppKit
 
         public virtual nfloat Width { get; set; } = 100;
 
-        public virtual nfloat MinWidth { get; set; } = 10;
-
-        public virtual nfloat MaxWidth { get; set; } = 3.40282347e+38f;
-
         public virtual bool Hidden { get; set; }
 
         public virtual bool Editable { get; set; } = true;
 
         public virtual string HeaderToolTip { get; set; }
-
-        public virtual NSTableColumnResizing ResizingMask { get; set; } = NSTableColumnResizing.Autoresizing | NSTableColumnResizing.UserResizingMask;
-
-        public virtual NSSortDescriptor SortDescriptorPrototype { get; set; }
-
-        public virtual void SizeToFit()
-        {
-        }
 
         internal override void NibAttach(string key, string container, NSObject child)
         {
@@ -242,22 +202,6 @@ namespace AppKit
         public override string Description => $"<NSTableColumn: {Identifier}>";
     }
 
-    [Register("NSSortDescriptor", true)]
-    public class NSSortDescriptor : NSObject
-    {
-        public NSSortDescriptor(string key, bool ascending)
-        {
-            Key = key;
-            Ascending = ascending;
-        }
-
-        public string Key { get; }
-
-        public bool Ascending { get; }
-
-        public NSSortDescriptor ReversedSortDescriptor => new NSSortDescriptor(Key, !Ascending);
-    }
-
     [Register("NSTableHeaderView", true)]
     public class NSTableHeaderView : NSView
     {
@@ -265,20 +209,7 @@ namespace AppKit
         {
         }
 
-        protected NSTableHeaderView(IntPtr handle) : base(handle)
-        {
-        }
-
         public virtual NSTableView TableView { get; set; }
-    }
-
-    [Flags]
-    public enum NSTableViewGridStyle : ulong
-    {
-        None = 0,
-        SolidVerticalLine = 1,
-        SolidHorizontalLine = 2,
-        DashedHorizontalGridLine = 8,
     }
 
     [Register("NSTableView", true)]
@@ -295,10 +226,6 @@ namespace AppKit
         {
         }
 
-        public NSTableView(CGRect frameRect) : base(frameRect)
-        {
-        }
-
         protected NSTableView(IntPtr handle) : base(handle)
         {
         }
@@ -310,19 +237,11 @@ namespace AppKit
 
         public event EventHandler SelectionDidChange;
 
-        public event EventHandler SelectionIsChanging;
-
         public event EventHandler DoubleClick;
 
         public event EventHandler<NSTableViewCellEventArgs> WillDisplayCell;
 
         public event EventHandler<NSTableViewTableEventArgs> DidClickTableColumn;
-
-        public event EventHandler<NSTableViewTableEventArgs> DidDragTableColumn;
-
-        public event EventHandler ColumnDidMove;
-
-        public event EventHandler ColumnDidResize;
 
         public virtual INSTableViewDataSource DataSource
         {
@@ -340,12 +259,6 @@ namespace AppKit
             }
         }
 
-        public virtual INSTableViewDelegate Delegate
-        {
-            get => tableDelegate as INSTableViewDelegate;
-            set => tableDelegate = value as NSObject;
-        }
-
         public virtual NSObject WeakDelegate
         {
             get => tableDelegate;
@@ -356,27 +269,15 @@ namespace AppKit
 
         public virtual bool AllowsEmptySelection { get; set; } = true;
 
-        public virtual bool AllowsColumnReordering { get; set; } = true;
-
-        public virtual bool AllowsColumnResizing { get; set; } = true;
-
         public virtual bool AllowsColumnSelection { get; set; }
 
         public virtual bool UsesAlternatingRowBackgroundColors { get; set; }
 
         public virtual nfloat RowHeight { get; set; } = 17;
 
-        public virtual NSTableViewGridStyle GridStyleMask { get; set; }
-
-        public virtual NSColor BackgroundColor { get; set; }
-
         public virtual NSTableHeaderView HeaderView { get; set; } = new NSTableHeaderView();
 
-        public virtual NSTableColumn HighlightedTableColumn { get; set; }
-
         public virtual Selector DoubleAction { get; set; }
-
-        public virtual NSSortDescriptor[] SortDescriptors { get; set; } = new NSSortDescriptor[0];
 
         public virtual nint ClickedRow { get; private set; } = -1;
 
@@ -432,8 +333,6 @@ namespace AppKit
 
         public virtual nint SelectedColumn { get; private set; } = -1;
 
-        public virtual nint SelectedColumnsCount => SelectedColumn >= 0 ? 1 : 0;
-
         public virtual void AddColumn(NSTableColumn tableColumn)
         {
             columns.Add(tableColumn);
@@ -452,19 +351,7 @@ namespace AppKit
             }
         }
 
-        public virtual void MoveColumn(nint oldIndex, nint newIndex)
-        {
-            var c = columns[(int)oldIndex];
-            columns.RemoveAt((int)oldIndex);
-            columns.Insert((int)newIndex, c);
-            ColumnDidMove?.Invoke(this, EventArgs.Empty);
-        }
-
-        public virtual nint FindColumn(NSString identifier) => columns.FindIndex(c => c.Identifier == identifier?.ToString());
-
         public virtual NSTableColumn FindTableColumn(NSString identifier) => columns.FirstOrDefault(c => c.Identifier == identifier?.ToString());
-
-        public virtual nint IndexOfColumn(NSTableColumn column) => columns.IndexOf(column);
 
         /// <summary>Asks the data source again; rows past the end leave the selection.</summary>
         public virtual void ReloadData()
@@ -480,13 +367,6 @@ namespace AppKit
                 NotifySelectionChanged();
             }
             PostDisplay();
-        }
-
-        public virtual void ReloadData(NSIndexSet rowIndexes, NSIndexSet columnIndexes) => PostDisplay();
-
-        public virtual void NoteNumberOfRowsChanged()
-        {
-            rowCount = AskRowCount();
         }
 
         void PostDisplay()
@@ -583,65 +463,6 @@ namespace AppKit
                 NotifySelectionChanged();
             }
         }
-
-        public virtual void DeselectRow(nint row)
-        {
-            if (selection.Remove(row))
-            {
-                NotifySelectionChanged();
-            }
-        }
-
-        public virtual void DeselectAll(NSObject sender)
-        {
-            if (selection.Count > 0)
-            {
-                selection.Clear();
-                NotifySelectionChanged();
-            }
-        }
-
-        public virtual void SelectAll(NSObject sender)
-        {
-            if (AllowsMultipleSelection)
-            {
-                SelectRows(NSIndexSet.FromNSRange(new NSRange(0, RowCount)), false);
-            }
-        }
-
-        public virtual bool IsRowSelected(nint row) => selection.Contains(row);
-
-        public virtual void SelectColumn(nint column, bool byExtendingSelection)
-        {
-            SelectedColumn = column;
-        }
-
-        public virtual void ScrollRowToVisible(nint row)
-        {
-        }
-
-        public virtual void ScrollColumnToVisible(nint column)
-        {
-        }
-
-        public virtual void EditColumn(nint column, nint row, NSEvent theEvent, bool select)
-        {
-            EditedColumn = column;
-            EditedRow = row;
-        }
-
-        public virtual void SetIndicatorImage(NSImage anImage, NSTableColumn tableColumn)
-        {
-            indicators[tableColumn] = anImage;
-        }
-
-        readonly Dictionary<NSTableColumn, NSImage> indicators = new Dictionary<NSTableColumn, NSImage>();
-
-        public virtual NSImage GetIndicatorImage(NSTableColumn tableColumn) => indicators.TryGetValue(tableColumn, out var i) ? i : null;
-
-        public virtual CGRect RectForRow(nint row) => new CGRect(0, row * RowHeight, Frame.Width, RowHeight);
-
-        public virtual nint RowAtPoint(CGPoint point) => RowHeight > 0 && point.Y >= 0 && point.Y < RowCount * RowHeight ? (nint)(long)(point.Y / RowHeight) : -1;
 
         /// <summary>A person clicks a row (and column): the row is selected, then the action; a double click also
         /// raises DoubleClick and sends the double action.</summary>
@@ -776,10 +597,6 @@ namespace AppKit
 
         public virtual NSTableColumn OutlineTableColumn { get; set; }
 
-        public virtual bool AutoresizesOutlineColumn { get; set; } = true;
-
-        public virtual nfloat IndentationPerLevel { get; set; } = 16;
-
         List<(NSObject item, int level)> Rows
         {
             get
@@ -826,87 +643,6 @@ namespace AppKit
         }
 
         public virtual NSObject ItemAtRow(nint row) => row >= 0 && row < Rows.Count ? Rows[(int)row].item : null;
-
-        public virtual nint RowForItem(NSObject item) => Rows.FindIndex(r => r.item == item || (r.item != null && r.item.IsEqual(item)));
-
-        public virtual nint LevelForItem(NSObject item)
-        {
-            var i = RowForItem(item);
-            return i < 0 ? -1 : Rows[(int)i].level;
-        }
-
-        public virtual nint LevelForRow(nint row) => row >= 0 && row < Rows.Count ? Rows[(int)row].level : -1;
-
-        public virtual bool IsExpandable(NSObject item, bool unused = false) => IsExpandable(item);
-
-        public virtual bool IsItemExpanded(NSObject item) => item != null && expanded.Contains(item);
-
-        public virtual void ExpandItem(NSObject item) => ExpandItem(item, false);
-
-        public virtual void ExpandItem(NSObject item, bool expandChildren)
-        {
-            if (item == null)
-            {
-                foreach (var r in Rows.ToList())
-                {
-                    if (r.item != null && IsExpandable(r.item))
-                    {
-                        ExpandItem(r.item, expandChildren);
-                    }
-                }
-                return;
-            }
-            if (!IsExpandable(item))
-            {
-                return;
-            }
-            expanded.Add(item);
-            ReloadData();
-            if (expandChildren)
-            {
-                foreach (var r in Rows.ToList().Where(r => r.item != null && GetParent(r.item) == item))
-                {
-                    ExpandItem(r.item, true);
-                }
-            }
-        }
-
-        public virtual void CollapseItem(NSObject item) => CollapseItem(item, false);
-
-        public virtual void CollapseItem(NSObject item, bool collapseChildren)
-        {
-            if (item == null)
-            {
-                expanded.Clear();
-            }
-            else
-            {
-                expanded.Remove(item);
-            }
-            ReloadData();
-        }
-
-        public virtual NSObject GetParent(NSObject item)
-        {
-            var i = RowForItem(item);
-            if (i < 0)
-            {
-                return null;
-            }
-            var level = Rows[(int)i].level;
-            for (var r = (int)i - 1; r >= 0; r--)
-            {
-                if (Rows[r].level < level)
-                {
-                    return Rows[r].item;
-                }
-            }
-            return null;
-        }
-
-        public virtual void ReloadItem(NSObject item) => ReloadData();
-
-        public virtual void ReloadItem(NSObject item, bool reloadChildren) => ReloadData();
 
         internal override NSObject GetValue(NSTableColumn column, nint row)
         {

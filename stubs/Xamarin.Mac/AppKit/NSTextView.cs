@@ -23,10 +23,6 @@ namespace AppKit
         {
         }
 
-        protected NSTextViewDelegate(IntPtr handle) : base(handle)
-        {
-        }
-
         [Export("textDidBeginEditing:")]
         public virtual void TextDidBeginEditing(NSNotification notification)
         {
@@ -41,12 +37,6 @@ namespace AppKit
         public virtual void TextDidEndEditing(NSNotification notification)
         {
         }
-
-        [Export("textShouldBeginEditing:")]
-        public virtual bool TextShouldBeginEditing(NSText textObject) => true;
-
-        [Export("textShouldEndEditing:")]
-        public virtual bool TextShouldEndEditing(NSText textObject) => true;
     }
 
     [Register("NSText", true)]
@@ -55,10 +45,6 @@ namespace AppKit
         string text = string.Empty;
 
         public NSText()
-        {
-        }
-
-        public NSText(CGRect frameRect) : base(frameRect)
         {
         }
 
@@ -77,34 +63,15 @@ namespace AppKit
             set => text = value ?? string.Empty;
         }
 
-        public virtual NSFont Font { get; set; } = NSFont.UserFontOfSize(0);
-
-        public virtual NSColor TextColor { get; set; } = NSColor.Text;
-
-        public virtual NSColor BackgroundColor { get; set; } = NSColor.TextBackground;
-
-        public virtual bool DrawsBackground { get; set; } = true;
-
         public virtual bool Editable { get; set; } = true;
 
-        public virtual bool Selectable { get; set; } = true;
-
         public virtual bool RichText { get; set; }
-
-        public virtual NSTextAlignment Alignment { get; set; }
-
-        public virtual NSRange SelectedRange { get; set; }
 
         public virtual void ReplaceCharactersInRange(NSRange range, string aString)
         {
             var start = (int)Math.Min((long)range.Location, text.Length);
             var len = (int)Math.Min((long)range.Length, text.Length - start);
             text = text.Substring(0, start) + (aString ?? string.Empty) + text.Substring(start + len);
-        }
-
-        public virtual void SelectAll(NSObject sender)
-        {
-            SelectedRange = new NSRange(0, text.Length);
         }
     }
 
@@ -114,10 +81,6 @@ namespace AppKit
         NSObject delegateObject;
 
         public NSTextView()
-        {
-        }
-
-        public NSTextView(CGRect frameRect) : base(frameRect)
         {
         }
 
@@ -136,30 +99,13 @@ namespace AppKit
             set => delegateObject = value as NSObject;
         }
 
-        public virtual NSObject WeakDelegate
-        {
-            get => delegateObject;
-            set => delegateObject = value;
-        }
-
         public virtual string String
         {
             get => Value;
             set => Value = value;
         }
 
-        public virtual CGSize TextContainerInset { get; set; }
-
-        public virtual bool AllowsUndo { get; set; }
-
-        public virtual bool AutomaticSpellingCorrectionEnabled { get; set; }
-
         public virtual void ReplaceCharactersInRangewithString(NSRange range, string str) => ReplaceCharactersInRange(range, str);
-
-        public virtual void InsertText(NSObject insertString)
-        {
-            ReplaceCharactersInRange(SelectedRange, insertString?.ToString());
-        }
 
         NSNotification Note(string name) => NSNotification.FromName(name, this);
 

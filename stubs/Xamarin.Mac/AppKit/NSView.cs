@@ -12,13 +12,8 @@ namespace AppKit
     [Flags]
     public enum NSViewResizingMask : ulong
     {
-        NotSizable = 0,
-        MinXMargin = 1,
         WidthSizable = 2,
-        MaxXMargin = 4,
-        MinYMargin = 8,
         HeightSizable = 16,
-        MaxYMargin = 32,
     }
 
     [Register("NSView", true)]
@@ -36,16 +31,7 @@ namespace AppKit
         {
         }
 
-        public NSView(CGRect frameRect)
-        {
-            frame = frameRect;
-        }
-
         protected NSView(IntPtr handle) : base(handle)
-        {
-        }
-
-        protected NSView(NSObjectFlag t) : base(t)
         {
         }
 
@@ -137,8 +123,6 @@ namespace AppKit
             set => layer = value;
         }
 
-        public virtual NSTrackingArea[] TrackingAreas => trackingAreas.ToArray();
-
         public virtual void AddSubview(NSView aView)
         {
             if (aView == null || aView == this)
@@ -147,27 +131,6 @@ namespace AppKit
             }
             aView.RemoveFromSuperview();
             subviews.Add(aView);
-            aView.Superview = this;
-            aView.ViewDidMoveToSuperview();
-            NotifyAppear(aView, null);
-        }
-
-        public virtual void AddSubview(NSView aView, NSWindowOrderingMode place, NSView otherView)
-        {
-            if (aView == null)
-            {
-                return;
-            }
-            aView.RemoveFromSuperview();
-            var i = otherView == null ? -1 : subviews.IndexOf(otherView);
-            if (i < 0)
-            {
-                subviews.Insert(place == NSWindowOrderingMode.Below ? 0 : subviews.Count, aView);
-            }
-            else
-            {
-                subviews.Insert(place == NSWindowOrderingMode.Below ? i : i + 1, aView);
-            }
             aView.Superview = this;
             aView.ViewDidMoveToSuperview();
             NotifyAppear(aView, null);
@@ -244,27 +207,6 @@ namespace AppKit
         {
         }
 
-        public virtual bool IsDescendantOf(NSView aView)
-        {
-            for (var v = this; v != null; v = v.Superview)
-            {
-                if (v == aView)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        public virtual NSView ViewWithTag(nint aTag)
-        {
-            if (Tag == aTag)
-            {
-                return this;
-            }
-            return subviews.Select(v => v.ViewWithTag(aTag)).FirstOrDefault(v => v != null);
-        }
-
         public virtual void SetFrameOrigin(CGPoint newOrigin)
         {
             var f = Frame;
@@ -305,23 +247,9 @@ namespace AppKit
             return new CGPoint(aPoint.X + other.X - mine.X, aPoint.Y + other.Y - mine.Y);
         }
 
-        public virtual CGRect ConvertRectToView(CGRect aRect, NSView aView) => new CGRect(ConvertPointToView(aRect.Location, aView), aRect.Size);
-
-        public virtual CGRect ConvertRectFromView(CGRect aRect, NSView aView) => new CGRect(ConvertPointFromView(aRect.Location, aView), aRect.Size);
-
         public virtual void AddTrackingArea(NSTrackingArea trackingArea)
         {
             trackingAreas.Add(trackingArea);
-        }
-
-        public virtual void RemoveTrackingArea(NSTrackingArea trackingArea)
-        {
-            trackingAreas.Remove(trackingArea);
-        }
-
-        [Export("updateTrackingAreas")]
-        public virtual void UpdateTrackingAreas()
-        {
         }
 
         public virtual void ScrollPoint(CGPoint aPoint)
@@ -333,28 +261,6 @@ namespace AppKit
         public virtual void DrawRect(CGRect dirtyRect)
         {
         }
-
-        public virtual void Display()
-        {
-            DrawRect(Bounds);
-        }
-
-        public virtual void SetNeedsDisplayInRect(CGRect invalidRect)
-        {
-            NeedsDisplay = true;
-        }
-
-        [Export("layout")]
-        public virtual void Layout()
-        {
-        }
-
-        public virtual void LayoutSubtreeIfNeeded()
-        {
-            NeedsLayout = false;
-        }
-
-        public virtual bool IsFlipped => false;
 
         internal override void NibAttach(string key, string container, NSObject child)
         {
@@ -397,36 +303,13 @@ namespace AppKit
                 Frame = new CGRect((double?)rect.Attribute("x") ?? 0, (double?)rect.Attribute("y") ?? 0, (double?)rect.Attribute("width") ?? 0, (double?)rect.Attribute("height") ?? 0);
             }
         }
-
-        public virtual void AddConstraint(NSLayoutConstraint constraint)
-        {
-        }
-
-        public virtual void RemoveConstraint(NSLayoutConstraint constraint)
-        {
-        }
-    }
-
-    public enum NSWindowOrderingMode : long
-    {
-        Below = -1,
-        Out = 0,
-        Above = 1,
     }
 
     [Flags]
     public enum NSTrackingAreaOptions : ulong
     {
         MouseEnteredAndExited = 1,
-        MouseMoved = 2,
-        CursorUpdate = 4,
-        ActiveWhenFirstResponder = 16,
-        ActiveInKeyWindow = 32,
-        ActiveInActiveApp = 64,
         ActiveAlways = 128,
-        AssumeInside = 256,
-        InVisibleRect = 512,
-        EnabledDuringMouseDrag = 1024,
     }
 
     [Register("NSTrackingArea", true)]
@@ -459,11 +342,5 @@ namespace AppKit
         protected NSLayoutConstraint(IntPtr handle) : base(handle)
         {
         }
-
-        public virtual nfloat Constant { get; set; }
-
-        public virtual bool Active { get; set; } = true;
-
-        public virtual float Priority { get; set; } = 1000;
     }
 }

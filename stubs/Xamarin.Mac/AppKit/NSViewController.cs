@@ -13,15 +13,7 @@ namespace AppKit
     [Flags]
     public enum NSViewControllerTransitionOptions : ulong
     {
-        None = 0,
         Crossfade = 1,
-        SlideUp = 16,
-        SlideDown = 32,
-        SlideLeft = 64,
-        SlideRight = 128,
-        SlideForward = 320,
-        SlideBackward = 384,
-        AllowUserInteraction = 4096,
     }
 
     [Register("NSViewController", true)]
@@ -38,10 +30,6 @@ namespace AppKit
         }
 
         protected NSViewController(IntPtr handle) : base(handle)
-        {
-        }
-
-        protected NSViewController(NSObjectFlag t) : base(t)
         {
         }
 
@@ -72,13 +60,9 @@ namespace AppKit
             set => representedObject = value;
         }
 
-        public virtual bool ViewLoaded => view != null;
-
         public virtual NSViewController ParentViewController { get; private set; }
 
         public virtual NSViewController[] ChildViewControllers => children.ToArray();
-
-        public virtual NSViewController PresentingViewController { get; private set; }
 
         /// <summary>The view; read first, it loads the nib and calls ViewDidLoad.</summary>
         public virtual NSView View
@@ -177,11 +161,6 @@ namespace AppKit
         {
         }
 
-        [Export("updateViewConstraints")]
-        public virtual void UpdateViewConstraints()
-        {
-        }
-
         /// <summary>The view went on screen (its window shown, or it was put into a shown window).</summary>
         internal void NotifyAppear()
         {
@@ -219,13 +198,6 @@ namespace AppKit
             childViewController.ParentViewController = this;
         }
 
-        public virtual void RemoveChildViewController(nint index)
-        {
-            var c = children[(int)index];
-            children.RemoveAt((int)index);
-            c.ParentViewController = null;
-        }
-
         public virtual void RemoveFromParentViewController()
         {
             if (ParentViewController != null)
@@ -247,40 +219,6 @@ namespace AppKit
                 parent.ReplaceSubviewWith(fromView, toView);
             }
             completion?.Invoke();
-        }
-
-        /// <summary>Shows the controller's view in a sheet on this controller's window.</summary>
-        public virtual void PresentViewControllerAsSheet(NSViewController viewController)
-        {
-            var sheet = new NSWindow { ContentViewController = viewController };
-            viewController.PresentingViewController = this;
-            View.Window?.BeginSheet(sheet, null);
-        }
-
-        public virtual void PresentViewControllerAsModalWindow(NSViewController viewController)
-        {
-            var w = new NSWindow { ContentViewController = viewController };
-            viewController.PresentingViewController = this;
-            w.MakeKeyAndOrderFront(this);
-        }
-
-        public virtual void DismissViewController(NSViewController viewController)
-        {
-            var w = viewController.view?.Window;
-            if (w?.SheetParent != null)
-            {
-                w.SheetParent.EndSheet(w);
-            }
-            else
-            {
-                w?.Close();
-            }
-            viewController.PresentingViewController = null;
-        }
-
-        public virtual void DismissController(NSObject sender)
-        {
-            PresentingViewController?.DismissViewController(this);
         }
 
         internal override bool NibSetOutlet(string property, NSObject destination)

@@ -9,23 +9,6 @@ using Foundation;
 
 namespace AppKit
 {
-    [Flags]
-    public enum NSWindowStyle : ulong
-    {
-        Borderless = 0,
-        Titled = 1,
-        Closable = 2,
-        Miniaturizable = 4,
-        Resizable = 8,
-    }
-
-    public enum NSBackingStore : ulong
-    {
-        Retained = 0,
-        Nonretained = 1,
-        Buffered = 2,
-    }
-
     public interface INSWindowDelegate : ObjCRuntime.INativeObject
     {
     }
@@ -55,17 +38,7 @@ namespace AppKit
         {
         }
 
-        public NSWindow(CGRect contentRect, NSWindowStyle aStyle, NSBackingStore bufferingType, bool deferCreation)
-        {
-            frame = contentRect;
-            StyleMask = aStyle;
-        }
-
         protected NSWindow(IntPtr handle) : base(handle)
-        {
-        }
-
-        protected NSWindow(NSObjectFlag t) : base(t)
         {
         }
 
@@ -82,21 +55,13 @@ namespace AppKit
 
         public virtual string Title { get; set; } = string.Empty;
 
-        public virtual NSWindowStyle StyleMask { get; set; } = NSWindowStyle.Titled | NSWindowStyle.Closable;
-
         public virtual NSColor BackgroundColor { get; set; }
 
-        public virtual bool ReleasedWhenClosed { get; set; }
-
         public virtual bool IsVisible => VisibleWindows.Contains(this);
-
-        public virtual bool IsKeyWindow => NSApplication.SharedApplication.KeyWindow == this;
 
         public virtual bool CanBecomeKeyWindow => true;
 
         public virtual bool CanBecomeMainWindow => !(this is NSPanel);
-
-        public virtual bool IsMainWindow => NSApplication.SharedApplication.MainWindow == this;
 
         public virtual NSObject Delegate { get; set; }
 
@@ -152,18 +117,6 @@ namespace AppKit
             }
         }
 
-        public virtual CGRect Frame => frame;
-
-        public virtual void SetFrame(CGRect frameRect, bool display)
-        {
-            frame = frameRect;
-            DidResize?.Invoke(this, EventArgs.Empty);
-        }
-
-        public virtual void SetFrame(CGRect frameRect, bool display, bool animate) => SetFrame(frameRect, display);
-
-        public virtual void SetFrameOrigin(CGPoint point) => frame.Location = point;
-
         public virtual void SetContentSize(CGSize aSize)
         {
             frame.Size = aSize;
@@ -171,17 +124,7 @@ namespace AppKit
             DidResize?.Invoke(this, EventArgs.Empty);
         }
 
-        public virtual CGRect ContentRectFor(CGRect frameRect) => frameRect;
-
-        public virtual CGRect FrameRectFor(CGRect contentRect) => contentRect;
-
         public virtual CGRect ConvertRectFromScreen(CGRect aRect) => new CGRect(aRect.X - frame.X, aRect.Y - frame.Y, aRect.Width, aRect.Height);
-
-        public virtual CGRect ConvertRectToScreen(CGRect aRect) => new CGRect(aRect.X + frame.X, aRect.Y + frame.Y, aRect.Width, aRect.Height);
-
-        public virtual void Center()
-        {
-        }
 
         public virtual bool MakeFirstResponder(NSResponder aResponder)
         {
@@ -221,14 +164,6 @@ namespace AppKit
 
         public virtual void MakeKeyAndOrderFront(NSObject sender) => Show("window");
 
-        public virtual void OrderFront(NSObject sender) => Show("window");
-
-        public virtual void OrderFrontRegardless() => Show("window");
-
-        public virtual void MakeKeyWindow() => Show("window");
-
-        public virtual void MakeMainWindow() => Show("window");
-
         public virtual void OrderOut(NSObject sender)
         {
             if (VisibleWindows.Remove(this))
@@ -252,16 +187,6 @@ namespace AppKit
             }
         }
 
-        public virtual void PerformClose(NSObject sender)
-        {
-            var should = Delegate == null || !ObjCRuntime.Messaging.Responds(Delegate, "windowShouldClose:")
-                || (bool)ObjCRuntime.Messaging.Send(Delegate, "windowShouldClose:", this);
-            if (should)
-            {
-                Close();
-            }
-        }
-
         /// <summary>Attaches the sheet; the handler gets the code EndSheet passes.</summary>
         public virtual void BeginSheet(NSWindow sheetWindow, Action<nint> completionHandler)
         {
@@ -271,8 +196,6 @@ namespace AppKit
             sheetWindow.Show("sheet");
             Headless.RaiseSheetBegun(sheetWindow);
         }
-
-        public virtual void BeginCriticalSheet(NSWindow sheetWindow, Action<nint> completionHandler) => BeginSheet(sheetWindow, completionHandler);
 
         public virtual void EndSheet(NSWindow sheetWindow) => EndSheet(sheetWindow, (nint)(long)NSModalResponse.Stop);
 
@@ -292,14 +215,6 @@ namespace AppKit
             }
             sheetWindow.OrderOut(this);
             handler?.Invoke(returnCode);
-        }
-
-        public virtual void Display()
-        {
-        }
-
-        public virtual void Update()
-        {
         }
 
         internal override void NibAttach(string key, string container, NSObject child)
@@ -343,15 +258,9 @@ namespace AppKit
         {
         }
 
-        protected NSPanel(IntPtr handle) : base(handle)
-        {
-        }
-
         [Export("initWithCoder:")]
         public NSPanel(NSCoder coder) : base(coder)
         {
         }
-
-        public virtual bool FloatingPanel { get; set; }
     }
 }

@@ -11,17 +11,12 @@ namespace AppKit
     {
         NSWindow window;
         bool loading;
-        NSViewController contentViewController;
 
         public NSWindowController()
         {
         }
 
         protected NSWindowController(IntPtr handle) : base(handle)
-        {
-        }
-
-        protected NSWindowController(NSObjectFlag t) : base(t)
         {
         }
 
@@ -35,21 +30,7 @@ namespace AppKit
             WindowNibName = windowNibName;
         }
 
-        public NSWindowController(string windowNibName, NSObject owner)
-        {
-            WindowNibName = windowNibName;
-        }
-
-        public NSWindowController(NSWindow window)
-        {
-            Window = window;
-        }
-
         public virtual string WindowNibName { get; }
-
-        public virtual bool IsWindowLoaded => window != null;
-
-        public virtual NSObject Document { get; set; }
 
         /// <summary>The window; read first, it loads the nib.</summary>
         public virtual NSWindow Window
@@ -83,19 +64,6 @@ namespace AppKit
                 if (value != null)
                 {
                     value.WindowController = this;
-                }
-            }
-        }
-
-        public virtual NSViewController ContentViewController
-        {
-            get => contentViewController ?? Window?.ContentViewController;
-            set
-            {
-                contentViewController = value;
-                if (Window != null)
-                {
-                    Window.ContentViewController = value;
                 }
             }
         }

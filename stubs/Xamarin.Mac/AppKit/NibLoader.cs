@@ -98,8 +98,6 @@ namespace AppKit
 
         internal NSObject this[string id] => id != null && objects.TryGetValue(id, out var o) ? o : null;
 
-        internal IEnumerable<NSObject> Created => created;
-
         List<NSObject> Load(XElement[] roots)
         {
             foreach (var root in roots)

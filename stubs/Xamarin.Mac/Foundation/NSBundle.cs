@@ -22,12 +22,6 @@ namespace Foundation
 
         public string ResourcePath => Path.Combine(BundlePath, "Resources");
 
-        public string ExecutablePath => Environment.ProcessPath;
-
-        public NSUrl BundleUrl => new NSUrl(BundlePath, true);
-
-        public NSUrl ResourceUrl => new NSUrl(ResourcePath, true);
-
         /// <summary>Resources/Info.plist (empty when there is none).</summary>
         public NSDictionary InfoDictionary
         {
@@ -55,22 +49,5 @@ namespace Foundation
         }
 
         public NSObject ObjectForInfoDictionary(string key) => InfoDictionary[key];
-
-        public string PathForResource(string name, string ofType)
-        {
-            var file = string.IsNullOrEmpty(ofType) ? name : name + "." + ofType.TrimStart('.');
-            var path = Path.Combine(ResourcePath, file);
-            return File.Exists(path) || Directory.Exists(path) ? path : null;
-        }
-
-        public NSUrl GetUrlForResource(string name, string fileExtension)
-        {
-            var p = PathForResource(name, fileExtension);
-            return p == null ? null : new NSUrl(p, false);
-        }
-
-        public string LocalizedString(string key, string value, string table) => string.IsNullOrEmpty(value) ? key : value;
-
-        public string LocalizedString(string key, string comment) => key;
     }
 }

@@ -13,26 +13,9 @@ namespace Foundation
         IntPtr bytes;
         int length;
 
-        public NSData()
-        {
-        }
-
-        protected NSData(IntPtr handle) : base(handle)
-        {
-        }
-
         internal NSData(byte[] data)
         {
             SetBytes(data);
-        }
-
-        ~NSData()
-        {
-            if (bytes != IntPtr.Zero)
-            {
-                Marshal.FreeHGlobal(bytes);
-                bytes = IntPtr.Zero;
-            }
         }
 
         void SetBytes(byte[] data)
@@ -49,43 +32,9 @@ namespace Foundation
 
         public nuint Length => (nuint)length;
 
-        public byte this[nint idx] => Marshal.ReadByte(bytes, (int)idx);
-
         public static NSData FromArray(byte[] buffer) => new NSData(buffer);
 
-        public static NSData FromString(string s) => new NSData(Encoding.UTF8.GetBytes(s));
-
-        public static NSData FromString(string s, NSStringEncoding encoding) => new NSData(GetEncoding(encoding).GetBytes(s));
-
         public static NSData FromFile(string path) => File.Exists(path) ? new NSData(File.ReadAllBytes(path)) : null;
-
-        public static NSData FromUrl(NSUrl url) => url != null && url.IsFileUrl ? FromFile(url.Path) : null;
-
-        public static NSData FromStream(Stream stream)
-        {
-            using (var ms = new MemoryStream())
-            {
-                stream.CopyTo(ms);
-                return new NSData(ms.ToArray());
-            }
-        }
-
-        public static NSData FromBytes(IntPtr bytes, nuint size)
-        {
-            var data = new byte[(int)size];
-            Marshal.Copy(bytes, data, 0, data.Length);
-            return new NSData(data);
-        }
-
-        internal static Encoding GetEncoding(NSStringEncoding encoding)
-        {
-            switch (encoding)
-            {
-                case NSStringEncoding.ASCIIStringEncoding: return Encoding.ASCII;
-                case NSStringEncoding.Unicode: return Encoding.Unicode;
-                default: return new UTF8Encoding(false);
-            }
-        }
 
         public byte[] ToArray()
         {
@@ -97,11 +46,7 @@ namespace Foundation
             return data;
         }
 
-        public Stream AsStream() => new MemoryStream(ToArray(), false);
-
         public override string ToString() => Encoding.UTF8.GetString(ToArray());
-
-        public NSString ToString(NSStringEncoding encoding) => new NSString(GetEncoding(encoding).GetString(ToArray()));
 
         public bool Save(string file, bool auxiliaryFile) => Save(file, auxiliaryFile, out _);
 
@@ -129,32 +74,14 @@ namespace Foundation
             }
         }
 
-        public bool Save(NSUrl url, bool auxiliaryFile) => Save(url.Path, auxiliaryFile);
-
         public override bool IsEqual(NSObject anObject) => anObject is NSData d && d.length == length && ((ReadOnlySpan<byte>)d.ToArray()).SequenceEqual(ToArray());
 
         public override int GetHashCode() => length;
     }
 
-    [Register("NSMutableData", true)]
-    public class NSMutableData : NSData
-    {
-        public NSMutableData()
-        {
-        }
-    }
-
     [Register("NSError", true)]
     public class NSError : NSObject
     {
-        public NSError()
-        {
-        }
-
-        public NSError(NSString domain, nint code) : this(domain, code, (NSDictionary)null)
-        {
-        }
-
         public NSError(NSString domain, nint code, NSDictionary userInfo)
         {
             Domain = domain;
@@ -167,10 +94,6 @@ namespace Foundation
         {
         }
 
-        public static NSError FromDomain(NSString domain, nint code) => new NSError(domain, code);
-
-        public static NSError FromDomain(NSString domain, nint code, NSDictionary userInfo) => new NSError(domain, code, userInfo);
-
         public string Domain { get; }
 
         public nint Code { get; }
@@ -179,8 +102,6 @@ namespace Foundation
 
         public string LocalizedDescription => UserInfo?[new NSString("NSLocalizedDescription")]?.ToString()
             ?? $"The operation couldn't be completed. ({Domain} error {Code}.)";
-
-        public string LocalizedFailureReason => UserInfo?[new NSString("NSLocalizedFailureReason")]?.ToString();
 
         public override string Description => $"Error Domain={Domain} Code={Code} \"{LocalizedDescription}\"";
     }

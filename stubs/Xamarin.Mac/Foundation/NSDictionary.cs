@@ -17,10 +17,6 @@ namespace Foundation
         {
         }
 
-        protected NSDictionary(IntPtr handle) : base(handle)
-        {
-        }
-
         public NSDictionary(NSDictionary other)
         {
             if (other != null)
@@ -35,11 +31,6 @@ namespace Foundation
         public NSDictionary(NSObject key, NSObject value)
         {
             Put(key, value);
-        }
-
-        public NSDictionary(object key, object value)
-        {
-            Put(FromObject(key), FromObject(value));
         }
 
         internal void Put(NSObject key, NSObject value)
@@ -69,35 +60,6 @@ namespace Foundation
             return false;
         }
 
-        public static NSDictionary FromObjectAndKey(NSObject obj, NSObject key) => new NSDictionary(key, obj);
-
-        public static NSDictionary FromObjectsAndKeys(NSObject[] objects, NSObject[] keys)
-        {
-            var d = new NSDictionary();
-            for (var i = 0; i < objects.Length; i++)
-            {
-                d.Put(keys[i], objects[i]);
-            }
-            return d;
-        }
-
-        public static NSDictionary FromObjectsAndKeys(object[] objects, object[] keys)
-        {
-            return FromObjectsAndKeys(objects.Select(FromObject).ToArray(), keys.Select(FromObject).ToArray());
-        }
-
-        public nuint Count => (nuint)keys.Count;
-
-        public NSObject[] Keys => keys.ToArray();
-
-        public NSObject[] Values => keys.Select(k => map[k]).ToArray();
-
-        public virtual NSObject this[NSObject key]
-        {
-            get => ObjectForKey(key);
-            set => throw new NotSupportedException("NSDictionary is immutable");
-        }
-
         public virtual NSObject this[NSString key]
         {
             get => ObjectForKey(key);
@@ -111,14 +73,6 @@ namespace Foundation
         }
 
         public NSObject ObjectForKey(NSObject key) => key != null && map.TryGetValue(key, out var v) ? v : null;
-
-        public bool ContainsKey(NSObject key) => key != null && map.ContainsKey(key);
-
-        public bool TryGetValue(NSObject key, out NSObject value)
-        {
-            value = ObjectForKey(key);
-            return value != null;
-        }
 
         public override NSObject ValueForKey(NSString key) => ObjectForKey(key);
 
@@ -143,39 +97,8 @@ namespace Foundation
         {
         }
 
-        protected NSMutableDictionary(IntPtr handle) : base(handle)
-        {
-        }
-
         public NSMutableDictionary(NSDictionary other) : base(other)
         {
-        }
-
-        public NSMutableDictionary(NSObject key, NSObject value) : base(key, value)
-        {
-        }
-
-        public static new NSMutableDictionary FromObjectAndKey(NSObject obj, NSObject key) => new NSMutableDictionary(key, obj);
-
-        public static new NSMutableDictionary FromObjectsAndKeys(NSObject[] objects, NSObject[] keys)
-        {
-            return new NSMutableDictionary(NSDictionary.FromObjectsAndKeys(objects, keys));
-        }
-
-        public override NSObject this[NSObject key]
-        {
-            get => ObjectForKey(key);
-            set
-            {
-                if (value == null)
-                {
-                    Drop(key);
-                }
-                else
-                {
-                    Put(key, value);
-                }
-            }
         }
 
         public override NSObject this[NSString key]
@@ -195,11 +118,6 @@ namespace Foundation
             Put(key, obj);
         }
 
-        public void Add(NSObject key, NSObject value)
-        {
-            Put(key, value);
-        }
-
         /// <summary>Sets the entry; a null value removes it (as setValue:forKey: does).</summary>
         public override void SetValueForKey(NSObject value, NSString key)
         {
@@ -214,21 +132,5 @@ namespace Foundation
         }
 
         public bool Remove(NSObject key) => Drop(key);
-
-        public void RemoveObjectForKey(NSObject key)
-        {
-            Drop(key);
-        }
-
-        public void Clear()
-        {
-            keys.Clear();
-            map.Clear();
-        }
-
-        public void RemoveAllObjects()
-        {
-            Clear();
-        }
     }
 }

@@ -41,43 +41,6 @@ namespace Foundation
             return base.AddObserver(aName, notify, fromObject);
         }
 
-        public override void AddObserver(NSObject observer, Selector aSelector, NSString aName, NSObject anObject)
-        {
-            StartWatching();
-            base.AddObserver(observer, aSelector, aName, anObject);
-        }
-
-        public void PostNotificationName(string aName, string anObject, NSDictionary aUserInfo, bool deliverImmediately)
-        {
-            var dir = NotificationsDirectory;
-            Directory.CreateDirectory(dir);
-            var post = new NSMutableDictionary();
-            post.SetObject(new NSString(aName), new NSString("Name"));
-            if (anObject != null)
-            {
-                post.SetObject(new NSString(anObject), new NSString("Object"));
-            }
-            if (aUserInfo != null)
-            {
-                post.SetObject(aUserInfo, new NSString("UserInfo"));
-            }
-            var name = $"{DateTime.UtcNow.Ticks:D20}-{Guid.NewGuid():N}";
-            var temp = Path.Combine(dir, "." + name);
-            File.WriteAllText(temp, NSPropertyListSerialization.ToXml(post));
-            File.Move(temp, Path.Combine(dir, name + ".plist"));
-            Console.Error.WriteLine($"[distributed] post {aName}");
-
-            // Posts nobody picked up within ten minutes are dropped.
-            foreach (var old in new DirectoryInfo(dir).GetFiles("*.plist").Where(f => f.LastWriteTimeUtc < DateTime.UtcNow.AddMinutes(-10)))
-            {
-                old.Delete();
-            }
-        }
-
-        public void PostNotificationName(string aName, string anObject, NSDictionary aUserInfo) => PostNotificationName(aName, anObject, aUserInfo, false);
-
-        public void PostNotificationName(string aName, string anObject) => PostNotificationName(aName, anObject, null, false);
-
         void StartWatching()
         {
             lock (seen)

@@ -14,10 +14,6 @@ namespace Foundation
         {
         }
 
-        protected NSFormatter(IntPtr handle) : base(handle)
-        {
-        }
-
         protected NSFormatter(NSObjectFlag t) : base(t)
         {
         }
@@ -29,9 +25,6 @@ namespace Foundation
 
         [Export("stringForObjectValue:")]
         public virtual string StringFor(NSObject value) => value?.ToString();
-
-        [Export("editingStringForObjectValue:")]
-        public virtual string EditingStringFor(NSObject value) => StringFor(value);
 
         [Export("getObjectValue:forString:errorDescription:")]
         public virtual bool GetObjectValue(out NSObject obj, string str, out NSString error)
@@ -56,8 +49,6 @@ namespace Foundation
         Decimal = 1,
         Currency = 2,
         Percent = 3,
-        Scientific = 4,
-        SpellOut = 5,
     }
 
     public enum NSNumberFormatterRoundingMode : ulong
@@ -69,10 +60,7 @@ namespace Foundation
         HalfEven = 4,
         HalfDown = 5,
         HalfUp = 6,
-        RoundCeiling = Ceiling,
-        RoundFloor = Floor,
         RoundDown = Down,
-        RoundUp = Up,
     }
 
     [Register("NSNumberFormatter", true)]
@@ -145,13 +133,7 @@ namespace Foundation
 
         public string CurrencySymbol { get; set; }
 
-        public string CurrencyCode { get; set; }
-
         public bool UsesGroupingSeparator { get; set; }
-
-        public bool Lenient { get; set; }
-
-        public bool GeneratesDecimalNumbers { get; set; }
 
         public NSNumberFormatterRoundingMode RoundingMode { get; set; } = NSNumberFormatterRoundingMode.HalfEven;
 
@@ -271,8 +253,6 @@ namespace Foundation
         None = 0,
         Short = 1,
         Medium = 2,
-        Long = 3,
-        Full = 4,
     }
 
     [Register("NSDateFormatter", true)]
@@ -412,12 +392,6 @@ namespace Foundation
     {
         internal readonly CultureInfo Culture;
 
-        public NSLocale(string identifier)
-        {
-            Culture = ToCulture(identifier);
-            LocaleIdentifier = identifier;
-        }
-
         NSLocale(CultureInfo culture)
         {
             if (culture.Name.Length == 0)
@@ -428,32 +402,10 @@ namespace Foundation
             LocaleIdentifier = culture.Name.Replace('-', '_');
         }
 
-        static CultureInfo ToCulture(string identifier)
-        {
-            try
-            {
-                return CultureInfo.GetCultureInfo((identifier ?? "en_US").Replace('_', '-'));
-            }
-            catch (CultureNotFoundException)
-            {
-                return CultureInfo.GetCultureInfo("en-US");
-            }
-        }
-
         /// <summary>The process culture (LANG=en_AU.UTF-8 gives en_AU); no culture gives en_US.</summary>
         public static NSLocale CurrentLocale => new NSLocale(CultureInfo.CurrentCulture);
 
-        public static NSLocale AutoUpdatingCurrentLocale => CurrentLocale;
-
-        public static NSLocale SystemLocale => new NSLocale(CultureInfo.InvariantCulture);
-
-        public static string[] PreferredLanguages => new[] { CurrentLocale.Culture.Name.Length == 0 ? "en-US" : CurrentLocale.Culture.Name };
-
         public string LocaleIdentifier { get; }
-
-        public string Identifier => LocaleIdentifier;
-
-        public string LanguageCode => Culture.TwoLetterISOLanguageName;
 
         public string CountryCode
         {
@@ -464,39 +416,6 @@ namespace Foundation
             }
         }
 
-        public string CurrencySymbol => Culture.NumberFormat.CurrencySymbol;
-
-        public string CurrencyCode
-        {
-            get
-            {
-                try
-                {
-                    return new RegionInfo(Culture.Name).ISOCurrencySymbol;
-                }
-                catch (ArgumentException)
-                {
-                    return null;
-                }
-            }
-        }
-
-        public string DecimalSeparator => Culture.NumberFormat.NumberDecimalSeparator;
-
-        public string GroupingSeparator => Culture.NumberFormat.NumberGroupSeparator;
-
-        public string GetCountryCodeDisplayName(string countryCode)
-        {
-            try
-            {
-                return new RegionInfo(countryCode).EnglishName;
-            }
-            catch (ArgumentException)
-            {
-                return null;
-            }
-        }
-
         public override string Description => LocaleIdentifier;
     }
 
@@ -504,28 +423,5 @@ namespace Foundation
     public class NSTimeZone : NSObject
     {
         internal readonly TimeZoneInfo Info;
-
-        NSTimeZone(TimeZoneInfo info)
-        {
-            Info = info;
-        }
-
-        public NSTimeZone(string name) : this(TimeZoneInfo.FindSystemTimeZoneById(name))
-        {
-        }
-
-        public static NSTimeZone LocalTimeZone => new NSTimeZone(TimeZoneInfo.Local);
-
-        public static NSTimeZone SystemTimeZone => new NSTimeZone(TimeZoneInfo.Local);
-
-        public static NSTimeZone DefaultTimeZone => new NSTimeZone(TimeZoneInfo.Local);
-
-        public static NSTimeZone FromName(string tzName) => new NSTimeZone(tzName);
-
-        public static NSTimeZone FromGMT(nint seconds) => new NSTimeZone(TimeZoneInfo.CreateCustomTimeZone("GMT", TimeSpan.FromSeconds((long)seconds), "GMT", "GMT"));
-
-        public string Name => Info.Id;
-
-        public nint GetSecondsFromGMT => (nint)(long)Info.GetUtcOffset(DateTime.UtcNow).TotalSeconds;
     }
 }

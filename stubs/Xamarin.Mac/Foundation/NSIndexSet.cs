@@ -16,32 +16,12 @@ namespace Foundation
         {
         }
 
-        public NSIndexSet(nuint value)
-        {
-            indexes.Add(value);
-        }
-
         public NSIndexSet(nint value)
         {
             indexes.Add((nuint)(long)value);
         }
 
-        public NSIndexSet(NSIndexSet other)
-        {
-            indexes.UnionWith(other.indexes);
-        }
-
         public static NSIndexSet FromIndex(nint value) => new NSIndexSet(value);
-
-        public static NSIndexSet FromNSRange(NSRange indexRange)
-        {
-            var s = new NSIndexSet();
-            for (long i = indexRange.Location; i < indexRange.Location + indexRange.Length; i++)
-            {
-                s.indexes.Add((nuint)i);
-            }
-            return s;
-        }
 
         public static NSIndexSet FromArray(int[] items)
         {
@@ -52,18 +32,6 @@ namespace Foundation
             }
             return s;
         }
-
-        public nuint Count => (nuint)indexes.Count;
-
-        public nuint FirstIndex => indexes.Count == 0 ? nuint.MaxValue : indexes.Min;
-
-        public nuint LastIndex => indexes.Count == 0 ? nuint.MaxValue : indexes.Max;
-
-        public bool Contains(nuint index) => indexes.Contains(index);
-
-        public bool Contains(nint index) => index >= 0 && indexes.Contains((nuint)(long)index);
-
-        public nuint[] ToArray() => indexes.ToArray();
 
         public IEnumerator<nuint> GetEnumerator() => indexes.GetEnumerator();
 
@@ -81,17 +49,7 @@ namespace Foundation
         {
         }
 
-        public NSMutableIndexSet(nuint index) : base(index)
-        {
-        }
-
         public void Add(nuint index) => indexes.Add(index);
-
-        public void Add(NSIndexSet other) => indexes.UnionWith(other.indexes);
-
-        public void Remove(nuint index) => indexes.Remove(index);
-
-        public void Clear() => indexes.Clear();
     }
 
     [Register("NSCharacterSet", true)]
@@ -116,22 +74,6 @@ namespace Foundation
 
         HashSet<int> Members { get; set; }
 
-        public static NSCharacterSet DecimalDigits => new NSCharacterSet(c => c <= 0xFFFF && char.IsDigit((char)c));
-
-        public static NSCharacterSet Letters => new NSCharacterSet(c => c <= 0xFFFF && char.IsLetter((char)c));
-
-        public static NSCharacterSet WhitespaceAndNewlines => new NSCharacterSet(c => c <= 0xFFFF && char.IsWhiteSpace((char)c));
-
-        public static NSCharacterSet Whitespaces => new NSCharacterSet(c => c == ' ' || c == '\t' || (c <= 0xFFFF && char.GetUnicodeCategory((char)c) == System.Globalization.UnicodeCategory.SpaceSeparator));
-
-        public static NSCharacterSet Alphanumerics => new NSCharacterSet(c => c <= 0xFFFF && char.IsLetterOrDigit((char)c));
-
-        public static NSCharacterSet Punctuation => new NSCharacterSet(c => c <= 0xFFFF && char.IsPunctuation((char)c));
-
-        public bool Contains(char character) => member(character);
-
-        public bool Contains(uint theLongChar) => member((int)theLongChar);
-
         /// <summary>True when every member of the other set is in this one (the other must be a set of listed characters).</summary>
         public bool IsSupersetOf(NSCharacterSet theOtherSet)
         {
@@ -141,8 +83,6 @@ namespace Foundation
             }
             return theOtherSet.Members.All(member);
         }
-
-        public NSCharacterSet InvertedSet => new NSCharacterSet(c => !member(c));
     }
 
     [Register("NSTask", true)]
@@ -162,11 +102,7 @@ namespace Foundation
 
         public NSDictionary Environment { get; set; }
 
-        public bool IsRunning => process != null && !process.HasExited;
-
         public int TerminationStatus => process != null && process.HasExited ? process.ExitCode : 0;
-
-        public int ProcessIdentifier => process?.Id ?? 0;
 
         /// <summary>Starts the program at LaunchPath with the arguments (stdin/stdout/stderr are the app's own).</summary>
         public void Launch()
@@ -203,23 +139,6 @@ namespace Foundation
             Console.Error.WriteLine($"[task] {LaunchPath} {string.Join(" ", Arguments ?? new string[0])}");
         }
 
-        public static NSTask LaunchFromPath(string path, string[] arguments)
-        {
-            var t = new NSTask { LaunchPath = path, Arguments = arguments };
-            t.Launch();
-            return t;
-        }
-
         public void WaitUntilExit() => process?.WaitForExit();
-
-        public void Terminate()
-        {
-            if (IsRunning)
-            {
-                process.Kill();
-            }
-        }
-
-        public void Interrupt() => Terminate();
     }
 }

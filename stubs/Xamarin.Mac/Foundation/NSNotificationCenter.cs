@@ -18,8 +18,6 @@ namespace Foundation
 
         public static NSNotification FromName(string name, NSObject obj) => new NSNotification(name, obj, null);
 
-        public static NSNotification FromName(string name, NSObject obj, NSDictionary userInfo) => new NSNotification(name, obj, userInfo);
-
         public string Name { get; }
 
         public NSObject Object { get; }
@@ -56,30 +54,6 @@ namespace Foundation
 
         public NSObject AddObserver(NSString aName, Action<NSNotification> notify) => AddObserver(aName, notify, null);
 
-        public virtual void AddObserver(NSObject observer, ObjCRuntime.Selector aSelector, NSString aName, NSObject anObject)
-        {
-            lock (observers)
-            {
-                observers.Add(new Observer { Name = aName?.ToString(), Sender = anObject, Target = observer, Selector = aSelector.Name });
-            }
-        }
-
-        public void RemoveObserver(NSObject observer)
-        {
-            lock (observers)
-            {
-                observers.RemoveAll(o => o == observer || o.Target == observer);
-            }
-        }
-
-        public void RemoveObserver(NSObject observer, string aName, NSObject anObject)
-        {
-            lock (observers)
-            {
-                observers.RemoveAll(o => (o == observer || o.Target == observer) && (aName == null || o.Name == aName) && (anObject == null || o.Sender == anObject));
-            }
-        }
-
         public void PostNotification(NSNotification notification)
         {
             List<Observer> matching;
@@ -101,7 +75,5 @@ namespace Foundation
         }
 
         public void PostNotificationName(string aName, NSObject anObject) => PostNotification(new NSNotification(aName, anObject, null));
-
-        public void PostNotificationName(string aName, NSObject anObject, NSDictionary aUserInfo) => PostNotification(new NSNotification(aName, anObject, aUserInfo));
     }
 }

@@ -12,10 +12,6 @@ namespace Foundation
     public sealed class NSObjectFlag
     {
         public static readonly NSObjectFlag Empty = null;
-
-        NSObjectFlag()
-        {
-        }
     }
 
     [Register("NSObject", true)]
@@ -109,8 +105,6 @@ namespace Foundation
 
         public void BeginInvokeOnMainThread(Action action) => MainLoop.Post(action);
 
-        public static void InvokeInBackground(Action action) => System.Threading.Tasks.Task.Run(action);
-
         /// <summary>Key-value coding: a property exported under the key, or a C# property of that name.</summary>
         [Export("valueForKey:")]
         public virtual NSObject ValueForKey(NSString key)
@@ -128,16 +122,6 @@ namespace Foundation
                 throw new InvalidOperationException($"[{GetType().Name} setValue:forKey:]: this class is not key value coding-compliant for the key {key}.");
             }
             p.SetValue(this, ToManaged(value, p.PropertyType));
-        }
-
-        public virtual NSObject ValueForKeyPath(NSString keyPath)
-        {
-            NSObject o = this;
-            foreach (var part in keyPath.ToString().Split('.'))
-            {
-                o = o?.ValueForKey(new NSString(part));
-            }
-            return o;
         }
 
         internal static object ToManaged(NSObject value, Type t)
@@ -185,21 +169,6 @@ namespace Foundation
             }
             return t.GetProperties(all).FirstOrDefault(p => string.Equals(p.Name, key, StringComparison.OrdinalIgnoreCase) && p.GetIndexParameters().Length == 0);
         }
-
-        /// <summary>Calls the method exported ([Export]/[Action]) under the selector, if the object has one.</summary>
-        public virtual bool RespondsToSelector(Selector sel) => sel != null && Messaging.Find(GetType(), sel.Name) != null;
-
-        public virtual NSObject PerformSelector(Selector sel, NSObject obj)
-        {
-            return Messaging.Send(this, sel.Name, obj) as NSObject;
-        }
-
-        /// <summary>Sends the message on the main loop once the delay (seconds) has passed.</summary>
-        public virtual void PerformSelector(Selector sel, NSObject obj, double delay)
-        {
-            System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(Math.Max(0, delay)))
-                .ContinueWith(_ => MainLoop.Post(() => Messaging.Send(this, sel.Name, obj)));
-        }
     }
 
     /// <summary>The null object of collections.</summary>
@@ -218,10 +187,6 @@ namespace Foundation
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Struct)]
     public sealed class RegisterAttribute : Attribute
     {
-        public RegisterAttribute()
-        {
-        }
-
         public RegisterAttribute(string name)
         {
             Name = name;
@@ -238,16 +203,6 @@ namespace Foundation
         public bool IsWrapper { get; set; }
     }
 
-    public enum ArgumentSemantic
-    {
-        None = -1,
-        Assign = 0,
-        Copy = 1,
-        Retain = 2,
-        Weak = 3,
-        Strong = Retain,
-    }
-
     [AttributeUsage(AttributeTargets.Method | AttributeTargets.Constructor | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Interface, AllowMultiple = true)]
     public class ExportAttribute : Attribute
     {
@@ -260,15 +215,7 @@ namespace Foundation
             Selector = selector;
         }
 
-        public ExportAttribute(string selector, ArgumentSemantic semantic)
-        {
-            Selector = selector;
-            ArgumentSemantic = semantic;
-        }
-
         public string Selector { get; set; }
-
-        public ArgumentSemantic ArgumentSemantic { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Property)]
@@ -277,19 +224,11 @@ namespace Foundation
         public OutletAttribute()
         {
         }
-
-        public OutletAttribute(string name) : base(name)
-        {
-        }
     }
 
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class ActionAttribute : ExportAttribute
     {
-        public ActionAttribute()
-        {
-        }
-
         public ActionAttribute(string selector) : base(selector)
         {
         }
@@ -298,15 +237,6 @@ namespace Foundation
     [AttributeUsage(AttributeTargets.Property)]
     public sealed class ConnectAttribute : Attribute
     {
-        public ConnectAttribute()
-        {
-        }
-
-        public ConnectAttribute(string name)
-        {
-            Name = name;
-        }
-
         public string Name { get; set; }
     }
 }

@@ -8,28 +8,13 @@ namespace Foundation
 {
     public enum NSStringEncoding : ulong
     {
-        ASCIIStringEncoding = 1,
         UTF8 = 4,
-        Unicode = 10,
-    }
-
-    public enum NSStringCompareOptions : ulong
-    {
-        CaseInsensitiveSearch = 1,
-        LiteralSearch = 2,
     }
 
     [Register("NSString", true)]
     public class NSString : NSObject, IComparable<NSString>
     {
-        public static readonly NSString Empty = new NSString(string.Empty);
-
         readonly string value;
-
-        public NSString()
-        {
-            value = string.Empty;
-        }
 
         public NSString(string str)
         {
@@ -39,13 +24,6 @@ namespace Foundation
             }
             value = str;
         }
-
-        public NSString(IntPtr handle) : base(handle)
-        {
-            value = string.Empty;
-        }
-
-        public nint Length => value.Length;
 
         public override string Description => value;
 
@@ -74,15 +52,7 @@ namespace Foundation
 
         public bool HasPrefix(NSString prefix) => value.StartsWith(prefix.value, StringComparison.Ordinal);
 
-        public bool HasSuffix(NSString suffix) => value.EndsWith(suffix.value, StringComparison.Ordinal);
-
         public int CompareTo(NSString other) => string.CompareOrdinal(value, other?.value);
-
-        public NSString Substring(nint start, nint length) => new NSString(value.Substring((int)start, (int)length));
-
-        public string LowercaseString => value.ToLowerInvariant();
-
-        public string UppercaseString => value.ToUpperInvariant();
     }
 
     /// <summary>The percent-escaping category of NSString.</summary>
@@ -107,11 +77,6 @@ namespace Foundation
             }
             return new NSString(sb.ToString());
         }
-
-        public static NSString CreateStringByReplacingPercentEscapes(this NSString This, NSStringEncoding encoding)
-        {
-            return new NSString(Uri.UnescapeDataString(This.ToString()));
-        }
     }
 
     [Register("NSValue", true)]
@@ -123,25 +88,9 @@ namespace Foundation
         {
         }
 
-        protected NSValue(IntPtr handle) : base(handle)
-        {
-        }
-
         public static NSValue FromCGRect(CGRect rect) => new NSValue { boxed = rect };
 
-        public static NSValue FromCGPoint(CGPoint point) => new NSValue { boxed = point };
-
-        public static NSValue FromCGSize(CGSize size) => new NSValue { boxed = size };
-
-        public static NSValue FromRange(NSRange range) => new NSValue { boxed = range };
-
         public CGRect CGRectValue => boxed is CGRect r ? r : CGRect.Empty;
-
-        public CGPoint CGPointValue => boxed is CGPoint p ? p : CGPoint.Empty;
-
-        public CGSize CGSizeValue => boxed is CGSize s ? s : CGSize.Empty;
-
-        public NSRange RangeValue => boxed is NSRange r ? r : default;
 
         public override bool IsEqual(NSObject anObject) => anObject is NSValue v && v.GetType() == GetType() && Equals(v.boxed, boxed);
 
@@ -169,23 +118,11 @@ namespace Foundation
         {
         }
 
-        public NSNumber(uint value) : this((long)value)
-        {
-        }
-
         public NSNumber(short value) : this((long)value)
         {
         }
 
-        public NSNumber(ushort value) : this((long)value)
-        {
-        }
-
         public NSNumber(byte value) : this((long)value)
-        {
-        }
-
-        public NSNumber(sbyte value) : this((long)value)
         {
         }
 
@@ -194,10 +131,6 @@ namespace Foundation
             kind = 'i';
             integer = value;
             real = value;
-        }
-
-        public NSNumber(ulong value) : this((long)value)
-        {
         }
 
         public NSNumber(float value) : this((double)value)
@@ -211,10 +144,6 @@ namespace Foundation
             integer = double.IsNaN(value) || double.IsInfinity(value) ? 0 : (long)value;
         }
 
-        public NSNumber(nfloat value) : this((double)value)
-        {
-        }
-
         /// <summary>True when the number holds a boolean (plists write it as true/false).</summary>
         public bool IsBoolean => kind == 'b';
 
@@ -225,49 +154,23 @@ namespace Foundation
 
         public int Int32Value => (int)integer;
 
-        public uint UInt32Value => (uint)integer;
-
         public long Int64Value => integer;
-
-        public ulong UInt64Value => (ulong)integer;
-
-        public short Int16Value => (short)integer;
 
         public nint LongValue => (nint)integer;
 
         public nint NIntValue => (nint)integer;
 
-        public nuint NUIntValue => (nuint)integer;
-
         public double DoubleValue => kind == 'd' ? real : integer;
-
-        public float FloatValue => (float)DoubleValue;
-
-        public nfloat NFloatValue => (nfloat)DoubleValue;
-
-        public string StringValue => Description;
 
         public static NSNumber FromDouble(double value) => new NSNumber(value);
 
         public static NSNumber FromFloat(float value) => new NSNumber(value);
-
-        public static NSNumber FromInt32(int value) => new NSNumber(value);
-
-        public static NSNumber FromInt64(long value) => new NSNumber(value);
-
-        public static NSNumber FromBoolean(bool value) => new NSNumber(value);
-
-        public static NSNumber FromNInt(nint value) => new NSNumber((long)value);
-
-        public static NSNumber FromNFloat(nfloat value) => new NSNumber((double)value);
 
         public override bool IsEqual(NSObject anObject) => anObject is NSNumber n && n.DoubleValue == DoubleValue;
 
         public override int GetHashCode() => DoubleValue.GetHashCode();
 
         public int CompareTo(NSNumber other) => DoubleValue.CompareTo(other.DoubleValue);
-
-        public nint Compare(NSNumber other) => CompareTo(other);
 
         public override string Description => kind == 'd' ? real.ToString("R", CultureInfo.InvariantCulture) : integer.ToString(CultureInfo.InvariantCulture);
     }
@@ -289,24 +192,6 @@ namespace Foundation
 
         public double SecondsSinceReferenceDate { get; }
 
-        public static NSDate Now => new NSDate();
-
-        public static NSDate DistantPast => new NSDate(-63114076800);
-
-        public static NSDate DistantFuture => new NSDate(63113904000);
-
-        public static NSDate FromTimeIntervalSinceReferenceDate(double secs) => new NSDate(secs);
-
-        public static NSDate FromTimeIntervalSince1970(double secs) => new NSDate(secs - 978307200);
-
-        public static NSDate FromTimeIntervalSinceNow(double secs) => new NSDate((DateTime.UtcNow - Reference).TotalSeconds + secs);
-
-        public double SecondsSince1970 => SecondsSinceReferenceDate + 978307200;
-
-        public NSDate AddSeconds(double secs) => new NSDate(SecondsSinceReferenceDate + secs);
-
-        public double GetSecondsSince(NSDate other) => SecondsSinceReferenceDate - other.SecondsSinceReferenceDate;
-
         /// <summary>The moment as a UTC DateTime; a local or unspecified DateTime is taken as local time.</summary>
         public static explicit operator DateTime(NSDate d) => Reference.AddSeconds(d.SecondsSinceReferenceDate);
 
@@ -322,24 +207,13 @@ namespace Foundation
 
         public int CompareTo(NSDate other) => SecondsSinceReferenceDate.CompareTo(other.SecondsSinceReferenceDate);
 
-        public NSComparisonResult Compare(NSDate other) => (NSComparisonResult)Math.Sign(CompareTo(other));
-
         public override string Description => ((DateTime)this).ToString("yyyy-MM-dd HH:mm:ss +0000", CultureInfo.InvariantCulture);
-    }
-
-    public enum NSComparisonResult : long
-    {
-        Ascending = -1,
-        Same = 0,
-        Descending = 1,
     }
 
     public struct NSRange : IEquatable<NSRange>
     {
         public nint Location;
         public nint Length;
-
-        public static readonly nint NotFound = nint.MaxValue;
 
         public NSRange(nint start, nint len)
         {

@@ -35,27 +35,9 @@ namespace Foundation
             return s != null && Uri.TryCreate(s, UriKind.RelativeOrAbsolute, out _) ? new NSUrl(s) : null;
         }
 
-        public static NSUrl FromFilename(string path) => new NSUrl(path, Directory.Exists(path));
-
-        public static NSUrl CreateFileUrl(string path, bool isDir, NSUrl relativeToUrl) => new NSUrl(path, isDir);
-
         Uri Uri => Uri.TryCreate(text, UriKind.Absolute, out var u) ? u : null;
 
         public string AbsoluteString => text;
-
-        public NSUrl AbsoluteUrl => this;
-
-        public string Scheme => Uri?.Scheme;
-
-        public string Host => Uri?.Host;
-
-        public NSNumber Port => Uri == null || Uri.IsDefaultPort ? null : new NSNumber(Uri.Port);
-
-        public string Query => Uri == null || Uri.Query.Length == 0 ? null : Uri.Query.Substring(1);
-
-        public string Fragment => Uri == null || Uri.Fragment.Length == 0 ? null : Uri.Fragment.Substring(1);
-
-        public bool IsFileUrl => Uri?.IsFile ?? false;
 
         /// <summary>The path, percent escapes removed and without a trailing slash.</summary>
         public string Path
@@ -72,12 +54,6 @@ namespace Foundation
             }
         }
 
-        public string LastPathComponent => System.IO.Path.GetFileName(Path);
-
-        public string PathExtension => System.IO.Path.GetExtension(Path).TrimStart('.');
-
-        public NSUrl Append(string pathComponent, bool isDirectory) => new NSUrl(System.IO.Path.Combine(Path, pathComponent), isDirectory);
-
         public override bool IsEqual(NSObject anObject) => anObject is NSUrl u && u.text == text;
 
         public override int GetHashCode() => text.GetHashCode();
@@ -88,19 +64,11 @@ namespace Foundation
     [Register("NSURLRequest", true)]
     public class NSUrlRequest : NSObject
     {
-        public NSUrlRequest()
-        {
-        }
-
         public NSUrlRequest(NSUrl url)
         {
             Url = url;
         }
 
-        public static NSUrlRequest FromUrl(NSUrl url) => new NSUrlRequest(url);
-
         public virtual NSUrl Url { get; protected set; }
-
-        public virtual string HttpMethod => "GET";
     }
 }

@@ -112,42 +112,6 @@ namespace Foundation
             }
         }
 
-        public void SetPersistentDomain(NSDictionary domainValues, string domainName)
-        {
-            lock (sync)
-            {
-                WriteDomain(domainName, domainValues);
-                if (domainName == domain)
-                {
-                    values = new NSMutableDictionary(domainValues);
-                }
-            }
-        }
-
-        public void RemovePersistentDomain(string domainName)
-        {
-            lock (sync)
-            {
-                var path = DomainPath(domainName);
-                if (File.Exists(path))
-                {
-                    File.Delete(path);
-                }
-                if (domainName == domain)
-                {
-                    values = new NSMutableDictionary();
-                }
-            }
-        }
-
-        public void RegisterDefaults(NSDictionary registrationDictionary)
-        {
-            foreach (var kv in registrationDictionary)
-            {
-                registered.SetObject(kv.Value, kv.Key);
-            }
-        }
-
         /// <summary>Changes are written at once; this reads the file again (another process may have written it).</summary>
         public bool Synchronize()
         {
@@ -155,19 +119,6 @@ namespace Foundation
             {
                 values = ReadDomain(domain) ?? values;
                 return true;
-            }
-        }
-
-        public NSDictionary ToDictionary()
-        {
-            lock (sync)
-            {
-                var d = new NSMutableDictionary(registered);
-                foreach (var kv in values)
-                {
-                    d.SetObject(kv.Value, kv.Key);
-                }
-                return d;
             }
         }
 
@@ -198,12 +149,6 @@ namespace Foundation
                     return new NSArray(a.Select(Copy));
             }
             return v;
-        }
-
-        public NSObject this[string key]
-        {
-            get => ObjectForKey(key);
-            set => SetValueForKey(value, new NSString(key));
         }
 
         public override NSObject ValueForKey(NSString key) => ObjectForKey(key);
@@ -266,42 +211,10 @@ namespace Foundation
             return 0;
         }
 
-        public double DoubleForKey(string defaultName)
-        {
-            switch (ObjectForKey(defaultName))
-            {
-                case NSNumber n: return n.DoubleValue;
-                case NSString s: return double.TryParse(s.ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var d) ? d : 0;
-            }
-            return 0;
-        }
-
-        public float FloatForKey(string defaultName) => (float)DoubleForKey(defaultName);
-
-        public NSArray ArrayForKey(string defaultName) => ObjectForKey(defaultName) as NSArray;
-
-        public string[] StringArrayForKey(string defaultName)
-        {
-            var a = ArrayForKey(defaultName);
-            return a == null || a.Any(o => !(o is NSString)) ? null : a.Select(o => o.ToString()).ToArray();
-        }
-
-        public NSDictionary DictionaryForKey(string defaultName) => ObjectForKey(defaultName) as NSDictionary;
-
-        public NSData DataForKey(string defaultName) => ObjectForKey(defaultName) as NSData;
-
         public void SetString(string value, string defaultName) => SetValueForKey(value == null ? null : new NSString(value), new NSString(defaultName));
 
         public void SetBool(bool value, string defaultName) => SetValueForKey(new NSNumber(value), new NSString(defaultName));
 
         public void SetInt(nint value, string defaultName) => SetValueForKey(new NSNumber((long)value), new NSString(defaultName));
-
-        public void SetDouble(double value, string defaultName) => SetValueForKey(new NSNumber(value), new NSString(defaultName));
-
-        public void SetFloat(float value, string defaultName) => SetValueForKey(new NSNumber(value), new NSString(defaultName));
-
-        public void SetObjectForKey(NSObject value, string defaultName) => SetValueForKey(value, new NSString(defaultName));
-
-        public void SetURL(NSUrl url, string defaultName) => SetValueForKey(url == null ? null : new NSString(url.AbsoluteString), new NSString(defaultName));
     }
 }

@@ -41,10 +41,6 @@ namespace AppKit
             }
         }
 
-        protected NSImage(IntPtr handle) : base(handle)
-        {
-        }
-
         [Export("initWithCoder:")]
         public NSImage(NSCoder coder) : base(coder)
         {

@@ -9,11 +9,8 @@ namespace AppKit
     public enum NSBitmapImageFileType : ulong
     {
         Tiff = 0,
-        Bmp = 1,
-        Gif = 2,
         Jpeg = 3,
         Png = 4,
-        Jpeg2000 = 5,
     }
 
     [Register("NSImageRep", true)]

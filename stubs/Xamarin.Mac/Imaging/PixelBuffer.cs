@@ -69,19 +69,6 @@ namespace CoreGraphics
 
         bool IsGray => SamplesPerPixel - (HasAlpha ? 1 : 0) == 1;
 
-        public PixelBuffer Clone()
-        {
-            var copy = new PixelBuffer(Width, Height, BitsPerSample, SamplesPerPixel, HasAlpha, ColorSpaceName)
-            {
-                IsPlanar = IsPlanar,
-                BitsPerPixel = BitsPerPixel,
-                DpiX = DpiX,
-                DpiY = DpiY,
-            };
-            Array.Copy(Pixels, copy.Pixels, Pixels.Length);
-            return copy;
-        }
-
         /// <summary>Decodes a JPEG, PNG, TIFF, GIF or BMP file; null when the bytes are no image.</summary>
         public static PixelBuffer Decode(byte[] bytes)
         {

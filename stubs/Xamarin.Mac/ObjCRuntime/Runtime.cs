@@ -24,8 +24,6 @@ namespace ObjCRuntime
 
         public string Name { get; }
 
-        public IntPtr Handle => IntPtr.Zero;
-
         public bool Equals(Selector other) => other != null && other.Name == Name;
 
         public override bool Equals(object obj) => Equals(obj as Selector);
@@ -33,8 +31,6 @@ namespace ObjCRuntime
         public override int GetHashCode() => Name?.GetHashCode() ?? 0;
 
         public override string ToString() => Name;
-
-        public static Selector GetHandle(string name) => new Selector(name);
     }
 
     /// <summary>Handle table: every NSObject gets a unique handle that maps back to the object.</summary>
@@ -53,17 +49,10 @@ namespace ObjCRuntime
             return handle;
         }
 
-        internal static void Unregister(IntPtr handle)
-        {
-            objects.TryRemove(handle, out _);
-        }
-
         public static NSObject GetNSObject(IntPtr handle)
         {
             return handle != IntPtr.Zero && objects.TryGetValue(handle, out var w) && w.TryGetTarget(out var o) ? o : null;
         }
-
-        public static T GetNSObject<T>(IntPtr handle) where T : NSObject => GetNSObject(handle) as T;
     }
 
     /// <summary>
@@ -181,15 +170,6 @@ namespace ObjCRuntime
                     mainThread = null;
                     SynchronizationContext.SetSynchronizationContext(previousContext);
                 }
-            }
-        }
-
-        /// <summary>Runs what is queued now (and what that posts) until the queue is empty.</summary>
-        public static void Drain()
-        {
-            while (queue.TryTake(out var action))
-            {
-                action();
             }
         }
     }

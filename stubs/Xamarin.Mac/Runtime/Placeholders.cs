@@ -5,7 +5,6 @@ namespace CoreFoundation
     /// <summary>Dispatch queues are not used headless; the type exists so "using CoreFoundation" resolves.</summary>
     public static class CFRunLoopMode
     {
-        public const string Default = "kCFRunLoopDefaultMode";
     }
 }
 

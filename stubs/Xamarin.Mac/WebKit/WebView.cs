@@ -33,16 +33,6 @@ namespace WebKit
 
         public WebFrameLoadDelegate FrameLoadDelegate { get; set; }
 
-        /// <summary>
-        /// Stand-in hook: the main frame ends up showing url (after redirects, say) and the frame-load delegate
-        /// hears FinishedLoad. Call it on the main thread.
-        /// </summary>
-        public void Navigate(string url)
-        {
-            MainFrame.DataSource = new WebDataSource(new NSUrlRequest(new NSUrl(url)));
-            FrameLoadDelegate?.FinishedLoad(this, MainFrame);
-        }
-
         internal void OnLoadRequested(NSUrlRequest request)
         {
             Console.Error.WriteLine("WebView: load " + request?.Url?.AbsoluteString);
@@ -85,10 +75,6 @@ namespace WebKit
     public class WebFrameLoadDelegate : NSObject
     {
         public WebFrameLoadDelegate()
-        {
-        }
-
-        protected WebFrameLoadDelegate(IntPtr handle) : base(handle)
         {
         }
 
