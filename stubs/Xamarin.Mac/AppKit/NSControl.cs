@@ -15,7 +15,6 @@ namespace AppKit
     public partial class NSControl : NSView
     {
         NSCell cell;
-        EventHandler activated;
 
         public NSControl()
         {
@@ -126,14 +125,9 @@ namespace AppKit
             set => Cell.Tag = value;
         }
 
-        /// <summary>Sends the control's action: the Activated handlers, else target/action.</summary>
+        /// <summary>Sends the control's action through target/action.</summary>
         public virtual bool SendAction(Selector theAction, NSObject theTarget)
         {
-            if (activated != null && theAction == Action && theTarget == Target)
-            {
-                activated(this, EventArgs.Empty);
-                return true;
-            }
             return theAction != null && NSApplication.SharedApplication.SendAction(theAction, theTarget, this);
         }
 

@@ -200,7 +200,7 @@ namespace AppKit
         {
             SelectItem(index);
             var item = SelectedItem;
-            if (item != null && (item.Action != null || item.HasActivatedHandlers))
+            if (item != null && item.Action != null)
             {
                 item.PerformAction();
             }
@@ -226,11 +226,6 @@ namespace AppKit
         {
             Console.Error.WriteLine($"[menu] pop-up button {GetType().Name} opened: {string.Join(", ", ItemTitles)}");
         }
-    }
-
-    public partial class NSMenuItem
-    {
-        internal bool HasActivatedHandlers => ActivatedHandlers != null;
     }
 
     [Register("NSDatePicker", true)]

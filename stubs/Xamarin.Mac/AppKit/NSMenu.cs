@@ -130,10 +130,6 @@ namespace AppKit
         {
         }
 
-        EventHandler activatedHandlers;
-
-        internal EventHandler ActivatedHandlers => activatedHandlers;
-
         public static NSMenuItem SeparatorItem => new NSMenuItem { IsSeparatorItem = true };
 
         public virtual bool IsSeparatorItem { get; private set; }
@@ -182,16 +178,11 @@ namespace AppKit
         /// <summary>The item whose submenu holds this item.</summary>
         public virtual NSMenuItem ParentItem => Menu?.ParentItemRef;
 
-        /// <summary>Sends the action (the Activated handlers, else target/action up the responder chain).</summary>
+        /// <summary>Sends the action (target/action up the responder chain).</summary>
         public virtual void PerformAction()
         {
             if (!Enabled)
             {
-                return;
-            }
-            if (activatedHandlers != null)
-            {
-                activatedHandlers(this, EventArgs.Empty);
                 return;
             }
             if (Action != null)

@@ -364,11 +364,6 @@ namespace AppKit
 
         [Export("splitView:shouldAdjustSizeOfSubview:")]
         public virtual bool ShouldAdjustSize(NSSplitView splitView, NSView view) => true;
-
-        [Export("splitViewDidResizeSubviews:")]
-        public virtual void DidResizeSubviews(NSNotification notification)
-        {
-        }
     }
 
     public enum NSSplitViewDividerStyle : long

@@ -16,9 +16,6 @@ namespace AppKit
     [Register("NSWindowDelegate", false)]
     public class NSWindowDelegate : NSObject, INSWindowDelegate
     {
-        [Export("windowShouldClose:")]
-        public virtual bool WindowShouldClose(NSObject sender) => true;
-
         [Export("windowWillClose:")]
         public virtual void WillClose(NSNotification notification)
         {

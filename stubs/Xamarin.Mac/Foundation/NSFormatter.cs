@@ -1,4 +1,4 @@
-// Headless stand-in for Xamarin.Mac's NSFormatter, NSNumberFormatter and NSDateFormatter, NSLocale and NSTimeZone:
+// Headless stand-in for Xamarin.Mac's NSFormatter, NSNumberFormatter and NSDateFormatter, NSLocale:
 // formatting follows the process culture (NSLocale.CurrentLocale), as Cocoa follows the user's region.
 using System;
 using System.Globalization;
@@ -271,13 +271,11 @@ namespace Foundation
 
         public NSLocale Locale { get; set; }
 
-        public NSTimeZone TimeZone { get; set; }
-
         public bool Lenient { get; set; }
 
         CultureInfo Culture => (Locale ?? NSLocale.CurrentLocale).Culture;
 
-        TimeZoneInfo Zone => TimeZone?.Info ?? TimeZoneInfo.Local;
+        TimeZoneInfo Zone => TimeZoneInfo.Local;
 
         string DotNetPattern
         {
@@ -417,11 +415,5 @@ namespace Foundation
         }
 
         public override string Description => LocaleIdentifier;
-    }
-
-    [Register("NSTimeZone", true)]
-    public class NSTimeZone : NSObject
-    {
-        internal readonly TimeZoneInfo Info;
     }
 }

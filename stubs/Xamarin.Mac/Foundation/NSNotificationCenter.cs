@@ -33,8 +33,6 @@ namespace Foundation
             public string Name;
             public NSObject Sender;
             public Action<NSNotification> Handler;
-            public NSObject Target;
-            public string Selector;
         }
 
         static readonly NSNotificationCenter defaultCenter = new NSNotificationCenter();
@@ -66,10 +64,6 @@ namespace Foundation
                 if (o.Handler != null)
                 {
                     o.Handler(notification);
-                }
-                else
-                {
-                    ObjCRuntime.Messaging.Send(o.Target, o.Selector, notification);
                 }
             }
         }
