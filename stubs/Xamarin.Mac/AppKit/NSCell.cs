@@ -13,7 +13,6 @@ namespace AppKit
 {
     public enum NSCellStateValue : long
     {
-        Mixed = -1,
         Off = 0,
         On = 1,
     }
@@ -164,35 +163,6 @@ namespace AppKit
             {
                 Title = title;
             }
-            // Only what the element says: a control's own attributes are applied again to the cell it holds.
-            if (NibAttr(e, "enabled") != null)
-            {
-                Enabled = !NibNo(e, "enabled");
-            }
-            if (NibAttr(e, "editable") != null)
-            {
-                Editable = NibYes(e, "editable");
-            }
-            if (NibAttr(e, "selectable") != null)
-            {
-                Selectable = NibYes(e, "selectable");
-            }
-            switch (NibAttr(e, "state"))
-            {
-                case "on":
-                    State = NSCellStateValue.On;
-                    break;
-                case "off":
-                    State = NSCellStateValue.Off;
-                    break;
-                case "mixed":
-                    State = NSCellStateValue.Mixed;
-                    break;
-            }
-            if (long.TryParse(NibAttr(e, "tag"), out var tag))
-            {
-                Tag = (nint)tag;
-            }
             Identifier = NibAttr(e, "identifier") ?? Identifier;
         }
 
@@ -260,8 +230,6 @@ namespace AppKit
             set => title = value ?? string.Empty;
         }
 
-        public virtual string AlternateTitle { get; set; } = string.Empty;
-
         public virtual NSButtonType ButtonType { get; private set; } = NSButtonType.MomentaryPushIn;
 
         /// <summary>Checkboxes and radio buttons change their state when clicked.</summary>
@@ -279,8 +247,7 @@ namespace AppKit
         internal override void NibApply(XElement e)
         {
             base.NibApply(e);
-            AlternateTitle = NibAttr(e, "alternateTitle") ?? AlternateTitle;
-            switch (NibAttr(e, "type") ?? NibAttr(e, "buttonType"))
+            switch (NibAttr(e, "type"))
             {
                 case "check":
                 case "switch":
@@ -444,12 +411,6 @@ namespace AppKit
                 base.NibAttach(key, container, child);
             }
         }
-
-        internal override void NibApply(XElement e)
-        {
-            PullsDown = NibYes(e, "pullsDown");
-            base.NibApply(e);
-        }
     }
 
     [Register("NSTextFieldCell", true)]
@@ -469,12 +430,6 @@ namespace AppKit
         }
 
         public virtual string PlaceholderString { get; set; }
-
-        internal override void NibApply(XElement e)
-        {
-            base.NibApply(e);
-            PlaceholderString = NibAttr(e, "placeholderString") ?? PlaceholderString;
-        }
     }
 
     [Register("NSTableHeaderCell", true)]

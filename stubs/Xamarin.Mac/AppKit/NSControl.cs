@@ -186,11 +186,6 @@ namespace AppKit
         void ApplyOwnAttributes(XElement e)
         {
             Cell.NibApply(e);
-            var value = NibAttr(e, "stringValue");
-            if (value != null)
-            {
-                StringValue = value;
-            }
         }
     }
 
@@ -392,12 +387,6 @@ namespace AppKit
                 return true;
             }
             return base.NibSetOutlet(property, destination);
-        }
-
-        internal override void NibApply(XElement e)
-        {
-            base.NibApply(e);
-            PlaceholderString = NibAttr(e, "placeholderString") ?? PlaceholderString;
         }
 
         public override string Description => $"<{GetType().Name}: \"{StringValue}\">";

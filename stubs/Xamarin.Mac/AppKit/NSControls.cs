@@ -131,7 +131,6 @@ namespace AppKit
             {
                 items.Add(new NSString(s.Value));
             }
-            UsesDataSource = NibYes(e, "usesDataSource");
         }
 
         internal override bool NibSetOutlet(string property, NSObject destination)
@@ -335,26 +334,11 @@ namespace AppKit
             DoubleValue = value;
             SendAction(Action, Target);
         }
-
-        internal override void NibApply(XElement e)
-        {
-            base.NibApply(e);
-            var cell = e.Elements().FirstOrDefault(c => (string)c.Attribute("key") == "cell") ?? e;
-            MinValue = (double?)cell.Attribute("minValue") ?? MinValue;
-            MaxValue = (double?)cell.Attribute("maxValue") ?? MaxValue;
-            var v = (double?)cell.Attribute("doubleValue");
-            if (v.HasValue)
-            {
-                DoubleValue = v.Value;
-            }
-        }
     }
 
     public enum NSMatrixMode : ulong
     {
         Radio = 0,
-        Highlight = 1,
-        List = 2,
     }
 
     [Register("NSMatrix", true)]
@@ -447,18 +431,6 @@ namespace AppKit
                 base.NibAttach(key, container, child);
             }
         }
-
-        internal override void NibApply(XElement e)
-        {
-            base.NibApply(e);
-            Mode = NibAttr(e, "mode") == "highlight" ? NSMatrixMode.Highlight : NibAttr(e, "mode") == "list" ? NSMatrixMode.List : NSMatrixMode.Radio;
-        }
-    }
-
-    public enum NSProgressIndicatorStyle : ulong
-    {
-        Bar = 0,
-        Spinning = 1,
     }
 
     [Register("NSProgressIndicator", true)]
@@ -477,12 +449,6 @@ namespace AppKit
         {
         }
 
-        public virtual double MaxValue { get; set; } = 100;
-
-        public virtual bool Indeterminate { get; set; } = true;
-
-        public virtual NSProgressIndicatorStyle Style { get; set; }
-
         /// <summary>True between StartAnimation and StopAnimation.</summary>
         public virtual bool IsAnimating { get; private set; }
 
@@ -494,14 +460,6 @@ namespace AppKit
         public virtual void StopAnimation(NSObject sender)
         {
             IsAnimating = false;
-        }
-
-        internal override void NibApply(XElement e)
-        {
-            base.NibApply(e);
-            Indeterminate = !NibNo(e, "indeterminate");
-            Style = NibAttr(e, "style") == "spinning" ? NSProgressIndicatorStyle.Spinning : NSProgressIndicatorStyle.Bar;
-            MaxValue = (double?)e.Attribute("maxValue") ?? MaxValue;
         }
     }
 }

@@ -103,7 +103,6 @@ namespace AppKit
         internal override void NibApply(XElement e)
         {
             Title = NibAttr(e, "title") ?? Title;
-            AutoEnablesItems = !NibNo(e, "autoenablesItems");
         }
     }
 
@@ -208,14 +207,6 @@ namespace AppKit
         internal override void NibApply(XElement e)
         {
             Title = NibAttr(e, "title") ?? Title;
-            if (long.TryParse(NibAttr(e, "tag"), out var tag))
-            {
-                Tag = (nint)tag;
-            }
-            State = NibAttr(e, "state") == "on" ? NSCellStateValue.On : NSCellStateValue.Off;
-            Enabled = !NibNo(e, "enabled");
-            Hidden = NibYes(e, "hidden");
-            IsSeparatorItem = NibYes(e, "isSeparatorItem");
             KeyEquivalent = NibAttr(e, "keyEquivalent") ?? KeyEquivalent;
             Identifier = NibAttr(e, "identifier");
         }

@@ -198,8 +198,6 @@ namespace AppKit
 
         public virtual string Title { get; set; } = string.Empty;
 
-        public virtual bool Transparent { get; set; }
-
         internal override void NibAttach(string key, string container, NSObject child)
         {
             if (key == "contentView" && child is NSView v)
@@ -216,7 +214,6 @@ namespace AppKit
         {
             base.NibApply(e);
             Title = NibAttr(e, "title") ?? Title;
-            Transparent = NibYes(e, "transparent");
         }
     }
 
@@ -462,13 +459,6 @@ namespace AppKit
                 return true;
             }
             return base.NibSetOutlet(property, destination);
-        }
-
-        internal override void NibApply(XElement e)
-        {
-            base.NibApply(e);
-            IsVertical = NibYes(e, "vertical");
-            DividerStyle = NibAttr(e, "dividerStyle") == "thin" ? NSSplitViewDividerStyle.Thin : NibAttr(e, "dividerStyle") == "paneSplitter" ? NSSplitViewDividerStyle.PaneSplitter : NSSplitViewDividerStyle.Thick;
         }
     }
 }

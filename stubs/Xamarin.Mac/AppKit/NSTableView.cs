@@ -169,10 +169,6 @@ namespace AppKit
 
         public virtual bool Hidden { get; set; }
 
-        public virtual bool Editable { get; set; } = true;
-
-        public virtual string HeaderToolTip { get; set; }
-
         internal override void NibAttach(string key, string container, NSObject child)
         {
             if (key == "headerCell" && child is NSTableHeaderCell h)
@@ -188,10 +184,6 @@ namespace AppKit
         internal override void NibApply(XElement e)
         {
             Identifier = NibAttr(e, "identifier") ?? Identifier;
-            Width = (nfloat)((double?)e.Attribute("width") ?? (double)Width);
-            Hidden = NibYes(e, "hidden");
-            Editable = !NibNo(e, "editable");
-            HeaderToolTip = NibAttr(e, "headerToolTip");
             var title = NibAttr(e, "title");
             if (title != null)
             {
@@ -267,13 +259,7 @@ namespace AppKit
 
         public virtual bool AllowsMultipleSelection { get; set; }
 
-        public virtual bool AllowsEmptySelection { get; set; } = true;
-
         public virtual bool AllowsColumnSelection { get; set; }
-
-        public virtual bool UsesAlternatingRowBackgroundColors { get; set; }
-
-        public virtual nfloat RowHeight { get; set; } = 17;
 
         public virtual NSTableHeaderView HeaderView { get; set; } = new NSTableHeaderView();
 
@@ -548,9 +534,6 @@ namespace AppKit
             base.NibApply(e);
             AllowsMultipleSelection = NibYes(e, "allowsMultipleSelection");
             AllowsColumnSelection = NibYes(e, "allowsColumnSelection");
-            AllowsEmptySelection = !NibNo(e, "allowsEmptySelection");
-            UsesAlternatingRowBackgroundColors = NibYes(e, "alternatingRowBackgroundColors");
-            RowHeight = (nfloat)((double?)e.Attribute("rowHeight") ?? (double)RowHeight);
         }
 
         internal override void NibConnectAction(NSObject target, Selector action)

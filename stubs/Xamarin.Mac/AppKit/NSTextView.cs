@@ -63,8 +63,6 @@ namespace AppKit
             set => text = value ?? string.Empty;
         }
 
-        public virtual bool Editable { get; set; } = true;
-
         public virtual bool RichText { get; set; }
 
         public virtual void ReplaceCharactersInRange(NSRange range, string aString)
@@ -139,7 +137,6 @@ namespace AppKit
         internal override void NibApply(XElement e)
         {
             base.NibApply(e);
-            Editable = !NibNo(e, "editable");
             RichText = !NibNo(e, "richText");
         }
     }

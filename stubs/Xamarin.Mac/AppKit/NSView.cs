@@ -290,18 +290,7 @@ namespace AppKit
 
         internal override void NibApply(System.Xml.Linq.XElement e)
         {
-            Hidden = NibYes(e, "hidden");
             Identifier = NibAttr(e, "identifier");
-            ToolTip = NibAttr(e, "toolTip") ?? ToolTip;
-            if (long.TryParse(NibAttr(e, "tag"), out var tag))
-            {
-                Tag = (nint)tag;
-            }
-            var rect = e.Elements("rect").FirstOrDefault(r => (string)r.Attribute("key") == "frame");
-            if (rect != null)
-            {
-                Frame = new CGRect((double?)rect.Attribute("x") ?? 0, (double?)rect.Attribute("y") ?? 0, (double?)rect.Attribute("width") ?? 0, (double?)rect.Attribute("height") ?? 0);
-            }
         }
     }
 

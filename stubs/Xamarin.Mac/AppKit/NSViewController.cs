@@ -242,7 +242,7 @@ namespace AppKit
         internal override void NibApply(XElement e)
         {
             Title = NibAttr(e, "title") ?? Title;
-            Identifier = NibAttr(e, "storyboardIdentifier") ?? NibAttr(e, "identifier");
+            Identifier = NibAttr(e, "identifier");
         }
     }
 }

@@ -240,11 +240,6 @@ namespace AppKit
         {
             Title = NibAttr(e, "title") ?? Title;
             Identifier = NibAttr(e, "identifier");
-            var rect = e.Element("rect");
-            if (rect != null && (string)rect.Attribute("key") == "contentRect")
-            {
-                frame = new CGRect((double?)rect.Attribute("x") ?? 0, (double?)rect.Attribute("y") ?? 0, (double?)rect.Attribute("width") ?? 0, (double?)rect.Attribute("height") ?? 0);
-            }
         }
     }
 
