@@ -22,12 +22,8 @@ namespace AppKit
         Abort = -1001,
     }
 
-    public interface INSApplicationDelegate : INativeObject
-    {
-    }
-
     [Register("NSApplicationDelegate", false)]
-    public class NSApplicationDelegate : NSObject, INSApplicationDelegate
+    public class NSApplicationDelegate : NSObject
     {
         public NSApplicationDelegate()
         {

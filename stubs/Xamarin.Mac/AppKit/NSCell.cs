@@ -172,10 +172,6 @@ namespace AppKit
             {
                 Menu = m;
             }
-            else if (key == "formatter" && child is NSFormatter f)
-            {
-                Formatter = f;
-            }
         }
     }
 
@@ -250,20 +246,10 @@ namespace AppKit
             switch (NibAttr(e, "type"))
             {
                 case "check":
-                case "switch":
                     SetButtonType(NSButtonType.Switch);
                     break;
                 case "radio":
                     SetButtonType(NSButtonType.Radio);
-                    break;
-                case "pushOnPushOff":
-                    SetButtonType(NSButtonType.PushOnPushOff);
-                    break;
-                case "toggle":
-                    SetButtonType(NSButtonType.Toggle);
-                    break;
-                case "onOff":
-                    SetButtonType(NSButtonType.OnOff);
                     break;
             }
         }
@@ -424,11 +410,6 @@ namespace AppKit
         {
         }
 
-        [Export("initWithCoder:")]
-        public NSTextFieldCell(NSCoder coder) : base(coder)
-        {
-        }
-
         public virtual string PlaceholderString { get; set; }
     }
 
@@ -448,22 +429,6 @@ namespace AppKit
     public class NSComboBoxCell : NSTextFieldCell
     {
         public NSComboBoxCell()
-        {
-        }
-    }
-
-    [Register("NSSearchFieldCell", true)]
-    public class NSSearchFieldCell : NSTextFieldCell
-    {
-        public NSSearchFieldCell()
-        {
-        }
-    }
-
-    [Register("NSSecureTextFieldCell", true)]
-    public class NSSecureTextFieldCell : NSTextFieldCell
-    {
-        public NSSecureTextFieldCell()
         {
         }
     }

@@ -89,12 +89,6 @@ namespace AppKit
             set => Cell.Font = value;
         }
 
-        public virtual NSFormatter Formatter
-        {
-            get => Cell.Formatter;
-            set => Cell.Formatter = value;
-        }
-
         public virtual NSObject Target
         {
             get => (Cell as NSActionCell)?.Target;
@@ -156,10 +150,6 @@ namespace AppKit
                 {
                     ApplyOwnAttributes(nibElement);
                 }
-            }
-            else if (key == "formatter" && child is NSFormatter f)
-            {
-                Formatter = f;
             }
             else
             {
@@ -390,27 +380,5 @@ namespace AppKit
         }
 
         public override string Description => $"<{GetType().Name}: \"{StringValue}\">";
-    }
-
-    [Register("NSSecureTextField", true)]
-    public class NSSecureTextField : NSTextField
-    {
-        [Export("initWithCoder:")]
-        public NSSecureTextField(NSCoder coder) : base(coder)
-        {
-        }
-
-        internal override NSCell CreateCell() => new NSSecureTextFieldCell();
-    }
-
-    [Register("NSSearchField", true)]
-    public class NSSearchField : NSTextField
-    {
-        [Export("initWithCoder:")]
-        public NSSearchField(NSCoder coder) : base(coder)
-        {
-        }
-
-        internal override NSCell CreateCell() => new NSSearchFieldCell();
     }
 }

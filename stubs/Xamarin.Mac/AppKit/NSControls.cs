@@ -17,12 +17,8 @@ namespace AppKit
     {
     }
 
-    public interface INSComboBoxDataSource : INativeObject
-    {
-    }
-
     [Register("NSComboBoxDataSource", false)]
-    public class NSComboBoxDataSource : NSObject, INSComboBoxDataSource
+    public class NSComboBoxDataSource : NSObject
     {
         [Export("numberOfItemsInComboBox:")]
         public virtual nint ItemCount(NSComboBox comboBox) => 0;
@@ -131,16 +127,6 @@ namespace AppKit
             {
                 items.Add(new NSString(s.Value));
             }
-        }
-
-        internal override bool NibSetOutlet(string property, NSObject destination)
-        {
-            if (property == "dataSource")
-            {
-                DataSource = destination as NSComboBoxDataSource;
-                return true;
-            }
-            return base.NibSetOutlet(property, destination);
         }
     }
 
@@ -422,9 +408,6 @@ namespace AppKit
             if ((container == "cells" || container == "column") && child is NSCell c)
             {
                 AddCell(c);
-            }
-            else if (key == "prototype")
-            {
             }
             else
             {

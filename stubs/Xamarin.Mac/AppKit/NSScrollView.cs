@@ -65,18 +65,6 @@ namespace AppKit
             base.AddSubview(aView);
             documentView = documentView ?? aView;
         }
-
-        internal override void NibAttach(string key, string container, NSObject child)
-        {
-            if (key == "documentView" && child is NSView v)
-            {
-                DocumentView = v;
-            }
-            else
-            {
-                base.NibAttach(key, container, child);
-            }
-        }
     }
 
     [Register("NSScrollView", true)]
@@ -135,13 +123,6 @@ namespace AppKit
             if (key == "contentView" && child is NSClipView clip)
             {
                 ContentView = clip;
-            }
-            else if (key == "documentView" && child is NSView doc)
-            {
-                DocumentView = doc;
-            }
-            else if (child is NSView v && (key == "horizontalScroller" || key == "verticalScroller" || key == "headerView"))
-            {
             }
             else
             {

@@ -175,10 +175,6 @@ namespace AppKit
             {
                 headerCell = h;
             }
-            else if (key == "dataCell" && child is NSCell c)
-            {
-                dataCell = c;
-            }
         }
 
         internal override void NibApply(XElement e)
@@ -192,16 +188,6 @@ namespace AppKit
         }
 
         public override string Description => $"<NSTableColumn: {Identifier}>";
-    }
-
-    [Register("NSTableHeaderView", true)]
-    public class NSTableHeaderView : NSView
-    {
-        public NSTableHeaderView()
-        {
-        }
-
-        public virtual NSTableView TableView { get; set; }
     }
 
     [Register("NSTableView", true)]
@@ -260,8 +246,6 @@ namespace AppKit
         public virtual bool AllowsMultipleSelection { get; set; }
 
         public virtual bool AllowsColumnSelection { get; set; }
-
-        public virtual NSTableHeaderView HeaderView { get; set; } = new NSTableHeaderView();
 
         public virtual Selector DoubleAction { get; set; }
 
@@ -504,11 +488,6 @@ namespace AppKit
             {
                 AddColumn(c);
             }
-            else if (key == "headerView" && child is NSTableHeaderView h)
-            {
-                HeaderView = h;
-                h.TableView = this;
-            }
             else
             {
                 base.NibAttach(key, container, child);
@@ -519,9 +498,6 @@ namespace AppKit
         {
             switch (property)
             {
-                case "dataSource":
-                    WeakDataSource = destination;
-                    return true;
                 case "delegate":
                     WeakDelegate = destination;
                     return true;
@@ -578,8 +554,6 @@ namespace AppKit
             }
         }
 
-        public virtual NSTableColumn OutlineTableColumn { get; set; }
-
         List<(NSObject item, int level)> Rows
         {
             get
@@ -635,16 +609,6 @@ namespace AppKit
         internal override void SetValue(NSObject value, NSTableColumn column, nint row)
         {
             Messaging.Send(WeakDataSource, "outlineView:setObjectValue:forTableColumn:byItem:", this, value, column, ItemAtRow(row));
-        }
-
-        internal override bool NibSetOutlet(string property, NSObject destination)
-        {
-            if (property == "outlineTableColumn")
-            {
-                OutlineTableColumn = destination as NSTableColumn;
-                return true;
-            }
-            return base.NibSetOutlet(property, destination);
         }
     }
 }

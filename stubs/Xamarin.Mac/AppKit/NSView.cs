@@ -278,9 +278,6 @@ namespace AppKit
         {
             switch (property)
             {
-                case "nextKeyView":
-                    NextKeyView = destination as NSView;
-                    return true;
                 case "menu":
                     Menu = destination as NSMenu;
                     return true;

@@ -9,12 +9,8 @@ using Foundation;
 
 namespace AppKit
 {
-    public interface INSWindowDelegate : ObjCRuntime.INativeObject
-    {
-    }
-
     [Register("NSWindowDelegate", false)]
-    public class NSWindowDelegate : NSObject, INSWindowDelegate
+    public class NSWindowDelegate : NSObject
     {
         [Export("windowWillClose:")]
         public virtual void WillClose(NSNotification notification)
@@ -65,8 +61,6 @@ namespace AppKit
         public virtual NSWindowController WindowController { get; set; }
 
         public virtual NSResponder FirstResponder { get; private set; }
-
-        public virtual NSView InitialFirstResponder { get; set; }
 
         public virtual NSWindow SheetParent { get; private set; }
 
@@ -229,9 +223,6 @@ namespace AppKit
                 case "delegate":
                     Delegate = destination;
                     return true;
-                case "initialFirstResponder":
-                    InitialFirstResponder = destination as NSView;
-                    return true;
             }
             return false;
         }
@@ -247,11 +238,6 @@ namespace AppKit
     public partial class NSPanel : NSWindow
     {
         public NSPanel()
-        {
-        }
-
-        [Export("initWithCoder:")]
-        public NSPanel(NSCoder coder) : base(coder)
         {
         }
     }

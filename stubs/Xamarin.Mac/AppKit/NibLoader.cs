@@ -16,25 +16,18 @@ namespace AppKit
     {
         static readonly Dictionary<string, string> ElementClasses = new Dictionary<string, string>
         {
-            ["window"] = "NSWindow", ["panel"] = "NSPanel", ["customView"] = "NSView", ["view"] = "NSView",
+            ["window"] = "NSWindow", ["customView"] = "NSView", ["view"] = "NSView",
             ["textField"] = "NSTextField", ["button"] = "NSButton", ["popUpButton"] = "NSPopUpButton",
             ["comboBox"] = "NSComboBox", ["datePicker"] = "NSDatePicker", ["imageView"] = "NSImageView",
             ["tableView"] = "NSTableView", ["outlineView"] = "NSOutlineView", ["tableColumn"] = "NSTableColumn",
             ["scrollView"] = "NSScrollView", ["clipView"] = "NSClipView", ["textView"] = "NSTextView",
             ["splitView"] = "NSSplitView", ["box"] = "NSBox", ["tabView"] = "NSTabView", ["tabViewItem"] = "NSTabViewItem",
             ["slider"] = "NSSlider", ["matrix"] = "NSMatrix", ["progressIndicator"] = "NSProgressIndicator",
-            ["menu"] = "NSMenu", ["menuItem"] = "NSMenuItem", ["segmentedControl"] = "NSSegmentedControl",
+            ["menu"] = "NSMenu", ["menuItem"] = "NSMenuItem",
             ["webView"] = "WebView", ["customObject"] = "NSObject", ["viewController"] = "NSViewController",
-            ["windowController"] = "NSWindowController", ["secureTextField"] = "NSSecureTextField",
-            ["searchField"] = "NSSearchField", ["stepper"] = "NSStepper", ["levelIndicator"] = "NSLevelIndicator",
-            ["collectionView"] = "NSCollectionView", ["pageController"] = "NSPageController", ["arrayController"] = "NSObject",
-            ["buttonCell"] = "NSButtonCell", ["textFieldCell"] = "NSTextFieldCell", ["popUpButtonCell"] = "NSPopUpButtonCell",
-            ["comboBoxCell"] = "NSComboBoxCell", ["datePickerCell"] = "NSDatePickerCell", ["imageCell"] = "NSImageCell",
-            ["sliderCell"] = "NSSliderCell", ["tableHeaderCell"] = "NSTableHeaderCell", ["searchFieldCell"] = "NSSearchFieldCell",
-            ["secureTextFieldCell"] = "NSSecureTextFieldCell", ["actionCell"] = "NSActionCell", ["cell"] = "NSCell",
-            ["tableHeaderView"] = "NSTableHeaderView", ["scroller"] = "NSScroller", ["constraint"] = "NSLayoutConstraint",
-            ["tableCellView"] = "NSTableCellView", ["stackView"] = "NSStackView", ["visualEffectView"] = "NSView",
-            ["segmentedCell"] = "NSSegmentedCell", ["stepperCell"] = "NSStepperCell", ["levelIndicatorCell"] = "NSLevelIndicatorCell",
+            ["windowController"] = "NSWindowController",
+            ["buttonCell"] = "NSButtonCell", ["popUpButtonCell"] = "NSPopUpButtonCell",
+            ["tableHeaderCell"] = "NSTableHeaderCell",
         };
 
         /// <summary>Elements that carry an id but are not objects of their own.</summary>
