@@ -265,11 +265,6 @@ namespace AppKit
         protected NSMenuItemCell(IntPtr handle) : base(handle)
         {
         }
-
-        [Export("initWithCoder:")]
-        public NSMenuItemCell(NSCoder coder) : base(coder)
-        {
-        }
     }
 
     [Register("NSPopUpButtonCell", true)]
@@ -283,12 +278,6 @@ namespace AppKit
         }
 
         protected NSPopUpButtonCell(IntPtr handle) : base(handle)
-        {
-            base.Menu = new NSMenu();
-        }
-
-        [Export("initWithCoder:")]
-        public NSPopUpButtonCell(NSCoder coder) : base(coder)
         {
             base.Menu = new NSMenu();
         }

@@ -278,12 +278,6 @@ namespace AppKit
     [Register("NSTextField", true)]
     public partial class NSTextField : NSControl
     {
-        public NSTextField()
-        {
-            Editable = true;
-            Selectable = true;
-        }
-
         protected NSTextField(IntPtr handle) : base(handle)
         {
         }
@@ -313,12 +307,6 @@ namespace AppKit
         public event EventHandler EditingBegan;
 
         public event EventHandler EditingEnded;
-
-        public virtual bool Editable
-        {
-            get => Cell.Editable;
-            set => Cell.Editable = value;
-        }
 
         public virtual bool Selectable
         {

@@ -33,10 +33,6 @@ namespace AppKit
         readonly List<NSObject> items = new List<NSObject>();
         nint selected = -1;
 
-        public NSComboBox()
-        {
-        }
-
         protected NSComboBox(IntPtr handle) : base(handle)
         {
         }
@@ -133,10 +129,6 @@ namespace AppKit
     [Register("NSPopUpButton", true)]
     public partial class NSPopUpButton : NSButton
     {
-        public NSPopUpButton()
-        {
-        }
-
         protected NSPopUpButton(IntPtr handle) : base(handle)
         {
         }
@@ -218,10 +210,6 @@ namespace AppKit
     {
         NSDate date = new NSDate();
 
-        public NSDatePicker()
-        {
-        }
-
         protected NSDatePicker(IntPtr handle) : base(handle)
         {
         }
@@ -264,10 +252,6 @@ namespace AppKit
     [Register("NSImageView", true)]
     public partial class NSImageView : NSControl
     {
-        public NSImageView()
-        {
-        }
-
         protected NSImageView(IntPtr handle) : base(handle)
         {
         }
@@ -289,16 +273,7 @@ namespace AppKit
     [Register("NSSlider", true)]
     public partial class NSSlider : NSControl
     {
-        public NSSlider()
-        {
-        }
-
         protected NSSlider(IntPtr handle) : base(handle)
-        {
-        }
-
-        [Export("initWithCoder:")]
-        public NSSlider(NSCoder coder) : base(coder)
         {
         }
 
@@ -332,16 +307,7 @@ namespace AppKit
     {
         readonly List<NSCell> cells = new List<NSCell>();
 
-        public NSMatrix()
-        {
-        }
-
         protected NSMatrix(IntPtr handle) : base(handle)
-        {
-        }
-
-        [Export("initWithCoder:")]
-        public NSMatrix(NSCoder coder) : base(coder)
         {
         }
 
@@ -419,16 +385,7 @@ namespace AppKit
     [Register("NSProgressIndicator", true)]
     public partial class NSProgressIndicator : NSView
     {
-        public NSProgressIndicator()
-        {
-        }
-
         protected NSProgressIndicator(IntPtr handle) : base(handle)
-        {
-        }
-
-        [Export("initWithCoder:")]
-        public NSProgressIndicator(NSCoder coder) : base(coder)
         {
         }
 

@@ -23,11 +23,6 @@ namespace AppKit
         {
         }
 
-        [Export("initWithCoder:")]
-        public NSMenu(NSCoder coder) : base(coder)
-        {
-        }
-
         public virtual string Title { get; set; } = string.Empty;
 
         public virtual NSMenu Supermenu { get; internal set; }
@@ -121,11 +116,6 @@ namespace AppKit
         }
 
         protected NSMenuItem(IntPtr handle) : base(handle)
-        {
-        }
-
-        [Export("initWithCoder:")]
-        public NSMenuItem(NSCoder coder) : base(coder)
         {
         }
 

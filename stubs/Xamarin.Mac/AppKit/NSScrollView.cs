@@ -24,11 +24,6 @@ namespace AppKit
         {
         }
 
-        [Export("initWithCoder:")]
-        public NSClipView(NSCoder coder) : base(coder)
-        {
-        }
-
         public virtual NSView DocumentView
         {
             get => documentView;
@@ -71,10 +66,6 @@ namespace AppKit
     public partial class NSScrollView : NSView
     {
         NSClipView contentView;
-
-        public NSScrollView()
-        {
-        }
 
         protected NSScrollView(IntPtr handle) : base(handle)
         {
@@ -143,16 +134,7 @@ namespace AppKit
     {
         NSView contentView;
 
-        public NSBox()
-        {
-        }
-
         protected NSBox(IntPtr handle) : base(handle)
-        {
-        }
-
-        [Export("initWithCoder:")]
-        public NSBox(NSCoder coder) : base(coder)
         {
         }
 
@@ -203,16 +185,7 @@ namespace AppKit
     {
         NSView view;
 
-        public NSTabViewItem()
-        {
-        }
-
         protected NSTabViewItem(IntPtr handle) : base(handle)
-        {
-        }
-
-        [Export("initWithCoder:")]
-        public NSTabViewItem(NSCoder coder) : base(coder)
         {
         }
 
@@ -255,16 +228,7 @@ namespace AppKit
         readonly List<NSTabViewItem> items = new List<NSTabViewItem>();
         NSTabViewItem selected;
 
-        public NSTabView()
-        {
-        }
-
         protected NSTabView(IntPtr handle) : base(handle)
-        {
-        }
-
-        [Export("initWithCoder:")]
-        public NSTabView(NSCoder coder) : base(coder)
         {
         }
 
@@ -356,16 +320,7 @@ namespace AppKit
     {
         NSObject delegateObject;
 
-        public NSSplitView()
-        {
-        }
-
         protected NSSplitView(IntPtr handle) : base(handle)
-        {
-        }
-
-        [Export("initWithCoder:")]
-        public NSSplitView(NSCoder coder) : base(coder)
         {
         }
 

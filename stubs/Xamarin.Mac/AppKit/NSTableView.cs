@@ -125,21 +125,12 @@ namespace AppKit
         NSTableHeaderCell headerCell = new NSTableHeaderCell();
         NSCell dataCell = new NSTextFieldCell();
 
-        public NSTableColumn()
-        {
-        }
-
         public NSTableColumn(string identifier)
         {
             Identifier = identifier;
         }
 
         protected NSTableColumn(IntPtr handle) : base(handle)
-        {
-        }
-
-        [Export("initWithCoder:")]
-        public NSTableColumn(NSCoder coder) : base(coder)
         {
         }
 
@@ -200,16 +191,7 @@ namespace AppKit
         nint rowCount = -1;
         bool displayPosted;
 
-        public NSTableView()
-        {
-        }
-
         protected NSTableView(IntPtr handle) : base(handle)
-        {
-        }
-
-        [Export("initWithCoder:")]
-        public NSTableView(NSCoder coder) : base(coder)
         {
         }
 
@@ -525,16 +507,7 @@ namespace AppKit
         readonly HashSet<NSObject> expanded = new HashSet<NSObject>();
         List<(NSObject item, int level)> rows;
 
-        public NSOutlineView()
-        {
-        }
-
         protected NSOutlineView(IntPtr handle) : base(handle)
-        {
-        }
-
-        [Export("initWithCoder:")]
-        public NSOutlineView(NSCoder coder) : base(coder)
         {
         }
 

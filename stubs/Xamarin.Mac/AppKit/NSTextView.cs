@@ -44,10 +44,6 @@ namespace AppKit
     {
         string text = string.Empty;
 
-        public NSText()
-        {
-        }
-
         protected NSText(IntPtr handle) : base(handle)
         {
         }
@@ -77,10 +73,6 @@ namespace AppKit
     public partial class NSTextView : NSText
     {
         NSObject delegateObject;
-
-        public NSTextView()
-        {
-        }
 
         protected NSTextView(IntPtr handle) : base(handle)
         {

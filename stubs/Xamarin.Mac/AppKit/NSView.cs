@@ -321,10 +321,6 @@ namespace AppKit
     [Register("NSLayoutConstraint", true)]
     public class NSLayoutConstraint : NSObject
     {
-        public NSLayoutConstraint()
-        {
-        }
-
         protected NSLayoutConstraint(IntPtr handle) : base(handle)
         {
         }

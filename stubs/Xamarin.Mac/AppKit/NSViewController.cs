@@ -25,10 +25,6 @@ namespace AppKit
         readonly List<NSViewController> children = new List<NSViewController>();
         NSObject representedObject;
 
-        public NSViewController()
-        {
-        }
-
         protected NSViewController(IntPtr handle) : base(handle)
         {
         }

@@ -12,10 +12,6 @@ namespace AppKit
         NSWindow window;
         bool loading;
 
-        public NSWindowController()
-        {
-        }
-
         protected NSWindowController(IntPtr handle) : base(handle)
         {
         }

@@ -13,16 +13,7 @@ namespace WebKit
     {
         WebFrame mainFrame;
 
-        public WebView()
-        {
-        }
-
         protected WebView(IntPtr handle) : base(handle)
-        {
-        }
-
-        [Export("initWithCoder:")]
-        public WebView(NSCoder coder) : base(coder)
         {
         }
 
