@@ -226,7 +226,7 @@ namespace AppKit
             Active = true;
         }
 
-        /// <summary>Shows the window and runs the loop until StopModal, StopModalWithCode or AbortModal.</summary>
+        /// <summary>Shows the window and runs the loop until StopModal or StopModalWithCode.</summary>
         public virtual nint RunModalForWindow(NSWindow theWindow)
         {
             var session = new ModalSession { Window = theWindow };

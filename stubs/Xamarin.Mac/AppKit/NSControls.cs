@@ -1,5 +1,5 @@
 // Headless stand-in for Xamarin.Mac's AppKit list and value controls (NSComboBox, NSPopUpButton, NSDatePicker,
-// NSImageView, NSSlider, NSMatrix, NSStepper, NSSegmentedControl, NSLevelIndicator, NSProgressIndicator).
+// NSImageView, NSSlider, NSMatrix, NSProgressIndicator).
 using System;
 using System.Collections.Generic;
 using System.Linq;

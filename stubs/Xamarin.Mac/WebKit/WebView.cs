@@ -1,7 +1,5 @@
 // Headless stand-in for Xamarin.Mac's WebKit.WebView (legacy WebKit) and its main frame: nothing is fetched or shown.
-// LoadRequest records the request, prints one line to stderr and raises WebView.LoadRequested; a test or try then
-// plays the browser with Navigate(url), which makes url the main frame's page and calls the frame-load delegate's
-// FinishedLoad, as a finished page load does.
+// LoadRequest records the request, prints one line to stderr and raises WebView.LoadRequested.
 using System;
 using Foundation;
 using AppKit;
