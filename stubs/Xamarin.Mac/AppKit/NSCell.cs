@@ -13,61 +13,18 @@ namespace AppKit
 {
     public enum NSCellStateValue : long
     {
-        Mixed = -1,
         Off = 0,
         On = 1,
     }
 
-    public enum NSTextAlignment : ulong
-    {
-        Left = 0,
-        Right = 1,
-        Center = 2,
-        Justified = 3,
-        Natural = 4,
-    }
-
     public enum NSButtonType : ulong
     {
-        MomentaryLightButton = 0,
         PushOnPushOff = 1,
         Toggle = 2,
         Switch = 3,
         Radio = 4,
-        MomentaryChange = 5,
         OnOff = 6,
         MomentaryPushIn = 7,
-    }
-
-    public enum NSBezelStyle : ulong
-    {
-        Rounded = 1,
-        RegularSquare = 2,
-        ShadowlessSquare = 6,
-        SmallSquare = 10,
-        Recessed = 13,
-        Inline = 15,
-    }
-
-    public enum NSCellImagePosition : ulong
-    {
-        NoImage = 0,
-        ImageOnly = 1,
-        ImageLeft = 2,
-        ImageRight = 3,
-        ImageBelow = 4,
-        ImageAbove = 5,
-        ImageOverlaps = 6,
-    }
-
-    public enum NSLineBreakMode : ulong
-    {
-        ByWordWrapping = 0,
-        CharWrapping = 1,
-        Clipping = 2,
-        TruncatingHead = 3,
-        TruncatingTail = 4,
-        TruncatingMiddle = 5,
     }
 
     [Register("NSCell", true)]
@@ -81,16 +38,7 @@ namespace AppKit
         {
         }
 
-        public NSCell(string aString)
-        {
-            text = aString ?? string.Empty;
-        }
-
         protected NSCell(IntPtr handle) : base(handle)
-        {
-        }
-
-        protected NSCell(NSObjectFlag t) : base(t)
         {
         }
 
@@ -157,21 +105,9 @@ namespace AppKit
             set => StringValue = value.ToString(CultureInfo.InvariantCulture);
         }
 
-        public virtual nint IntegerValue
-        {
-            get => (nint)(long)ParseNumber();
-            set => StringValue = ((long)value).ToString(CultureInfo.InvariantCulture);
-        }
-
         public virtual double DoubleValue
         {
             get => ParseNumber();
-            set => StringValue = value.ToString(CultureInfo.InvariantCulture);
-        }
-
-        public virtual float FloatValue
-        {
-            get => (float)ParseNumber();
             set => StringValue = value.ToString(CultureInfo.InvariantCulture);
         }
 
@@ -205,45 +141,15 @@ namespace AppKit
 
         public virtual bool Selectable { get; set; }
 
-        public virtual bool Highlighted { get; set; }
-
-        public virtual bool Bordered { get; set; }
-
-        public virtual bool Bezeled { get; set; }
-
-        public virtual bool Scrollable { get; set; }
-
-        public virtual bool Wraps { get; set; }
-
         public virtual NSFont Font { get; set; } = NSFont.SystemFontOfSize(0);
 
         public virtual NSImage Image { get; set; }
-
-        public virtual NSTextAlignment Alignment { get; set; } = NSTextAlignment.Natural;
-
-        public virtual NSLineBreakMode LineBreakMode { get; set; }
 
         public virtual nint Tag { get; set; }
 
         public virtual string Identifier { get; set; }
 
         public virtual NSMenu Menu { get; set; }
-
-        public virtual NSObject RepresentedObject { get; set; }
-
-        public virtual bool AllowsMixedState { get; set; }
-
-        public virtual CGSize CellSize => new CGSize(StringValue.Length * 7 + 8, 22);
-
-        [Export("drawWithFrame:inView:")]
-        public virtual void DrawWithFrame(CGRect cellFrame, NSView inView)
-        {
-        }
-
-        [Export("drawInteriorWithFrame:inView:")]
-        public virtual void DrawInteriorWithFrame(CGRect cellFrame, NSView inView)
-        {
-        }
 
         public virtual void SetNextState()
         {
@@ -257,34 +163,9 @@ namespace AppKit
             {
                 Title = title;
             }
-            // Only what the element says: a control's own attributes are applied again to the cell it holds.
-            if (NibAttr(e, "enabled") != null)
+            if (NibAttr(e, "state") == "on")
             {
-                Enabled = !NibNo(e, "enabled");
-            }
-            if (NibAttr(e, "editable") != null)
-            {
-                Editable = NibYes(e, "editable");
-            }
-            if (NibAttr(e, "selectable") != null)
-            {
-                Selectable = NibYes(e, "selectable");
-            }
-            switch (NibAttr(e, "state"))
-            {
-                case "on":
-                    State = NSCellStateValue.On;
-                    break;
-                case "off":
-                    State = NSCellStateValue.Off;
-                    break;
-                case "mixed":
-                    State = NSCellStateValue.Mixed;
-                    break;
-            }
-            if (long.TryParse(NibAttr(e, "tag"), out var tag))
-            {
-                Tag = (nint)tag;
+                State = NSCellStateValue.On;
             }
             Identifier = NibAttr(e, "identifier") ?? Identifier;
         }
@@ -294,10 +175,6 @@ namespace AppKit
             if (key == "menu" && child is NSMenu m)
             {
                 Menu = m;
-            }
-            else if (key == "formatter" && child is NSFormatter f)
-            {
-                Formatter = f;
             }
         }
     }
@@ -338,11 +215,6 @@ namespace AppKit
         {
         }
 
-        public NSButtonCell(string title)
-        {
-            this.title = title ?? string.Empty;
-        }
-
         protected NSButtonCell(IntPtr handle) : base(handle)
         {
         }
@@ -358,27 +230,7 @@ namespace AppKit
             set => title = value ?? string.Empty;
         }
 
-        public virtual string AlternateTitle { get; set; } = string.Empty;
-
-        public virtual NSAttributedString AttributedTitle
-        {
-            get => new NSAttributedString(title);
-            set => title = value?.Value ?? string.Empty;
-        }
-
-        public virtual NSImage AlternateImage { get; set; }
-
-        public virtual NSCellImagePosition ImagePosition { get; set; }
-
-        public virtual NSBezelStyle BezelStyle { get; set; }
-
         public virtual NSButtonType ButtonType { get; private set; } = NSButtonType.MomentaryPushIn;
-
-        public virtual NSColor BackgroundColor { get; set; }
-
-        public virtual string KeyEquivalent { get; set; } = string.Empty;
-
-        public virtual bool ShowsBorderOnlyWhileMouseInside { get; set; }
 
         /// <summary>Checkboxes and radio buttons change their state when clicked.</summary>
         internal bool Toggles => ButtonType == NSButtonType.Switch || ButtonType == NSButtonType.Radio
@@ -392,37 +244,16 @@ namespace AppKit
         [Export("drawTitle:withFrame:inView:")]
         public virtual CGRect DrawTitle(NSAttributedString title, CGRect frame, NSView controlView) => frame;
 
-        [Export("drawImage:withFrame:inView:")]
-        public virtual void DrawImage(NSImage image, CGRect frame, NSView controlView)
-        {
-        }
-
-        [Export("drawBezelWithFrame:inView:")]
-        public virtual void DrawBezelWithFrame(CGRect frame, NSView controlView)
-        {
-        }
-
         internal override void NibApply(XElement e)
         {
             base.NibApply(e);
-            AlternateTitle = NibAttr(e, "alternateTitle") ?? AlternateTitle;
-            switch (NibAttr(e, "type") ?? NibAttr(e, "buttonType"))
+            switch (NibAttr(e, "type"))
             {
                 case "check":
-                case "switch":
                     SetButtonType(NSButtonType.Switch);
                     break;
                 case "radio":
                     SetButtonType(NSButtonType.Radio);
-                    break;
-                case "pushOnPushOff":
-                    SetButtonType(NSButtonType.PushOnPushOff);
-                    break;
-                case "toggle":
-                    SetButtonType(NSButtonType.Toggle);
-                    break;
-                case "onOff":
-                    SetButtonType(NSButtonType.OnOff);
                     break;
             }
         }
@@ -438,13 +269,6 @@ namespace AppKit
         protected NSMenuItemCell(IntPtr handle) : base(handle)
         {
         }
-
-        [Export("initWithCoder:")]
-        public NSMenuItemCell(NSCoder coder) : base(coder)
-        {
-        }
-
-        public virtual NSMenuItem MenuItem { get; set; }
     }
 
     [Register("NSPopUpButtonCell", true)]
@@ -457,18 +281,7 @@ namespace AppKit
             base.Menu = new NSMenu();
         }
 
-        public NSPopUpButtonCell(string stringValue, bool pullDown) : this()
-        {
-            PullsDown = pullDown;
-        }
-
         protected NSPopUpButtonCell(IntPtr handle) : base(handle)
-        {
-            base.Menu = new NSMenu();
-        }
-
-        [Export("initWithCoder:")]
-        public NSPopUpButtonCell(NSCoder coder) : base(coder)
         {
             base.Menu = new NSMenu();
         }
@@ -485,17 +298,11 @@ namespace AppKit
 
         public virtual bool PullsDown { get; set; }
 
-        public virtual bool AutoEnablesItems { get; set; } = true;
-
         public virtual nint Count => Menu.Count;
-
-        public virtual NSMenuItem[] Items => Menu.ItemArray();
 
         public virtual string[] ItemTitles => Menu.ItemArray().Select(i => i.Title).ToArray();
 
         public virtual nint SelectedItemIndex => selected >= 0 && selected < Menu.Count ? selected : (nint)(-1);
-
-        public virtual nint IndexOfSelectedItem => SelectedItemIndex;
 
         public virtual NSMenuItem SelectedItem => SelectedItemIndex >= 0 ? Menu.ItemAt(SelectedItemIndex) : null;
 
@@ -513,8 +320,6 @@ namespace AppKit
             set => SelectItem(value);
         }
 
-        public virtual NSMenuItem LastItem => Menu.Count > 0 ? Menu.ItemAt(Menu.Count - 1) : null;
-
         public virtual void AddItem(string title)
         {
             Menu.RemoveItems(title);
@@ -522,14 +327,6 @@ namespace AppKit
             if (selected < 0)
             {
                 selected = 0;
-            }
-        }
-
-        public virtual void AddItems(string[] itemTitles)
-        {
-            foreach (var t in itemTitles)
-            {
-                AddItem(t);
             }
         }
 
@@ -547,39 +344,13 @@ namespace AppKit
             }
         }
 
-        public virtual void RemoveItem(nint index)
-        {
-            Menu.RemoveItemAt(index);
-            if (selected >= Menu.Count)
-            {
-                selected = Menu.Count - 1;
-            }
-        }
-
-        public virtual void RemoveItem(string title)
-        {
-            var i = Menu.IndexOf(title);
-            if (i >= 0)
-            {
-                RemoveItem(i);
-            }
-        }
-
         public virtual void RemoveAllItems()
         {
             Menu.RemoveAllItems();
             selected = -1;
         }
 
-        public virtual NSMenuItem ItemAt(nint index) => index >= 0 && index < Menu.Count ? Menu.ItemAt(index) : null;
-
-        public virtual NSMenuItem ItemWithTitle(string title) => Menu.ItemWithTitle(title);
-
-        public virtual nint IndexOfItem(NSMenuItem item) => Menu.IndexOf(item);
-
         public virtual nint IndexOfItem(string title) => Menu.IndexOf(title);
-
-        public virtual nint IndexOfItemWithTag(nint tag) => Menu.IndexOfItemWithTag(tag);
 
         public virtual void SelectItemAt(nint index)
         {
@@ -590,16 +361,6 @@ namespace AppKit
         public virtual void SelectItem(NSMenuItem item) => SelectItemAt(item == null ? -1 : Menu.IndexOf(item));
 
         public virtual void SelectItem(string title) => SelectItemAt(Menu.IndexOf(title));
-
-        public virtual bool SelectItemWithTag(nint tag)
-        {
-            var i = Menu.IndexOfItemWithTag(tag);
-            if (i >= 0)
-            {
-                SelectItemAt(i);
-            }
-            return i >= 0;
-        }
 
         public virtual nint SelectedTag => SelectedItem?.Tag ?? -1;
 
@@ -629,21 +390,6 @@ namespace AppKit
                 base.NibAttach(key, container, child);
             }
         }
-
-        internal override void NibApply(XElement e)
-        {
-            PullsDown = NibYes(e, "pullsDown");
-            base.NibApply(e);
-        }
-
-        internal void NibSelect(NSMenuItem item)
-        {
-            var i = Menu.IndexOf(item);
-            if (i >= 0)
-            {
-                selected = i;
-            }
-        }
     }
 
     [Register("NSTextFieldCell", true)]
@@ -653,43 +399,17 @@ namespace AppKit
         {
         }
 
-        public NSTextFieldCell(string aString) : this()
-        {
-            StringValue = aString;
-        }
-
         protected NSTextFieldCell(IntPtr handle) : base(handle)
         {
         }
 
-        [Export("initWithCoder:")]
-        public NSTextFieldCell(NSCoder coder) : base(coder)
-        {
-        }
-
-        public virtual NSColor TextColor { get; set; } = NSColor.ControlText;
-
-        public virtual NSColor BackgroundColor { get; set; }
-
-        public virtual bool DrawsBackground { get; set; }
-
         public virtual string PlaceholderString { get; set; }
-
-        internal override void NibApply(XElement e)
-        {
-            base.NibApply(e);
-            PlaceholderString = NibAttr(e, "placeholderString") ?? PlaceholderString;
-        }
     }
 
     [Register("NSTableHeaderCell", true)]
     public class NSTableHeaderCell : NSTextFieldCell
     {
         public NSTableHeaderCell()
-        {
-        }
-
-        public NSTableHeaderCell(string aString) : base(aString)
         {
         }
 
@@ -704,44 +424,12 @@ namespace AppKit
         public NSComboBoxCell()
         {
         }
-
-        protected NSComboBoxCell(IntPtr handle) : base(handle)
-        {
-        }
-    }
-
-    [Register("NSSearchFieldCell", true)]
-    public class NSSearchFieldCell : NSTextFieldCell
-    {
-        public NSSearchFieldCell()
-        {
-        }
-
-        protected NSSearchFieldCell(IntPtr handle) : base(handle)
-        {
-        }
-    }
-
-    [Register("NSSecureTextFieldCell", true)]
-    public class NSSecureTextFieldCell : NSTextFieldCell
-    {
-        public NSSecureTextFieldCell()
-        {
-        }
-
-        protected NSSecureTextFieldCell(IntPtr handle) : base(handle)
-        {
-        }
     }
 
     [Register("NSDatePickerCell", true)]
     public class NSDatePickerCell : NSActionCell
     {
         public NSDatePickerCell()
-        {
-        }
-
-        protected NSDatePickerCell(IntPtr handle) : base(handle)
         {
         }
     }
@@ -752,10 +440,6 @@ namespace AppKit
         public NSImageCell()
         {
         }
-
-        protected NSImageCell(IntPtr handle) : base(handle)
-        {
-        }
     }
 
     [Register("NSSliderCell", true)]
@@ -764,61 +448,12 @@ namespace AppKit
         public NSSliderCell()
         {
         }
-
-        protected NSSliderCell(IntPtr handle) : base(handle)
-        {
-        }
-    }
-
-    [Register("NSSegmentedCell", true)]
-    public class NSSegmentedCell : NSActionCell
-    {
-        public NSSegmentedCell()
-        {
-        }
-
-        protected NSSegmentedCell(IntPtr handle) : base(handle)
-        {
-        }
-    }
-
-    [Register("NSStepperCell", true)]
-    public class NSStepperCell : NSActionCell
-    {
-        public NSStepperCell()
-        {
-        }
-
-        protected NSStepperCell(IntPtr handle) : base(handle)
-        {
-        }
-    }
-
-    [Register("NSLevelIndicatorCell", true)]
-    public class NSLevelIndicatorCell : NSActionCell
-    {
-        public NSLevelIndicatorCell()
-        {
-        }
-
-        protected NSLevelIndicatorCell(IntPtr handle) : base(handle)
-        {
-        }
     }
 
     [Register("NSTextAttachmentCell", true)]
     public class NSTextAttachmentCell : NSCell
     {
         public NSTextAttachmentCell()
-        {
-        }
-
-        public NSTextAttachmentCell(NSImage image)
-        {
-            Image = image;
-        }
-
-        protected NSTextAttachmentCell(IntPtr handle) : base(handle)
         {
         }
 

@@ -19,17 +19,7 @@ namespace AppKit
         {
         }
 
-        public NSMenu(string aTitle)
-        {
-            Title = aTitle;
-        }
-
         protected NSMenu(IntPtr handle) : base(handle)
-        {
-        }
-
-        [Export("initWithCoder:")]
-        public NSMenu(NSCoder coder) : base(coder)
         {
         }
 
@@ -41,37 +31,11 @@ namespace AppKit
 
         public virtual bool ShowsStateColumn { get; set; } = true;
 
-        public virtual NSFont Font { get; set; }
-
-        public virtual nfloat MinimumWidth { get; set; }
-
-        public virtual NSObject Delegate { get; set; }
-
         public virtual nint Count => items.Count;
-
-        public virtual NSMenuItem[] Items
-        {
-            get => items.ToArray();
-            set
-            {
-                RemoveAllItems();
-                foreach (var i in value ?? new NSMenuItem[0])
-                {
-                    AddItem(i);
-                }
-            }
-        }
 
         public virtual NSMenuItem[] ItemArray() => items.ToArray();
 
         public virtual void AddItem(NSMenuItem newItem) => InsertItem(newItem, items.Count);
-
-        public virtual NSMenuItem AddItem(string title, Selector action, string charCode)
-        {
-            var item = new NSMenuItem(title, action, charCode);
-            AddItem(item);
-            return item;
-        }
 
         public virtual void InsertItem(NSMenuItem newItem, nint index)
         {
@@ -90,11 +54,6 @@ namespace AppKit
             {
                 item.Menu = null;
             }
-        }
-
-        public virtual void RemoveItemAt(nint index)
-        {
-            RemoveItem(items[(int)index]);
         }
 
         public virtual void RemoveAllItems()
@@ -116,17 +75,9 @@ namespace AppKit
 
         public virtual NSMenuItem ItemAt(nint index) => index >= 0 && index < items.Count ? items[(int)index] : null;
 
-        public virtual NSMenuItem ItemWithTitle(string title) => items.FirstOrDefault(i => i.Title == title);
-
-        public virtual NSMenuItem ItemWithTag(nint tag) => items.FirstOrDefault(i => i.Tag == tag);
-
         public virtual nint IndexOf(NSMenuItem index) => items.IndexOf(index);
 
         public virtual nint IndexOf(string aTitle) => items.FindIndex(i => i.Title == aTitle);
-
-        public virtual nint IndexOfItemWithTag(nint aTag) => items.FindIndex(i => i.Tag == aTag);
-
-        public virtual nint IndexOfItemWithSubmenu(NSMenu submenu) => items.FindIndex(i => i.Submenu == submenu);
 
         /// <summary>Records the pop-up (one stderr line); nobody chooses an item, so it answers false.</summary>
         public virtual bool PopUpMenu(NSMenuItem item, CGPoint location, NSView view)
@@ -134,18 +85,6 @@ namespace AppKit
             Console.Error.WriteLine($"[menu] pop-up with {items.Count} items: {string.Join(", ", items.Where(i => !i.IsSeparatorItem).Select(i => i.Title))}");
             Headless.RaiseMenuPoppedUp(this);
             return false;
-        }
-
-        public static void PopUpContextMenu(NSMenu menu, NSEvent theEvent, NSView view) => menu.PopUpMenu(null, CGPoint.Empty, view);
-
-        /// <summary>Sends the item's action as choosing it would.</summary>
-        public virtual void PerformActionForItem(nint index)
-        {
-            ItemAt(index)?.PerformAction();
-        }
-
-        public virtual void Update()
-        {
         }
 
         internal override void NibAttach(string key, string container, NSObject child)
@@ -177,49 +116,15 @@ namespace AppKit
             Title = title ?? string.Empty;
         }
 
-        public NSMenuItem(string title, Selector selectorAction, string charCode)
-        {
-            Title = title ?? string.Empty;
-            Action = selectorAction;
-            KeyEquivalent = charCode ?? string.Empty;
-        }
-
-        public NSMenuItem(string title, EventHandler handler) : this(title)
-        {
-            Activated += handler;
-        }
-
-        public NSMenuItem(string title, string charCode, EventHandler handler) : this(title, handler)
-        {
-            KeyEquivalent = charCode ?? string.Empty;
-        }
-
         protected NSMenuItem(IntPtr handle) : base(handle)
         {
         }
-
-        [Export("initWithCoder:")]
-        public NSMenuItem(NSCoder coder) : base(coder)
-        {
-        }
-
-        EventHandler activatedHandlers;
-
-        public event EventHandler Activated
-        {
-            add => activatedHandlers += value;
-            remove => activatedHandlers -= value;
-        }
-
-        internal EventHandler ActivatedHandlers => activatedHandlers;
 
         public static NSMenuItem SeparatorItem => new NSMenuItem { IsSeparatorItem = true };
 
         public virtual bool IsSeparatorItem { get; private set; }
 
         public virtual string Title { get; set; } = string.Empty;
-
-        public virtual NSAttributedString AttributedTitle { get; set; }
 
         public virtual nint Tag { get; set; }
 
@@ -231,13 +136,7 @@ namespace AppKit
 
         public virtual NSImage Image { get; set; }
 
-        public virtual string ToolTip { get; set; }
-
         public virtual string KeyEquivalent { get; set; } = string.Empty;
-
-        public virtual nint IndentationLevel { get; set; }
-
-        public virtual NSObject RepresentedObject { get; set; }
 
         public virtual string Identifier { get; set; }
 
@@ -266,21 +165,14 @@ namespace AppKit
             }
         }
 
-        public virtual bool HasSubmenu => submenu != null;
-
         /// <summary>The item whose submenu holds this item.</summary>
         public virtual NSMenuItem ParentItem => Menu?.ParentItemRef;
 
-        /// <summary>Sends the action (the Activated handlers, else target/action up the responder chain).</summary>
+        /// <summary>Sends the action (target/action up the responder chain).</summary>
         public virtual void PerformAction()
         {
             if (!Enabled)
             {
-                return;
-            }
-            if (activatedHandlers != null)
-            {
-                activatedHandlers(this, EventArgs.Empty);
                 return;
             }
             if (Action != null)
@@ -306,14 +198,7 @@ namespace AppKit
         internal override void NibApply(XElement e)
         {
             Title = NibAttr(e, "title") ?? Title;
-            if (long.TryParse(NibAttr(e, "tag"), out var tag))
-            {
-                Tag = (nint)tag;
-            }
-            State = NibAttr(e, "state") == "on" ? NSCellStateValue.On : NSCellStateValue.Off;
-            Enabled = !NibNo(e, "enabled");
             Hidden = NibYes(e, "hidden");
-            IsSeparatorItem = NibYes(e, "isSeparatorItem");
             KeyEquivalent = NibAttr(e, "keyEquivalent") ?? KeyEquivalent;
             Identifier = NibAttr(e, "identifier");
         }

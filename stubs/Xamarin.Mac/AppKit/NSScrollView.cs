@@ -10,14 +10,6 @@ using ObjCRuntime;
 
 namespace AppKit
 {
-    public enum NSBorderType : ulong
-    {
-        NoBorder = 0,
-        LineBorder = 1,
-        BezelBorder = 2,
-        GrooveBorder = 3,
-    }
-
     [Register("NSClipView", true)]
     public partial class NSClipView : NSView
     {
@@ -29,11 +21,6 @@ namespace AppKit
         }
 
         protected NSClipView(IntPtr handle) : base(handle)
-        {
-        }
-
-        [Export("initWithCoder:")]
-        public NSClipView(NSCoder coder) : base(coder)
         {
         }
 
@@ -53,8 +40,6 @@ namespace AppKit
 
         public virtual NSColor BackgroundColor { get; set; }
 
-        public virtual bool DrawsBackground { get; set; } = true;
-
         public override CGRect Bounds
         {
             get => new CGRect(origin, Frame.Size);
@@ -64,8 +49,6 @@ namespace AppKit
                 base.Bounds = value;
             }
         }
-
-        public virtual CGRect DocumentVisibleRect => Bounds;
 
         public virtual void ScrollToPoint(CGPoint newOrigin)
         {
@@ -77,32 +60,12 @@ namespace AppKit
             base.AddSubview(aView);
             documentView = documentView ?? aView;
         }
-
-        internal override void NibAttach(string key, string container, NSObject child)
-        {
-            if (key == "documentView" && child is NSView v)
-            {
-                DocumentView = v;
-            }
-            else
-            {
-                base.NibAttach(key, container, child);
-            }
-        }
     }
 
     [Register("NSScrollView", true)]
     public partial class NSScrollView : NSView
     {
         NSClipView contentView;
-
-        public NSScrollView()
-        {
-        }
-
-        public NSScrollView(CGRect frameRect) : base(frameRect)
-        {
-        }
 
         protected NSScrollView(IntPtr handle) : base(handle)
         {
@@ -142,48 +105,15 @@ namespace AppKit
 
         public virtual CGSize ContentSize => Frame.Size;
 
-        public virtual CGRect DocumentVisibleRect => ContentView.DocumentVisibleRect;
-
         public virtual bool HasVerticalScroller { get; set; }
 
         public virtual bool HasHorizontalScroller { get; set; }
-
-        public virtual bool AutohidesScrollers { get; set; }
-
-        public virtual NSBorderType BorderType { get; set; }
-
-        public virtual bool DrawsBackground { get; set; } = true;
-
-        public virtual NSColor BackgroundColor
-        {
-            get => ContentView.BackgroundColor;
-            set => ContentView.BackgroundColor = value;
-        }
-
-        public virtual bool AllowsMagnification { get; set; }
-
-        public virtual nfloat Magnification { get; set; } = 1;
-
-        public virtual nfloat MinMagnification { get; set; } = 0.25f;
-
-        public virtual nfloat MaxMagnification { get; set; } = 4;
-
-        public virtual void ReflectScrolledClipView(NSClipView cView)
-        {
-        }
 
         internal override void NibAttach(string key, string container, NSObject child)
         {
             if (key == "contentView" && child is NSClipView clip)
             {
                 ContentView = clip;
-            }
-            else if (key == "documentView" && child is NSView doc)
-            {
-                DocumentView = doc;
-            }
-            else if (child is NSView v && (key == "horizontalScroller" || key == "verticalScroller" || key == "headerView"))
-            {
             }
             else
             {
@@ -199,30 +129,12 @@ namespace AppKit
         }
     }
 
-    public enum NSBoxType : ulong
-    {
-        Primary = 0,
-        Secondary = 1,
-        Separator = 2,
-        OldStyle = 3,
-        Custom = 4,
-    }
-
     [Register("NSBox", true)]
     public partial class NSBox : NSView
     {
         NSView contentView;
 
-        public NSBox()
-        {
-        }
-
         protected NSBox(IntPtr handle) : base(handle)
-        {
-        }
-
-        [Export("initWithCoder:")]
-        public NSBox(NSCoder coder) : base(coder)
         {
         }
 
@@ -249,20 +161,6 @@ namespace AppKit
 
         public virtual string Title { get; set; } = string.Empty;
 
-        public virtual NSBoxType BoxType { get; set; }
-
-        public virtual NSBorderType BorderType { get; set; }
-
-        public virtual NSColor FillColor { get; set; }
-
-        public virtual NSColor BorderColor { get; set; }
-
-        public virtual nfloat BorderWidth { get; set; } = 1;
-
-        public virtual nfloat CornerRadius { get; set; }
-
-        public virtual bool Transparent { get; set; }
-
         internal override void NibAttach(string key, string container, NSObject child)
         {
             if (key == "contentView" && child is NSView v)
@@ -279,7 +177,6 @@ namespace AppKit
         {
             base.NibApply(e);
             Title = NibAttr(e, "title") ?? Title;
-            Transparent = NibYes(e, "transparent");
         }
     }
 
@@ -288,29 +185,13 @@ namespace AppKit
     {
         NSView view;
 
-        public NSTabViewItem()
-        {
-        }
-
-        public NSTabViewItem(NSObject identifier)
-        {
-            Identifier = identifier;
-        }
-
         protected NSTabViewItem(IntPtr handle) : base(handle)
-        {
-        }
-
-        [Export("initWithCoder:")]
-        public NSTabViewItem(NSCoder coder) : base(coder)
         {
         }
 
         public virtual string Label { get; set; } = string.Empty;
 
         public virtual NSObject Identifier { get; set; }
-
-        public virtual string ToolTip { get; set; }
 
         public virtual NSTabView TabView { get; internal set; }
 
@@ -347,24 +228,11 @@ namespace AppKit
         readonly List<NSTabViewItem> items = new List<NSTabViewItem>();
         NSTabViewItem selected;
 
-        public NSTabView()
-        {
-        }
-
         protected NSTabView(IntPtr handle) : base(handle)
         {
         }
 
-        [Export("initWithCoder:")]
-        public NSTabView(NSCoder coder) : base(coder)
-        {
-        }
-
         public virtual NSTabViewItem[] Items => items.ToArray();
-
-        public virtual nint Count => items.Count;
-
-        public virtual NSTabViewItem Selected => selected;
 
         public virtual NSObject Delegate { get; set; }
 
@@ -383,28 +251,6 @@ namespace AppKit
             }
         }
 
-        public virtual void Remove(NSTabViewItem tabViewItem)
-        {
-            items.Remove(tabViewItem);
-            tabViewItem.TabView = null;
-            if (selected == tabViewItem)
-            {
-                selected = null;
-                if (items.Count > 0)
-                {
-                    Select(items[0]);
-                }
-            }
-        }
-
-        public virtual NSTabViewItem Item(nint index) => items[(int)index];
-
-        public virtual nint IndexOf(NSTabViewItem tabViewItem) => items.IndexOf(tabViewItem);
-
-        public virtual nint IndexOf(NSObject identifier) => items.FindIndex(i => Equals(i.Identifier, identifier));
-
-        public virtual void SelectAt(nint index) => Select(items[(int)index]);
-
         public virtual void Select(NSTabViewItem tabViewItem)
         {
             var old = selected?.View;
@@ -417,10 +263,6 @@ namespace AppKit
             }
             Messaging.Send(Delegate, "tabView:didSelectTabViewItem:", this, tabViewItem);
         }
-
-        public virtual void SelectFirst(NSObject sender) => SelectAt(0);
-
-        public virtual void SelectLast(NSObject sender) => SelectAt(items.Count - 1);
 
         internal override void NibAttach(string key, string container, NSObject child)
         {
@@ -456,29 +298,14 @@ namespace AppKit
         {
         }
 
-        protected NSSplitViewDelegate(IntPtr handle) : base(handle)
-        {
-        }
-
         [Export("splitView:constrainMaxCoordinate:ofSubviewAt:")]
         public virtual nfloat SetMaxCoordinateOfSubview(NSSplitView splitView, nfloat proposedMaximumPosition, nint subviewDividerIndex) => proposedMaximumPosition;
 
         [Export("splitView:constrainMinCoordinate:ofSubviewAt:")]
         public virtual nfloat SetMinCoordinateOfSubview(NSSplitView splitView, nfloat proposedMinimumPosition, nint subviewDividerIndex) => proposedMinimumPosition;
 
-        [Export("splitView:constrainSplitPosition:ofSubviewAt:")]
-        public virtual nfloat ConstrainSplitPosition(NSSplitView splitView, nfloat proposedPosition, nint subviewDividerIndex) => proposedPosition;
-
         [Export("splitView:shouldAdjustSizeOfSubview:")]
         public virtual bool ShouldAdjustSize(NSSplitView splitView, NSView view) => true;
-
-        [Export("splitView:canCollapseSubview:")]
-        public virtual bool CanCollapse(NSSplitView splitView, NSView subview) => false;
-
-        [Export("splitViewDidResizeSubviews:")]
-        public virtual void DidResizeSubviews(NSNotification notification)
-        {
-        }
     }
 
     public enum NSSplitViewDividerStyle : long
@@ -493,16 +320,7 @@ namespace AppKit
     {
         NSObject delegateObject;
 
-        public NSSplitView()
-        {
-        }
-
         protected NSSplitView(IntPtr handle) : base(handle)
-        {
-        }
-
-        [Export("initWithCoder:")]
-        public NSSplitView(NSCoder coder) : base(coder)
         {
         }
 
@@ -520,22 +338,9 @@ namespace AppKit
 
         public virtual NSView[] ArrangedSubviews => Subviews;
 
-        public virtual string AutosaveName { get; set; }
-
         nfloat Extent(NSView v) => IsVertical ? v.Frame.Width : v.Frame.Height;
 
         nfloat Length => IsVertical ? Frame.Width : Frame.Height;
-
-        public virtual nfloat MinPositionOfDivider(nint dividerIndex)
-        {
-            nfloat pos = 0;
-            var views = Subviews;
-            for (var i = 0; i < dividerIndex && i < views.Length; i++)
-            {
-                pos += Extent(views[i]) + DividerThickness;
-            }
-            return pos;
-        }
 
         public virtual nfloat MaxPositionOfDivider(nint dividerIndex)
         {
@@ -546,45 +351,6 @@ namespace AppKit
                 pos -= Extent(views[i]) + DividerThickness;
             }
             return pos - DividerThickness;
-        }
-
-        /// <summary>Moves the divider to the position the delegate allows; the two subviews next to it are resized.</summary>
-        public virtual void SetPositionOfDivider(nfloat position, nint dividerIndex)
-        {
-            var views = Subviews;
-            if (dividerIndex < 0 || dividerIndex + 1 >= views.Length)
-            {
-                return;
-            }
-            var min = MinPositionOfDivider(dividerIndex);
-            var max = MaxPositionOfDivider(dividerIndex);
-            if (delegateObject != null)
-            {
-                if (Messaging.Responds(delegateObject, "splitView:constrainMinCoordinate:ofSubviewAt:"))
-                {
-                    min = (nfloat)Messaging.Send(delegateObject, "splitView:constrainMinCoordinate:ofSubviewAt:", this, min, dividerIndex);
-                }
-                if (Messaging.Responds(delegateObject, "splitView:constrainMaxCoordinate:ofSubviewAt:"))
-                {
-                    max = (nfloat)Messaging.Send(delegateObject, "splitView:constrainMaxCoordinate:ofSubviewAt:", this, max, dividerIndex);
-                }
-            }
-            position = position < min ? min : position > max ? max : position;
-            var before = views[(int)dividerIndex];
-            var after = views[(int)dividerIndex + 1];
-            var start = IsVertical ? before.Frame.X : before.Frame.Y;
-            var end = (IsVertical ? after.Frame.X : after.Frame.Y) + Extent(after);
-            if (IsVertical)
-            {
-                before.SetFrameSize(new CGSize(position - start, before.Frame.Height));
-                after.Frame = new CGRect(position + DividerThickness, after.Frame.Y, end - position - DividerThickness, after.Frame.Height);
-            }
-            else
-            {
-                before.SetFrameSize(new CGSize(before.Frame.Width, position - start));
-                after.Frame = new CGRect(after.Frame.X, position + DividerThickness, after.Frame.Width, end - position - DividerThickness);
-            }
-            Messaging.Send(delegateObject, "splitViewDidResizeSubviews:", NSNotification.FromName("NSSplitViewDidResizeSubviewsNotification", this));
         }
 
         /// <summary>Lays the subviews side by side over the split view's length (views the delegate fixes keep their size).</summary>
@@ -621,8 +387,6 @@ namespace AppKit
             }
         }
 
-        public virtual bool IsSubviewCollapsed(NSView subview) => subview.Hidden;
-
         internal override bool NibSetOutlet(string property, NSObject destination)
         {
             if (property == "delegate")
@@ -631,13 +395,6 @@ namespace AppKit
                 return true;
             }
             return base.NibSetOutlet(property, destination);
-        }
-
-        internal override void NibApply(XElement e)
-        {
-            base.NibApply(e);
-            IsVertical = NibYes(e, "vertical");
-            DividerStyle = NibAttr(e, "dividerStyle") == "thin" ? NSSplitViewDividerStyle.Thin : NibAttr(e, "dividerStyle") == "paneSplitter" ? NSSplitViewDividerStyle.PaneSplitter : NSSplitViewDividerStyle.Thick;
         }
     }
 }

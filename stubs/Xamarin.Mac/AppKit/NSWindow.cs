@@ -9,33 +9,9 @@ using Foundation;
 
 namespace AppKit
 {
-    [Flags]
-    public enum NSWindowStyle : ulong
-    {
-        Borderless = 0,
-        Titled = 1,
-        Closable = 2,
-        Miniaturizable = 4,
-        Resizable = 8,
-    }
-
-    public enum NSBackingStore : ulong
-    {
-        Retained = 0,
-        Nonretained = 1,
-        Buffered = 2,
-    }
-
-    public interface INSWindowDelegate : ObjCRuntime.INativeObject
-    {
-    }
-
     [Register("NSWindowDelegate", false)]
-    public class NSWindowDelegate : NSObject, INSWindowDelegate
+    public class NSWindowDelegate : NSObject
     {
-        [Export("windowShouldClose:")]
-        public virtual bool WindowShouldClose(NSObject sender) => true;
-
         [Export("windowWillClose:")]
         public virtual void WillClose(NSNotification notification)
         {
@@ -55,17 +31,7 @@ namespace AppKit
         {
         }
 
-        public NSWindow(CGRect contentRect, NSWindowStyle aStyle, NSBackingStore bufferingType, bool deferCreation)
-        {
-            frame = contentRect;
-            StyleMask = aStyle;
-        }
-
         protected NSWindow(IntPtr handle) : base(handle)
-        {
-        }
-
-        protected NSWindow(NSObjectFlag t) : base(t)
         {
         }
 
@@ -82,29 +48,19 @@ namespace AppKit
 
         public virtual string Title { get; set; } = string.Empty;
 
-        public virtual NSWindowStyle StyleMask { get; set; } = NSWindowStyle.Titled | NSWindowStyle.Closable;
-
         public virtual NSColor BackgroundColor { get; set; }
 
-        public virtual bool ReleasedWhenClosed { get; set; }
-
         public virtual bool IsVisible => VisibleWindows.Contains(this);
-
-        public virtual bool IsKeyWindow => NSApplication.SharedApplication.KeyWindow == this;
 
         public virtual bool CanBecomeKeyWindow => true;
 
         public virtual bool CanBecomeMainWindow => !(this is NSPanel);
-
-        public virtual bool IsMainWindow => NSApplication.SharedApplication.MainWindow == this;
 
         public virtual NSObject Delegate { get; set; }
 
         public virtual NSWindowController WindowController { get; set; }
 
         public virtual NSResponder FirstResponder { get; private set; }
-
-        public virtual NSView InitialFirstResponder { get; set; }
 
         public virtual NSWindow SheetParent { get; private set; }
 
@@ -152,18 +108,6 @@ namespace AppKit
             }
         }
 
-        public virtual CGRect Frame => frame;
-
-        public virtual void SetFrame(CGRect frameRect, bool display)
-        {
-            frame = frameRect;
-            DidResize?.Invoke(this, EventArgs.Empty);
-        }
-
-        public virtual void SetFrame(CGRect frameRect, bool display, bool animate) => SetFrame(frameRect, display);
-
-        public virtual void SetFrameOrigin(CGPoint point) => frame.Location = point;
-
         public virtual void SetContentSize(CGSize aSize)
         {
             frame.Size = aSize;
@@ -171,17 +115,7 @@ namespace AppKit
             DidResize?.Invoke(this, EventArgs.Empty);
         }
 
-        public virtual CGRect ContentRectFor(CGRect frameRect) => frameRect;
-
-        public virtual CGRect FrameRectFor(CGRect contentRect) => contentRect;
-
         public virtual CGRect ConvertRectFromScreen(CGRect aRect) => new CGRect(aRect.X - frame.X, aRect.Y - frame.Y, aRect.Width, aRect.Height);
-
-        public virtual CGRect ConvertRectToScreen(CGRect aRect) => new CGRect(aRect.X + frame.X, aRect.Y + frame.Y, aRect.Width, aRect.Height);
-
-        public virtual void Center()
-        {
-        }
 
         public virtual bool MakeFirstResponder(NSResponder aResponder)
         {
@@ -221,14 +155,6 @@ namespace AppKit
 
         public virtual void MakeKeyAndOrderFront(NSObject sender) => Show("window");
 
-        public virtual void OrderFront(NSObject sender) => Show("window");
-
-        public virtual void OrderFrontRegardless() => Show("window");
-
-        public virtual void MakeKeyWindow() => Show("window");
-
-        public virtual void MakeMainWindow() => Show("window");
-
         public virtual void OrderOut(NSObject sender)
         {
             if (VisibleWindows.Remove(this))
@@ -252,16 +178,6 @@ namespace AppKit
             }
         }
 
-        public virtual void PerformClose(NSObject sender)
-        {
-            var should = Delegate == null || !ObjCRuntime.Messaging.Responds(Delegate, "windowShouldClose:")
-                || (bool)ObjCRuntime.Messaging.Send(Delegate, "windowShouldClose:", this);
-            if (should)
-            {
-                Close();
-            }
-        }
-
         /// <summary>Attaches the sheet; the handler gets the code EndSheet passes.</summary>
         public virtual void BeginSheet(NSWindow sheetWindow, Action<nint> completionHandler)
         {
@@ -271,8 +187,6 @@ namespace AppKit
             sheetWindow.Show("sheet");
             Headless.RaiseSheetBegun(sheetWindow);
         }
-
-        public virtual void BeginCriticalSheet(NSWindow sheetWindow, Action<nint> completionHandler) => BeginSheet(sheetWindow, completionHandler);
 
         public virtual void EndSheet(NSWindow sheetWindow) => EndSheet(sheetWindow, (nint)(long)NSModalResponse.Stop);
 
@@ -294,14 +208,6 @@ namespace AppKit
             handler?.Invoke(returnCode);
         }
 
-        public virtual void Display()
-        {
-        }
-
-        public virtual void Update()
-        {
-        }
-
         internal override void NibAttach(string key, string container, NSObject child)
         {
             if (key == "contentView" && child is NSView v)
@@ -317,9 +223,6 @@ namespace AppKit
                 case "delegate":
                     Delegate = destination;
                     return true;
-                case "initialFirstResponder":
-                    InitialFirstResponder = destination as NSView;
-                    return true;
             }
             return false;
         }
@@ -328,11 +231,6 @@ namespace AppKit
         {
             Title = NibAttr(e, "title") ?? Title;
             Identifier = NibAttr(e, "identifier");
-            var rect = e.Element("rect");
-            if (rect != null && (string)rect.Attribute("key") == "contentRect")
-            {
-                frame = new CGRect((double?)rect.Attribute("x") ?? 0, (double?)rect.Attribute("y") ?? 0, (double?)rect.Attribute("width") ?? 0, (double?)rect.Attribute("height") ?? 0);
-            }
         }
     }
 
@@ -342,16 +240,5 @@ namespace AppKit
         public NSPanel()
         {
         }
-
-        protected NSPanel(IntPtr handle) : base(handle)
-        {
-        }
-
-        [Export("initWithCoder:")]
-        public NSPanel(NSCoder coder) : base(coder)
-        {
-        }
-
-        public virtual bool FloatingPanel { get; set; }
     }
 }

@@ -1,7 +1,5 @@
 // Headless stand-in for Xamarin.Mac's WebKit.WebView (legacy WebKit) and its main frame: nothing is fetched or shown.
-// LoadRequest records the request, prints one line to stderr and raises WebView.LoadRequested; a test or try then
-// plays the browser with Navigate(url), which makes url the main frame's page and calls the frame-load delegate's
-// FinishedLoad, as a finished page load does.
+// LoadRequest records the request, prints one line to stderr and raises WebView.LoadRequested.
 using System;
 using Foundation;
 using AppKit;
@@ -13,16 +11,7 @@ namespace WebKit
     {
         WebFrame mainFrame;
 
-        public WebView()
-        {
-        }
-
         protected WebView(IntPtr handle) : base(handle)
-        {
-        }
-
-        [Export("initWithCoder:")]
-        public WebView(NSCoder coder) : base(coder)
         {
         }
 
@@ -32,16 +21,6 @@ namespace WebKit
         public WebFrame MainFrame => mainFrame ?? (mainFrame = new WebFrame(this));
 
         public WebFrameLoadDelegate FrameLoadDelegate { get; set; }
-
-        /// <summary>
-        /// Stand-in hook: the main frame ends up showing url (after redirects, say) and the frame-load delegate
-        /// hears FinishedLoad. Call it on the main thread.
-        /// </summary>
-        public void Navigate(string url)
-        {
-            MainFrame.DataSource = new WebDataSource(new NSUrlRequest(new NSUrl(url)));
-            FrameLoadDelegate?.FinishedLoad(this, MainFrame);
-        }
 
         internal void OnLoadRequested(NSUrlRequest request)
         {
@@ -85,10 +64,6 @@ namespace WebKit
     public class WebFrameLoadDelegate : NSObject
     {
         public WebFrameLoadDelegate()
-        {
-        }
-
-        protected WebFrameLoadDelegate(IntPtr handle) : base(handle)
         {
         }
 
