@@ -1,5 +1,5 @@
 // Headless stand-in only (no AppKit counterpart): what a person would do at the screen. Tests and tries fill the
-// answer queues before the code asks; windows, modal runs and sheets raise events so a test can act on them.
+// answer queues before the code asks; a modal run raises an event so a test can act on it.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -40,25 +40,10 @@ namespace AppKit
         /// <summary>URLs handed to NSWorkspace.OpenUrl (nothing is fetched).</summary>
         public static readonly List<string> OpenedUrls = new List<string>();
 
-        /// <summary>A window was put on screen (any kind).</summary>
-        public static event Action<NSWindow> WindowShown;
-
         /// <summary>A modal run started for the window; the handler may end it (StopModalWithCode) or post work.</summary>
         public static event Action<NSWindow> ModalStarted;
 
-        /// <summary>A sheet was attached to a window.</summary>
-        public static event Action<NSWindow> SheetBegun;
-
-        /// <summary>A menu was popped up (NSMenu.PopUpMenu); the handler may perform one of its items.</summary>
-        public static event Action<NSMenu> MenuPoppedUp;
-
-        internal static void RaiseMenuPoppedUp(NSMenu m) => MenuPoppedUp?.Invoke(m);
-
-        internal static void RaiseWindowShown(NSWindow w) => WindowShown?.Invoke(w);
-
         internal static void RaiseModalStarted(NSWindow w) => ModalStarted?.Invoke(w);
-
-        internal static void RaiseSheetBegun(NSWindow w) => SheetBegun?.Invoke(w);
 
         /// <summary>
         /// A person clicks: a control (disabled or hidden ones ignore it; checkboxes and radios change state), a menu
@@ -122,7 +107,7 @@ namespace AppKit
 
         /// <summary>
         /// A person picks an item: of a pop-up button (then its action), of a combo box (it opens, the item is
-        /// selected and its selection notice sent), or a date of a date picker, or a slider value.
+        /// selected and its selection notice sent).
         /// </summary>
         public static void Select(NSControl control, nint index)
         {
@@ -136,15 +121,10 @@ namespace AppKit
                     combo.SelectItem(index);
                     combo.UserDismiss();
                     break;
-                case NSSlider slider:
-                    slider.UserSlide((long)index);
-                    break;
                 default:
-                    throw new ArgumentException("not a pop-up button, combo box or slider: " + control?.GetType().Name);
+                    throw new ArgumentException("not a pop-up button or combo box: " + control?.GetType().Name);
             }
         }
-
-        public static void Select(NSDatePicker picker, DateTime date) => picker.UserPick((Foundation.NSDate)date);
 
         /// <summary>A person edits a table cell: the data source gets the value.</summary>
         public static void EditCell(NSTableView table, nint row, NSTableColumn column, Foundation.NSObject value) => table.UserEdit(row, column, value);
@@ -180,10 +160,7 @@ namespace AppKit
             {
                 OpenedUrls.Clear();
             }
-            WindowShown = null;
             ModalStarted = null;
-            SheetBegun = null;
-            MenuPoppedUp = null;
         }
     }
 }

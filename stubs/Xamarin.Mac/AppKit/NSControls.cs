@@ -240,13 +240,6 @@ namespace AppKit
                 }
             }
         }
-
-        /// <summary>A person picks a date: it is set, then the action is sent.</summary>
-        internal void UserPick(NSDate value)
-        {
-            DateValue = value;
-            SendAction(Action, Target);
-        }
     }
 
     [Register("NSImageView", true)]
@@ -287,13 +280,6 @@ namespace AppKit
         {
             get => base.DoubleValue;
             set => base.DoubleValue = Math.Max(MinValue, Math.Min(MaxValue, value));
-        }
-
-        /// <summary>A person drags the knob to the value: it is set, then the action is sent.</summary>
-        internal void UserSlide(double value)
-        {
-            DoubleValue = value;
-            SendAction(Action, Target);
         }
     }
 

@@ -83,7 +83,6 @@ namespace AppKit
         public virtual bool PopUpMenu(NSMenuItem item, CGPoint location, NSView view)
         {
             Console.Error.WriteLine($"[menu] pop-up with {items.Count} items: {string.Join(", ", items.Where(i => !i.IsSeparatorItem).Select(i => i.Title))}");
-            Headless.RaiseMenuPoppedUp(this);
             return false;
         }
 

@@ -148,7 +148,6 @@ namespace AppKit
             if (!wasVisible)
             {
                 NSView.NotifyAppear(contentView, null);
-                Headless.RaiseWindowShown(this);
             }
             DidBecomeKey?.Invoke(this, EventArgs.Empty);
         }
@@ -185,7 +184,6 @@ namespace AppKit
             sheetWindow.sheetHandler = completionHandler;
             AttachedSheet = sheetWindow;
             sheetWindow.Show("sheet");
-            Headless.RaiseSheetBegun(sheetWindow);
         }
 
         public virtual void EndSheet(NSWindow sheetWindow) => EndSheet(sheetWindow, (nint)(long)NSModalResponse.Stop);

@@ -1,5 +1,5 @@
 // Headless stand-in for Xamarin.Mac's WebKit.WebView (legacy WebKit) and its main frame: nothing is fetched or shown.
-// LoadRequest records the request, prints one line to stderr and raises WebView.LoadRequested.
+// LoadRequest records the request and prints one line to stderr.
 using System;
 using Foundation;
 using AppKit;
@@ -15,9 +15,6 @@ namespace WebKit
         {
         }
 
-        /// <summary>Raised on the loading thread each time a frame of a web view is asked to load a request.</summary>
-        public static event Action<WebView, NSUrlRequest> LoadRequested;
-
         public WebFrame MainFrame => mainFrame ?? (mainFrame = new WebFrame(this));
 
         public WebFrameLoadDelegate FrameLoadDelegate { get; set; }
@@ -25,7 +22,6 @@ namespace WebKit
         internal void OnLoadRequested(NSUrlRequest request)
         {
             Console.Error.WriteLine("WebView: load " + request?.Url?.AbsoluteString);
-            LoadRequested?.Invoke(this, request);
         }
     }
 

@@ -60,10 +60,11 @@ namespace Enterprise.Tests.App007
 
         private void Send(NSObject target, string selector) => app.OnMain(() => NSApplication.SharedApplication.SendAction(new Selector(selector), target, null));
 
+        /// <summary>A double click on the receipt's row opens it in the editor.</summary>
         private NSViewController OpenEditor(ReceiptInfo receipt)
         {
-            Select(receipt);
-            Send(List, "editButtonTapped:");
+            var grid = Part<NSTableView>(Table, "receiptTable");
+            app.OnMain(() => Headless.Click(grid, List.ReceiptList.FindIndex(x => x.Id == receipt.Id), doubleClick: true));
             var edit = app.OnMain(() => app.Main.ChildViewControllers.OfType<EditReceiptViewController>().First());
             return Part<NSViewController>(edit, "editorViewController");
         }
