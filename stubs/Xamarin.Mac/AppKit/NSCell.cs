@@ -105,12 +105,6 @@ namespace AppKit
             set => StringValue = value.ToString(CultureInfo.InvariantCulture);
         }
 
-        public virtual double DoubleValue
-        {
-            get => ParseNumber();
-            set => StringValue = value.ToString(CultureInfo.InvariantCulture);
-        }
-
         double ParseNumber()
         {
             if (objectValue is NSNumber n)

@@ -71,12 +71,6 @@ namespace AppKit
             set => Cell.IntValue = value;
         }
 
-        public virtual double DoubleValue
-        {
-            get => Cell.DoubleValue;
-            set => Cell.DoubleValue = value;
-        }
-
         public virtual bool Enabled
         {
             get => Cell.Enabled;

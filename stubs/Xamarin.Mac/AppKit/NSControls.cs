@@ -271,16 +271,6 @@ namespace AppKit
         }
 
         internal override NSCell CreateCell() => new NSSliderCell();
-
-        public virtual double MinValue { get; set; }
-
-        public virtual double MaxValue { get; set; } = 100;
-
-        public override double DoubleValue
-        {
-            get => base.DoubleValue;
-            set => base.DoubleValue = Math.Max(MinValue, Math.Min(MaxValue, value));
-        }
     }
 
     public enum NSMatrixMode : ulong
