@@ -202,7 +202,9 @@ namespace Enterprise.Tests.App007
             var oldest = Add("CombineOldest", 10.25m, r => { r.Currency = "CAD"; r.Tax = 1m; r.Tax_GST = 1m; r.Tip = 2m; r.ExportedState = 4; r.Status = DocumentStatus.Reviewed; }, DateTime.Now.AddDays(-3));
             var middle = Add("CombineMiddle", 4m, r => { r.Currency = "CAD"; r.Tax = 0.75m; r.Tax_Other = 0.75m; }, DateTime.Now.AddDays(-2));
             Select(newer, oldest, middle);
-            Send(List, "combineButtonTapped:");
+            // From the list's context menu.
+            var list = List;
+            app.OnMain(() => Headless.Click(AppFixture.MenuItem(Headless.RightClick(list.View), "Combine")));
             var kept = Stored(oldest.Id);
             // The result opens in the editor.
             var editor = Part<NSViewController>(app.OnMain(() => app.Main.ChildViewControllers.OfType<EditReceiptViewController>().First()), "editorViewController");

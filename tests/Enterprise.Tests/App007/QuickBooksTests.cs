@@ -268,7 +268,7 @@ namespace Enterprise.Tests.App007
 
         /// <summary>
         /// Sends the receipt as the send method does: in the window, opened with no type saved and so showing Bill,
-        /// the person clicks the transaction type's cell (and the import box when <paramref name="import"/>),
+        /// the person clicks the transaction type's cell (and the import box when it is not as <paramref name="import"/> says),
         /// connects when signed out and signs in again whenever the login window asks; then waits for the upload
         /// sheet (and the import after it) to end.
         /// </summary>
@@ -288,9 +288,10 @@ namespace Enterprise.Tests.App007
             app.OnMain(() =>
             {
                 Headless.Click(types, types.Cells.Single(c => ((NSActionCell)c).Action.Name == kind.ToLowerInvariant() + "ButtonTapped:"));
-                if (import)
+                var importBox = AppFixture.Button(window.ContentView, "importButtonTapped:");
+                if ((importBox.State == NSCellStateValue.On) != import)
                 {
-                    Headless.Click(AppFixture.Button(window.ContentView, "importButtonTapped:"));
+                    Headless.Click(importBox);
                 }
             });
             // A radio matrix: the clicked cell alone is on.
