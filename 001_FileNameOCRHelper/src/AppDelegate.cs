@@ -273,8 +273,8 @@ namespace FileNameOCRHelper
             dateInfo.SetValueForKey (new NSNumber (data.DateInfo.Width), new NSString ("width"));
             dateInfo.SetValueForKey (new NSNumber (data.DateInfo.Height), new NSString ("height"));
             // Formatted as yyyyMMdd in the invariant culture, so 3 March 2024 becomes "20240303".
-            // A null DateTime passes a null string to the NSString constructor.
-            dateInfo.SetValueForKey (new NSString (data.DateInfo.DateTime?.ToString("yyyyMMdd", CultureInfo.InvariantCulture)), new NSString ("value"));
+            // A null DateTime gives an empty string.
+            dateInfo.SetValueForKey (new NSString (data.DateInfo.DateTime?.ToString("yyyyMMdd", CultureInfo.InvariantCulture) ?? string.Empty), new NSString ("value"));
 
             list.Add (dateInfo);
 
