@@ -125,7 +125,7 @@ namespace QifUtility
                     category += ":" + subcategory;
                 }
                 // The 40-character limit applies to the joined category and subcategory.
-                return $"L[{(category.Length < 40 ? category : category.Substring(0, 40))}]";
+                return $"L{(category.Length < 40 ? category : category.Substring(0, 40))}";
             }
             return string.Empty;
         }

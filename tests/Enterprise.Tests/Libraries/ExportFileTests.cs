@@ -40,8 +40,8 @@ namespace Enterprise.Tests.Libraries
             new QifWriter().Write(path, new[] { Receipt(12.5m), Receipt(-3m) }, true, "Wallet", "Cash");
 
             Assert.Equal(new[] { "!Account", "NWallet", "TCash", "^", "!Type:Cash",
-                "D3/7/2020", "T-12.50", "PACME", "Mchanged", "L[Meals_Food:Lunch]", "^",
-                "D3/7/2020", "T3.00", "PACME", "Mchanged", "L[Meals_Food:Lunch]", "^" }, File.ReadAllLines(path));
+                "D3/7/2020", "T-12.50", "PACME", "Mchanged", "LMeals_Food:Lunch", "^",
+                "D3/7/2020", "T3.00", "PACME", "Mchanged", "LMeals_Food:Lunch", "^" }, File.ReadAllLines(path));
 
             File.AppendAllLines(path, new[] { "!Type:Cat", "NOffice", "D", "^", "NMeals", "^",
                 "!Option:AutoSwitch", "!Account", "NVisa", "TCCard", "^", "NSavings", "TBank", "^", "!Clear:AutoSwitch" });
