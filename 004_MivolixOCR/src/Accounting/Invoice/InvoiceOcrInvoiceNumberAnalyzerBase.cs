@@ -192,6 +192,10 @@ namespace Mivolix.OCR.Accounting.Invoice
                                 //下方向から値を検索
                                 result = OcrHelper.SearchUnderKeyword(interData.ocredObjectList, UpperKeyword, InvoiceNoExpressionList, IgnoreListforWordList, 2, interData.OcredString);
                             }
+                            if (!string.IsNullOrEmpty(result?.Value))
+                            {
+                                break;
+                            }
                         }
                     }
                 }
@@ -326,7 +330,7 @@ namespace Mivolix.OCR.Accounting.Invoice
             OcredObject result = null;
             // The delegate returns true only once a value is found, so keyword matches keep being
             // tried until one yields a value beside or below it.
-            OcrHelper.SearchString(ocredstring, searchKeywordlist, IgnoreListforWordList, true, 0, (ref CFoundObject canInfo) =>
+            OcrHelper.SearchString(ocredstring, searchKeywordlist, searchIgnoreKeywordList, true, 0, (ref CFoundObject canInfo) =>
             {
                 //座標の更新
                 var keywordObj = canInfo.OcredObj;
