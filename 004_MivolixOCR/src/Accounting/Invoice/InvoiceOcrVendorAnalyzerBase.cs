@@ -409,7 +409,7 @@ namespace Mivolix.OCR.Accounting.Invoice
                                 else
                                 {
                                     existOtherLine = true;      // 他の行が存在する
-                                    return b.Top - b.Top;
+                                    return a.Top - b.Top;
                                 }
                             });
 
@@ -577,8 +577,7 @@ namespace Mivolix.OCR.Accounting.Invoice
                 multiLineFoundVendor.UpdateOcredObjectRect(interData.ChrInfoList);
                 var vendorName = CandicateVendorsRow[multiLineFoundVendor.KeywordIndex];
 
-                // The result holds the escaped form of the dictionary name, not the raw spelling.
-                vendorName = OcrHelper.ExcapeExpressionString(vendorName);
+                // The result holds the raw spelling of the dictionary name.
 
                 OcredObject tmp = new OcredObject()
                 {
