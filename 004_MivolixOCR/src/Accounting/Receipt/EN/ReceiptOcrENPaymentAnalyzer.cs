@@ -186,13 +186,18 @@ namespace Mivolix.OCR.Accounting.Receipt.EN
         }
 
         /// <summary>
-        /// Tax_GST, Tax_HST, Tax_PST, Tax_QST and Tax_Other are not cleared here, so values from an
-        /// earlier receipt remain unless a step sets them again.
+        /// Tax_GST, Tax_HST, Tax_PST, Tax_QST and Tax_Other are cleared here as well, so no values
+        /// from an earlier receipt remain.
         /// </summary>
         public virtual void Clean()
         {
             SubTotal = null;
             Tax = null;
+            Tax_GST = null;
+            Tax_HST = null;
+            Tax_PST = null;
+            Tax_QST = null;
+            Tax_Other = null;
             Currency = null;
             CardType = null;
             Change = null;
@@ -314,7 +319,7 @@ namespace Mivolix.OCR.Accounting.Receipt.EN
             // A trailing minus, as in "4.50-", marks a credit, so the value becomes "-4.50".
             if (Regex.IsMatch(normalizedString, @"[\,\.]\d{1,2}\-"))
             {
-                Regex reg = new Regex(@"\d{1,4}[\,\.]\d{1,2}");
+                Regex reg = new Regex(@"\d{1,4}(?:,\d{3})*[\,\.]\d{1,2}");
                 Match match = reg.Match(found.OcredObj.Value);
                 if (match.Success)
                 {
