@@ -123,7 +123,7 @@ namespace Mivolix.OCR.Accounting.Receipt.EN
             dateString = dateString.ToLowerInvariant().Replace("june", "Jun");
             dateString = dateString.ToLowerInvariant().Replace("j0n", "Jun");
             dateString = dateString.ToLowerInvariant().Replace("ju1y", "Jul");
-            dateString = dateString.ToLowerInvariant().Replace("august", "Aug");
+            dateString = dateString.ToLowerInvariant().Replace("augu5t", "Aug");
             dateString = dateString.ToLowerInvariant().Replace("5eptem8er", "Sep");
             dateString = dateString.ToLowerInvariant().Replace("00t08er", "Oct");
             dateString = dateString.ToLowerInvariant().Replace("n0vem8er", "Nov");
@@ -390,7 +390,7 @@ namespace Mivolix.OCR.Accounting.Receipt.EN
             // 2000-01-01, so any valid date is newer.
             DateTime? mostOldTime = new DateTime? (new DateTime(2000, 01, 01));
             if (bUseMostOldTime)
-                mostOldTime = DateTime.Today;
+                mostOldTime = DateTime.Now;
 
             // Only the oldest-date mode tries the date-plus-time patterns first. If none of them
             // validates, the plain date patterns below are used.
@@ -419,7 +419,7 @@ namespace Mivolix.OCR.Accounting.Receipt.EN
             {
                 mostOldTime = new DateTime?(new DateTime(2000, 01, 01));
                 if (bUseMostOldTime)
-                    mostOldTime = DateTime.Today;
+                    mostOldTime = DateTime.Now;
 
                 OcrHelper.SearchString(ocredString, SearchDateList, null, true, 0,
                     (ref CFoundObject canInfo) =>
@@ -665,12 +665,12 @@ namespace Mivolix.OCR.Accounting.Receipt.EN
                 DateTime result;
 
                 // Cultures are tried in a fixed order: month-first en-US, then fr-CA, then
-                // day-first fr-FR. A result that is today or later is rejected so the next culture
+                // day-first fr-FR. A result that is after today is rejected so the next culture
                 // can try. For example, "13/05/2016" fails as en-US and is read as 13 May by
                 // fr-FR.
                 if (DateTime.TryParse(date, new CultureInfo("en-US"), DateTimeStyles.AssumeLocal, out result))
                 {
-                    if (result < DateTime.Today)
+                    if (result < DateTime.Today.AddDays(1))
                     {
                         return result;
                     }
@@ -678,7 +678,7 @@ namespace Mivolix.OCR.Accounting.Receipt.EN
 
                 if (DateTime.TryParse(date, new CultureInfo("fr-CA"), DateTimeStyles.AssumeLocal, out result))
                 {
-                    if (result < DateTime.Today)
+                    if (result < DateTime.Today.AddDays(1))
                     {
                         return result;
                     }
@@ -686,7 +686,7 @@ namespace Mivolix.OCR.Accounting.Receipt.EN
 
                 if (DateTime.TryParse(date, new CultureInfo("fr-FR"), DateTimeStyles.AssumeLocal, out result))
                 {
-                    if (result < DateTime.Today)
+                    if (result < DateTime.Today.AddDays(1))
                     {
                         return result;
                     }
@@ -705,7 +705,7 @@ namespace Mivolix.OCR.Accounting.Receipt.EN
             {
             }
 
-            // Null means no culture gave a date before today, or parsing threw.
+            // Null means no culture gave a date on or before today, or parsing threw.
             return null;
         }
         #endregion
