@@ -70,11 +70,14 @@ namespace Mivolix.OCR.Accounting.Receipt.EN
             if ( null != found )
             {
                 amountObj = Parent.SearchPrice(found.OcredObj);
-                // Change is stored as a positive value even when the receipt prints it negative,
-                // so "CHANGE -3.50" gives 3.50.
-                amountObj.Amount = Math.Abs(amountObj.Amount);
-                OcredObject obj = amountObj;
-                this.Parent.OcredData.UpdateOcredObjectRect(obj);
+                if ( null != amountObj )
+                {
+                    // Change is stored as a positive value even when the receipt prints it negative,
+                    // so "CHANGE -3.50" gives 3.50.
+                    amountObj.Amount = Math.Abs(amountObj.Amount);
+                    OcredObject obj = amountObj;
+                    this.Parent.OcredData.UpdateOcredObjectRect(obj);
+                }
             }
 
             Parent.Change = amountObj;
