@@ -236,7 +236,7 @@ namespace Mivolix.OCR.Accounting.Receipt.EN
         {
             // Requires a price in the form d.dd, allowing single spaces around the point, as well
             // as a value over one dollar. For example "VISA 12 . 3 4 " passes.
-            return System.Text.RegularExpressions.Regex.IsMatch(canInfo.OcredObj.Value, ".*\\d[ ]?[.][ ]?\\d[ ]?\\d[\\b .]") && this.Parent.IsFoundValueOverOneDoller(canInfo.OcredObj);
+            return System.Text.RegularExpressions.Regex.IsMatch(canInfo.OcredObj.Value, ".*\\d[ ]?[.][ ]?\\d[ ]?\\d(?:\\b|[ .])") && this.Parent.IsFoundValueOverOneDoller(canInfo.OcredObj);
         }
 
         private bool IsValidCardNamePriceCandidate(ref CFoundObject canInfo)
