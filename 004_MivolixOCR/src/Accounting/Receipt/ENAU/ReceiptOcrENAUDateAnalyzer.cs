@@ -258,9 +258,9 @@ namespace Mivolix.OCR.Accounting.Receipt.ENAU
 			try
 			{
 				DateTime tmpDateTime;
-				// The en-AT culture decides day/month order here. A date that is not strictly
-				// before today, including a future date misread by OCR, is rejected.
-				if (DateTime.TryParse(date, new CultureInfo("en-AT"), DateTimeStyles.AssumeLocal, out tmpDateTime) && tmpDateTime < DateTime.Today)
+				// The en-AT culture decides day/month order here. A date after today, including a
+				// future date misread by OCR, is rejected.
+				if (DateTime.TryParse(date, new CultureInfo("en-AT"), DateTimeStyles.AssumeLocal, out tmpDateTime) && tmpDateTime.Date <= DateTime.Today)
 				{
 					result = new DateTime?(tmpDateTime);
 					return result;
