@@ -320,8 +320,8 @@ namespace Mivolix.OCR.Accounting.Receipt.ENAU
                         // so the else branch runs.
                         if (result.Amount - Parent.Change?.Amount > decimal.Zero)
                         {
-                            if (Parent.PaymentMethod.PaymentMethod == PaymentMethodOcredObject.EnumPaymentMethod.eCash
-                                || Parent.PaymentMethod.PaymentMethod == PaymentMethodOcredObject.EnumPaymentMethod.eDebit)
+                            if (Parent.PaymentMethod?.PaymentMethod == PaymentMethodOcredObject.EnumPaymentMethod.eCash
+                                || Parent.PaymentMethod?.PaymentMethod == PaymentMethodOcredObject.EnumPaymentMethod.eDebit)
                             {
                                 result.Amount -= Parent.Change?.Amount ?? decimal.Zero;
                                 result.Value = result.Amount.ToString(System.Globalization.CultureInfo.InvariantCulture);
