@@ -126,7 +126,8 @@ namespace Mivolix.OCR.Accounting.Receipt.ENCA
                 }
                 else// '-'EXIST
                 {
-                    rPrice = rPrice.Insert(rPrice.Length - 1, ".");
+                    rPrice = "-" + rPrice.Replace("-", "");
+                    rPrice = rPrice.Insert(rPrice.Length - 2, ".");
                 }
 
                 res.OcredObj.AdjustReliability(-20, "Dot Not Found  in price string");
