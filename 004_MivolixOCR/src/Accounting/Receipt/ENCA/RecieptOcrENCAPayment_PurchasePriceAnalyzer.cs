@@ -40,7 +40,7 @@ namespace Mivolix.OCR.Accounting.Receipt.ENCA
                                             // A candidate needs a decimal with two digits after
                                             // the point, allowing OCR spaces such as "12 . 3 4",
                                             // and a value over one dollar.
-                                            return Regex.IsMatch(canInfo.OcredObj.Value, @".*\d[ ]?[.][ ]?\d[ ]?\d[\b .]")
+                                            return Regex.IsMatch(canInfo.OcredObj.Value, @".*\d[ ]?[.][ ]?\d[ ]?\d(?:\b|[ .])")
                                                 && Parent.IsFoundValueOverOneDoller(canInfo.OcredObj);
                                         }
                                         );
