@@ -199,8 +199,7 @@ namespace Mivolix.OCR.Accounting.Receipt.ENCA
                 lastTax = currentTax;
             }
             // If the running sum differs from the stored parts, the parts are dropped and the
-            // whole amount is kept as HST. For example, when GST and PST were both 1.00,
-            // AddTaxValue kept 1.00, not 2.00, so the sum is 1.00 against parts of 2.00.
+            // whole amount is kept as HST.
             if ((lastTax?.Amount ?? decimal.Zero)
                 != ((Parent.Tax_HST?.Amount ?? decimal.Zero)
                     + (Parent.Tax_GST?.Amount ?? decimal.Zero)
@@ -244,21 +243,18 @@ namespace Mivolix.OCR.Accounting.Receipt.ENCA
             if (Parent?.Tax?.Amount != null)
             {
                 Parent.Tax.Value = lastTax?.Amount.ToString();
-                // Because of operator precedence, "a + b ?? 0 + c ..." groups as "(a + b) ?? (0 +
-                // c ...)". If HST or GST reliability is null, the PST, QST and Other terms are
-                // used instead.
-                Parent.Tax.AdjustReliability(Parent.Tax_HST?.Reliability + Parent.Tax_GST?.Reliability
-                    ?? 0 + Parent.Tax_PST?.Reliability
-                    ?? 0 + Parent.Tax_QST?.Reliability
-                    ?? 0 + Parent.Tax_Other?.Reliability
-                    ?? 0, "Concat releabilith");
+                // Each missing tax part counts as zero reliability in the sum.
+                Parent.Tax.AdjustReliability((Parent.Tax_HST?.Reliability ?? 0) + (Parent.Tax_GST?.Reliability
+                    ?? 0) + (Parent.Tax_PST?.Reliability
+                    ?? 0) + (Parent.Tax_QST?.Reliability
+                    ?? 0) + (Parent.Tax_Other?.Reliability
+                    ?? 0), "Concat releabilith");
             }
             return lastTax != null;
         }
 
         /// <summary>
-        /// Adds Price into result and sets the currency to CAD each time. An amount equal to the
-        /// running total is skipped entirely, so two taxes of the same value count once.
+        /// Adds Price into result and sets the currency to CAD each time.
         /// </summary>
         protected virtual void AddTaxValue(ref AmountOcredObject result, AmountOcredObject Price)
         {
@@ -271,22 +267,19 @@ namespace Mivolix.OCR.Accounting.Receipt.ENCA
                 result.Value = result.Amount.ToString(CultureInfo.InvariantCulture);
                 return;
             }
-            if (result.Amount != Price.Amount)
-            {
-                result.Amount += Price.Amount;
-                result.Value = result.Amount.ToString(CultureInfo.InvariantCulture);
+            result.Amount += Price.Amount;
+            result.Value = result.Amount.ToString(CultureInfo.InvariantCulture);
 
-                // The span grows only when the gap between the two text ranges is under 30.
-                // Otherwise the position is reset, because one rectangle cannot cover both.
-                if (Math.Max(result.Begin, Price.Begin) - Math.Min(result.End, Price.End) < 30)
-                {
-                    result.Begin = Math.Min(result.Begin, Price.Begin);
-                    result.End = Math.Max(result.End, Price.End);
-                }
-                else
-                {
-                    result.ResetRectInfo();
-                }
+            // The span grows only when the gap between the two text ranges is under 30.
+            // Otherwise the position is reset, because one rectangle cannot cover both.
+            if (Math.Max(result.Begin, Price.Begin) - Math.Min(result.End, Price.End) < 30)
+            {
+                result.Begin = Math.Min(result.Begin, Price.Begin);
+                result.End = Math.Max(result.End, Price.End);
+            }
+            else
+            {
+                result.ResetRectInfo();
             }
 
         }
