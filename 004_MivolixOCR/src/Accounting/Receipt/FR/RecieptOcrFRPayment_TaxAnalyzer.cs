@@ -13,7 +13,7 @@ namespace Mivolix.OCR.Accounting.Receipt.FR
             get
             {
                 return base.SearchTaxList.Concat(new string[] {
-                    @"(\d{1-2}})\s*%.*" + Parent.PRICE_EXPRESSION_FORTAX, @"[TI]AX[\d].*" + Parent.PRICE_EXPRESSION_FORTAX,@"\b[TI]AX.*\b" + Parent.PRICE_EXPRESSION_FORTAX
+                    @"(\d{1,2})\s*%.*" + Parent.PRICE_EXPRESSION_FORTAX, @"[TI]AX[\d].*" + Parent.PRICE_EXPRESSION_FORTAX,@"\b[TI]AX.*\b" + Parent.PRICE_EXPRESSION_FORTAX
                 }).ToArray();
             }
         }
