@@ -389,6 +389,7 @@ namespace Mivolix.OCR.FileName_Directory
 
             //Get file name search list
             List<string> serachList = strFileNameList.ToList();
+            List<string> nameList = new List<string>(serachList);
 
             //User's keyword
 
@@ -406,6 +407,7 @@ namespace Mivolix.OCR.FileName_Directory
                         keyword_extracted = keyword.Substring( 0, keyword.IndexOf("_") );
                     }
                     serachList.Add( OcrHelper.ExcapeExpressionString(keyword_extracted) );
+                    nameList.Add( keyword_extracted );
                 }
             }
             var foundObject = OcrHelper.SearchStrings(ocredString, serachList.ToArray(),
@@ -416,7 +418,7 @@ namespace Mivolix.OCR.FileName_Directory
                 var obj = item.OcredObj;
                 // KeywordIndex indexes the search list, so the found object gets the listed word
                 // rather than the matched text.
-                obj.Value = serachList.ToArray().ElementAt(item.KeywordIndex);
+                obj.Value = nameList.ElementAt(item.KeywordIndex);
 
                 charInfoList.UpdateOcredObjectRect(obj);
                 // The same word found twice is added only once when Contains compares by value.
