@@ -108,7 +108,7 @@ namespace Mivolix.OCR.FileName_Directory
                 string ret = @"(January|February|March|April|May|June|July|August|September|October|November|December|Jan|Feb|Mar|Apr|May|Jun|Jul|Aug|Sep|Oct|Nov|Dec";
                 if (Languages.Contains(OCRLanguage.LANG_ARA))
                 {
-                    ret += @"|يناير|فبراير|مارس|أبريل|مايو|يونيو|يوليو|أغسطس|سبتمبر|أكتوبر|نوفمبر|ديسمبر|";
+                    ret += @"|يناير|فبراير|مارس|أبريل|مايو|يونيو|يوليو|أغسطس|سبتمبر|أكتوبر|نوفمبر|ديسمبر";
                 }
                 if (Languages.Contains(OCRLanguage.LANG_CZH))
                 {
@@ -124,7 +124,7 @@ namespace Mivolix.OCR.FileName_Directory
                 }
                 if (Languages.Contains(OCRLanguage.LANG_GRE))
                 {
-                    ret += @"|Δεκέμβριος|Φεβρουάριος|Μάρτιος|Απριλίου|Μάιος|Ιούνιος|Ιούλιος|Αύγουστος|Σεπτέμβριος|Οκτώβριος|Νοέμβριος|Δεκέμβριος|Ιαν|Φεβ|Μαρ|Απρ|Μαϊ|Ιούνιος|Ιούλιος|Αύγουστος|Σεπτέμβριος|Οκτώβριος|Νοέμβριος|Δεκέμβριος|";
+                    ret += @"|Δεκέμβριος|Φεβρουάριος|Μάρτιος|Απριλίου|Μάιος|Ιούνιος|Ιούλιος|Αύγουστος|Σεπτέμβριος|Οκτώβριος|Νοέμβριος|Δεκέμβριος|Ιαν|Φεβ|Μαρ|Απρ|Μαϊ|Ιούνιος|Ιούλιος|Αύγουστος|Σεπτέμβριος|Οκτώβριος|Νοέμβριος|Δεκέμβριος";
                 }
                 if (Languages.Contains(OCRLanguage.LANG_SPA))
                 {
@@ -140,7 +140,7 @@ namespace Mivolix.OCR.FileName_Directory
                 }
                 if (Languages.Contains(OCRLanguage.LANG_HEB))
                 {
-                    ret += @"|ינואר|פברואר|מרץ|אפריל|מאי|יוני|יולי|באוגוסט|ספטמבר|אוקטובר|נובמבר|דצמבר|ינו|פבר|מרץ|אפר|מאי|יונ|יול|אוג|ספט|אוק|נוב|דצמבר|";
+                    ret += @"|ינואר|פברואר|מרץ|אפריל|מאי|יוני|יולי|באוגוסט|ספטמבר|אוקטובר|נובמבר|דצמבר|ינו|פבר|מרץ|אפר|מאי|יונ|יול|אוג|ספט|אוק|נוב|דצמבר";
                 }
                 if (Languages.Contains(OCRLanguage.LANG_HUN))
                 {
@@ -184,7 +184,7 @@ namespace Mivolix.OCR.FileName_Directory
                 }
                 if (Languages.Contains(OCRLanguage.LANG_TUR))
                 {
-                    ret += @"|Ocak|Şubat|Mart|Nisan|Mayıs|Haziran|Temmuz|Ağustos|Eylül|Ekim|Kasım|AralıkJan|Şubat|Mart|Nisan|Mayıs|Haziran|Temmuz|Ağustos|Eylül|Ekim|Kasım|Aralık|";
+                    ret += @"|Ocak|Şubat|Mart|Nisan|Mayıs|Haziran|Temmuz|Ağustos|Eylül|Ekim|Kasım|AralıkJan|Şubat|Mart|Nisan|Mayıs|Haziran|Temmuz|Ağustos|Eylül|Ekim|Kasım|Aralık";
                 }
                 if (Languages.Contains(OCRLanguage.LANG_UKR))
                 {
@@ -196,7 +196,7 @@ namespace Mivolix.OCR.FileName_Directory
                 }
                 if (Languages.Contains(OCRLanguage.LANG_MLY))
                 {
-                    ret += @"|Januari|Februari|March|April|May|Jun|Julai|Ogos|September|Oktober|November||Jan|Feb|Mar|April|May|Jun|Julai|Ogos|September|Oktober|Nov|Disember";
+                    ret += @"|Januari|Februari|March|April|May|Jun|Julai|Ogos|September|Oktober|November|Jan|Feb|Mar|April|May|Jun|Julai|Ogos|September|Oktober|Nov|Disember";
                 }
                 if (Languages.Contains(OCRLanguage.LANG_POR))
                 {
@@ -227,7 +227,7 @@ namespace Mivolix.OCR.FileName_Directory
                         jp.DateTimeFormat.Calendar = c;
                         foreach (int eraNo in c.Eras)
                         {
-                            strDateList.Add(strDateIgnore + @"\b" + jp.DateTimeFormat.GetEraName(eraNo) + @"( ?){4}\d( ?){2}\d( ?){4}年( ?){4}" + NumberMonth + @"( ?){4}月( ?){4}" + NumberDay + @"( ?){4}日");
+                            strDateList.Add(strDateIgnore + @"\b" + jp.DateTimeFormat.GetEraName(eraNo) + @"( ?){4}(\d( ?){2})?\d( ?){4}年( ?){4}" + NumberMonth + @"( ?){4}月( ?){4}" + NumberDay + @"( ?){4}日");
                             strDateList.Add(strDateIgnore + @"\b" + jp.DateTimeFormat.GetEraName(eraNo) + @"( ?){4}元( ?){4}年( ?){4}" + NumberMonth + @"( ?){4}月( ?){4}" + NumberDay + @"( ?){4}日");
                         }
 
