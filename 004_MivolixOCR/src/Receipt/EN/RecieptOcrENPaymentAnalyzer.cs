@@ -135,10 +135,15 @@ namespace Mivolix.OCR.Receipt.EN
 
 		public virtual void Clean()
 		{
-			// Tax_GST, Tax_HST, Tax_PST, Tax_QST, Tax_Other and OcredData are not cleared here, so
-			// values from an earlier run stay until they are overwritten.
+			// OcredData is not cleared here, so the value from an earlier run stays until it is
+			// overwritten.
 			this.SubTotal = null;
 			this.Tax = null;
+			this.Tax_GST = null;
+			this.Tax_HST = null;
+			this.Tax_PST = null;
+			this.Tax_QST = null;
+			this.Tax_Other = null;
 			this.Currency = null;
 			this.CardType = null;
 			this.Change = null;
