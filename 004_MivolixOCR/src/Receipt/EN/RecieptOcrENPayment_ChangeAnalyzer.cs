@@ -42,11 +42,13 @@ namespace Mivolix.OCR.Receipt.EN {
             AmountOcredObject price = null;
             if (foundObj != null) {
                 price = this.Parent.SearchPrice(foundObj.OcredObj);
-                // Change is always stored as a positive amount, since some receipts print it with
-                // a minus sign.
-                price.Amount = Math.Abs(price.Amount);
-                OcredObject tmp = price;
-                this.Parent.OcredData.UpdateOcredObjectRect(ref tmp);
+                if (price != null) {
+                    // Change is always stored as a positive amount, since some receipts print it with
+                    // a minus sign.
+                    price.Amount = Math.Abs(price.Amount);
+                    OcredObject tmp = price;
+                    this.Parent.OcredData.UpdateOcredObjectRect(ref tmp);
+                }
             }
 
             this.Parent.Change = price;
