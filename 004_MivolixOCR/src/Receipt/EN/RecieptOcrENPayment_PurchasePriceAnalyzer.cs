@@ -133,7 +133,7 @@ namespace Mivolix.OCR.Receipt.EN {
         private bool ValidatePaymentMethodCandidate(ref CFoundObject canInfo) {
             // Requires digits, a dot and two more digits, allowing single OCR spaces, e.g. 12 . 3
             // 4, before the one-dollar check.
-            if (Regex.IsMatch(canInfo.OcredObj.Value, ".*\\d[ ]?[.][ ]?\\d[ ]?\\d[\\b .]") && Parent.IsFoundValueOverOneDoller(canInfo.OcredObj)) {
+            if (Regex.IsMatch(canInfo.OcredObj.Value, ".*\\d[ ]?[.][ ]?\\d[ ]?\\d(?:\\b|[ .])") && Parent.IsFoundValueOverOneDoller(canInfo.OcredObj)) {
                 return true;
             }
             return false;
