@@ -123,10 +123,9 @@ namespace Mivolix.OCR.Receipt.ENCA
             else if (dotIndex == -1 && strTarget.Length > 2)
             {
                 //last 2 number must be decimal if not found decimal point.
-                if (strTarget.IndexOf("-") == -1)
-                { strTarget = strTarget.Insert(strTarget.Length - 2, "."); }
-                else
-                { strTarget = strTarget.Insert(strTarget.Length - 1, "."); }
+                if (strTarget.EndsWith("-"))
+                { strTarget = "-" + strTarget.TrimEnd('-'); }
+                strTarget = strTarget.Insert(strTarget.Length - 2, ".");
 
                 foundCandidate.OcredObj.AdjustReliability(-20d, "Dot Not Found  in price string");
             }
