@@ -32,7 +32,7 @@ namespace Mivolix.OCR.Receipt.ENCA
                 };
 
                 foundPurchaseString = OcrHelper.SearchString(Parent.OcredString, searchList, IgnorePaymentMethodList, false, 0, delegate (ref CFoundObject canInfo) {
-                    return (Regex.IsMatch(canInfo.OcredObj.Value, @".*\d[ ]?[.][ ]?\d[ ]?\d[\b .]") && Parent.IsFoundValueOverOneDoller(canInfo.OcredObj));
+                    return (Regex.IsMatch(canInfo.OcredObj.Value, @".*\d[ ]?[.][ ]?\d[ ]?\d(?:\b|[ .])") && Parent.IsFoundValueOverOneDoller(canInfo.OcredObj));
                 });
 
                 // For card payments with no hit, the first pattern is swapped for a price after
