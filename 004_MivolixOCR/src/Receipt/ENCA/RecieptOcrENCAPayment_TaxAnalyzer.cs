@@ -235,7 +235,7 @@ namespace Mivolix.OCR.Receipt.ENCA
 
 
             AmountOcredObject pOther = null;
-            foundObj = OcrHelper.SearchString(Parent.OcredString, SearchOtherTaxList, null);
+            foundObj = OcrHelper.SearchString(Parent.OcredString, SearchOtherTaxList, IgnoreOtherTaxList);
             if (foundObj != null)
             {
                 pOther = Parent.SearchPrice(foundObj.OcredObj);
