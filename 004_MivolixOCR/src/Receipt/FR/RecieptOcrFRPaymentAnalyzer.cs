@@ -121,7 +121,7 @@ namespace Mivolix.OCR.Receipt.FR
                 }
                 else
                 {
-                    sPrice = sPrice.Insert(sPrice.Length - 1, ".");
+                    sPrice = sPrice.Insert(sPrice.Length - 2, ".");
                 }
                 foundObj.OcredObj.AdjustReliability(-20, "Dot Not Found  in price string");
             }
