@@ -51,16 +51,16 @@ namespace Mivolix.OCR
                 }
 
                 // Update r arrays
-                r[0] = ((r[0] << 1) | 1) & mask[text[j]];
                 if (distance > 0)
                 {
+                    r[0] = ((r[0] << 1) | 1) & mask[text[j]];
                     for (var i = 1; i < distance; ++i)
                     {
                         // Row i combines row i-1 from the previous column (as is and shifted), row
                         // i-1 from this column (shifted), and its own exact-step extension.
                         ulong where_left_bit_exists = old_r[i - 1];
-                        ulong deletion = where_left_bit_exists << 1;
-                        ulong replace = r[i - 1] << 1;
+                        ulong deletion = (where_left_bit_exists << 1) | 1;
+                        ulong replace = (r[i - 1] << 1) | 1;
                         ulong insertion = ((old_r[i] << 1) | 1) & mask[text[j]];
                         r[i] = where_left_bit_exists | replace | deletion | insertion;
                     }
