@@ -170,6 +170,10 @@ namespace ReceiptDB
                             updatePageNumber[x.value.Id] = x.value.PageNumber - 1;
                         }
                     }
+                    if (removePageNumber == -1)
+                    {
+                        return null;
+                    }
                     // Later pages are renumbered before the row is deleted; both use the ids
                     // gathered above.
                     ImageTableManager.UpdatePageNumber(Connection, updatePageNumber);
