@@ -59,7 +59,7 @@ namespace DralaNia.QuickBooks
                     return string.Empty;
                 }
 
-                return (string)obj_["Fault"]["Error"][0]["Message"];
+                return (string)obj_.SelectToken("Fault.Error[0].Message") ?? string.Empty;
             }
         }
 
