@@ -200,11 +200,11 @@ namespace ScanManagerReceipt.ApplicationSetting
             process.CancelToken = cts;
             process.ButtonState();
             progress_ = new MYOBProcessImportCategoryController(dataBase_);
+            bool imported = false;
             try
             {
-                // Exceptions from the import are swallowed, so the window closes and reports OK
-                // even when the import failed or was cancelled.
-                await progress_.Import(cts);
+                // A failed or cancelled import keeps the window open; the import shows its error.
+                imported = await progress_.Import(cts);
             }
             catch (Exception e)
             {
@@ -224,7 +224,12 @@ namespace ScanManagerReceipt.ApplicationSetting
             label.AlphaValue = 1.0f;
             button.AlphaValue = 1.0f;
 
-            // Code 1 tells the caller of openWindow that the import path was taken.
+            if (!imported)
+            {
+                return;
+            }
+
+            // Code 1 tells the caller of openWindow that the import finished.
             NSApplication.SharedApplication.StopModalWithCode(1);// (OK);
             Window.Close();
         }
