@@ -613,6 +613,8 @@ namespace ScanManagerReceipt.ApplicationSetting
             /// Holds top-level categories only. Subcategories are never cached here.
             /// </summary>
             private List<TableRecord> records = new List<TableRecord>();
+            // Items handed to the outline view are kept here so they stay alive while it uses them.
+            private List<NSObject> childItems = new List<NSObject>();
 
             public event EventHandler onSelectionChanged;
             public List<TableRecord> Records
@@ -682,6 +684,7 @@ namespace ScanManagerReceipt.ApplicationSetting
                     NSDictionary product = new NSMutableDictionary();
                     product.SetValueForKey(new NSString(records[(int)childIndex].label), new NSString("itemLabel"));
                     product.SetValueForKey(new NSNumber(records[(int)childIndex].isSelected), new NSString("showOrNot"));
+                    childItems.Add(product);
                     return product;
                 }
                 else
@@ -706,6 +709,7 @@ namespace ScanManagerReceipt.ApplicationSetting
                     // Only child rows get a "parentId" key. SetObjectValue and ItemExpandable test
                     // it for null to tell a child from a top-level category.
                     tax.SetValueForKey(new NSNumber(subrecords[(int)childIndex].parentID), new NSString("parentId"));
+                    childItems.Add(tax);
                     return tax;
                 }
             }
