@@ -10,7 +10,7 @@ namespace ScanManagerReceipt.ApplicationSetting
 {
 	/// <summary>
 	/// Modal company picker; the value passed to StopModalWithCode is what openWindow returns, 1
-	/// after an import attempt and 0 on cancel.
+	/// after a completed import and 0 on cancel.
 	/// </summary>
 	[Register("SelectCompanyWindowController")]
 	public class SelectCompanyWindowController : NSWindowController
@@ -211,12 +211,13 @@ namespace ScanManagerReceipt.ApplicationSetting
             importlabel.Hidden = false;
             progressbutton.StartAnimation(this);
 
-            // Any exception from the import is swallowed, so the controls are restored and the
-            // window still ends the modal session with 1, even when the import fails.
+            // If the import fails, the controls are restored and the window stays open, so the
+            // user can retry or cancel; the modal session ends with 1 only after a completed import.
             ProcessImportCategoryController importer = new ProcessImportCategoryController(dataBase_);
+            bool imported = false;
             try
             {
-                await importer.Import();
+                imported = await importer.Import();
             }
             catch (Exception)
             {
@@ -234,6 +235,11 @@ namespace ScanManagerReceipt.ApplicationSetting
             button.AlphaValue = 1f;
             importlabel.Hidden = true;
             progressbutton.StopAnimation(this);
+
+            if (!imported)
+            {
+                return;
+            }
 
             // Modal session is stopped before the window closes, matching the order used in
             // cancelButton.
