@@ -729,7 +729,7 @@ namespace DralaNia.MYOB
             // BalanceDueDate is the day count from the issue date to the due date when both are
             // set; for example, a due date 30 days after the issue date gives 30. When either date
             // is missing, the receipt's own Terms value is used instead.
-            Terms terms = new Terms
+            Terms terms = balanceDue == null ? null : new Terms
             {
                 BalanceDueDate = int.Parse(balanceDue.ToString())
             };
