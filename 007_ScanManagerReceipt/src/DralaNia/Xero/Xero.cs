@@ -77,9 +77,9 @@ namespace DralaNia.Xero
             {
                 if (obj_ == null)
                     return string.Empty;
-                // Takes only the first validation error of the first element; throws if either
+                // Takes only the first validation error of the first element; returns null if either
                 // array is absent or empty.
-                return (string)obj_["Elements"][0]["ValidationErrors"][0]["Message"];
+                return (string)obj_.SelectToken("Elements[0].ValidationErrors[0].Message");
             }
         }
 
