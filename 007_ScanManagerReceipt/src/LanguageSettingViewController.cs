@@ -271,8 +271,8 @@ namespace ScanManagerReceipt
             // again.
             if (currencyPopupButton == null) return;
             NSMenu menu = new NSMenu();
-            // Currencies must be set before the view loads, or this foreach throws on null.
-            foreach (var currency in Currencies)
+            // Until Currencies is set the menu stays empty; the setter rebuilds it.
+            foreach (var currency in Currencies ?? Enumerable.Empty<string>())
             {
                 menu.AddItem(new NSMenuItem { Title = currency });
             }
