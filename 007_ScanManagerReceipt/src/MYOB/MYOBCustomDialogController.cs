@@ -59,8 +59,8 @@ namespace ScanManagerReceipt.MYOB
 			} else {
 
 				// Only one kind of error is present, so the empty list's text is cleared in the
-				// static field too. Height follows the classification count, e.g. 4 gives a field
-				// of 110 and a window of 260.
+				// static field too. Height follows the count of the kind present, e.g. 4 gives a
+				// field of 110 and a window of 260.
 				if (classifiError == 0) {
 					noClassificationError = "";
 				} else {
@@ -69,8 +69,8 @@ namespace ScanManagerReceipt.MYOB
 				classificationInvalidTextField.StringValue =noClassificationError+noBankAccountError;
 
 				classificationInvalidTextField.SetFrameOrigin (new CGPoint (20, 75));
-				classificationInvalidTextField.SetFrameSize (new CGSize (410, 50 + 15 * classifiError));
-				Window.SetContentSize (new CGSize (450,200 + 15 * classifiError));
+				classificationInvalidTextField.SetFrameSize (new CGSize (410, 50 + 15 * (classifiError + BankError)));
+				Window.SetContentSize (new CGSize (450,200 + 15 * (classifiError + BankError)));
 
 			}
 			base.AwakeFromNib ();
