@@ -62,8 +62,8 @@ namespace ScanManagerReceipt.MYOB
         }
 
         /// <summary>
-        /// The serialization constructor does not restore obj_, so a deserialized instance has a
-        /// null Message.
+        /// The serialization constructor does not restore obj_, so a deserialized instance falls
+        /// back to the base Message.
         /// </summary>
         protected MyObUploadException(
         System.Runtime.Serialization.SerializationInfo info,
@@ -76,7 +76,7 @@ namespace ScanManagerReceipt.MYOB
             {
                 JToken errors = obj_?["Errors"];
                 if (errors == null)
-                    return obj_?["Message"].ToString();
+                    return obj_?["Message"]?.ToString() ?? base.Message;
 
                 // The first item with Severity "Error" wins; when no item has that severity, the
                 // raw JSON array is returned.
