@@ -386,7 +386,7 @@ namespace ScanManagerReceipt.MYOB
 
             this.Window.BeginSheet(progress.Window, (a) => { });
             progress.ButtonState();
-            CancellationTokenSource cancelSource = new CancellationTokenSource();
+            CancellationTokenSource cancelSource = source;
             progress.CancelToken = cancelSource;
             progress.OnCancelled+= (object sender, EventArgs e)=>{
                 CloseWindow();
