@@ -292,6 +292,7 @@ namespace ScanManagerReceipt
         static NSBitmapImageRep CreateBitmap(NSImage img, int degrees, BitmapInfo bitmapInfo)
         {
             NSBitmapImageRep ri = null;
+            Exception error = null;
             img.InvokeOnMainThread(() =>
             {
                 try
@@ -353,13 +354,16 @@ namespace ScanManagerReceipt
                     // see the rotated size.
                     bitmapInfo.Size = ri.Size;
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    error = e;
                 }
             });
 
-            // If any step above throws, the exception is swallowed and null is returned. This
-            // includes an unsupported format or color space.
+            // If any step above throws, the exception is rethrown here as the inner exception.
+            // This includes an unsupported format or color space.
+            if (error != null)
+                throw new InvalidOperationException("Could not create the rotated bitmap.", error);
             return ri;
         }
 
