@@ -545,9 +545,9 @@ namespace ScanManagerReceipt
 
 		private ReceiptEventArgs CreateReceiptEventArgs()
 		{
-			// Unlike GetSelectedReceiptList, the indexes here are not bounds-checked. A selected
-			// row beyond the end of ReceiptList throws.
-			return new ReceiptEventArgs(tableViewController.SelectedRows.Select(i => ReceiptList[(int)i]).ToArray());
+			// GetSelectedReceiptList checks the indexes, so a selected row beyond the end of
+			// ReceiptList is skipped.
+			return new ReceiptEventArgs(GetSelectedReceiptList().ToArray());
 		}
 
 		/// <summary>
