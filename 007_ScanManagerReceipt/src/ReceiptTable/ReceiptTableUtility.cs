@@ -84,10 +84,16 @@ namespace ScanManagerReceipt.ReceiptTable
             catch (Exception e)
             {
             }
-            if (IsOSSettingCanadaCurrencty())
-                return "CAD";
-            else if (IsOSSettingAuCurrencty())
-                return "AUD";
+            try
+            {
+                if (IsOSSettingCanadaCurrencty())
+                    return "CAD";
+                else if (IsOSSettingAuCurrencty())
+                    return "AUD";
+            }
+            catch (ArgumentException)
+            {
+            }
             return "USD";
         }
 
