@@ -91,7 +91,7 @@ namespace ScanManagerReceipt
 			if (acceptsOnlyNumber) {
 				// Only the number mode honours blank values; when acceptsBlankInNumber is false an
 				// empty string formats as zero.
-				if (value.ToString () == "" && acceptsBlankInNumber) {
+				if ((value?.ToString () ?? "") == "" && acceptsBlankInNumber) {
 					return "";
 				}
 				
@@ -104,7 +104,7 @@ namespace ScanManagerReceipt
 				numberFormatter.MaximumIntegerDigits = 13;
 				numberFormatter.RoundingMode = NSNumberFormatterRoundingMode.RoundDown;
 				// Unparseable text becomes 0, so "abc" shows as a zero currency amount.
-				var number = parseString (value.ToString());
+				var number = parseString (value?.ToString() ?? "0");
 				// The result is discarded, so the number keeps its fraction and the formatter's
 				// RoundDown mode does the truncation, e.g. 12.349 shows as 12.34.
 				Math.Truncate (number);
