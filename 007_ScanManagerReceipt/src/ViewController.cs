@@ -518,7 +518,7 @@ namespace ScanManagerReceipt
             if (wnd.openWindow(e) == 1)
             {
                 // Check changed documents.
-                if (editReceiptView != null)
+                if (editReceiptView != null && viewMode == ViewMode.Edit)
                 {
                     editReceiptView.SaveChanges();
                     editReceiptView.clearUndoList();
@@ -635,7 +635,7 @@ namespace ScanManagerReceipt
             if (wnd.openWindow(e) == 1)
             {
                 // Check changed documents.
-                if (editReceiptView != null)
+                if (editReceiptView != null && viewMode == ViewMode.Edit)
                 {
                     editReceiptView.SaveChanges();
                     editReceiptView.clearUndoList();
