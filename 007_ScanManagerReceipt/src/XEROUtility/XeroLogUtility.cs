@@ -8,6 +8,7 @@ namespace XEROUtility
 	{
 		static string logDir = $"/Users/{Environment.UserName}/.config/Mivolix/ScanSmart/ReceiptManager/log";
 		static string logPath = Path.Combine(logDir, "xero.log");
+		[ThreadStatic] static bool inHandler;
 
 		public static void WriteLogToFile(string message)
 		{
@@ -38,10 +39,21 @@ namespace XEROUtility
 			{
 				AppDomain.CurrentDomain.FirstChanceException += (o, e) =>
 				{
-					var name = e.Exception.TargetSite.Name;
-					var msg = e.Exception.Message;
-					var text = string.Format("例外が{0}で発生。プログラムは継続します。\r\nエラーメッセージ：{1}", name, msg);
-					File.AppendAllText(logPath, text + Environment.StackTrace + Environment.NewLine + Environment.NewLine);
+					if (inHandler) return;
+					inHandler = true;
+					try
+					{
+						var name = e.Exception.TargetSite?.Name;
+						var msg = e.Exception.Message;
+						var text = string.Format("例外が{0}で発生。プログラムは継続します。\r\nエラーメッセージ：{1}", name, msg);
+						Directory.CreateDirectory(logDir);
+						File.AppendAllText(logPath, text + Environment.StackTrace + Environment.NewLine + Environment.NewLine);
+					}
+					catch { }
+					finally
+					{
+						inHandler = false;
+					}
 				};
 			}
 			catch { }
