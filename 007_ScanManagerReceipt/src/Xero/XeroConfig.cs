@@ -42,7 +42,7 @@ namespace ScanManagerReceipt.Xero
             get
             {
                 var converter = NSUserDefaults.StandardUserDefaults.ValueForKey(new NSString("LastUpdateTime"));
-                if (converter == null)
+                if (converter == null || string.IsNullOrEmpty(converter.ToString()))
                 {
                     return null;
                 }
