@@ -102,6 +102,7 @@ namespace ScanManagerReceipt.Xero
 			if (Receipts == null) 
 			{
 				CloseWindow();
+				return;
 			}
 			try
 			{
@@ -409,8 +410,7 @@ namespace ScanManagerReceipt.Xero
 
             progress.ButtonState();
 			// キャンセルボタン
-			var cancelToken = new CancellationTokenSource();
-			progress.CancelToken = cancelToken;
+			progress.CancelToken = cts;
 
 			progress.OnCancelled += (sender, e) =>
 			{
@@ -420,10 +420,18 @@ namespace ScanManagerReceipt.Xero
 			{
 
                 var helper = new XEROUploadHelper();
-                var authInfo = await helper.Authenticate(ct);
-				// The progress sheet is closed before any branch, so the error alerts are not
-				// stacked under it.
-				progress.Close();
+                var authTask = helper.Authenticate(ct);
+				try
+				{
+					await authTask;
+				}
+				finally
+				{
+					// The progress sheet is closed before any branch, so the error alerts are not
+					// stacked under it.
+					progress.Close();
+				}
+				var authInfo = authTask.Result;
 				if (authInfo == null)
 				{
 					XeroConfig.Instance.AccessToken = string.Empty;
