@@ -245,11 +245,11 @@ namespace ScanManagerReceipt.ApplicationSetting
             process.ButtonState();
             // Kept in a field so the import controller stays referenced while it runs.
             progress = new ScanManagerReceipt.Xero.XeroProcessImportCategoryController(dataBase_);
+            bool imported = false;
             try
             {
-                // Import errors and cancellation are swallowed, so the controls are always
-                // restored and the window still ends with code 1.
-                await progress.Import(c);
+                // A failed or cancelled import keeps the window open; the import shows its error.
+                imported = await progress.Import(c);
             }
             catch (Exception ex)
             {
@@ -267,8 +267,11 @@ namespace ScanManagerReceipt.ApplicationSetting
             disconnectButton.AlphaValue = 1.0f;
             label.AlphaValue = 1.0f;
             button.AlphaValue = 1.0f;
-            // Code 1 ends the modal loop from openWindow and tells the caller an import was
-            // attempted.
+            if (!imported)
+            {
+                return;
+            }
+            // Code 1 ends the modal loop from openWindow and tells the caller the import finished.
             NSApplication.SharedApplication.StopModalWithCode(1);
             this.Window.Close();
         }
