@@ -396,11 +396,17 @@ namespace ScanManagerReceipt.MYOB
             {
                 MyObUploadHelper helper = new MyObUploadHelper();
 
-                OAuth2Info authInfo = await helper.Authenticate(Setting.kClientID, Setting.kClientSecret,ct);
-
-                // The progress sheet closes as soon as authorization returns, before the company
-                // lookup runs.
-                progress.Close();
+                OAuth2Info authInfo;
+                try
+                {
+                    authInfo = await helper.Authenticate(Setting.kClientID, Setting.kClientSecret,ct);
+                }
+                finally
+                {
+                    // The progress sheet closes as soon as authorization returns or throws, before
+                    // the company lookup runs.
+                    progress.Close();
+                }
 
                 if (authInfo == null)
                 {
