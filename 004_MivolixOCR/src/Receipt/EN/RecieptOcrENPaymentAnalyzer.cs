@@ -185,7 +185,7 @@ namespace Mivolix.OCR.Receipt.EN
 
 		public virtual bool IsFoundValueOverOneDoller(OcredObject obj)
 		{
-			return Regex.IsMatch(obj.Value, @".*\d[ ]?[.][ ]?\d[ ]?\d[\b .]") && this.IsFoundValue(obj);
+			return Regex.IsMatch(obj.Value, @".*\d[ ]?[.][ ]?\d[ ]?\d(?:\b|[ .])") && this.IsFoundValue(obj);
 		}
 
 		public virtual bool IsFoundValue(OcredObject obj)

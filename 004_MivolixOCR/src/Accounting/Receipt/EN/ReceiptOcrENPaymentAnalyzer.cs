@@ -249,7 +249,7 @@ namespace Mivolix.OCR.Accounting.Receipt.EN
         {
             // Requires digits after the decimal point, as in "1.09 ", before trying the full price
             // search.
-            if (Regex.IsMatch(obj.Value, @".*\d[ ]?[.][ ]?\d[ ]?\d[\b .]"))
+            if (Regex.IsMatch(obj.Value, @".*\d[ ]?[.][ ]?\d[ ]?\d(?:\b|[ .])"))
             {
                 return IsFoundValue(obj);
             }

@@ -306,7 +306,7 @@ namespace Mivolix.OCR.Accounting.Receipt.ENAU
 			bool isValid;
 			// Requires a decimal point followed by two digits, spaces allowed. This rejects
 			// integers such as counts or reference numbers.
-			if (!Regex.IsMatch(canInfo.OcredObj.Value, ".*\\d[ ]?[.][ ]?\\d[ ]?\\d[\\b .]"))
+			if (!Regex.IsMatch(canInfo.OcredObj.Value, ".*\\d[ ]?[.][ ]?\\d[ ]?\\d(?:\\b|[ .])"))
 			{
 				isValid = false;
 			}
