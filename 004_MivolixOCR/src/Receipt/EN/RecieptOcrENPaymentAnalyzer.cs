@@ -242,7 +242,7 @@ namespace Mivolix.OCR.Receipt.EN
 			// A trailing minus after the cents, as in "4.99-", marks a negative amount.
 			if(Regex.IsMatch(pricestr, @"[\,\.]\d{1,2}\-"))
 			{
-				Regex regex = new Regex(@"\d{1,4}[\,\.]\d{1,2}");
+				Regex regex = new Regex(@"\d{1,4}(?:,\d{3})*[\,\.]\d{1,2}");
 				var match= regex.Match(result.OcredObj.Value);
 				if (match.Success) {
 					result.OcredObj.Value = "-"+ match.ToString();

@@ -84,7 +84,7 @@ namespace Mivolix.OCR.Receipt.ENCA
             // first digits-and-decimals group.
             if (Regex.IsMatch(strSrc, @"[\,\.]\d{1,2}\-"))
             {
-                Regex regxtr = new Regex(@"\d{1,4}[\,\.]\d{1,2}");
+                Regex regxtr = new Regex(@"\d{1,4}(?:,\d{3})*[\,\.]\d{1,2}");
                 Match strMatch = regxtr.Match(foundCandidate.OcredObj.Value);
                 if (strMatch.Success)
                 {

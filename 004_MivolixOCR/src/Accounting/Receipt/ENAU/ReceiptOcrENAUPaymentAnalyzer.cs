@@ -459,7 +459,7 @@ namespace Mivolix.OCR.Accounting.Receipt.ENAU
 			// are kept, with a minus sign in front.
 			if (Regex.IsMatch(srcString, "[\\,\\.]\\d{1,2}\\-"))
 			{
-				Regex targetValueRegex = new Regex("\\d{1,4}[\\,\\.]\\d{1,2}");
+				Regex targetValueRegex = new Regex("\\d{1,4}(?:,\\d{3})*[\\,\\.]\\d{1,2}");
 				Match targetValueMatch = targetValueRegex.Match(tmpData.OcredObj.Value);
 				if (targetValueMatch.Success)
 				{

@@ -86,7 +86,7 @@ namespace Mivolix.OCR.Accounting.Receipt.ENCA
             // becomes "-12.50".
             if (Regex.IsMatch(myExp,@"[\,\.]\d{1,2}\-"))
             {
-                var exp = new Regex(@"\d{1,4}[\,\.]\d{1,2}");
+                var exp = new Regex(@"\d{1,4}(?:,\d{3})*[\,\.]\d{1,2}");
                 var test = exp.Match(res.OcredObj.Value);
                 if (test.Success)
                 {
