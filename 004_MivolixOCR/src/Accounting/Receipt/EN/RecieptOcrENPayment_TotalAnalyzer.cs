@@ -86,7 +86,7 @@ namespace Mivolix.OCR.Accounting.Receipt.EN
 					@"STATE.*" + this.Parent.PRICE_EXPRESSION,
 					@"\bTA[\d].*" + this.Parent.PRICE_EXPRESSION,
 					@"TX[\d].*" + this.Parent.PRICE_EXPRESSION,
-					@"(\d{1-2}})\s*%.*" + this.Parent.PRICE_EXPRESSION,
+					@"(\d{1,2})\s*%.*" + this.Parent.PRICE_EXPRESSION,
                     @"TAX[\d].*" + this.Parent.PRICE_EXPRESSION,
 				};
 			}
