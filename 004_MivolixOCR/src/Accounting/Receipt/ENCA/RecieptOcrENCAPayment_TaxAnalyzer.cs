@@ -161,7 +161,7 @@ namespace Mivolix.OCR.Accounting.Receipt.ENCA
 
             // search other combination method
             AmountOcredObject currentOtherTax = null;
-            foundObj = OcrHelper.SearchString(Parent.OcredString, SearchOtherTaxList);
+            foundObj = OcrHelper.SearchString(Parent.OcredString, SearchOtherTaxList, IgnoreOtherTaxList);
             if (foundObj != null)
             {
                 currentOtherTax = Parent.SearchPrice(foundObj.OcredObj);
