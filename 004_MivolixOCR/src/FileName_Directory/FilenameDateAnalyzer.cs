@@ -487,11 +487,10 @@ namespace Mivolix.OCR.FileName_Directory
             // not after that day anyway.
             DateTime? mostOldTime = new DateTime(2000, 1, 1);
             mostOldTime = new DateTime(2000, 1, 1);
-            // For the earliest-date search the starting value is today. A candidate must be
-            // earlier than today to win, which matches TryParseDate only returning dates before
-            // today.
+            // For the earliest-date search the starting value is now, so a date of today or
+            // earlier can win, which matches TryParseDate returning dates up to today.
             if (bUseMostOldTime)
-                mostOldTime = DateTime.Today;
+                mostOldTime = DateTime.Now;
             // Every pattern match is passed through DateValidate. The callback always returns
             // false, so the search keeps visiting all candidates, and foundObj ends up as the last
             // candidate that improved mostOldTime.
@@ -529,10 +528,9 @@ namespace Mivolix.OCR.FileName_Directory
                 // exception, which the handlers below turn into null.
                 if (DateTime.TryParse(dateString, new System.Globalization.CultureInfo(CultureName), DateTimeStyles.AssumeLocal, out rDate))
                 {
-                    // Only dates strictly before today are returned. A date equal to today or in
-                    // the future makes this culture count as a failure, and the next culture is
-                    // tried.
-                    if (rDate < DateTime.Today)
+                    // Only dates up to today are returned. A date in the future makes this
+                    // culture count as a failure, and the next culture is tried.
+                    if (rDate < DateTime.Today.AddDays(1))
                         return rDate;
                 }
             }
