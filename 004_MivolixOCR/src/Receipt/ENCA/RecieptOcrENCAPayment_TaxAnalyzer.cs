@@ -277,9 +277,8 @@ namespace Mivolix.OCR.Receipt.ENCA
             // Rule: the kept parts must add up to the total, compared with exact equality. This
             // holds on a normal path, since the total is the sum of the parts. It fails when no
             // part was found and the total fell back to the generic sales tax, for example a total
-            // of 1.30 against parts of 0. It also fails when AddTaxValue skipped a part equal to
-            // the running sum. Then all split kinds are dropped and the whole total stays as one
-            // HST amount.
+            // of 1.30 against parts of 0. Then all split kinds are dropped and the whole total
+            // stays as one HST amount.
             if ((totalPrice?.Amount ?? 0) !=
                 ((Parent.Tax_HST?.Amount ?? 0) +
                 (Parent.Tax_GST?.Amount ?? 0) +
@@ -332,9 +331,8 @@ namespace Mivolix.OCR.Receipt.ENCA
             if (Parent?.Tax?.Amount != null)
             {
                 Parent.Tax.Value = totalPrice?.Amount.ToString();
-                // A single null part reliability makes the whole sum null under lifted arithmetic.
-                // The adjustment is then 0, not the sum of the parts that were found.
-                Parent.Tax.AdjustReliability((Parent.Tax_HST?.Reliability + Parent.Tax_GST?.Reliability + Parent.Tax_PST?.Reliability + Parent.Tax_QST?.Reliability + Parent.Tax_Other?.Reliability) ?? 0, "Concat releabilith");
+                // Each missing tax part counts as zero reliability in the sum.
+                Parent.Tax.AdjustReliability((Parent.Tax_HST?.Reliability ?? 0) + (Parent.Tax_GST?.Reliability ?? 0) + (Parent.Tax_PST?.Reliability ?? 0) + (Parent.Tax_QST?.Reliability ?? 0) + (Parent.Tax_Other?.Reliability ?? 0), "Concat releabilith");
             }
 
             return ( totalPrice != null);
@@ -356,27 +354,21 @@ namespace Mivolix.OCR.Receipt.ENCA
             }
             else
             {
-                // Rule: a part whose amount equals the running sum is skipped, not added. With GST
-                // 0.65 and PST 0.65 the result stays 0.65, which then fails the parts check in
-                // AnalyzeElementMethod.
-                if (result.Amount != Price.Amount)
+                result.Amount += Price.Amount;
+                result.Value = result.Amount.ToString(CultureInfo.InvariantCulture);
+                // This is the gap between the two text spans, as the later start minus the
+                // earlier end. Spans with Begin 100/End 110 and Begin 125/End 130 give 125 -
+                // 110 = 15, so they merge into 100..130. Overlapping spans give a negative gap
+                // and also merge. A gap of 30 or more drops the position info instead of
+                // spanning unrelated text.
+                if ((Math.Max(result.Begin, Price.Begin) -  Math.Min(result.End, Price.End)) < 30)
                 {
-                    result.Amount += Price.Amount;
-                    result.Value = result.Amount.ToString(CultureInfo.InvariantCulture);
-                    // This is the gap between the two text spans, as the later start minus the
-                    // earlier end. Spans with Begin 100/End 110 and Begin 125/End 130 give 125 -
-                    // 110 = 15, so they merge into 100..130. Overlapping spans give a negative gap
-                    // and also merge. A gap of 30 or more drops the position info instead of
-                    // spanning unrelated text.
-                    if ((Math.Max(result.Begin, Price.Begin) -  Math.Min(result.End, Price.End)) < 30)
-                    {
-                        result.Begin = Math.Min(result.Begin, Price.Begin);
-                        result.End = Math.Max(result.End, Price.End);
-                    }
-                    else
-                    {
-                        result.ResetRectInfo();
-                    }
+                    result.Begin = Math.Min(result.Begin, Price.Begin);
+                    result.End = Math.Max(result.End, Price.End);
+                }
+                else
+                {
+                    result.ResetRectInfo();
                 }
             }
         }
