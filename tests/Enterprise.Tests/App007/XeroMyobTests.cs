@@ -150,6 +150,36 @@ namespace Enterprise.Tests.App007
             Assert.DoesNotContain("Entertainment", payment);
         }
 
+        /// <summary>
+        /// Once a receipt was open in the editor and the editor is closed, a send from the list sends the list's selection.
+        /// </summary>
+        [Theory]
+        [InlineData("sendToXeroClicked:", "Entertainment", ExportedService.Xero)]
+        [InlineData("sendToMYOBItemClicked:", "Office Supplies", ExportedService.Myob)]
+        public void SendFromListAfterEditorClosed_SendsListSelection(string menuAction, string category, ExportedService service)
+        {
+            server.Start();
+            if (service == ExportedService.Xero)
+            {
+                SignIn(() => new XeroUploadWindowController().LoginAsync(CancellationToken.None));
+            }
+            else
+            {
+                SignIn(() => new MYOBUploadWindowController().LoginAsync(CancellationToken.None));
+            }
+            var edited = AddReceipt("Edited Shop", category);
+            var listed = AddReceipt("Listed Shop", category);
+            var tableController = (NSViewController)typeof(ReceiptListViewController).GetField("tableViewController", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(list);
+            app.OnMain(() => Headless.Click(AppFixture.Views<NSTableView>(tableController.View).First(), list.ReceiptList.FindIndex(r => r.Id == edited.Id), doubleClick: true));
+            var editor = app.OnMain(() => vc.ChildViewControllers.OfType<EditReceiptViewController>().First());
+            app.OnMain(() => Headless.Click(AppFixture.Button(editor.View, "closeEditorButtonTapped:")));
+
+            Send(menuAction, "billButtonTapped:", new[] { listed });
+
+            Assert.True(IsExported(listed, service));
+            Assert.False(IsExported(edited, service));
+        }
+
         [Fact]
         public void Xero_SpendMoneyChoice_SendsCreditNote()
         {

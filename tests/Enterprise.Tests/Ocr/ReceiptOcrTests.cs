@@ -173,17 +173,43 @@ namespace Enterprise.Tests.Ocr
         }
 
         /// <summary>
+        /// Two Canadian tax parts of the same amount both count.
+        /// </summary>
+        [Fact]
+        public void CanadianTaxPartsOfTheSameAmount()
+        {
+            var r = Analyze(AccountingOcrLanguage.CanadianEnglish, "STORE\nSubtotal 20.00\nGST 5% 1.00\nPST 5% 1.00\nTotal 22.00\n");
+
+            AssertAmount(2.00m, r.Tax);
+            AssertAmount(1.00m, r.Tax_GST);
+            AssertAmount(1.00m, r.Tax_PST);
+        }
+
+        /// <summary>
+        /// A receipt scanned on the day it was printed keeps that day.
+        /// </summary>
+        [Fact]
+        public void DateOfToday()
+        {
+            var line = DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+            var r = Analyze(AccountingOcrLanguage.English, "STORE\n" + line + "\nTotal 10.80\n");
+
+            Assert.Equal(DateTime.Today, r.ReceiptDate.DateTime);
+        }
+
+        /// <summary>
         /// Dates in the formats receipts print; one in the future is never the receipt date.
         /// </summary>
         [Theory]
         [InlineData("03/15/2019 10:42")]
         [InlineData("Mar 15, 2019")]
+        [InlineData("August 15, 2019", 8)]
         [InlineData("2019-03-15 Next visit 04/15/2099")]
-        public void DatePatterns(string line)
+        public void DatePatterns(string line, int month = 3)
         {
             var r = Analyze(AccountingOcrLanguage.English, "STORE\n" + line + "\nTotal 10.80\n");
 
-            Assert.Equal(new DateTime(2019, 3, 15), r.ReceiptDate.DateTime);
+            Assert.Equal(new DateTime(2019, month, 15), r.ReceiptDate.DateTime);
         }
 
         /// <summary>
