@@ -108,7 +108,7 @@ namespace Mivolix.OCR.FileName_Directory
                 string ret = @"(January|February|March|April|May|June|July|August|September|October|November|December|Jan|Feb|Mar|Apr|May|Jun|Jul|Aug|Sep|Oct|Nov|Dec";
                 if (Languages.Contains(OCRLanguage.LANG_ARA))
                 {
-                    ret += @"|يناير|فبراير|مارس|أبريل|مايو|يونيو|يوليو|أغسطس|سبتمبر|أكتوبر|نوفمبر|ديسمبر|";
+                    ret += @"|يناير|فبراير|مارس|أبريل|مايو|يونيو|يوليو|أغسطس|سبتمبر|أكتوبر|نوفمبر|ديسمبر";
                 }
                 if (Languages.Contains(OCRLanguage.LANG_CZH))
                 {
@@ -124,7 +124,7 @@ namespace Mivolix.OCR.FileName_Directory
                 }
                 if (Languages.Contains(OCRLanguage.LANG_GRE))
                 {
-                    ret += @"|Δεκέμβριος|Φεβρουάριος|Μάρτιος|Απριλίου|Μάιος|Ιούνιος|Ιούλιος|Αύγουστος|Σεπτέμβριος|Οκτώβριος|Νοέμβριος|Δεκέμβριος|Ιαν|Φεβ|Μαρ|Απρ|Μαϊ|Ιούνιος|Ιούλιος|Αύγουστος|Σεπτέμβριος|Οκτώβριος|Νοέμβριος|Δεκέμβριος|";
+                    ret += @"|Δεκέμβριος|Φεβρουάριος|Μάρτιος|Απριλίου|Μάιος|Ιούνιος|Ιούλιος|Αύγουστος|Σεπτέμβριος|Οκτώβριος|Νοέμβριος|Δεκέμβριος|Ιαν|Φεβ|Μαρ|Απρ|Μαϊ|Ιούνιος|Ιούλιος|Αύγουστος|Σεπτέμβριος|Οκτώβριος|Νοέμβριος|Δεκέμβριος";
                 }
                 if (Languages.Contains(OCRLanguage.LANG_SPA))
                 {
@@ -140,7 +140,7 @@ namespace Mivolix.OCR.FileName_Directory
                 }
                 if (Languages.Contains(OCRLanguage.LANG_HEB))
                 {
-                    ret += @"|ינואר|פברואר|מרץ|אפריל|מאי|יוני|יולי|באוגוסט|ספטמבר|אוקטובר|נובמבר|דצמבר|ינו|פבר|מרץ|אפר|מאי|יונ|יול|אוג|ספט|אוק|נוב|דצמבר|";
+                    ret += @"|ינואר|פברואר|מרץ|אפריל|מאי|יוני|יולי|באוגוסט|ספטמבר|אוקטובר|נובמבר|דצמבר|ינו|פבר|מרץ|אפר|מאי|יונ|יול|אוג|ספט|אוק|נוב|דצמבר";
                 }
                 if (Languages.Contains(OCRLanguage.LANG_HUN))
                 {
@@ -184,7 +184,7 @@ namespace Mivolix.OCR.FileName_Directory
                 }
                 if (Languages.Contains(OCRLanguage.LANG_TUR))
                 {
-                    ret += @"|Ocak|Şubat|Mart|Nisan|Mayıs|Haziran|Temmuz|Ağustos|Eylül|Ekim|Kasım|AralıkJan|Şubat|Mart|Nisan|Mayıs|Haziran|Temmuz|Ağustos|Eylül|Ekim|Kasım|Aralık|";
+                    ret += @"|Ocak|Şubat|Mart|Nisan|Mayıs|Haziran|Temmuz|Ağustos|Eylül|Ekim|Kasım|AralıkJan|Şubat|Mart|Nisan|Mayıs|Haziran|Temmuz|Ağustos|Eylül|Ekim|Kasım|Aralık";
                 }
                 if (Languages.Contains(OCRLanguage.LANG_UKR))
                 {
@@ -196,7 +196,7 @@ namespace Mivolix.OCR.FileName_Directory
                 }
                 if (Languages.Contains(OCRLanguage.LANG_MLY))
                 {
-                    ret += @"|Januari|Februari|March|April|May|Jun|Julai|Ogos|September|Oktober|November||Jan|Feb|Mar|April|May|Jun|Julai|Ogos|September|Oktober|Nov|Disember";
+                    ret += @"|Januari|Februari|March|April|May|Jun|Julai|Ogos|September|Oktober|November|Jan|Feb|Mar|April|May|Jun|Julai|Ogos|September|Oktober|Nov|Disember";
                 }
                 if (Languages.Contains(OCRLanguage.LANG_POR))
                 {
@@ -227,7 +227,7 @@ namespace Mivolix.OCR.FileName_Directory
                         jp.DateTimeFormat.Calendar = c;
                         foreach (int eraNo in c.Eras)
                         {
-                            strDateList.Add(strDateIgnore + @"\b" + jp.DateTimeFormat.GetEraName(eraNo) + @"( ?){4}\d( ?){2}\d( ?){4}年( ?){4}" + NumberMonth + @"( ?){4}月( ?){4}" + NumberDay + @"( ?){4}日");
+                            strDateList.Add(strDateIgnore + @"\b" + jp.DateTimeFormat.GetEraName(eraNo) + @"( ?){4}(\d( ?){2})?\d( ?){4}年( ?){4}" + NumberMonth + @"( ?){4}月( ?){4}" + NumberDay + @"( ?){4}日");
                             strDateList.Add(strDateIgnore + @"\b" + jp.DateTimeFormat.GetEraName(eraNo) + @"( ?){4}元( ?){4}年( ?){4}" + NumberMonth + @"( ?){4}月( ?){4}" + NumberDay + @"( ?){4}日");
                         }
 
@@ -487,11 +487,10 @@ namespace Mivolix.OCR.FileName_Directory
             // not after that day anyway.
             DateTime? mostOldTime = new DateTime(2000, 1, 1);
             mostOldTime = new DateTime(2000, 1, 1);
-            // For the earliest-date search the starting value is today. A candidate must be
-            // earlier than today to win, which matches TryParseDate only returning dates before
-            // today.
+            // For the earliest-date search the starting value is now, so a date of today or
+            // earlier can win, which matches TryParseDate returning dates up to today.
             if (bUseMostOldTime)
-                mostOldTime = DateTime.Today;
+                mostOldTime = DateTime.Now;
             // Every pattern match is passed through DateValidate. The callback always returns
             // false, so the search keeps visiting all candidates, and foundObj ends up as the last
             // candidate that improved mostOldTime.
@@ -529,10 +528,9 @@ namespace Mivolix.OCR.FileName_Directory
                 // exception, which the handlers below turn into null.
                 if (DateTime.TryParse(dateString, new System.Globalization.CultureInfo(CultureName), DateTimeStyles.AssumeLocal, out rDate))
                 {
-                    // Only dates strictly before today are returned. A date equal to today or in
-                    // the future makes this culture count as a failure, and the next culture is
-                    // tried.
-                    if (rDate < DateTime.Today)
+                    // Only dates up to today are returned. A date in the future makes this
+                    // culture count as a failure, and the next culture is tried.
+                    if (rDate < DateTime.Today.AddDays(1))
                         return rDate;
                 }
             }

@@ -135,10 +135,15 @@ namespace Mivolix.OCR.Receipt.EN
 
 		public virtual void Clean()
 		{
-			// Tax_GST, Tax_HST, Tax_PST, Tax_QST, Tax_Other and OcredData are not cleared here, so
-			// values from an earlier run stay until they are overwritten.
+			// OcredData is not cleared here, so the value from an earlier run stays until it is
+			// overwritten.
 			this.SubTotal = null;
 			this.Tax = null;
+			this.Tax_GST = null;
+			this.Tax_HST = null;
+			this.Tax_PST = null;
+			this.Tax_QST = null;
+			this.Tax_Other = null;
 			this.Currency = null;
 			this.CardType = null;
 			this.Change = null;
@@ -180,7 +185,7 @@ namespace Mivolix.OCR.Receipt.EN
 
 		public virtual bool IsFoundValueOverOneDoller(OcredObject obj)
 		{
-			return Regex.IsMatch(obj.Value, @".*\d[ ]?[.][ ]?\d[ ]?\d[\b .]") && this.IsFoundValue(obj);
+			return Regex.IsMatch(obj.Value, @".*\d[ ]?[.][ ]?\d[ ]?\d(?:\b|[ .])") && this.IsFoundValue(obj);
 		}
 
 		public virtual bool IsFoundValue(OcredObject obj)
@@ -237,7 +242,7 @@ namespace Mivolix.OCR.Receipt.EN
 			// A trailing minus after the cents, as in "4.99-", marks a negative amount.
 			if(Regex.IsMatch(pricestr, @"[\,\.]\d{1,2}\-"))
 			{
-				Regex regex = new Regex(@"\d{1,4}[\,\.]\d{1,2}");
+				Regex regex = new Regex(@"\d{1,4}(?:,\d{3})*[\,\.]\d{1,2}");
 				var match= regex.Match(result.OcredObj.Value);
 				if (match.Success) {
 					result.OcredObj.Value = "-"+ match.ToString();

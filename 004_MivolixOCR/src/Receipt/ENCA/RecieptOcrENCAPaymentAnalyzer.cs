@@ -84,7 +84,7 @@ namespace Mivolix.OCR.Receipt.ENCA
             // first digits-and-decimals group.
             if (Regex.IsMatch(strSrc, @"[\,\.]\d{1,2}\-"))
             {
-                Regex regxtr = new Regex(@"\d{1,4}[\,\.]\d{1,2}");
+                Regex regxtr = new Regex(@"\d{1,4}(?:,\d{3})*[\,\.]\d{1,2}");
                 Match strMatch = regxtr.Match(foundCandidate.OcredObj.Value);
                 if (strMatch.Success)
                 {
@@ -123,10 +123,9 @@ namespace Mivolix.OCR.Receipt.ENCA
             else if (dotIndex == -1 && strTarget.Length > 2)
             {
                 //last 2 number must be decimal if not found decimal point.
-                if (strTarget.IndexOf("-") == -1)
-                { strTarget = strTarget.Insert(strTarget.Length - 2, "."); }
-                else
-                { strTarget = strTarget.Insert(strTarget.Length - 1, "."); }
+                if (strTarget.EndsWith("-"))
+                { strTarget = "-" + strTarget.TrimEnd('-'); }
+                strTarget = strTarget.Insert(strTarget.Length - 2, ".");
 
                 foundCandidate.OcredObj.AdjustReliability(-20d, "Dot Not Found  in price string");
             }

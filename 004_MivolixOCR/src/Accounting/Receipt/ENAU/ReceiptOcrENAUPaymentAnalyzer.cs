@@ -306,7 +306,7 @@ namespace Mivolix.OCR.Accounting.Receipt.ENAU
 			bool isValid;
 			// Requires a decimal point followed by two digits, spaces allowed. This rejects
 			// integers such as counts or reference numbers.
-			if (!Regex.IsMatch(canInfo.OcredObj.Value, ".*\\d[ ]?[.][ ]?\\d[ ]?\\d[\\b .]"))
+			if (!Regex.IsMatch(canInfo.OcredObj.Value, ".*\\d[ ]?[.][ ]?\\d[ ]?\\d(?:\\b|[ .])"))
 			{
 				isValid = false;
 			}
@@ -459,7 +459,7 @@ namespace Mivolix.OCR.Accounting.Receipt.ENAU
 			// are kept, with a minus sign in front.
 			if (Regex.IsMatch(srcString, "[\\,\\.]\\d{1,2}\\-"))
 			{
-				Regex targetValueRegex = new Regex("\\d{1,4}[\\,\\.]\\d{1,2}");
+				Regex targetValueRegex = new Regex("\\d{1,4}(?:,\\d{3})*[\\,\\.]\\d{1,2}");
 				Match targetValueMatch = targetValueRegex.Match(tmpData.OcredObj.Value);
 				if (targetValueMatch.Success)
 				{
