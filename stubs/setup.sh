@@ -44,6 +44,6 @@ for part in stubs/ScanSmart/*.sh; do
 done
 # --- end companion app stand-in -------------------------------------------------------------------
 
-# --- PDF import tests (007 J2): ghostscript writes the test PDFs ----------------------------------
+# --- PDF import tests (007, add from files): ghostscript writes the test PDFs ----------------------------------
 apt_install ghostscript
 # --- end PDF import tests -------------------------------------------------------------------------

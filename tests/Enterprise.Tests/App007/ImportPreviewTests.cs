@@ -16,7 +16,7 @@ using Xunit;
 namespace Enterprise.Tests.App007
 {
     /// <summary>
-    /// J2 add from files, J8 re-OCR with a language, J9 the image preview, through the running app.
+    /// Add from files, re-OCR with a language, the image preview, through the running app.
     /// </summary>
     [Collection("App007")]
     public class ImportPreviewTests

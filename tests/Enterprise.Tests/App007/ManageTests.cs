@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Enterprise.Tests.App007
 {
-    /// <summary>Browsing, editing, reviewing and managing receipts from the main window (issue 9: J4-J7, J10-J12).</summary>
+    /// <summary>Browsing, editing, reviewing and managing receipts from the main window.</summary>
     [Collection("App007")]
     public class ManageTests
     {

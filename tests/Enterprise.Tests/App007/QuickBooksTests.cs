@@ -20,7 +20,7 @@ using Xunit;
 namespace Enterprise.Tests.App007
 {
     /// <summary>
-    /// QuickBooks Online (J24 connect/disconnect, J17 send, J20 import) through the running app against the
+    /// QuickBooks Online (connect/disconnect, send, import) through the running app against the
     /// accounting-services replacement. Sending is behind the licence check (the send menu items and buttons are
     /// disabled), so the main window's send method is called directly.
     /// </summary>

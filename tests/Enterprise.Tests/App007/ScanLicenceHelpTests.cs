@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Enterprise.Tests.App007
 {
-    /// <summary>Scanner hand-off, trial panel and licence requests, help (issue 15: J3, J25, J26).</summary>
+    /// <summary>Scanner hand-off, trial panel and licence requests, help.</summary>
     [Collection("App007")]
     public class ScanLicenceHelpTests
     {

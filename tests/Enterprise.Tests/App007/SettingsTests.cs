@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Enterprise.Tests.App007
 {
-    /// <summary>The settings sheet (issue 11: J21 language and currency, J22 columns, J23 back up and restore, J7 management items, J20 QIF categories).</summary>
+    /// <summary>The settings sheet (language and currency, columns, back up and restore, management items, QIF categories).</summary>
     [Collection("App007")]
     public class SettingsTests : IDisposable
     {

@@ -22,7 +22,7 @@ using Xunit;
 namespace Enterprise.Tests.App007
 {
     /// <summary>
-    /// Xero and MYOB (J18, J19, J20, J24) through the running app against the accounting-services replacement. The
+    /// Xero and MYOB (send, import, connect) through the running app against the accounting-services replacement. The
     /// app runs in en-US: the region only hides the Xero/MYOB buttons and menu items, so their actions are sent
     /// directly (past the licence check that disables the menu items).
     /// </summary>
