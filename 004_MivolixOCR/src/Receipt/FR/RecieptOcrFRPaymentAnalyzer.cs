@@ -114,15 +114,7 @@ namespace Mivolix.OCR.Receipt.FR
             }
             else if (nDotIndex == -1 && sPrice.Length > 2)
             {
-                if (sPrice.IndexOf("-") == -1)
-                {
-                    sPrice = sPrice.Insert(sPrice.Length - 2, ".");
-
-                }
-                else
-                {
-                    sPrice = sPrice.Insert(sPrice.Length - 2, ".");
-                }
+                sPrice = sPrice.Insert(sPrice.Length - 2, ".");
                 foundObj.OcredObj.AdjustReliability(-20, "Dot Not Found  in price string");
             }
 

@@ -105,10 +105,7 @@ namespace Mivolix.OCR.Accounting.Receipt.FR
             {
                 // Not Found Dot
 
-                if (strValue.IndexOf("-") == -1)
-                    strValue = strValue.Insert(strValue.Length - 2, @".");
-                else
-                    strValue = strValue.Insert(strValue.Length - 2, @".");
+                strValue = strValue.Insert(strValue.Length - 2, @".");
 
                 found.OcredObj.AdjustReliability(-20, "Dot Not Found  in price string");
             }
