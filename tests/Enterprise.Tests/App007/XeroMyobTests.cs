@@ -257,6 +257,37 @@ namespace Enterprise.Tests.App007
             Assert.NotNull(app.OnMain(() => XeroConfig.Instance.LastUpdateTime));
         }
 
+        /// <summary>
+        /// A failed import shows its error and keeps the organisation window open; OK again imports.
+        /// </summary>
+        [Fact]
+        public void Xero_ImportWindow_FailedImportKeepsWindowOpen_OkAgainImports()
+        {
+            server.Start();
+            SignIn(() => new XeroUploadWindowController().LoginAsync(CancellationToken.None));
+            nint result = 0;
+            bool returned = false;
+            NSApplication.SharedApplication.BeginInvokeOnMainThread(() =>
+            {
+                result = new ImportServiceWindowController(vc, false).openWindow();
+                returned = true;
+            });
+            var window = WaitModal(w => w.WindowController is ImportServiceWindowController);
+            PostLater("xeroButtonTapped:", window.WindowController);
+            var select = WaitModal(w => w.WindowController is XEROSelectCompanyWindowController);
+            var ok = app.OnMain(() => AppFixture.Button(select.ContentView, "okButtonTapped:"));
+            var alerts = AlertCount();
+            server.Hook("fail-next?status=503&service=xero");
+
+            app.OnMain(() => Headless.Click(ok));
+            app.Until(() => AlertCount() > alerts && app.OnMain(() => ok.Enabled));
+            Assert.Same(select, app.OnMain(() => NSApplication.SharedApplication.ModalWindow));
+
+            app.OnMain(() => Headless.Click(ok));
+            app.Until(() => returned);
+            Assert.Equal(1, result);
+        }
+
         [Fact]
         public void Myob_SendsBill_CreatesMissingSupplier_FlagsExported_ThenImportsSuppliersAndAccounts()
         {
