@@ -420,10 +420,10 @@ namespace ScanManagerReceipt.Xero
 			{
 
                 var helper = new XEROUploadHelper();
-                var authTask = helper.Authenticate(ct);
+				DralaNia.Xero.OAuth2Info authInfo;
 				try
 				{
-					await authTask;
+					authInfo = await helper.Authenticate(ct);
 				}
 				finally
 				{
@@ -431,7 +431,6 @@ namespace ScanManagerReceipt.Xero
 					// stacked under it.
 					progress.Close();
 				}
-				var authInfo = authTask.Result;
 				if (authInfo == null)
 				{
 					XeroConfig.Instance.AccessToken = string.Empty;

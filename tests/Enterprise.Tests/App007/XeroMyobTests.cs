@@ -265,27 +265,17 @@ namespace Enterprise.Tests.App007
         {
             server.Start();
             SignIn(() => new XeroUploadWindowController().LoginAsync(CancellationToken.None));
-            nint result = 0;
-            bool returned = false;
-            NSApplication.SharedApplication.BeginInvokeOnMainThread(() =>
+
+            Assert.Equal(1, ImportFromWindow("xeroButtonTapped:", () =>
             {
-                result = new ImportServiceWindowController(vc, false).openWindow();
-                returned = true;
-            });
-            var window = WaitModal(w => w.WindowController is ImportServiceWindowController);
-            PostLater("xeroButtonTapped:", window.WindowController);
-            var select = WaitModal(w => w.WindowController is XEROSelectCompanyWindowController);
-            var ok = app.OnMain(() => AppFixture.Button(select.ContentView, "okButtonTapped:"));
-            var alerts = AlertCount();
-            server.Hook("fail-next?status=503&service=xero");
-
-            app.OnMain(() => Headless.Click(ok));
-            app.Until(() => AlertCount() > alerts && app.OnMain(() => ok.Enabled));
-            Assert.Same(select, app.OnMain(() => NSApplication.SharedApplication.ModalWindow));
-
-            app.OnMain(() => Headless.Click(ok));
-            app.Until(() => returned);
-            Assert.Equal(1, result);
+                var select = app.OnMain(() => NSApplication.SharedApplication.ModalWindow);
+                var ok = app.OnMain(() => AppFixture.Button(select.ContentView, "okButtonTapped:"));
+                var alerts = AlertCount();
+                server.Hook("fail-next?status=503&service=xero");
+                app.OnMain(() => Headless.Click(ok));
+                app.Until(() => AlertCount() > alerts && app.OnMain(() => ok.Enabled));
+                Assert.Same(select, app.OnMain(() => NSApplication.SharedApplication.ModalWindow));
+            }));
         }
 
         [Fact]
