@@ -321,8 +321,13 @@ namespace ScanManagerReceipt
                 }
                 Window.Close();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                using (var alert = new NSAlert())
+                {
+                    alert.MessageText = ex.Message;
+                    alert.RunModal();
+                }
             }
         }
 

@@ -322,9 +322,13 @@ namespace ScanManagerReceipt
 					ReceiptDataUtility.WriteCSV(panel.Url.Path, e.SelectedReceipts, displayedColumnList);
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
-                // Do nothing.
+                using (NSAlert currentAlert = new NSAlert())
+                {
+                    currentAlert.MessageText = ex.Message;
+                    currentAlert.RunModal();
+                }
 			}
         }
 
@@ -485,9 +489,13 @@ namespace ScanManagerReceipt
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Do nothing.
+                using (NSAlert currentAlert = new NSAlert())
+                {
+                    currentAlert.MessageText = ex.Message;
+                    currentAlert.RunModal();
+                }
             }
         }
 
