@@ -78,6 +78,9 @@ namespace Enterprise.Tests.Libraries
                 Assert.Contains("ACME", db.Vendors().Select(v => v.Value));
                 Assert.Contains("Visa", db.CardTypes().Select(v => v.Value));
                 Assert.Contains("Lunch", db.SubCategories("Meals").Select(v => v.Value));
+                // A lookup without create adds no subcategory.
+                Assert.Equal(0, db.CategoryValuesId("Meals", "Dinner", false));
+                Assert.DoesNotContain("Dinner", db.SubCategories("Meals", false).Select(v => v.Value));
 
                 Assert.True(db.UpdateVisible(db.Vendors().Single(v => v.Value == "ACME"), false));
                 Assert.True(db.UpdateVisible(db.Categories().Single(v => v.Value == "Meals"), false));

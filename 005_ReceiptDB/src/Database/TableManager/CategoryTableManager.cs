@@ -196,10 +196,9 @@ namespace ReceiptDB.Database.TableManager
                     }
                     return subCateInfo.Id;
                 }
-                else
+                else if (isCreateIfnotExist)
                 {
-                    // A missing subcategory is added even when create is off, as long as the
-                    // parent exists.
+                    // A missing subcategory is added under the existing parent.
                     return CategoryTableManager.AddItem(db, subCategoryName, categoryInfo.Id)?.Id ?? 0;
                 }
             }
