@@ -142,6 +142,18 @@ namespace Enterprise.Tests.Ocr
         }
 
         /// <summary>
+        /// A credit line with fewer than four digits gives no card number.
+        /// </summary>
+        [Fact]
+        public void CreditAmountIsNoCardNumber()
+        {
+            var r = Analyze(AccountingOcrLanguage.English, "STORE\nTotal 12.50\nVISA 12.50\nCredit 12.50\n");
+
+            Assert.Equal(EnumPaymentMethod.Card, r.PaymentMethod.PaymentMethod);
+            Assert.Null(r.CardNumber);
+        }
+
+        /// <summary>
         /// Change and the cash handed over are not the total; paid in cash.
         /// </summary>
         [Fact]

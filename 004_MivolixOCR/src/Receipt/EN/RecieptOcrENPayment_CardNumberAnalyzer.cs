@@ -31,17 +31,17 @@ namespace Mivolix.OCR.Receipt.EN {
 
             if (foundString != null) {
                 // Trims everything after the last run of four digits, so trailing text such as an
-                // expiry or amount does not end up in the last four.
+                // expiry or amount does not end up in the last four; a match without four digits
+                // gives no card number.
                 if (System.Text.RegularExpressions.Regex.IsMatch(foundString.OcredObj.Value, ".*\\d{4}.*")) {
                     var chiled = System.Text.RegularExpressions.Regex.Match(foundString.OcredObj.Value, ".*\\d{4}");
                     foundString.OcredObj.Value = chiled.Value;
+                    // Keeps only the last four characters, the four digits.
+                    foundString.OcredObj.Value = foundString.OcredObj.Value.Substring(foundString.OcredObj.Value.Length - 4, 4);
+                    cardObj = new CardNumberOcredObject(foundString.OcredObj);
+                    OcredObject tmp = cardObj;
+                    this.Parent.OcredData.UpdateOcredObjectRect(ref tmp);
                 }
-                // Keeps only the last four characters; a match shorter than four characters would
-                // make Substring throw.
-                foundString.OcredObj.Value = foundString.OcredObj.Value.Substring(foundString.OcredObj.Value.Length - 4, 4);
-                cardObj = new CardNumberOcredObject(foundString.OcredObj);
-                OcredObject tmp = cardObj;
-                this.Parent.OcredData.UpdateOcredObjectRect(ref tmp);
             }
 
             this.Parent.CardNumber = cardObj;

@@ -47,20 +47,19 @@ namespace Mivolix.OCR.Accounting.Receipt.EN
             if ( null != found )
             {
                 // Trims trailing text after the last run of four digits, so "CARD # 1234 APPROVED"
-                // becomes "CARD # 1234".
+                // becomes "CARD # 1234"; a match without four digits gives no card number.
                 if ( Regex.IsMatch(found.OcredObj.Value,".*\\d{4}.*") )
                 {
                     Match matchNum = Regex.Match(found.OcredObj.Value,".*\\d{4}");
                     found.OcredObj.Value = matchNum.Value;
+
+                    // Keeps the final four characters, the four digits, as the card digits.
+                    found.OcredObj.Value = found.OcredObj.Value.Substring( found.OcredObj.Value.Length - 4 , 4 );
+
+                    cardNumObj = new CardNumberOcredObject( found.OcredObj );
+                    OcredObject obj = cardNumObj;
+                    this.Parent.OcredData.UpdateOcredObjectRect(obj);
                 }
-
-                // Keeps the final four characters as the card digits; this assumes the matched
-                // value is at least four characters long.
-                found.OcredObj.Value = found.OcredObj.Value.Substring( found.OcredObj.Value.Length - 4 , 4 );
-
-                cardNumObj = new CardNumberOcredObject( found.OcredObj );
-                OcredObject obj = cardNumObj;
-                this.Parent.OcredData.UpdateOcredObjectRect(obj);
             }
 
             this.Parent.CardNumber = cardNumObj;
