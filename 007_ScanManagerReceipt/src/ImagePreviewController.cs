@@ -54,8 +54,8 @@ namespace ScanManagerReceipt
     public override void
       MouseEntered(NSEvent theEvent)
     {
-      // HUD hidden while the pointer is over the preview, shown again on a real exit.
-      hudPageViewController.IsHudActive = false;
+      // HUD shown while the pointer is over the preview, hidden again on a real exit.
+      hudPageViewController.IsHudActive = true;
       base.MouseEntered(theEvent);
     }
 
@@ -63,12 +63,12 @@ namespace ScanManagerReceipt
       MouseExited(NSEvent theEvent)
     {
       // Mouse position is rechecked because exit can fire while the pointer is still over a child
-      // view; the HUD is only shown once it has truly left the bounds.
+      // view; the HUD is only hidden once it has truly left the bounds.
       CGPoint mouseLocationInWindow = View.Window.ConvertRectFromScreen(new CGRect(NSEvent.CurrentMouseLocation,new CGSize())).Location;
       CGPoint locationInview = View.ConvertPointFromView(mouseLocationInWindow, null);
       if (!View.Bounds.Contains(locationInview))
       {
-        hudPageViewController.IsHudActive = true;
+        hudPageViewController.IsHudActive = false;
       }
       base.MouseExited(theEvent);
     }
