@@ -125,13 +125,16 @@ namespace ScanManagerReceipt.Xero
 				{
 					await XeroUploadWindowController.RefreshAccessToken();
 					var helper = new XEROUploadHelper(XeroConfig.Instance.TenantId, XeroConfig.Instance.AccessToken);
+					// Taken before the fetch, so what changes on the server while it runs is asked
+					// for again next time.
+					var importStarted = DateTime.Now;
 					await ImportXeroVendors(dataBaseController.DataBase, helper, XeroConfig.Instance.LastUpdateTime);
 					await ImportXeroAccounts(dataBaseController.DataBase, helper, XeroConfig.Instance.LastUpdateTime);
 					await ImportXeroPaymentMethod(dataBaseController.DataBase, helper, XeroConfig.Instance.LastUpdateTime);
 
-					// Local time is stored, so the next import asks only for changes after this
-					// point.
-					XeroConfig.Instance.LastUpdateTime = DateTime.Now;
+					// Local time is stored (the helper sends it as UTC), so the next import asks only
+					// for changes after the start of this one.
+					XeroConfig.Instance.LastUpdateTime = importStarted;
 					return true;
 
 				}
@@ -179,11 +182,12 @@ namespace ScanManagerReceipt.Xero
 							if (upload.IsLogin())
 							{
 								var helper = new XEROUploadHelper(XeroConfig.Instance.TenantId, XeroConfig.Instance.AccessToken);
+								var importStarted = DateTime.Now;
 								await ImportXeroVendors(dataBaseController.DataBase, helper, XeroConfig.Instance.LastUpdateTime);
 								await ImportXeroAccounts(dataBaseController.DataBase, helper, XeroConfig.Instance.LastUpdateTime);
 								await ImportXeroPaymentMethod(dataBaseController.DataBase, helper, XeroConfig.Instance.LastUpdateTime);
 
-								XeroConfig.Instance.LastUpdateTime = DateTime.Now;
+								XeroConfig.Instance.LastUpdateTime = importStarted;
 								return true;
 							}
 						}
